@@ -7,7 +7,6 @@ using Microsoft.JSInterop;
 using Blazored.LocalStorage;
 using Radzen;
 using Radzen.Blazor;
-using Dalbeto.Shared.Services;
 namespace Dalbeto.Maui;
 
 /// <summary>

@@ -6,7 +6,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Dalbeto.Maui.Services;
-using Dalbeto.UI.Models;
 using Microsoft.Maui.Storage;
 
 #nullable disable

@@ -12,6 +12,6 @@ namespace Dalbeto.UI.Services
         /// Parameters are name/value tuples, and this overload takes no fallback text, unlike the
         /// one above.
         /// </summary>
-        string T(string key, params (string, object)[] parameters);
+        string T(string key, params (string key, object? value)[] parameters);
     }
 }
