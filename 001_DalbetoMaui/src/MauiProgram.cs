@@ -42,6 +42,8 @@ public static class MauiProgram
         // so disposing the stream at method end is fine.
         var config = new ConfigurationBuilder().AddJsonStream(stream).Build();
         builder.Configuration.AddConfiguration(config);
+        AppSettings.ApiBaseUrl = config["ApiBaseUrl"] ?? AppSettings.ApiBaseUrl;
+        AppSettings.ElectricUrl = config["ElectricUrl"] ?? AppSettings.ElectricUrl;
 
         builder.Services.AddMauiBlazorWebView();
 
