@@ -8,7 +8,7 @@ namespace Dalbeto.Maui.Services;
 public class MauiGlobalStateService : IGlobalStateService
 {
     private readonly IStorageService _storage;
-    private Shared.Models.Auth.UserClaims? _currentClaims;
+    private Dalbeto.Shared.Models.Auth.UserClaims? _currentClaims;
     private const string CdnUrl = "https://cdn.tienda.example";
     private const string UserClaimsKey = "userClaims";
 
@@ -67,7 +67,7 @@ public class MauiGlobalStateService : IGlobalStateService
 
     public async Task LoadFromStorage()
     {
-        _currentClaims = await _storage.GetItemAsync<Shared.Models.Auth.UserClaims>(UserClaimsKey);
+        _currentClaims = await _storage.GetItemAsync<Dalbeto.Shared.Models.Auth.UserClaims>(UserClaimsKey);
         NotifyStateChanged();
     }
 
@@ -79,7 +79,7 @@ public class MauiGlobalStateService : IGlobalStateService
         }
     }
 
-    public void SetClaims(Shared.Models.Auth.UserClaims claims)
+    public void SetClaims(Dalbeto.Shared.Models.Auth.UserClaims claims)
     {
         _currentClaims = claims;
         NotifyStateChanged();

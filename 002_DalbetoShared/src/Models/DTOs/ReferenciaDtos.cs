@@ -168,11 +168,17 @@ public class ParadaRenglonDto
 
 public class ParadaRenglonMarcarDto
 {
-    [JsonPropertyName("idRenglon")]
-    public long IdRenglon { get; set; }
+    [JsonPropertyName("id")]
+    public long Id { get; set; }
 
-    [JsonPropertyName("cantidad")]
-    public decimal Cantidad { get; set; }
+    [JsonPropertyName("cantidadEntregada")]
+    public decimal? CantidadEntregada { get; set; }
+
+    [JsonPropertyName("idMotivo")]
+    public long? IdMotivo { get; set; }
+
+    [JsonPropertyName("observacion")]
+    public string? Observacion { get; set; }
 }
 
 public class RemitoCarnicoMercaderiaDto

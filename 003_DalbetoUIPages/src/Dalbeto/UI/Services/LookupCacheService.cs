@@ -1,0 +1,6 @@
+namespace Dalbeto.UI.Services
+{
+    public class LookupCacheService : ILookupCacheService
+    {
+    }
+}
