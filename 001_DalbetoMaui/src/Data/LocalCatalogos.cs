@@ -6,7 +6,7 @@ public class LocalAgrupadorCaja
 {
     public long Id { get; set; }
     public string Nombre { get; set; } = "";
-    public bool? Transporte { get; set; }
+    public string? Transporte { get; set; }
     public bool Activo { get; set; } = true;
     public DateTime LastSyncAt { get; set; }
 }

@@ -33,5 +33,15 @@ public class LocalRenglon
     /// </summary>
     public long? IdEstacionamiento { get; set; }
     public decimal? Costo { get; set; }
+    /// <summary>
+    /// Line fields sent with the movement on upload (SyncPendingMovimientosAsync).
+    /// </summary>
+    public string? CodigoPresentacion { get; set; }
+    public string? Descripcion { get; set; }
+    public decimal? CantidadPedida { get; set; }
+    public decimal? CantidadOriginal { get; set; }
+    public long? IdPromoder { get; set; }
+    public long? IdMotivoAnulacion { get; set; }
+    public long? IdOperadorAnula { get; set; }
     public bool PendienteSync { get; set; } = true;
 }

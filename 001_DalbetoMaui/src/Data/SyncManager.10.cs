@@ -29,7 +29,7 @@ public partial class SyncManager : IDisposable
     /// <summary>Reconcilia las cajas abiertas locales sin ServerId con la cabecera abierta
     /// del servidor que tenga el mismo AgrupadorCaja y Numero: re-apunta sus movimientos
     /// y elimina la cabecera huérfana. No hace nada mientras quede un cierre pendiente.</summary>
-    private async Task RecoverStuckCierreQueueAsync()
+    private async Task MergeCajasDuplicadasAsync()
     {
         try
         {
@@ -95,7 +95,7 @@ public partial class SyncManager : IDisposable
     // {"data":[...],"deleted":[...],"serverTimestamp":"..."} guarda los borrados y el
     // timestamp pendientes de la tabla; si no, la lee como array simple.
     // Devuelve null si el contenido no se puede leer.
-    private async Task<List<T>?> DeserializeResponse<T>(string content, string tableName)
+    private async Task<List<T>?> ParseIncrementalResponseAsync<T>(string content, string tableName)
     {
         // This is reset before parsing, so a plain array or a failed parse leaves no deleted ids
         // from an earlier table.

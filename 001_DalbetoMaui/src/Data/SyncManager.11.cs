@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Dalbeto.Maui.Data;
 using Dalbeto.Shared.Models;
-using Dalbeto.Shared.Models.Directiva;
 
 namespace Dalbeto.Maui.Data
 {
@@ -15,7 +14,7 @@ namespace Dalbeto.Maui.Data
     {
         // === Cache helpers ===
         // Persistimos "sync_ts_{tableName}" en la tabla CachedData para delta sync entre sesiones.
-        private async Task SaveSyncTimestampAsync(string tableName, DateTime serverTimestamp)
+        private async Task SetLastSyncTimestampAsync(string tableName, DateTime serverTimestamp)
         {
             // Best-effort: any failure is swallowed, so a missing timestamp only means the next
             // session asks for a full table sync instead of a delta.

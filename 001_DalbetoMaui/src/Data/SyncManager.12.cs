@@ -13,7 +13,7 @@ namespace Dalbeto.Maui.Data;
 /// <summary>Motor de sincronización offline.</summary>
 public partial class SyncManager : IDisposable
 {
-    public async Task SyncPendientesAsync()
+    public async Task SyncPendingMovimientosAsync()
     {
         List<LocalMovimiento> movsPendientes;
         // The lock is held only around database work and is released before the HTTP call, so a

@@ -1,6 +1,7 @@
 using System.Net.Http.Json;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
+using Dalbeto.Shared.Models.DTOs;
 
 namespace Dalbeto.Maui.Data;
 

@@ -3,9 +3,7 @@ using System.Data.Common;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using Dalbeto.Dtos;
-using Dalbeto.Dtos.Collections;
-using Dalbeto.Maui.Utils;
+using Models = Dalbeto.Maui.Data;
 
 namespace Dalbeto.Maui.Data
 {

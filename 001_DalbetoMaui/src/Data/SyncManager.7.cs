@@ -6,7 +6,7 @@ namespace Dalbeto.Maui.Data;
 public partial class SyncManager : IDisposable
 {
     // Adopción segura de la caja si tenemos el remoteId
-    public async Task TryAdoptPendingCashboxAsync(System.Text.Json.JsonElement data)
+    public async Task AdoptarCajasDelCierreAsync(System.Text.Json.JsonElement data)
     {
         try
         {
@@ -44,7 +44,7 @@ public partial class SyncManager : IDisposable
                             var huerfana = await _localDb.Cajas.Where(c => c.ServerId == null && c.AgrupadorCaja == cajaCerrada.AgrupadorCaja && c.Id > cajaCerrada.Id).OrderBy(c => c.Id).FirstOrDefaultAsync();
                             if (huerfana != null)
                             {
-                                await AdoptarCajaLocalAsync(huerfana, nuevaCajaId, nuevaCajaNumero);
+                                await AdoptarCajaLocalAsync(huerfana, nuevaCajaId, nuevaCajaNumero, null);
                             }
                         }
                     }
@@ -55,7 +55,7 @@ public partial class SyncManager : IDisposable
     }
 
     // Elimina cupones de tarjeta locales sin sincronizar cuando no hay envíos pendientes en la cola
-    private async Task LimpiarCuponesHuerfanosAsync()
+    private async Task CleanupSyncedTempCuponesAsync()
     {
         try
         {

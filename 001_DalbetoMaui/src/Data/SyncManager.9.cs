@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
+using Models = Dalbeto.Maui.Data;
 
 namespace Dalbeto.Maui.Data;
 
@@ -12,7 +13,7 @@ public partial class SyncManager : IDisposable
     /// payments captured offline that have not been uploaded. Any exception, including a failed
     /// save, is swallowed, so callers get no signal that the sync did not happen.
     /// </summary>
-    public async Task SyncRepartoAsync()
+    public async Task DownloadRepartoAsync()
     {
         try
         {

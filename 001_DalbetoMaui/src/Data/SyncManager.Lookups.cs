@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
+using Dalbeto.Shared.Models.DTOs;
 
 namespace Dalbeto.Maui.Data;
 

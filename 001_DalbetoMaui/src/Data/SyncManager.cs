@@ -2,7 +2,6 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using Dalbeto.Shared.DTOs;
 using Dalbeto.Shared.Models.Auth;
 
 namespace Dalbeto.Maui.Data;
