@@ -26,4 +26,12 @@ public class PuestoDto
     public string? PaywayApiKey { get; set; }
     public string? PaywayIdTerminal { get; set; }
     public bool? Baja { get; set; }
+
+    /// <summary>
+    /// Display members of the dashboard's point-of-sale picker: Pv zero-padded to four digits
+    /// (7 shows as "0007"), and the kind read from TipoPv (1 fiscal, 2 electronic).
+    /// </summary>
+    public string PvFormatted => Pv?.ToString("0000") ?? "";
+    public bool EsFiscal => TipoPv == 1;
+    public bool EsElectronica => TipoPv == 2;
 }
