@@ -13,7 +13,7 @@ public partial class Index
 {
     private async Task AddTareaClick()
     {
-        await DialogService.OpenAsync<TareaCalendarioDetalle>(L.T("index.tareaCalendarioEditar"), new Dictionary<string, object> { { "Id", 0 } }, new DialogOptions
+        await DialogService.OpenAsync<TareaCalendarioDetalle>(L.T("index.tareaCalendarioEditar"), new Dictionary<string, object> { { "Id", 0L } }, new DialogOptions
         {
             Resizable = true,
             Draggable = true,
@@ -94,7 +94,7 @@ public partial class Index
     {
         // Month and year views keep the default look; every other view paints the task with its
         // own Color.
-        if (args.View.Text != "scheduler.month" && args.View.Text != "scheduler.year")
+        if (scheduler.SelectedView.Text != "scheduler.month" && scheduler.SelectedView.Text != "scheduler.year")
             args.Attributes["style"] = $"background: {args.Data!.Color};color: white";
     }
 
@@ -102,7 +102,7 @@ public partial class Index
     {
         await DialogService.OpenAsync<TareaCalendarioDetalle>(
             L.T("index.tareaCalendarioNueva"),
-            new Dictionary<string, object> { { "Id", 0 }, { "RecordDate", args.Value } },
+            new Dictionary<string, object> { { "Id", 0L }, { "RecordDate", args.Start } },
             new DialogOptions
             {
                 Resizable = true,
@@ -143,7 +143,7 @@ public partial class Index
     {
         // Month is not zero-padded, so March 2025 gives "2025-3-01"; only the month the scheduler
         // currently shows is fetched.
-        var fechaInicio = scheduler.Year.ToString () + "-" + scheduler.Month.ToString () + "-01";
+        var fechaInicio = scheduler.CurrentDate.Year.ToString () + "-" + scheduler.CurrentDate.Month.ToString () + "-01";
         var response = await HttpService.GetAsync<List<TareaCalendarioDto>>($"api/shared/tareas/fechaInicio/{fechaInicio}");
         if (!response.Success)
         {

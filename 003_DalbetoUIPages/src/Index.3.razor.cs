@@ -12,12 +12,6 @@ namespace Dalbeto.UI.Pages
 {
     public partial class Index : ComponentBase
     {
-        long? selectedPuesto;
-        private bool mostrarAlertaCertificado = false;
-        private DateTime? fechaVencimientoCertificado;
-        private RadzenDataGrid<NotaDto> notasGrid;
-        private RadzenDataGrid<TareaCalendarioDto> tareasGrid;
-
         /// <summary>
         /// The theme counts as dark when its name contains "dark". The comparison is
         /// case-sensitive.
@@ -117,7 +111,7 @@ namespace Dalbeto.UI.Pages
                     selectedPuesto = puestoGuardado.Value;
                     GlobalState.PuestoId = puestoGuardado.Value;
                     var puestoSeleccionado = puestos.First(p => p.Id == puestoGuardado.Value);
-                    GlobalState.AgrupadoCaja = puestoSeleccionado.AgrupadoCaja ?? false;
+                    GlobalState.AgrupadoCaja = puestoSeleccionado.AgrupadoCaja ?? 0;
                     Console.WriteLine($"Index LoadData - Usando localStorage: {puestoGuardado.Value}");
                 }
                 else if (puestoFromOperador.HasValue)
@@ -125,7 +119,7 @@ namespace Dalbeto.UI.Pages
                     selectedPuesto = puestoFromOperador.Value;
                     GlobalState.PuestoId = puestoFromOperador.Value;
                     var puestoSeleccionado = puestos.First(p => p.Id == puestoFromOperador.Value);
-                    GlobalState.AgrupadoCaja = puestoSeleccionado.AgrupadoCaja ?? false;
+                    GlobalState.AgrupadoCaja = puestoSeleccionado.AgrupadoCaja ?? 0;
                     await LocalStorage.SetItemAsync("selected_puesto_id", puestoFromOperador.Value);
                     Console.WriteLine($"Index LoadData - Usando operador.id_pv: {puestoFromOperador.Value}");
                     // This call is not awaited, so its result and any failure are never observed.
@@ -145,7 +139,7 @@ namespace Dalbeto.UI.Pages
                     var primerPuesto = puestos.First();
                     selectedPuesto = primerPuesto.Id;
                     GlobalState.PuestoId = primerPuesto.Id;
-                    GlobalState.AgrupadoCaja = primerPuesto.AgrupadoCaja ?? false;
+                    GlobalState.AgrupadoCaja = primerPuesto.AgrupadoCaja ?? 0;
                     await LocalStorage.SetItemAsync("selected_puesto_id", primerPuesto.Id);
                     Console.WriteLine($"Index LoadData - Usando primer puesto: {primerPuesto.Id}");
                     _ = DataService.PostAsync<ApiResponse<PuestoDto>>("api/dashboard/cambiar-puesto", new { puestoId = primerPuesto.Id });
@@ -219,7 +213,7 @@ namespace Dalbeto.UI.Pages
                 // already hold the new one.
                 if (response?.Success == true && response.Data is not null)
                 {
-                    GlobalState.AgrupadoCaja = response.Data.AgrupadoCaja ?? false;
+                    GlobalState.AgrupadoCaja = response.Data.AgrupadoCaja ?? 0;
                 }
             }
         }
@@ -286,7 +280,7 @@ namespace Dalbeto.UI.Pages
         private async Task EditNotaRow(DataGridRowMouseEventArgs<NotaDto> args)
         {
             var parameters = new Dictionary<string, object> { { "Id", args.Data.Id } };
-            var result = await DialogService.OpenAsync<EditNotaDialog>(L.T("index.editandoNota"), parameters,
+            var result = await DialogService.OpenAsync<EditNota>(L.T("index.editandoNota"), parameters,
                 new DialogOptions { Width = "500px", Height = "400px" });
 
             if (result != null)
@@ -333,22 +327,61 @@ namespace Dalbeto.UI.Pages
             }
         }
 
-        private async Task AddTareaClick()
+        private async Task EditTareaRow(DataGridRowMouseEventArgs<TareaCalendarioDto> args)
         {
-            // A new task defaults to a one-hour slot starting now.
-            await AddTareaWithDates(DateTime.Now, DateTime.Now.AddHours(1));
+            await DialogService.OpenAsync<TareaCalendarioDetalle>(
+                L.T("index.tareaCalendarioEditar"),
+                new Dictionary<string, object> { { "Id", args.Data.Id } },
+                new DialogOptions
+                {
+                    Resizable = true,
+                    Draggable = true,
+                    Width = "35%"
+                });
+
+            await ReloadTareas();
         }
 
-        private async Task AddTareaWithDates(DateTime start, DateTime end)
+        private async Task DeleteTareaClick(TareaCalendarioDto tarea)
         {
-            var parameters = new Dictionary<string, object> { { "Start", start }, { "End", end } };
-            var result = await DialogService.OpenAsync<AddTareaDialog>(L.T("index.agregandoTarea"), parameters,
-                new DialogOptions { Width = "600px", Height = "500px" });
+            var confirmed = await DialogService.Confirm(
+                L.T("index.confirmarEliminarTarea"),
+                L.T("index.eliminarRegistro"),
+                new ConfirmOptions { CancelButtonText = L.T("common.cancelar"), OkButtonText = L.T("common.ok") });
 
-            if (result != null)
+            if (confirmed == true)
             {
-                await ReloadTareas();
+                var success = await DataService.DeleteAsync($"api/tareas/{tarea.Id}");
+                if (success)
+                {
+                    await ReloadTareas();
+                    NotificationService.Notify(new NotificationMessage
+                    {
+                        Severity = NotificationSeverity.Success,
+                        Summary = L.T("common.eliminado"),
+                        Detail = L.T("index.tareaEliminada")
+                    });
+                }
+                else
+                {
+                    NotificationService.Notify(new NotificationMessage
+                    {
+                        Severity = NotificationSeverity.Error,
+                        Summary = L.T("common.error"),
+                        Detail = L.T("index.errorEliminarTarea")
+                    });
+                }
             }
+        }
+
+        private async Task ReloadTareas()
+        {
+            // The pending list feeds the grid; the calendar reloads the month it shows.
+            var tareasResult = await DataService.GetAsync<List<TareaCalendarioDto>>("api/dashboard/tareas-pendientes");
+            tareas = tareasResult ?? new List<TareaCalendarioDto>();
+            tareasFiltradas = tareas;
+            await schedulerActualizar();
+            StateHasChanged();
         }
     }
 }
