@@ -29,6 +29,11 @@ public class LocalBanco
 
 public class LocalCategoriaUsuario
 {
+    /// <summary>
+    /// The server's id, stored as given: category 0 (vendedor) is a real row, so the database
+    /// must not take 0 as "generate one".
+    /// </summary>
+    [System.ComponentModel.DataAnnotations.Schema.DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.None)]
     public long Id { get; set; }
     public string Nombre { get; set; } = "";
     public bool Activo { get; set; } = true;
