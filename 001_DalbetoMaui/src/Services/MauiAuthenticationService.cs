@@ -836,7 +836,7 @@ namespace Dalbeto.Maui.Services
                 case 2: base64 += "=="; break;
                 case 3: base64 += "="; break;
             }
-            return Convert.FromBase64String(base64);
+            return Convert.FromBase64String(base64.Replace('-', '+').Replace('_', '/'));
         }
 
         /// <summary>
