@@ -96,6 +96,8 @@ public static class MauiProgram
 
         builder.Services.AddAuthorizationCore();
         builder.Services.AddScoped<IDataService, HybridDataService>();
+        builder.Services.AddScoped<HttpService>();
+        builder.Services.AddScoped<Dalbeto.UI.Extensions.FocusHelper>();
         builder.Services.AddScoped<ILookupCacheService, LookupCacheService>();
         builder.Services.AddScoped<MauiGlobalStateService>();
         builder.Services.AddScoped<IGlobalStateService>(sp => sp.GetRequiredService<MauiGlobalStateService>());
