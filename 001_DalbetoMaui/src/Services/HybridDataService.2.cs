@@ -33,7 +33,7 @@ public partial class HybridDataService : IDataService
 
         // The pagos snapshot is taken before this call so it holds the payments as they were when
         // the egress was requested, whatever the CEX creation does with them afterwards.
-        var cexResult = await HandleLocalCajaMovimientoAsync(data, "CEX", "E");
+        var cexResult = await AddMovimientoAsync("CEX", "E", data);
 
         // Extraer motivo, importe e idPuesto del data original
         var json = JsonSerializer.Deserialize<JsonElement>(
@@ -53,10 +53,10 @@ public partial class HybridDataService : IDataService
     }
 
     private async Task<object> HandleLocalCajaIngresoAsync(object data)
-        => await HandleLocalCajaMovimientoAsync(data, "CIX", "I");
+        => await AddMovimientoAsync("CIX", "I", data);
 
     private async Task<object> HandleLocalCajaEgresoAsync(object data)
-        => await HandleLocalCajaMovimientoAsync(data, "CEX", "E");
+        => await AddMovimientoAsync("CEX", "E", data);
 
     /// <summary>
     /// Crea un movimiento CIX local que transporta a la caja nueva los pagos de los movimientos

@@ -520,12 +520,6 @@ public partial class HybridDataService : IDataService
         };
     }
 
-    public async Task<List<ParadaRenglonDto>> GetHojaRutaParadaRenglonesAsync(long idParada)
-    {
-        await Task.CompletedTask;
-        return new List<ParadaRenglonDto>();
-    }
-
     public async Task SaveHojaRutaParadaRenglonesAsync(long idParada, IEnumerable<ParadaRenglonDto> renglones)
     {
         await Task.CompletedTask;

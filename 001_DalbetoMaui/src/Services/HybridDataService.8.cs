@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using Dalbeto.Maui.Data;
 using Dalbeto.Shared.Models;
 using Dalbeto.Shared.Models.DTOs;
-using Dalbeto.Shared.Models.Entities;
 using Dalbeto.UI.Services;
 
 /// <summary>

@@ -2,12 +2,8 @@ using System.Text.Json;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Dalbeto.Maui.Data;
-using Dalbeto.Maui.Helpers;
 using Dalbeto.Maui.Services;
-using Dalbeto.Shared.Enums;
-using Dalbeto.Shared.JsonConverters;
 using Dalbeto.Shared.Models.DTOs;
-using Dalbeto.Shared.Models.HelpersDTO;
 using Dalbeto.UI.Services;
 
 namespace Dalbeto.Maui.Services;

@@ -3,9 +3,7 @@ using Dalbeto.UI.Services;
 using Dalbeto.Shared.Constants;
 using Dalbeto.Shared.Helpers;
 using Dalbeto.Shared.Models.DTOs;
-using Dalbeto.Shared.Payloads;
 using Dalbeto.Maui.Data;
-using Dalbeto.Maui.Data.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;
 using System.Net.Http.Headers;
@@ -163,6 +161,14 @@ public partial class HybridDataService : IDataService
             // treat null as "no interest to apply" whether the cache is missing, unparsable or the
             // feature is off.
             return cfg is { Activo: true } && cfg.PorcentajeMensual > 0 ? cfg : null;
+
+            // A missing key or a value of another JSON kind reads as false / 0.
+            bool BoolProp(string nombre) =>
+                data.TryGetProperty(nombre, out var v) && v.ValueKind == JsonValueKind.True;
+            decimal DecProp(string nombre) =>
+                data.TryGetProperty(nombre, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetDecimal() : 0m;
+            int IntProp(string nombre) =>
+                data.TryGetProperty(nombre, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : 0;
         }
         catch (Exception)
         {
@@ -323,6 +329,8 @@ public partial class HybridDataService : IDataService
     /// </summary>
     public async Task<T?> GetAsync<T>(string endpoint) where T : class
     {
+        await CheckServerAvailabilityAsync();
+
         // Endpoints are normalized before any regex below runs, because those patterns expect a
         // dot as the decimal separator.
         endpoint = NormalizeEndpoint(endpoint);
@@ -617,6 +625,8 @@ public partial class HybridDataService : IDataService
 
     public async Task<T?> PutAsync<T>(string endpoint, object? data = null) where T : class
     {
+        await CheckServerAvailabilityAsync();
+
         // Normalizar endpoint (convertir comas decimales a puntos)
         string normalizedPutEp = NormalizeEndpoint(endpoint);
 
@@ -719,7 +729,7 @@ public partial class HybridDataService : IDataService
             // Operador factura: edición de una línea del detalle (payload a la cola; server canónico).
             if (normalizedPutEp.StartsWith("api/ventas/facturacion/operador/", StringComparison.OrdinalIgnoreCase) && data != null)
             {
-                var localOp = await HandleLocalOperadorUpdateAsync(normalizedPutEp, data);
+                var localOp = await UpdateOperadorOptimisticAsync(normalizedPutEp, data);
                 // The operador change is enqueued only when the local apply succeeded; otherwise
                 // it falls through to the generic enqueue at the end.
                 if (localOp != null)
@@ -808,6 +818,8 @@ public partial class HybridDataService : IDataService
 
     public async Task<T?> PatchAsync<T>(string endpoint, object data) where T : class
     {
+        await CheckServerAvailabilityAsync();
+
         // Offline → marcar renglones localmente Y encolar para sincronizar
         if (_forceOffline || _connectivity?.IsConnected != true || !_serverAvailable)
         {

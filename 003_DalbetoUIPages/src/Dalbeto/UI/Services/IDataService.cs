@@ -44,8 +44,6 @@ namespace Dalbeto.UI.Services
         Task ResetLocalDatabaseAsync();
         Task<FotoParadaResultado> SubirFotoParadaAsync(long idParada, byte[] contenido, string nombreArchivo);
 
-        Task<object?> AbrirCaja(string endpoint, object data);
-        Task<object?> ClearOpenAccount(string endpoint);
         Task<object> AddMovimientoAsync(string tipoMov, string tipo, object data);
         Task<object?> AbrirEsperaAsync(object data);
         Task<object?> AgregarRenglon(object data);
