@@ -1,3 +1,4 @@
+using Dalbeto.Maui;
 using Dalbeto.Maui.Data;
 using Dalbeto.UI.Services;
 using Microsoft.EntityFrameworkCore;
@@ -45,5 +46,32 @@ public class BackEndTests
         var db = scope.ServiceProvider.GetRequiredService<LocalDbContext>();
         var counts = new[] { await db.CliProv.CountAsync(), await db.Monedas.CountAsync(), await db.Operadores.CountAsync(), await db.Articulos.CountAsync() };
         Assert.DoesNotContain(0, counts);
+    }
+
+    [Fact]
+    public async Task A_write_made_while_the_server_is_down_is_queued_and_sent_on_the_next_sync()
+    {
+        var api = await AppHost.StartApiAsync();
+        var url = AppSettings.ApiBaseUrl;
+        using var scope = AppHost.App.Services.CreateScope();
+        var auth = scope.ServiceProvider.GetRequiredService<IAuthService>();
+        Assert.True((await auth.Login("demo@dalbeto.test", "demo1234")).Success);
+        var sync = scope.ServiceProvider.GetRequiredService<SyncManager>();
+        for (var i = 0; i < 300 && sync.IsSyncing; i++) await Task.Delay(100); // the sync Login starts
+        await api.StopAsync();
+        await api.DisposeAsync();
+
+        var data = scope.ServiceProvider.GetRequiredService<IDataService>();
+        await data.PostAsync<object>("api/notas", new { nota = "anotada sin servidor" });
+        var db = scope.ServiceProvider.GetRequiredService<LocalDbContext>();
+        Assert.Contains(await db.GetPendingSyncItemsAsync(), i => i.Endpoint == "api/notas" && i.Method == "POST");
+
+        await using var again = ApiServer.Program.Build([], url.TrimEnd('/'));
+        await again.StartAsync();
+        await sync.SyncPendingChangesAsync();
+
+        Assert.Empty(await db.GetPendingSyncItemsAsync());
+        var store = again.Services.GetRequiredService<ApiServer.Store>();
+        Assert.Contains(store.List("notas"), n => (string?)n["nota"] == "anotada sin servidor");
     }
 }
