@@ -1,3 +1,4 @@
+using Dalbeto.Shared.Models.DTOs;
 namespace Dalbeto.Maui.Data;
 
 // Filas que SyncManager lee de api/sync/{tabla} (y de los pocos endpoints que baja enteros).
@@ -64,23 +65,12 @@ public class ClienteDtoSync
     public bool? Baja { get; set; }
 }
 
-public class GrupoArticuloDtoSync
+public class GrupoArticuloDtoSync : GrupoArticuloDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-    public string? Imagen { get; set; }
-    public bool? Internet { get; set; }
-    public bool? Baja { get; set; }
 }
 
-public class RubroArticuloDtoSync
+public class RubroArticuloDtoSync : RubroArticuloDto
 {
-    public long Id { get; set; }
-    public long? IdGrupo { get; set; }
-    public string? Nombre { get; set; }
-    public string? GrupoNombre { get; set; }
-    public string? Imagen { get; set; }
-    public bool? Baja { get; set; }
 }
 
 public class ListaPrecioSimpleDto
@@ -179,23 +169,8 @@ public class TipoCliprovDtoSync
     public bool? Baja { get; set; }
 }
 
-public class TipoMovimientoDtoSync
+public class TipoMovimientoDtoSync : TipoMovimientoDto
 {
-    public long Id { get; set; }
-    public long? LegacyId { get; set; }
-    public string? Nombre { get; set; }
-    public string? TipoMov { get; set; }
-    public string? Modelo { get; set; }
-    public string? Tipo { get; set; }
-    public string? TipoComprobante { get; set; }
-    public string? LetraComprobante { get; set; }
-    public string? MueveCaja { get; set; }
-    public string? MueveStock { get; set; }
-    public string? Resta { get; set; }
-    public decimal? TipoComprobanteAfip { get; set; }
-    public bool? Afip { get; set; }
-    public int? TipoOperacionIva { get; set; }
-    public int? ConceptoCompraIva { get; set; }
     public bool? Baja { get; set; }
 }
 
@@ -232,16 +207,8 @@ public class MediosPagoDtoSync
     public bool? Baja { get; set; }
 }
 
-public class TiposPagoDtoSync
+public class TiposPagoDtoSync : TiposPagoDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-    public string? Imagen { get; set; }
-    public long? IdMoneda { get; set; }
-    public string? MonedaNombre { get; set; }
-    public long? IdAccion { get; set; }
-    public string? AccionNombre { get; set; }
-    public string? Tipo { get; set; }
     public bool? Baja { get; set; }
 }
 
@@ -284,23 +251,13 @@ public class MonedaDtoSync
     public bool? Baja { get; set; }
 }
 
-public class CotizacionDtoSync
+public class CotizacionDtoSync : CotizacionDto
 {
-    public long Id { get; set; }
-    public long? IdMoneda { get; set; }
-    public long? IdMonedaSecundaria { get; set; }
-    public decimal? Cotizacion { get; set; }
-    public string? Tipo { get; set; }
-    public string? MonedaNombre { get; set; }
     public bool? Baja { get; set; }
 }
 
-public class AgrupadorCajaDtoSync
+public class AgrupadorCajaDtoSync : AgrupadorCajaDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-    /// <summary>'P' preguntar, 'S' sí, 'N' no (ver TransporteCaja).</summary>
-    public string? Transporte { get; set; }
 }
 
 public class BancoDtoSync
@@ -309,24 +266,12 @@ public class BancoDtoSync
     public string? Nombre { get; set; }
 }
 
-public class CuentaBancariaDtoSync
+public class CuentaBancariaDtoSync : CuentaBancariaDto
 {
-    public long Id { get; set; }
-    public long? IdBanco { get; set; }
-    public string? Descripcion { get; set; }
-    public string? NroCuenta { get; set; }
-    public string? NroCbu { get; set; }
-    public string? AliasCbu { get; set; }
 }
 
-public class CajaDtoSync
+public class CajaDtoSync : CajaDto
 {
-    public long Id { get; set; }
-    public long? AgrupadorCaja { get; set; }
-    public string? AgrupadorCajaNombre { get; set; }
-    public decimal? Numero { get; set; }
-    public DateTime? FechaApertura { get; set; }
-    public DateTime? FechaCierre { get; set; }
 }
 
 public class ImpuestoDtoSync
@@ -486,20 +431,8 @@ public class MovimientoImpuestoSyncDto
     public bool? Baja { get; set; }
 }
 
-public class CtaCteSyncDtoSync
+public class CtaCteSyncDtoSync : CtaCteSyncDto
 {
-    public long Id { get; set; }
-    public long? IdCtacte { get; set; }
-    public long? IdCliprov { get; set; }
-    public long? IdMovimiento { get; set; }
-    public long? IdRecibo { get; set; }
-    public long? IdOperador { get; set; }
-    public DateTime? Fecha { get; set; }
-    public DateTime? FechaVencimiento { get; set; }
-    public long? Cuota { get; set; }
-    public decimal? Importe { get; set; }
-    public bool? Estado { get; set; }
-    public bool? Ready { get; set; }
 }
 
 public class EstacionamientoDtoSync
