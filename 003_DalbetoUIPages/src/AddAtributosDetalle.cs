@@ -52,7 +52,7 @@ namespace Dalbeto.UI.Pages
                 column.AddComponentParameter(8, "Visible", errorVisible);
                 column.AddComponentParameter(9, "ChildContent", (RenderFragment)(alert =>
                 {
-                    alert.AddContent(10, L.T("atributos.errorGuardar", null));
+                    alert.AddContent(10, L.T("atributos.errorGuardar"));
                 }));
                 column.CloseComponent();
 
@@ -73,7 +73,7 @@ namespace Dalbeto.UI.Pages
                         row.AddComponentParameter(21, "ChildContent", (RenderFragment)(labelColumn =>
                         {
                             labelColumn.OpenComponent<RadzenLabel>(22);
-                            labelColumn.AddComponentParameter(23, "Text", L.T("formularios.nombre", null));
+                            labelColumn.AddComponentParameter(23, "Text", L.T("formularios.nombre"));
                             labelColumn.AddComponentParameter(24, "Component", "nombre");
                             labelColumn.AddComponentParameter(25, "style", "width: 100%");
                             labelColumn.CloseComponent();
@@ -97,7 +97,7 @@ namespace Dalbeto.UI.Pages
                             inputColumn.CloseComponent();
 
                             inputColumn.OpenComponent<RadzenRequiredValidator>(35);
-                            inputColumn.AddComponentParameter(36, "Text", L.T("formularios.campoRequerido", null));
+                            inputColumn.AddComponentParameter(36, "Text", L.T("formularios.campoRequerido"));
                             inputColumn.AddComponentParameter(37, "Component", "nombre");
                             inputColumn.CloseComponent();
                         }));
@@ -118,13 +118,13 @@ namespace Dalbeto.UI.Pages
                         // has no submit type and closes without validating.
                         stack.AddComponentParameter(46, "ButtonType", ButtonType.Submit);
                         stack.AddComponentParameter(47, "Icon", "save");
-                        stack.AddComponentParameter(48, "Text", L.T("botones.guardar", null));
+                        stack.AddComponentParameter(48, "Text", L.T("botones.guardar"));
                         stack.AddComponentParameter(49, "Variant", Variant.Flat);
                         stack.CloseComponent();
 
                         stack.OpenComponent<RadzenButton>(50);
                         stack.AddComponentParameter(51, "ButtonStyle", ButtonStyle.Light);
-                        stack.AddComponentParameter(52, "Text", L.T("common.cancelar", null));
+                        stack.AddComponentParameter(52, "Text", L.T("common.cancelar"));
                         stack.AddComponentParameter(53, "Variant", Variant.Flat);
                         stack.AddComponentParameter(54, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CancelButtonClick));
                         stack.CloseComponent();

@@ -51,7 +51,7 @@ public class AdminImpuestos : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<PageTitle>(0);
-        builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(0, L.T("adminImpuestos.titulo", null))));
+        builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(0, L.T("adminImpuestos.titulo"))));
         builder.CloseComponent();
 
         builder.OpenComponent<RadzenStack>(2);
@@ -90,7 +90,7 @@ public class AdminImpuestos : ComponentBase
                     stack.CloseComponent();
 
                     stack.OpenComponent<RadzenText>(5);
-                    stack.AddComponentParameter(6, "Text", L.T("adminImpuestos.titulo", null));
+                    stack.AddComponentParameter(6, "Text", L.T("adminImpuestos.titulo"));
                     stack.AddComponentParameter(7, "TextStyle", TextStyle.H3);
                     stack.AddComponentParameter(8, "TagName", TagName.H1);
                     stack.AddComponentParameter(9, "style", "margin: 0");
@@ -110,7 +110,7 @@ public class AdminImpuestos : ComponentBase
                 {
                     stack.OpenComponent<RadzenButton>(0);
                     stack.AddComponentParameter(1, "Icon", "add_circle_outline");
-                    stack.AddComponentParameter(2, "Text", L.T("botones.agregar", null));
+                    stack.AddComponentParameter(2, "Text", L.T("botones.agregar"));
                     stack.AddComponentParameter(3, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, AddButtonClick));
                     stack.AddComponentParameter(4, "Variant", Variant.Flat);
                     stack.CloseComponent();
@@ -155,9 +155,9 @@ public class AdminImpuestos : ComponentBase
         builder.AddComponentParameter(3, "SelectedIndexChanged", EventCallback.Factory.Create<int>(this, value => selectedTabIndex = value));
         builder.AddAttribute(4, "Tabs", (RenderFragment)(tabs =>
         {
-            BuildPestana(tabs, 0, L.T("adminImpuestos.tipoI", null), impuestosIva, false, grid => gridIva = grid);
-            BuildPestana(tabs, 1, L.T("adminImpuestos.tipoR", null), impuestosRetenciones, true, grid => gridRetenciones = grid);
-            BuildPestana(tabs, 2, L.T("adminImpuestos.tipoP", null), impuestosPercepciones, true, grid => gridPercepciones = grid);
+            BuildPestana(tabs, 0, L.T("adminImpuestos.tipoI"), impuestosIva, false, grid => gridIva = grid);
+            BuildPestana(tabs, 1, L.T("adminImpuestos.tipoR"), impuestosRetenciones, true, grid => gridRetenciones = grid);
+            BuildPestana(tabs, 2, L.T("adminImpuestos.tipoP"), impuestosPercepciones, true, grid => gridPercepciones = grid);
         }));
         builder.CloseComponent();
     }
@@ -184,9 +184,9 @@ public class AdminImpuestos : ComponentBase
             item.AddComponentParameter(6, "PageSizeOptions", new[] { 10, 20, 50 });
             item.AddComponentParameter(7, "Data", datos);
             item.AddComponentParameter(8, "RowSelect", EventCallback.Factory.Create<ImpuestoDto>(this, EditRow));
-            item.AddComponentParameter(9, "EmptyText", L.T("grid.sinRegistros", null));
-            item.AddComponentParameter(10, "PageSizeText", L.T("grid.itemsPorPagina", null));
-            item.AddComponentParameter(11, "PagingSummaryFormat", L.T("grid.paginaSummary", null));
+            item.AddComponentParameter(9, "EmptyText", L.T("grid.sinRegistros"));
+            item.AddComponentParameter(10, "PageSizeText", L.T("grid.itemsPorPagina"));
+            item.AddComponentParameter(11, "PagingSummaryFormat", L.T("grid.paginaSummary"));
             item.AddComponentParameter(12, "AllowVirtualization", true);
             item.AddComponentParameter(13, "IsLoading", isLoading);
             item.AddAttribute(14, "Columns", (RenderFragment)(columns => BuildColumnas(columns, conMinimoImponible)));
@@ -203,12 +203,12 @@ public class AdminImpuestos : ComponentBase
     {
         builder.OpenComponent<RadzenDataGridColumn<ImpuestoDto>>(0);
         builder.AddComponentParameter(1, "Property", "Nombre");
-        builder.AddComponentParameter(2, "Title", L.T("adminImpuestos.nombre", null));
+        builder.AddComponentParameter(2, "Title", L.T("adminImpuestos.nombre"));
         builder.CloseComponent();
 
         builder.OpenComponent<RadzenDataGridColumn<ImpuestoDto>>(3);
         builder.AddComponentParameter(4, "Property", "Porcentaje");
-        builder.AddComponentParameter(5, "Title", L.T("adminImpuestos.porcentaje", null));
+        builder.AddComponentParameter(5, "Title", L.T("adminImpuestos.porcentaje"));
         builder.AddComponentParameter(6, "Width", "100px");
         builder.AddComponentParameter(7, "FormatString", "{0:0.00} %");
         builder.AddComponentParameter(8, "TextAlign", TextAlign.End);
@@ -220,7 +220,7 @@ public class AdminImpuestos : ComponentBase
         {
             builder.OpenComponent<RadzenDataGridColumn<ImpuestoDto>>(10);
             builder.AddComponentParameter(11, "Property", "MinimoImponible");
-            builder.AddComponentParameter(12, "Title", L.T("adminImpuestos.minimoImponible", null));
+            builder.AddComponentParameter(12, "Title", L.T("adminImpuestos.minimoImponible"));
             builder.AddComponentParameter(13, "Width", "120px");
             builder.AddComponentParameter(14, "FormatString", "{0:N2}");
             builder.AddComponentParameter(15, "TextAlign", TextAlign.End);
@@ -230,7 +230,7 @@ public class AdminImpuestos : ComponentBase
         {
             builder.OpenComponent<RadzenDataGridColumn<ImpuestoDto>>(20);
             builder.AddComponentParameter(21, "Property", "CodAfip");
-            builder.AddComponentParameter(22, "Title", L.T("adminImpuestos.codAfip", null));
+            builder.AddComponentParameter(22, "Title", L.T("adminImpuestos.codAfip"));
             builder.AddComponentParameter(23, "Width", "100px");
             builder.AddComponentParameter(24, "TextAlign", TextAlign.Center);
             builder.CloseComponent();
@@ -267,7 +267,7 @@ public class AdminImpuestos : ComponentBase
         builder.AddComponentParameter(3, "Size", AlertSize.Small);
         builder.AddComponentParameter(4, "AlertStyle", AlertStyle.Danger);
         builder.AddComponentParameter(5, "Visible", errorVisible);
-        builder.AddAttribute(6, "ChildContent", (RenderFragment)(alert => alert.AddContent(0, L.T("adminImpuestos.errorGuardar", null))));
+        builder.AddAttribute(6, "ChildContent", (RenderFragment)(alert => alert.AddContent(0, L.T("adminImpuestos.errorGuardar"))));
         builder.CloseComponent();
 
         builder.OpenComponent<RadzenTemplateForm<ImpuestoFormModel>>(10);
@@ -343,7 +343,7 @@ public class AdminImpuestos : ComponentBase
             stack.AddComponentParameter(1, "ButtonStyle", ButtonStyle.Primary);
             stack.AddComponentParameter(2, "ButtonType", ButtonType.Submit);
             stack.AddComponentParameter(3, "Icon", "save");
-            stack.AddComponentParameter(4, "Text", L.T("botones.guardar", null));
+            stack.AddComponentParameter(4, "Text", L.T("botones.guardar"));
             stack.AddComponentParameter(5, "Variant", Variant.Flat);
             stack.CloseComponent();
         }));
@@ -365,7 +365,7 @@ public class AdminImpuestos : ComponentBase
             BuildColumn(row, 0, null, 4, etiqueta =>
             {
                 etiqueta.OpenComponent<RadzenLabel>(0);
-                etiqueta.AddComponentParameter(1, "Text", L.T(claveTexto, null));
+                etiqueta.AddComponentParameter(1, "Text", L.T(claveTexto));
                 etiqueta.AddComponentParameter(2, "Component", componente);
                 etiqueta.AddComponentParameter(3, "style", "width: 100%");
                 etiqueta.CloseComponent();
@@ -418,9 +418,9 @@ public class AdminImpuestos : ComponentBase
         // The codes must match the Tipo values that FiltrarImpuestos and TipoDePestanaActual use.
         tiposImpuesto = new List<TipoImpuestoItem>
         {
-            new TipoImpuestoItem { Codigo = "I", Nombre = L.T("adminImpuestos.tipoI", null) },
-            new TipoImpuestoItem { Codigo = "R", Nombre = L.T("adminImpuestos.tipoR", null) },
-            new TipoImpuestoItem { Codigo = "P", Nombre = L.T("adminImpuestos.tipoP", null) },
+            new TipoImpuestoItem { Codigo = "I", Nombre = L.T("adminImpuestos.tipoI") },
+            new TipoImpuestoItem { Codigo = "R", Nombre = L.T("adminImpuestos.tipoR") },
+            new TipoImpuestoItem { Codigo = "P", Nombre = L.T("adminImpuestos.tipoP") },
         };
         await LoadData();
     }
@@ -458,8 +458,8 @@ public class AdminImpuestos : ComponentBase
             NotificationService.Notify(new NotificationMessage
             {
                 Severity = NotificationSeverity.Error,
-                Summary = L.T("common.error", null),
-                Detail = L.T("adminImpuestos.errorCargar", null)
+                Summary = L.T("common.error"),
+                Detail = L.T("adminImpuestos.errorCargar")
             });
         }
         finally
@@ -524,12 +524,12 @@ public class AdminImpuestos : ComponentBase
         try
         {
             var confirmado = await DialogService.Confirm(
-                L.T("adminImpuestos.confirmarEliminar", null),
-                L.T("botones.eliminar", null),
+                L.T("adminImpuestos.confirmarEliminar"),
+                L.T("botones.eliminar"),
                 new ConfirmOptions
                 {
-                    OkButtonText = L.T("botones.aceptar", null),
-                    CancelButtonText = L.T("botones.cancelar", null)
+                    OkButtonText = L.T("botones.aceptar"),
+                    CancelButtonText = L.T("botones.cancelar")
                 });
 
             // Confirm yields a nullable bool. Both false and null (dialog dismissed) skip the
@@ -545,8 +545,8 @@ public class AdminImpuestos : ComponentBase
                 NotificationService.Notify(new NotificationMessage
                 {
                     Severity = NotificationSeverity.Success,
-                    Summary = L.T("common.exito", null),
-                    Detail = L.T("adminImpuestos.impuestoEliminado", null)
+                    Summary = L.T("common.exito"),
+                    Detail = L.T("adminImpuestos.impuestoEliminado")
                 });
             }
         }
@@ -555,8 +555,8 @@ public class AdminImpuestos : ComponentBase
             NotificationService.Notify(new NotificationMessage
             {
                 Severity = NotificationSeverity.Error,
-                Summary = L.T("common.error", null),
-                Detail = L.T("adminImpuestos.errorEliminar", null)
+                Summary = L.T("common.error"),
+                Detail = L.T("adminImpuestos.errorEliminar")
             });
         }
     }
@@ -590,8 +590,8 @@ public class AdminImpuestos : ComponentBase
             NotificationService.Notify(new NotificationMessage
             {
                 Severity = NotificationSeverity.Warning,
-                Summary = L.T("common.validacion", null),
-                Detail = L.T("adminImpuestos.nombre", null) + " es requerido"
+                Summary = L.T("common.validacion"),
+                Detail = L.T("adminImpuestos.nombre") + " es requerido"
             });
             errorVisible = true;
             return;
@@ -619,8 +619,8 @@ public class AdminImpuestos : ComponentBase
                 NotificationService.Notify(new NotificationMessage
                 {
                     Severity = NotificationSeverity.Success,
-                    Summary = L.T("common.exito", null),
-                    Detail = L.T("adminImpuestos.impuestoActualizado", null)
+                    Summary = L.T("common.exito"),
+                    Detail = L.T("adminImpuestos.impuestoActualizado")
                 });
             }
             else
@@ -638,8 +638,8 @@ public class AdminImpuestos : ComponentBase
                 NotificationService.Notify(new NotificationMessage
                 {
                     Severity = NotificationSeverity.Success,
-                    Summary = L.T("common.exito", null),
-                    Detail = L.T("adminImpuestos.impuestoCreado", null)
+                    Summary = L.T("common.exito"),
+                    Detail = L.T("adminImpuestos.impuestoCreado")
                 });
             }
 
@@ -658,8 +658,8 @@ public class AdminImpuestos : ComponentBase
             NotificationService.Notify(new NotificationMessage
             {
                 Severity = NotificationSeverity.Error,
-                Summary = L.T("common.error", null),
-                Detail = L.T("adminImpuestos.errorGuardar", null)
+                Summary = L.T("common.error"),
+                Detail = L.T("adminImpuestos.errorGuardar")
             });
         }
     }

@@ -36,7 +36,7 @@ namespace Dalbeto.UI.Pages
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(content =>
             {
                 content.OpenComponent<RadzenTextBox>(3);
-                content.AddComponentParameter(4, "Placeholder", L.T("clientes.buscarCliente", null));
+                content.AddComponentParameter(4, "Placeholder", L.T("clientes.buscarCliente"));
                 content.AddComponentParameter(5, "Style", "width: 100%");
                 // Every keystroke runs Search, which sets searchText itself and queries the server
                 // again, so the list tracks the box as the user types.
@@ -62,20 +62,20 @@ namespace Dalbeto.UI.Pages
                     // Column Property strings name ClienteDto properties, so renaming a property
                     // means updating these strings as well.
                     columns.AddComponentParameter(22, "Property", "Codigo");
-                    columns.AddComponentParameter(23, "Title", L.T("clientes.codigo", null));
+                    columns.AddComponentParameter(23, "Title", L.T("clientes.codigo"));
                     columns.AddComponentParameter(24, "Width", "100px");
                     columns.CloseComponent();
                     columns.AddMarkupContent(25, "\r\n            ");
 
                     columns.OpenComponent<RadzenDataGridColumn<ClienteDto>>(26);
                     columns.AddComponentParameter(27, "Property", "Nombre");
-                    columns.AddComponentParameter(28, "Title", L.T("formularios.nombre", null));
+                    columns.AddComponentParameter(28, "Title", L.T("formularios.nombre"));
                     columns.CloseComponent();
                     columns.AddMarkupContent(29, "\r\n            ");
 
                     columns.OpenComponent<RadzenDataGridColumn<ClienteDto>>(30);
                     columns.AddComponentParameter(31, "Property", "DocumentoCompleto");
-                    columns.AddComponentParameter(32, "Title", L.T("clientes.documento", null));
+                    columns.AddComponentParameter(32, "Title", L.T("clientes.documento"));
                     columns.AddComponentParameter(33, "Width", "150px");
                     columns.CloseComponent();
                 }));
@@ -88,7 +88,7 @@ namespace Dalbeto.UI.Pages
                 content.AddAttribute(38, "ChildContent", (RenderFragment)(buttons =>
                 {
                     buttons.OpenComponent<RadzenButton>(39);
-                    buttons.AddComponentParameter(40, "Text", L.T("botones.cancelar", null));
+                    buttons.AddComponentParameter(40, "Text", L.T("botones.cancelar"));
                     buttons.AddComponentParameter(41, "ButtonStyle", ButtonStyle.Light);
                     buttons.AddComponentParameter(42, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CancelarClick));
                     buttons.CloseComponent();

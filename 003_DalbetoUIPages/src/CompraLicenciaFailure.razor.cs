@@ -24,7 +24,7 @@ namespace Dalbeto.UI.Pages
             // plain strings, so the compiler does not check them; only rendering does.
             builder.OpenComponent<PageTitle>(0);
             builder.AddComponentParameter(1, "ChildContent", (RenderFragment)(titulo =>
-                titulo.AddContent(2, L.T("compraLicenciaFailure.titulo", null))));
+                titulo.AddContent(2, L.T("compraLicenciaFailure.titulo"))));
             builder.CloseComponent();
 
             builder.OpenComponent<RadzenStack>(4);
@@ -58,7 +58,7 @@ namespace Dalbeto.UI.Pages
                             columnaMensaje.AddComponentParameter(22, "ChildContent", (RenderFragment)(mensaje =>
                             {
                                 mensaje.OpenComponent<RadzenText>(23);
-                                mensaje.AddComponentParameter(24, "Text", L.T("compraLicenciaFailure.huboProblemaPago", null));
+                                mensaje.AddComponentParameter(24, "Text", L.T("compraLicenciaFailure.huboProblemaPago"));
                                 mensaje.AddComponentParameter(25, "TextStyle", TextStyle.H5);
                                 mensaje.AddComponentParameter(26, "class", "mb-4");
                                 // Styled like an H5 but marked up as an h2 heading.
@@ -72,7 +72,7 @@ namespace Dalbeto.UI.Pages
                                 mensaje.AddComponentParameter(31, "ChildContent", (RenderFragment)(detalle =>
                                 {
                                     detalle.OpenComponent<RadzenText>(32);
-                                    detalle.AddComponentParameter(33, "Text", L.T("compraLicenciaFailure.presionarReintentar", null));
+                                    detalle.AddComponentParameter(33, "Text", L.T("compraLicenciaFailure.presionarReintentar"));
                                     detalle.AddComponentParameter(34, "class", "mb-4");
                                     detalle.AddComponentParameter(35, "TagName", TagName.Div);
                                     detalle.AddComponentParameter(36, "Style", "font-size: 16px; color: #ffffff; margin-bottom: 0px");
@@ -96,7 +96,7 @@ namespace Dalbeto.UI.Pages
                             columnaAccion.AddComponentParameter(46, "Size", AlertSize.Large);
                             columnaAccion.AddComponentParameter(47, "AlertStyle", AlertStyle.Danger);
                             columnaAccion.AddComponentParameter(48, "ChildContent", (RenderFragment)(alerta =>
-                                alerta.AddContent(49, L.T("compraLicenciaFailure.pagoNoProcesado", null))));
+                                alerta.AddContent(49, L.T("compraLicenciaFailure.pagoNoProcesado"))));
                             columnaAccion.CloseComponent();
 
                             columnaAccion.OpenComponent<RadzenRow>(51);
@@ -104,7 +104,7 @@ namespace Dalbeto.UI.Pages
                             columnaAccion.AddComponentParameter(53, "ChildContent", (RenderFragment)(botones =>
                             {
                                 botones.OpenComponent<RadzenButton>(54);
-                                botones.AddComponentParameter(55, "Text", L.T("compraLicenciaFailure.reintentar", null));
+                                botones.AddComponentParameter(55, "Text", L.T("compraLicenciaFailure.reintentar"));
                                 // Passing this as the receiver makes the page re-render after the
                                 // handler runs.
                                 botones.AddComponentParameter(56, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, ReintentarClick));
@@ -120,7 +120,7 @@ namespace Dalbeto.UI.Pages
 
                 pila.OpenComponent<RadzenText>(58);
                 // This footer key is shared with the pending page.
-                pila.AddComponentParameter(59, "Text", L.T("compraLicencia.copyright", null));
+                pila.AddComponentParameter(59, "Text", L.T("compraLicencia.copyright"));
                 pila.AddComponentParameter(60, "TextStyle", TextStyle.Caption);
                 pila.AddComponentParameter(61, "TextAlign", TextAlign.Center);
                 pila.AddComponentParameter(62, "Style", "width: 100%; margin-top: 20px");

@@ -24,7 +24,7 @@ namespace Dalbeto.UI.Pages
             // plain strings, so the compiler does not check them; only rendering does.
             builder.OpenComponent<PageTitle>(0);
             builder.AddComponentParameter(1, "ChildContent", (RenderFragment)(titulo =>
-                titulo.AddContent(2, L.T("compraLicenciaPending.titulo", null))));
+                titulo.AddContent(2, L.T("compraLicenciaPending.titulo"))));
             builder.CloseComponent();
 
             builder.OpenComponent<RadzenStack>(4);
@@ -58,7 +58,7 @@ namespace Dalbeto.UI.Pages
                             columnaMensaje.AddComponentParameter(22, "ChildContent", (RenderFragment)(mensaje =>
                             {
                                 mensaje.OpenComponent<RadzenText>(23);
-                                mensaje.AddComponentParameter(24, "Text", L.T("compraLicenciaPending.pagoNoProcesado", null));
+                                mensaje.AddComponentParameter(24, "Text", L.T("compraLicenciaPending.pagoNoProcesado"));
                                 mensaje.AddComponentParameter(25, "TextStyle", TextStyle.H5);
                                 mensaje.AddComponentParameter(26, "class", "mb-4");
                                 // Styled like an H5 but marked up as an h2 heading.
@@ -72,7 +72,7 @@ namespace Dalbeto.UI.Pages
                                 mensaje.AddComponentParameter(31, "ChildContent", (RenderFragment)(detalle =>
                                 {
                                     detalle.OpenComponent<RadzenText>(32);
-                                    detalle.AddComponentParameter(33, "Text", L.T("compraLicenciaPending.pagoNoAcreditado", null));
+                                    detalle.AddComponentParameter(33, "Text", L.T("compraLicenciaPending.pagoNoAcreditado"));
                                     detalle.AddComponentParameter(34, "class", "mb-4");
                                     detalle.AddComponentParameter(35, "TagName", TagName.Div);
                                     detalle.AddComponentParameter(36, "Style", "font-size: 16px; color: #ffffff; margin-bottom: 0px");
@@ -96,7 +96,7 @@ namespace Dalbeto.UI.Pages
                             columnaAccion.AddComponentParameter(46, "Size", AlertSize.Large);
                             columnaAccion.AddComponentParameter(47, "AlertStyle", AlertStyle.Info);
                             columnaAccion.AddComponentParameter(48, "ChildContent", (RenderFragment)(alerta =>
-                                alerta.AddContent(49, L.T("compraLicenciaPending.pagoPendiente", null))));
+                                alerta.AddContent(49, L.T("compraLicenciaPending.pagoPendiente"))));
                             columnaAccion.CloseComponent();
 
                             columnaAccion.OpenComponent<RadzenRow>(51);
@@ -104,7 +104,7 @@ namespace Dalbeto.UI.Pages
                             columnaAccion.AddComponentParameter(53, "ChildContent", (RenderFragment)(botones =>
                             {
                                 botones.OpenComponent<RadzenButton>(54);
-                                botones.AddComponentParameter(55, "Text", L.T("compraLicenciaPending.reintentar", null));
+                                botones.AddComponentParameter(55, "Text", L.T("compraLicenciaPending.reintentar"));
                                 botones.AddComponentParameter(56, "Icon", "login");
                                 // Passing this as the receiver makes the page re-render after the
                                 // handler runs.
@@ -121,7 +121,7 @@ namespace Dalbeto.UI.Pages
 
                 pila.OpenComponent<RadzenText>(59);
                 // This footer key is shared with the failure page.
-                pila.AddComponentParameter(60, "Text", L.T("compraLicencia.copyright", null));
+                pila.AddComponentParameter(60, "Text", L.T("compraLicencia.copyright"));
                 pila.AddComponentParameter(61, "TextStyle", TextStyle.Caption);
                 pila.AddComponentParameter(62, "TextAlign", TextAlign.Center);
                 pila.AddComponentParameter(63, "Style", "width: 100%; margin-top: 20px");

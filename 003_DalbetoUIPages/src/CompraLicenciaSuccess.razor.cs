@@ -29,7 +29,7 @@ public class CompraLicenciaSuccess : ComponentBase
         builder.OpenComponent<PageTitle>(0);
         // PageTitle sets the browser tab title.
         builder.AddAttribute(1, "ChildContent", (RenderFragment)(title =>
-            title.AddContent(2, L.T("compraLicenciaSuccess.titulo", null))));
+            title.AddContent(2, L.T("compraLicenciaSuccess.titulo"))));
         builder.CloseComponent();
 
         builder.OpenComponent<RadzenStack>(4);
@@ -58,7 +58,7 @@ public class CompraLicenciaSuccess : ComponentBase
 
             // The caption sits in the outer stack, after the card, so it appears below it.
             page.OpenComponent<RadzenText>(59);
-            page.AddAttribute(60, "Text", L.T("compraLicencia.copyright", null));
+            page.AddAttribute(60, "Text", L.T("compraLicencia.copyright"));
             page.AddAttribute(61, "TextStyle", TextStyle.Caption);
             page.AddAttribute(62, "TextAlign", TextAlign.Center);
             page.AddAttribute(63, "Style", "width: 100%; margin-top: 20px");
@@ -84,7 +84,7 @@ public class CompraLicenciaSuccess : ComponentBase
             column.AddAttribute(22, "ChildContent", (RenderFragment)(stack =>
             {
                 stack.OpenComponent<RadzenText>(23);
-                stack.AddAttribute(24, "Text", L.T("compraLicenciaSuccess.compraRealizada", null));
+                stack.AddAttribute(24, "Text", L.T("compraLicenciaSuccess.compraRealizada"));
                 stack.AddAttribute(25, "TextStyle", TextStyle.H5);
                 stack.AddAttribute(26, "class", "mb-4");
                 stack.AddAttribute(27, "TagName", TagName.H2);
@@ -95,7 +95,7 @@ public class CompraLicenciaSuccess : ComponentBase
                 stack.AddAttribute(31, "ChildContent", (RenderFragment)(textRow =>
                 {
                     textRow.OpenComponent<RadzenText>(32);
-                    textRow.AddAttribute(33, "Text", L.T("compraLicenciaSuccess.licenciaActivadaCorrectamente", null));
+                    textRow.AddAttribute(33, "Text", L.T("compraLicenciaSuccess.licenciaActivadaCorrectamente"));
                     textRow.AddAttribute(34, "class", "mb-4");
                     textRow.AddAttribute(35, "TagName", TagName.Div);
                     textRow.AddAttribute(36, "Style", "font-size: 16px; color: #ffffff; margin-bottom: 0px");
@@ -122,7 +122,7 @@ public class CompraLicenciaSuccess : ComponentBase
             column.AddAttribute(46, "Size", AlertSize.Large);
             column.AddAttribute(47, "AlertStyle", AlertStyle.Success);
             column.AddAttribute(48, "ChildContent", (RenderFragment)(alert =>
-                alert.AddContent(49, L.T("compraLicenciaSuccess.yaUtilizar", null))));
+                alert.AddContent(49, L.T("compraLicenciaSuccess.yaUtilizar"))));
             column.CloseComponent();
 
             column.OpenComponent<RadzenRow>(51);
@@ -130,7 +130,7 @@ public class CompraLicenciaSuccess : ComponentBase
             column.AddAttribute(53, "ChildContent", (RenderFragment)(buttonRow =>
             {
                 buttonRow.OpenComponent<RadzenButton>(54);
-                buttonRow.AddAttribute(55, "Text", L.T("compraLicenciaSuccess.ingresar", null));
+                buttonRow.AddAttribute(55, "Text", L.T("compraLicenciaSuccess.ingresar"));
                 buttonRow.AddAttribute(56, "Icon", "login");
                 // Passing this as the receiver makes the component re-render after the handler
                 // runs.

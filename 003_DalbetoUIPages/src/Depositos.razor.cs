@@ -46,7 +46,7 @@ public class Depositos : ComponentBase
         // keeps its numbers whether or not it is emitted, so don't renumber when adding or
         // removing markup.
         builder.OpenComponent<PageTitle>(0);
-        builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(2, L.T("depositos.titulo", null))));
+        builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(2, L.T("depositos.titulo"))));
         builder.CloseComponent();
         builder.AddMarkupContent(3, "\r\n");
 
@@ -63,7 +63,7 @@ public class Depositos : ComponentBase
                 header.AddAttribute(12, "ChildContent", (RenderFragment)(titleColumn =>
                 {
                     titleColumn.OpenComponent<RadzenText>(13);
-                    titleColumn.AddComponentParameter(14, "Text", L.T("depositos.titulo", null));
+                    titleColumn.AddComponentParameter(14, "Text", L.T("depositos.titulo"));
                     titleColumn.AddComponentParameter(15, "TextStyle", TextStyle.H3);
                     titleColumn.AddComponentParameter(16, "TagName", TagName.H1);
                     titleColumn.AddComponentParameter(17, "style", "margin: 0");
@@ -90,7 +90,7 @@ public class Depositos : ComponentBase
                         {
                             buttons.OpenComponent<RadzenButton>(29);
                             buttons.AddComponentParameter(30, "Icon", "add_circle_outline");
-                            buttons.AddComponentParameter(31, "Text", L.T("botones.agregar", null));
+                            buttons.AddComponentParameter(31, "Text", L.T("botones.agregar"));
                             buttons.AddComponentParameter(32, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, AddButtonClick));
                             buttons.AddComponentParameter(33, "Variant", Variant.Flat);
                             buttons.CloseComponent();
@@ -127,9 +127,9 @@ public class Depositos : ComponentBase
                         // the next render or the explicit Reload.
                         card.AddComponentParameter(51, "Data", (IEnumerable<DepositoDto>)depositos);
                         card.AddComponentParameter(52, "RowSelect", EventCallback.Factory.Create<DepositoDto>(this, EditRow));
-                        card.AddComponentParameter(53, "EmptyText", L.T("grid.sinRegistros", null));
-                        card.AddComponentParameter(54, "PagingSummaryFormat", L.T("grid.paginaSummary", null));
-                        card.AddComponentParameter(55, "PageSizeText", L.T("grid.itemsPorPagina", null));
+                        card.AddComponentParameter(53, "EmptyText", L.T("grid.sinRegistros"));
+                        card.AddComponentParameter(54, "PagingSummaryFormat", L.T("grid.paginaSummary"));
+                        card.AddComponentParameter(55, "PageSizeText", L.T("grid.itemsPorPagina"));
                         // Virtualization renders only the rows in view, so a long list stays cheap
                         // to draw even though paging is off.
                         card.AddComponentParameter(56, "AllowVirtualization", true);
@@ -138,7 +138,7 @@ public class Depositos : ComponentBase
                         {
                             columns.OpenComponent<RadzenDataGridColumn<DepositoDto>>(59);
                             columns.AddComponentParameter(60, "Property", "Nombre");
-                            columns.AddComponentParameter(61, "Title", L.T("formularios.nombre", null));
+                            columns.AddComponentParameter(61, "Title", L.T("formularios.nombre"));
                             columns.CloseComponent();
 
                             if (!GlobalState.IsMauiPlatform)
@@ -195,7 +195,7 @@ public class Depositos : ComponentBase
                             card.AddComponentParameter(87, "Size", AlertSize.Small);
                             card.AddComponentParameter(88, "AlertStyle", AlertStyle.Danger);
                             card.AddComponentParameter(89, "Visible", errorVisible);
-                            card.AddAttribute(90, "ChildContent", (RenderFragment)(alert => alert.AddContent(91, L.T("depositos.errorGuardar", null))));
+                            card.AddAttribute(90, "ChildContent", (RenderFragment)(alert => alert.AddContent(91, L.T("depositos.errorGuardar"))));
                             card.CloseComponent();
                             card.AddMarkupContent(92, "\r\n                    ");
 
@@ -216,7 +216,7 @@ public class Depositos : ComponentBase
                                     row.AddAttribute(103, "ChildContent", (RenderFragment)(labelColumn =>
                                     {
                                         labelColumn.OpenComponent<RadzenLabel>(104);
-                                        labelColumn.AddComponentParameter(105, "Text", L.T("formularios.nombre", null));
+                                        labelColumn.AddComponentParameter(105, "Text", L.T("formularios.nombre"));
                                         // "nombre" ties the label, the text box Name and the
                                         // required validator together, so all three strings must
                                         // match.
@@ -247,7 +247,7 @@ public class Depositos : ComponentBase
 
                                         inputColumn.OpenComponent<RadzenRequiredValidator>(119);
                                         inputColumn.AddComponentParameter(120, "Component", "nombre");
-                                        inputColumn.AddComponentParameter(121, "Text", L.T("formularios.requerido", null));
+                                        inputColumn.AddComponentParameter(121, "Text", L.T("formularios.requerido"));
                                         inputColumn.CloseComponent();
                                     }));
                                     row.CloseComponent();
@@ -266,14 +266,14 @@ public class Depositos : ComponentBase
                                     actions.AddComponentParameter(130, "ButtonStyle", ButtonStyle.Primary);
                                     actions.AddComponentParameter(131, "ButtonType", ButtonType.Submit);
                                     actions.AddComponentParameter(132, "Icon", "save");
-                                    actions.AddComponentParameter(133, "Text", L.T("botones.guardar", null));
+                                    actions.AddComponentParameter(133, "Text", L.T("botones.guardar"));
                                     actions.AddComponentParameter(134, "Variant", Variant.Flat);
                                     actions.CloseComponent();
                                     actions.AddMarkupContent(135, "\r\n                            ");
 
                                     actions.OpenComponent<RadzenButton>(136);
                                     actions.AddComponentParameter(137, "ButtonStyle", ButtonStyle.Light);
-                                    actions.AddComponentParameter(138, "Text", L.T("common.cancelar", null));
+                                    actions.AddComponentParameter(138, "Text", L.T("common.cancelar"));
                                     actions.AddComponentParameter(139, "Variant", Variant.Flat);
                                     actions.AddComponentParameter(140, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CancelButtonClick));
                                     actions.AddComponentParameter(141, "Visible", false);

@@ -26,7 +26,7 @@ namespace Dalbeto.UI.Pages
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(stack =>
             {
                 stack.OpenComponent<RadzenFormField>(3);
-                stack.AddComponentParameter(4, "Text", L.T("disenadorMesasDialogPiso.nombrePiso", null));
+                stack.AddComponentParameter(4, "Text", L.T("disenadorMesasDialogPiso.nombrePiso"));
                 stack.AddComponentParameter(5, "style", "width: 100%;");
                 stack.AddAttribute(6, "ChildContent", (RenderFragment)(field =>
                 {
@@ -49,14 +49,14 @@ namespace Dalbeto.UI.Pages
                 stack.AddAttribute(17, "ChildContent", (RenderFragment)(buttons =>
                 {
                     buttons.OpenComponent<RadzenButton>(18);
-                    buttons.AddComponentParameter(19, "Text", L.T("disenadorMesasDialogPiso.cancelar", null));
+                    buttons.AddComponentParameter(19, "Text", L.T("disenadorMesasDialogPiso.cancelar"));
                     buttons.AddComponentParameter(20, "Click",
                         EventCallback.Factory.Create<MouseEventArgs>(this, () => DialogService.Close(null)));
                     buttons.AddComponentParameter(21, "Variant", Variant.Flat);
                     buttons.CloseComponent();
 
                     buttons.OpenComponent<RadzenButton>(23);
-                    buttons.AddComponentParameter(24, "Text", L.T("disenadorMesasDialogPiso.guardar", null));
+                    buttons.AddComponentParameter(24, "Text", L.T("disenadorMesasDialogPiso.guardar"));
                     buttons.AddComponentParameter(25, "Click",
                         EventCallback.Factory.Create<MouseEventArgs>(this, () => DialogService.Close(Nombre)));
                     buttons.AddComponentParameter(26, "ButtonStyle", ButtonStyle.Primary);

@@ -42,7 +42,7 @@ namespace Dalbeto.UI.Pages
                 content.AddAttribute(4, "AlertStyle", AlertStyle.Danger);
                 // Hidden until a failed save sets errorVisible.
                 content.AddAttribute(5, "Visible", errorVisible);
-                content.AddAttribute(6, "ChildContent", (RenderFragment)(alert => alert.AddContent(0, L.T("tareas.errorGuardar", null))));
+                content.AddAttribute(6, "ChildContent", (RenderFragment)(alert => alert.AddContent(0, L.T("tareas.errorGuardar"))));
                 content.CloseComponent();
 
                 content.OpenComponent<RadzenTemplateForm<TareaFormModel>>(7);
@@ -53,22 +53,22 @@ namespace Dalbeto.UI.Pages
                 content.AddAttribute(10, "Submit", EventCallback.Factory.Create<TareaFormModel>(this, new Func<Task>(FormSubmit)));
                 content.AddAttribute(11, "ChildContent", (RenderFragment<EditContext>)(context => form =>
                 {
-                    form.AddContent(0, FormRow(L.T("formularios.fecha", null), "fecha",
+                    form.AddContent(0, FormRow(L.T("formularios.fecha"), "fecha",
                         DatePickerField("fecha", tarea.Fecha, value => tarea.Fecha = value, () => tarea.Fecha)));
 
-                    form.AddContent(1, FormRow(L.T("tareas.operador", null), "operador",
-                        LongDropDownField(operadores, "Nombre", L.T("tareas.seleccionarOperador", null),
+                    form.AddContent(1, FormRow(L.T("tareas.operador"), "operador",
+                        LongDropDownField(operadores, "Nombre", L.T("tareas.seleccionarOperador"),
                             tarea.IdOperador, value => tarea.IdOperador = value, () => tarea.IdOperador)));
 
-                    form.AddContent(2, FormRow(L.T("tareas.para", null), "operadorPara",
-                        LongDropDownField(operadores, "Nombre", L.T("tareas.seleccionarOperador", null),
+                    form.AddContent(2, FormRow(L.T("tareas.para"), "operadorPara",
+                        LongDropDownField(operadores, "Nombre", L.T("tareas.seleccionarOperador"),
                             tarea.IdOperadorPara, value => tarea.IdOperadorPara = value, () => tarea.IdOperadorPara)));
 
-                    form.AddContent(3, FormRow(L.T("tareas.prioridad", null), "prioridad",
-                        LongDropDownField(prioridades, "Prioridad", L.T("tareas.seleccionarPrioridad", null),
+                    form.AddContent(3, FormRow(L.T("tareas.prioridad"), "prioridad",
+                        LongDropDownField(prioridades, "Prioridad", L.T("tareas.seleccionarPrioridad"),
                             tarea.Prioridad, value => tarea.Prioridad = value, () => tarea.Prioridad)));
 
-                    form.AddContent(4, FormRow(L.T("tareas.estado", null), "estado", estadoField =>
+                    form.AddContent(4, FormRow(L.T("tareas.estado"), "estado", estadoField =>
                     {
                         estadoField.OpenComponent<RadzenDropDown<string>>(0);
                         // There is no ValueProperty, so the selected string itself is stored in
@@ -81,7 +81,7 @@ namespace Dalbeto.UI.Pages
                         estadoField.CloseComponent();
                     }));
 
-                    form.AddContent(5, FormRow(L.T("tareas.nota", null), "nota", notaField =>
+                    form.AddContent(5, FormRow(L.T("tareas.nota"), "nota", notaField =>
                     {
                         notaField.OpenComponent<RadzenTextArea>(0);
                         notaField.AddAttribute(1, "style", "display: block; width: 100%");
@@ -93,7 +93,7 @@ namespace Dalbeto.UI.Pages
                         notaField.CloseComponent();
                     }));
 
-                    form.AddContent(6, FormRow(L.T("tareas.fechaFin", null), "fechaFin",
+                    form.AddContent(6, FormRow(L.T("tareas.fechaFin"), "fechaFin",
                         DatePickerField("fechaFin", tarea.FechaFin, value => tarea.FechaFin = value, () => tarea.FechaFin)));
 
                     form.OpenComponent<RadzenStack>(7);
@@ -109,13 +109,13 @@ namespace Dalbeto.UI.Pages
                         // handler.
                         buttons.AddAttribute(2, "ButtonType", ButtonType.Submit);
                         buttons.AddAttribute(3, "Icon", "save");
-                        buttons.AddAttribute(4, "Text", L.T("botones.guardar", null));
+                        buttons.AddAttribute(4, "Text", L.T("botones.guardar"));
                         buttons.AddAttribute(5, "Variant", Variant.Flat);
                         buttons.CloseComponent();
 
                         buttons.OpenComponent<RadzenButton>(6);
                         buttons.AddAttribute(7, "ButtonStyle", ButtonStyle.Light);
-                        buttons.AddAttribute(8, "Text", L.T("common.cancelar", null));
+                        buttons.AddAttribute(8, "Text", L.T("common.cancelar"));
                         buttons.AddAttribute(9, "Variant", Variant.Flat);
                         buttons.AddAttribute(10, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CancelButtonClick));
                         buttons.CloseComponent();

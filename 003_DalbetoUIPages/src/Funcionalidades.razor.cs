@@ -369,7 +369,7 @@ public class Funcionalidades : ComponentBase
         // on every render.
         builder.AddAttribute(1, "ChildContent", (RenderFragment)(titulo =>
         {
-            titulo.AddContent(2, L.T("funcionalidades.titulo", null));
+            titulo.AddContent(2, L.T("funcionalidades.titulo"));
             titulo.AddContent(3, " - TSOnline");
         }));
         builder.CloseComponent();
@@ -414,14 +414,14 @@ public class Funcionalidades : ComponentBase
             builder.OpenElement(8, "li");
             builder.OpenElement(9, "a");
             builder.AddAttribute(10, "href", href);
-            builder.AddContent(11, L.T(clave, null));
+            builder.AddContent(11, L.T(clave));
             builder.CloseElement();
             builder.CloseElement();
         }
         builder.OpenElement(12, "li");
         builder.OpenComponent<RadzenButton>(13);
         builder.AddComponentParameter(14, "ButtonStyle", ButtonStyle.Primary);
-        builder.AddComponentParameter(15, "Text", L.T("nav.ingresar", null));
+        builder.AddComponentParameter(15, "Text", L.T("nav.ingresar"));
         // Passing this as the receiver makes the component re-render after IrALogin runs.
         builder.AddComponentParameter(16, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, IrALogin));
         builder.AddComponentParameter(17, "Size", ButtonSize.Small);
@@ -443,10 +443,10 @@ public class Funcionalidades : ComponentBase
         builder.OpenElement(2, "div");
         builder.AddAttribute(3, "class", "hero-content");
         builder.OpenElement(4, "h1");
-        builder.AddContent(5, L.T("funcionalidades.heroTitulo", null));
+        builder.AddContent(5, L.T("funcionalidades.heroTitulo"));
         builder.CloseElement();
         builder.OpenElement(6, "p");
-        builder.AddContent(7, L.T("funcionalidades.heroSubtitulo", null));
+        builder.AddContent(7, L.T("funcionalidades.heroSubtitulo"));
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();
@@ -475,10 +475,10 @@ public class Funcionalidades : ComponentBase
             builder.CloseComponent();
             builder.CloseElement();
             builder.OpenElement(11, "h3");
-            builder.AddContent(12, L.T(prefijo + ".titulo", null));
+            builder.AddContent(12, L.T(prefijo + ".titulo"));
             builder.CloseElement();
             builder.OpenElement(13, "p");
-            builder.AddContent(14, L.T(prefijo + ".descripcion", null));
+            builder.AddContent(14, L.T(prefijo + ".descripcion"));
             builder.CloseElement();
             builder.OpenElement(15, "ul");
             builder.AddAttribute(16, "class", "feature-list");
@@ -488,7 +488,7 @@ public class Funcionalidades : ComponentBase
             for (var i = 1; i <= items; i++)
             {
                 builder.OpenElement(17, "li");
-                builder.AddContent(18, L.T(prefijo + ".item" + i, null));
+                builder.AddContent(18, L.T(prefijo + ".item" + i));
                 builder.CloseElement();
             }
             builder.CloseElement();
@@ -505,11 +505,11 @@ public class Funcionalidades : ComponentBase
         builder.OpenElement(2, "div");
         builder.OpenElement(3, "p");
         builder.AddContent(4, "© 2025 ");
-        builder.AddContent(5, L.T("footer.copyright", null));
+        builder.AddContent(5, L.T("footer.copyright"));
         builder.CloseElement();
         builder.OpenElement(6, "p");
         builder.AddAttribute(7, "style", "margin-top: 0.5rem; opacity: 0.8;");
-        builder.AddContent(8, L.T("footer.descripcion", null));
+        builder.AddContent(8, L.T("footer.descripcion"));
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();

@@ -38,7 +38,7 @@ namespace Dalbeto.UI.Pages
             builder.OpenComponent<PageTitle>(0);
             builder.AddAttribute(1, "ChildContent", (RenderFragment)(title =>
             {
-                title.AddContent(2, L.T("notas.titulo", null));
+                title.AddContent(2, L.T("notas.titulo"));
             }));
             builder.CloseComponent();
             builder.AddMarkupContent(3, "\r\n");
@@ -56,7 +56,7 @@ namespace Dalbeto.UI.Pages
                     headerRow.AddAttribute(12, "ChildContent", (RenderFragment)(titleColumn =>
                     {
                         titleColumn.OpenComponent<RadzenText>(13);
-                        titleColumn.AddAttribute(14, "Text", L.T("notas.misNotas", null));
+                        titleColumn.AddAttribute(14, "Text", L.T("notas.misNotas"));
                         titleColumn.AddAttribute(15, "TextStyle", TextStyle.H3);
                         titleColumn.AddAttribute(16, "TagName", TagName.H1);
                         titleColumn.AddAttribute(17, "style", "margin: 0");
@@ -78,7 +78,7 @@ namespace Dalbeto.UI.Pages
                         buttonColumn.AddAttribute(28, "ChildContent", (RenderFragment)(buttons =>
                         {
                             buttons.OpenComponent<RadzenButton>(29);
-                            buttons.AddAttribute(30, "Text", L.T("notas.nuevaNota", null));
+                            buttons.AddAttribute(30, "Text", L.T("notas.nuevaNota"));
                             buttons.AddAttribute(31, "Icon", "add");
                             buttons.AddAttribute(32, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, AgregarClick));
                             buttons.CloseComponent();
@@ -98,25 +98,25 @@ namespace Dalbeto.UI.Pages
                     gridRow.AddAttribute(38, "ChildContent", (RenderFragment)(gridColumn =>
                     {
                         gridColumn.OpenComponent<RadzenDataGrid<NotaDto>>(39);
-                        gridColumn.AddAttribute(40, "OrOperatorText", L.T("grid.o", null));
-                        gridColumn.AddAttribute(41, "AndOperatorText", L.T("grid.y", null));
-                        gridColumn.AddAttribute(42, "ContainsText", L.T("grid.contiene", null));
-                        gridColumn.AddAttribute(43, "EqualsText", L.T("grid.igual", null));
-                        gridColumn.AddAttribute(44, "NotEqualsText", L.T("grid.noEsIgual", null));
-                        gridColumn.AddAttribute(45, "StartsWithText", L.T("grid.comienzaCon", null));
-                        gridColumn.AddAttribute(46, "EndsWithText", L.T("grid.terminaCon", null));
-                        gridColumn.AddAttribute(47, "DoesNotContainText", L.T("grid.noContiene", null));
-                        gridColumn.AddAttribute(48, "IsNullText", L.T("grid.nulo", null));
-                        gridColumn.AddAttribute(49, "IsNotNullText", L.T("grid.noEsNulo", null));
-                        gridColumn.AddAttribute(50, "IsEmptyText", L.T("grid.estaVacio", null));
-                        gridColumn.AddAttribute(51, "IsNotEmptyText", L.T("grid.noEstaVacio", null));
-                        gridColumn.AddAttribute(52, "ClearFilterText", L.T("grid.limpiar", null));
-                        gridColumn.AddAttribute(53, "ApplyFilterText", L.T("grid.aplicar", null));
-                        gridColumn.AddAttribute(54, "FilterText", L.T("grid.filtro", null));
-                        gridColumn.AddAttribute(55, "LessThanText", L.T("grid.menorA", null));
-                        gridColumn.AddAttribute(56, "LessThanOrEqualsText", L.T("grid.menorOIgual", null));
-                        gridColumn.AddAttribute(57, "GreaterThanText", L.T("grid.mayorA", null));
-                        gridColumn.AddAttribute(58, "GreaterThanOrEqualsText", L.T("grid.mayorOIgual", null));
+                        gridColumn.AddAttribute(40, "OrOperatorText", L.T("grid.o"));
+                        gridColumn.AddAttribute(41, "AndOperatorText", L.T("grid.y"));
+                        gridColumn.AddAttribute(42, "ContainsText", L.T("grid.contiene"));
+                        gridColumn.AddAttribute(43, "EqualsText", L.T("grid.igual"));
+                        gridColumn.AddAttribute(44, "NotEqualsText", L.T("grid.noEsIgual"));
+                        gridColumn.AddAttribute(45, "StartsWithText", L.T("grid.comienzaCon"));
+                        gridColumn.AddAttribute(46, "EndsWithText", L.T("grid.terminaCon"));
+                        gridColumn.AddAttribute(47, "DoesNotContainText", L.T("grid.noContiene"));
+                        gridColumn.AddAttribute(48, "IsNullText", L.T("grid.nulo"));
+                        gridColumn.AddAttribute(49, "IsNotNullText", L.T("grid.noEsNulo"));
+                        gridColumn.AddAttribute(50, "IsEmptyText", L.T("grid.estaVacio"));
+                        gridColumn.AddAttribute(51, "IsNotEmptyText", L.T("grid.noEstaVacio"));
+                        gridColumn.AddAttribute(52, "ClearFilterText", L.T("grid.limpiar"));
+                        gridColumn.AddAttribute(53, "ApplyFilterText", L.T("grid.aplicar"));
+                        gridColumn.AddAttribute(54, "FilterText", L.T("grid.filtro"));
+                        gridColumn.AddAttribute(55, "LessThanText", L.T("grid.menorA"));
+                        gridColumn.AddAttribute(56, "LessThanOrEqualsText", L.T("grid.menorOIgual"));
+                        gridColumn.AddAttribute(57, "GreaterThanText", L.T("grid.mayorA"));
+                        gridColumn.AddAttribute(58, "GreaterThanOrEqualsText", L.T("grid.mayorOIgual"));
                         gridColumn.AddAttribute(59, "ColumnWidth", "200px");
                         gridColumn.AddAttribute(60, "AllowFiltering", true);
                         gridColumn.AddAttribute(61, "FilterMode", FilterMode.SimpleWithMenu);
@@ -128,11 +128,11 @@ namespace Dalbeto.UI.Pages
                         // LoadData assigns a new list instead of filling this one. The new
                         // reference is what the grid sees as changed data on the next render.
                         gridColumn.AddAttribute(66, "Data", (IEnumerable<NotaDto>)notas);
-                        gridColumn.AddAttribute(67, "EmptyText", L.T("notas.sinNotas", null));
-                        gridColumn.AddAttribute(68, "PageSizeText", L.T("grid.itemsPorPagina", null));
+                        gridColumn.AddAttribute(67, "EmptyText", L.T("notas.sinNotas"));
+                        gridColumn.AddAttribute(68, "PageSizeText", L.T("grid.itemsPorPagina"));
                         // The localized text is used as the paging summary format. Translations
                         // must keep the placeholders that the grid fills in.
-                        gridColumn.AddAttribute(69, "PagingSummaryFormat", L.T("grid.paginaSummary", null));
+                        gridColumn.AddAttribute(69, "PagingSummaryFormat", L.T("grid.paginaSummary"));
                         gridColumn.AddAttribute(70, "IsLoading", isLoading);
                         gridColumn.AddAttribute(71, "Columns", (RenderFragment)(columns =>
                         {
@@ -141,7 +141,7 @@ namespace Dalbeto.UI.Pages
                             // NotaDto through this name, so renaming the DTO property is not
                             // caught at compile time.
                             columns.AddAttribute(73, "Property", "Fecha");
-                            columns.AddAttribute(74, "Title", L.T("formularios.fecha", null));
+                            columns.AddAttribute(74, "Title", L.T("formularios.fecha"));
                             columns.AddAttribute(75, "FormatString", "{0:dd/MM/yyyy HH:mm}");
                             columns.AddAttribute(76, "Width", "180px");
                             columns.CloseComponent();
@@ -152,7 +152,7 @@ namespace Dalbeto.UI.Pages
                             // cell is displayed, while sorting and filtering still use this
                             // property.
                             columns.AddAttribute(79, "Property", "Nota");
-                            columns.AddAttribute(80, "Title", L.T("notas.nota", null));
+                            columns.AddAttribute(80, "Title", L.T("notas.nota"));
                             columns.AddAttribute(81, "Template", (RenderFragment<NotaDto>)(item => cell =>
                             {
                                 cell.OpenElement(82, "div");
@@ -172,7 +172,7 @@ namespace Dalbeto.UI.Pages
                             columns.AddAttribute(88, "Sortable", false);
                             columns.AddAttribute(89, "Width", "120px");
                             columns.AddAttribute(90, "TextAlign", TextAlign.Center);
-                            columns.AddAttribute(91, "Title", L.T("notas.acciones", null));
+                            columns.AddAttribute(91, "Title", L.T("notas.acciones"));
                             columns.AddAttribute(92, "Template", (RenderFragment<NotaDto>)(item => cell =>
                             {
                                 cell.OpenComponent<RadzenButton>(93);
@@ -182,7 +182,7 @@ namespace Dalbeto.UI.Pages
                                 // The lambda captures this row's item, so each button edits or
                                 // deletes only its own note.
                                 cell.AddAttribute(97, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => EditarClick(item)));
-                                cell.AddAttribute(98, "title", L.T("botones.editar", null));
+                                cell.AddAttribute(98, "title", L.T("botones.editar"));
                                 cell.AddAttribute(99, "Style", "margin-right: 4px");
                                 cell.CloseComponent();
                                 cell.AddMarkupContent(100, "\r\n                            ");
@@ -192,7 +192,7 @@ namespace Dalbeto.UI.Pages
                                 cell.AddAttribute(103, "ButtonStyle", ButtonStyle.Danger);
                                 cell.AddAttribute(104, "Size", ButtonSize.Small);
                                 cell.AddAttribute(105, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => EliminarClick(item)));
-                                cell.AddAttribute(106, "title", L.T("botones.eliminar", null));
+                                cell.AddAttribute(106, "title", L.T("botones.eliminar"));
                                 cell.CloseComponent();
                             }));
                             columns.CloseComponent();

@@ -55,7 +55,7 @@ public class TiposPagos : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<PageTitle>(0);
-        builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(2, L.T("tiposPagos.titulo", null))));
+        builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(2, L.T("tiposPagos.titulo"))));
         builder.CloseComponent();
 
         builder.OpenComponent<RadzenStack>(3);
@@ -71,7 +71,7 @@ public class TiposPagos : ComponentBase
                 row.AddAttribute(10, "ChildContent", (RenderFragment)(column =>
                 {
                     column.OpenComponent<RadzenText>(11);
-                    column.AddAttribute(12, "Text", L.T("tiposPagos.titulo", null));
+                    column.AddAttribute(12, "Text", L.T("tiposPagos.titulo"));
                     column.AddAttribute(13, "TextStyle", TextStyle.H3);
                     column.AddAttribute(14, "TagName", TagName.H1);
                     column.AddAttribute(15, "style", "margin: 0");
@@ -121,7 +121,7 @@ public class TiposPagos : ComponentBase
         // inner numbers 0 to 27 without confusing the diff.
         builder.OpenRegion(sequence);
         builder.OpenComponent<RadzenTabsItem>(0);
-        builder.AddAttribute(1, "Text", L.T(textKey, null));
+        builder.AddAttribute(1, "Text", L.T(textKey));
         builder.AddAttribute(2, "ChildContent", (RenderFragment)(tab =>
         {
             tab.OpenComponent<RadzenDataGrid<TiposPagoDto>>(3);
@@ -134,9 +134,9 @@ public class TiposPagos : ComponentBase
             // The list reference is passed as is. FiltrarTiposPagos swaps in new lists, and the
             // next render hands those to the grid.
             tab.AddAttribute(10, "Data", (IEnumerable<TiposPagoDto>)data);
-            tab.AddAttribute(11, "EmptyText", L.T("grid.sinRegistros", null));
-            tab.AddAttribute(12, "PageSizeText", L.T("grid.itemsPorPagina", null));
-            tab.AddAttribute(13, "PagingSummaryFormat", L.T("grid.paginaSummary", null));
+            tab.AddAttribute(11, "EmptyText", L.T("grid.sinRegistros"));
+            tab.AddAttribute(12, "PageSizeText", L.T("grid.itemsPorPagina"));
+            tab.AddAttribute(13, "PagingSummaryFormat", L.T("grid.paginaSummary"));
             tab.AddAttribute(14, "AllowVirtualization", true);
             tab.AddAttribute(15, "IsLoading", isLoading);
             tab.AddAttribute(16, "Columns", (RenderFragment)(columns =>
@@ -155,7 +155,7 @@ public class TiposPagos : ComponentBase
 
                 columns.OpenComponent<RadzenDataGridColumn<TiposPagoDto>>(24);
                 columns.AddAttribute(25, "Property", "Nombre");
-                columns.AddAttribute(26, "Title", L.T("tiposPagos.descripcion", null));
+                columns.AddAttribute(26, "Title", L.T("tiposPagos.descripcion"));
                 columns.CloseComponent();
             }));
             // The grid fields are filled only after render, so they are null until the first
@@ -216,8 +216,8 @@ public class TiposPagos : ComponentBase
             NotificationService.Notify(new NotificationMessage
             {
                 Severity = NotificationSeverity.Error,
-                Summary = L.T("common.error", null),
-                Detail = L.T("tiposPagos.errorCargar", null)
+                Summary = L.T("common.error"),
+                Detail = L.T("tiposPagos.errorCargar")
             });
         }
         finally

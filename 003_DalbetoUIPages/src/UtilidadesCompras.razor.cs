@@ -131,7 +131,7 @@ namespace Dalbeto.UI.Pages
                                         // The label is looked up on every render rather than
                                         // cached, so it picks up translations that load after the
                                         // first render.
-                                        detalle.AddComponentParameter(66, "Text", L.T("botones.abrir", null));
+                                        detalle.AddComponentParameter(66, "Text", L.T("botones.abrir"));
                                         detalle.AddComponentParameter(67, "Icon", "open_in_new");
                                         detalle.AddComponentParameter(68, "ButtonStyle", ButtonStyle.Primary);
                                         detalle.AddComponentParameter(69, "Click",
