@@ -1,5 +1,9 @@
+using Bunit;
 using Xunit;
 using Dalbeto.Maui;
+using Dalbeto.UI.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Dalbeto.Tests;
 
@@ -26,6 +30,34 @@ public static class AppHost
         await api.StartAsync();
         AppSettings.ApiBaseUrl = api.Urls.First().TrimEnd('/') + "/";
         return api;
+    }
+
+    /// <summary>Signs in the stand-in's seed user, company and operator 1234, as the login screens do,
+    /// and waits for the sync that follows.</summary>
+    public static async Task SignInAsync(IServiceProvider services)
+    {
+        var auth = services.GetRequiredService<IAuthService>();
+        Assert.True((await auth.Login("demo@dalbeto.test", "demo1234")).Success);
+        Assert.True((await auth.SelectEmpresa(Assert.Single(await auth.GetEmpresas()).Id)).Success);
+        Assert.True((await auth.ValidateOperador("1234")).Success);
+        // Signing in the operator starts a full sync in the background; the screens read its copy.
+        var sync = services.GetRequiredService<Dalbeto.Maui.Data.SyncManager>();
+        await sync.FullSyncAsync();
+        for (var i = 0; i < 300 && sync.IsSyncing; i++) await Task.Delay(100);
+    }
+
+    /// <summary>A bUnit context whose services come from the app's container (scope), as the web view
+    /// hands them to the screens; bUnit adds only the renderer's own (JS runtime, navigation).</summary>
+    public static BunitContext Screens(IServiceScope scope)
+    {
+        // The web view attaches the app's NavigationManager to the page's address before any component runs.
+        var nav = scope.ServiceProvider.GetRequiredService<NavigationManager>();
+        typeof(NavigationManager).GetMethod("Initialize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(nav, ["http://0.0.0.1/", "http://0.0.0.1/"]);
+        var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+        return ctx;
     }
 }
 

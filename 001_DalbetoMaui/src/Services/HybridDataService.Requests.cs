@@ -255,7 +255,17 @@ public partial class HybridDataService : IDataService
             {
                 cached = await _localDb.GetCachedDataAsync(endpoint);
             }
-            if (string.IsNullOrEmpty(cached)) return null;
+            if (string.IsNullOrEmpty(cached))
+            {
+                // Nothing kept yet for this endpoint: while the server answers, its reply becomes the copy.
+                if (_forceOffline || _connectivity?.IsConnected != true || !_serverAvailable) return null;
+                await SetAuthHeader();
+                using var cts = new CancellationTokenSource(QuickTimeout);
+                var response = await _httpClient.GetAsync(endpoint, cts.Token);
+                if (!response.IsSuccessStatusCode) return null;
+                cached = await response.Content.ReadAsStringAsync(cts.Token);
+                await CacheDataAsync(endpoint, cached);
+            }
             return JsonSerializer.Deserialize<T>(cached, JsonOptions);
         }
         catch (Exception ex)
