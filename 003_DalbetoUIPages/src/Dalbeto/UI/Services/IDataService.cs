@@ -21,7 +21,7 @@ namespace Dalbeto.UI.Services
 
         Task<T?> GetAsync<T>(string endpoint) where T : class;
         Task<PaginatedResult<T>?> GetPaginatedAsync<T>(string endpoint);
-        Task<T?> PostAsync<T>(string endpoint, object? data) where T : class;
+        Task<T?> PostAsync<T>(string endpoint, object? data = null) where T : class;
         Task<T?> PutAsync<T>(string endpoint, object? data = null) where T : class;
         Task<T?> PatchAsync<T>(string endpoint, object data) where T : class;
         Task<bool> DeleteAsync(string endpoint);
