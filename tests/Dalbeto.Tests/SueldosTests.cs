@@ -7,44 +7,6 @@ namespace Dalbeto.Tests;
 
 public class SueldosTests
 {
-    // Las mismas listas que DatosSueldosEjemplo.Definiciones() llena desde sus exports, armadas a mano
-    // (los recursos JSON de ejemplo no estan en el arbol).
-    private static DefinicionesSueldos Definiciones()
-    {
-        DefinicionesSueldos d = new();
-        d.Conceptos.AddRange(new[]
-        {
-            // Cargados fuera de orden: el motor liquida por codigo.
-            C(100, TipoConcepto.Retenciones, "1", "TOTALHA * 0.11"),
-            C(1, TipoConcepto.Haberes, "1", "BASICO"),
-            C(2, TipoConcepto.Haberes, "ANTIGUEDAD > 0", "BASICO * TB(1)", "ANTIGUEDAD"),
-            C(3, TipoConcepto.Haberes, "1", "(CP(1) + CP(2)) * CD(10) / 100"),
-            C(4, TipoConcepto.Haberes, "CD(20) > 0", "BASICO / 200 * 1.5", "CD(20)"),
-            C(5, TipoConcepto.Haberes, "SEXO = 1", "1000"),
-            C(6, TipoConcepto.Haberes, "1", "CP(99)"),
-            C(7, TipoConcepto.Haberes, "2", "1000"),
-            C(101, TipoConcepto.Retenciones, "EN('os') = 104", "TOTALHA * 0.03"),
-            C(200, TipoConcepto.Asignaciones, "HIJO > 0", "5000", "HIJO + HIJOESC"),
-            C(201, TipoConcepto.Asignaciones, "ESPOSA = 1", "3000"),
-            C(300, TipoConcepto.Otros, "CATEGORIA = 'B'", "VIATICOS", "0.333"),
-        });
-        d.Codigos.Add(new CodigoDef { Codigo = 10, Nombre = "Presentismo %", Tipo = "GENERAL ", Valor = 10m });
-        d.Codigos.Add(new CodigoDef { Codigo = 20, Nombre = "Horas extra", Tipo = "NOVEDAD", Valor = 99m });
-        d.Tablas.Add(new TablaDetalleDef { Tabla = 1, Codigo = 2, Condicion = "ANTIGUEDAD >= 5", Valor = "0.02" });
-        d.Tablas.Add(new TablaDetalleDef { Tabla = 1, Codigo = 1, Condicion = "ANTIGUEDAD < 5", Valor = "0.01" });
-        d.EmpleadoEntidades.Add(new EntidadAsignadaDef { Legajo = "7   ", Grupo = "OS", Codigo = 104 });
-        d.Novedades.Add(new NovedadDef { Legajo = "7", Codigo = 20, Valor = 5m });
-        d.Novedades.Add(new NovedadDef { Legajo = "8", Codigo = 20, Valor = 40m });
-        d.Familiares.Add(new FamiliarDef { Legajo = "7", Parentezco = "Esposo/a", Sexo = "F" });
-        d.Familiares.Add(new FamiliarDef { Legajo = "7", Parentezco = "Hijo/a", Escolarizado = true });
-        d.Familiares.Add(new FamiliarDef { Legajo = "7", Parentezco = "Hijo/a " });
-        d.Familiares.Add(new FamiliarDef { Legajo = "8", Parentezco = "Hijo/a" });
-        return d;
-    }
-
-    private static ConceptoDef C(int codigo, TipoConcepto tipo, string condicion, string valor, string cantidad = "1") =>
-        new() { Codigo = codigo, Nombre = "C" + codigo, Tipo = tipo, Condicion = condicion, Valor = valor, Cantidad = cantidad };
-
     private static EmpleadoDef Empleado() => new()
     {
         Legajo = "7", Basico = 100000m, Sexo = "M", FechaIngreso = new DateTime(2015, 3, 10),
@@ -53,11 +15,10 @@ public class SueldosTests
     };
 
     [Fact]
-    public void Liquida_conceptos_en_orden_con_codigos_tablas_entidades_y_familiares()
+    public void Liquida_los_datos_de_ejemplo_en_orden_con_codigos_tablas_entidades_y_familiares()
     {
-        DefinicionesSueldos d = Definiciones();
-        // Como DatosSueldosEjemplo.Cargar() arma el repositorio.
-        RepositorioDatos repo = new(d.Conceptos, d.Codigos, d.Tablas, d.EmpleadoEntidades, d.Novedades, d.Familiares);
+        // Los datos de ejemplo embebidos en Dalbeto.Shared (Sueldos/Datos/*.json).
+        RepositorioDatos repo = DatosSueldosEjemplo.Cargar();
 
         // Un dia antes del aniversario: 9 anios de antiguedad, tramo 0.02.
         ResultadoLiquidacion r = new MotorLiquidacion(repo).Liquidar(Empleado(), 1, new DateTime(2025, 3, 31), new DateTime(2025, 3, 9));
