@@ -29,6 +29,13 @@ public class Ingresar : ComponentBase
     private bool showAlert = false;
     private bool isLoading = false;
 
+    protected override async Task OnInitializedAsync()
+    {
+        // After a restart with the company already chosen this is the first screen, so the texts
+        // are loaded here as on the other pages.
+        await L.InitializeAsync();
+    }
+
     /// <summary>
     /// Sequence numbers must stay constant for each call site and increase through the method.
     /// Blazor's diff matches frames by them, so renumbering or reordering changes how updates are
