@@ -307,7 +307,7 @@ namespace Dalbeto.UI.Pages
             selectedProveedor = args;
             // The supplier is passed to the dialog only by its Id under the parameter name "id".
             // The row is also remembered here for the price-list button.
-            await DialogService.OpenAsync<EditProv>(L.T("proveedores.editando"), new Dictionary<string, object> { { "id", args.Id } }, new DialogOptions() { Width = "700px", Height = "90vh", Resizable = true, Draggable = true });
+            await DialogService.OpenAsync<EditCli>(L.T("proveedores.editando"), new Dictionary<string, object> { { "id", args.Id } }, new DialogOptions() { Width = "700px", Height = "90vh", Resizable = true, Draggable = true });
             await LoadData();
         }
 

@@ -621,7 +621,7 @@ public class VistaCtasctes : ComponentBase
             // The total-balance endpoint takes neither the date range nor the tab. The header
             // balance therefore reflects the whole account, not the rows in the grid. A failure
             // sets it to zero without notifying the user.
-            var result = await DataService.GetAsync<Shared.Models.DTOs.ApiResponse<decimal>>($"api/clientes/{selectedClienteId}/saldo-total");
+            var result = await DataService.GetAsync<Dalbeto.Shared.Models.DTOs.ApiResponse<decimal>>($"api/clientes/{selectedClienteId}/saldo-total");
             saldo = result?.Data ?? 0;
         }
         catch (Exception)
@@ -638,7 +638,7 @@ public class VistaCtasctes : ComponentBase
     {
         try
         {
-            var response = await DataService.GetAsync<Shared.Models.DTOs.ApiResponse<List<CtacteRelacionadoDto>>>($"api/ctas-ctes/relacionados/{item.Id}");
+            var response = await DataService.GetAsync<Dalbeto.Shared.Models.DTOs.ApiResponse<List<CtacteRelacionadoDto>>>($"api/ctas-ctes/relacionados/{item.Id}");
             var relacionados = response?.Data ?? new();
 
             if (relacionados.Count == 0)
