@@ -258,7 +258,7 @@ namespace Dalbeto.UI.Pages
                 input.AddComponentParameter(5, "Placeholder", L.T("clientes.seleccioneTipoDoc"));
                 input.AddComponentParameter(6, "style", "display: block; width: 100%");
                 input.AddComponentParameter(7, "Name", "IdTipoDoc");
-                input.AddComponentParameter(8, "readonly", "false");
+                input.AddComponentParameter(8, "ReadOnly", false);
                 input.AddComponentParameter(9, "Disabled", false);
                 input.AddComponentParameter(10, "AllowFiltering", true);
                 input.AddComponentParameter(11, "Value", cliProv.IdTipoDoc);

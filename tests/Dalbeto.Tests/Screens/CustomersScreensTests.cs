@@ -20,4 +20,60 @@ public class CustomersScreensTests
 
         page.WaitForAssertion(() => Assert.Contains("Juan Pérez", page.Markup), TimeSpan.FromSeconds(10));
     }
+
+    [Fact]
+    public async Task AddCliente_saves_the_new_customer_to_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<AddCliente>();
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
+        page.Find("input[name=nombre]").Change("Ferretería Sur");
+        page.Find("input[name=localidad]").Change("Rosario");
+        page.Find("form").Submit();
+
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        page.WaitForAssertion(() => Assert.Contains(store.List("clientes"), c =>
+            c["nombre"]?.GetValue<string>() == "Ferretería Sur" && c["localidad"]?.GetValue<string>() == "Rosario"
+            && c["tipoCliente"]?.GetValue<decimal>() == 1), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task AddCliente_without_a_name_shows_the_required_message_and_saves_nothing()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var before = store.List("clientes").Count;
+
+        var page = screens.Render<AddCliente>();
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
+        page.Find("input[name=localidad]").Change("Rosario");
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.Contains("clientes.nombreRequerido", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.Equal(before, store.List("clientes").Count);
+    }
+
+    [Fact]
+    public async Task EditCli_saves_the_changed_customer_to_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 1L));
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=Telefono]")), TimeSpan.FromSeconds(10));
+        page.Find("input[name=Telefono]").Change("341-5559999");
+        page.Find("form").Submit();
+
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        page.WaitForAssertion(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
+    }
 }
