@@ -289,8 +289,19 @@ public partial class HybridDataService : IDataService
     {
         using (await DbLock.AcquireAsync())
         {
-            await _localDb.CachedData.Where(c => c.Key == endpoint).ExecuteDeleteAsync();
+            await RemoveCachedAsync(c => c.Key == endpoint);
         }
+    }
+
+    /// <summary>
+    /// Removes the matching CachedData rows through the context, not with ExecuteDelete: the context
+    /// keeps the rows it has read or written tracked, and a tracked row left behind by a bulk delete
+    /// makes the next CacheDataAsync of the same key fail (another instance with that key).
+    /// </summary>
+    private async Task RemoveCachedAsync(System.Linq.Expressions.Expression<Func<CachedData, bool>> match)
+    {
+        _localDb.CachedData.RemoveRange(await _localDb.CachedData.Where(match).ToListAsync());
+        await _localDb.SaveChangesAsync();
     }
 
     /// <summary>
@@ -307,9 +318,7 @@ public partial class HybridDataService : IDataService
 
         using (await DbLock.AcquireAsync())
         {
-            await _localDb.CachedData
-                .Where(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery))
-                .ExecuteDeleteAsync();
+            await RemoveCachedAsync(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery));
         }
     }
 

@@ -1,6 +1,7 @@
 using Bunit;
 using Dalbeto.UI.Pages;
 using Microsoft.Extensions.DependencyInjection;
+using Radzen.Blazor;
 using Xunit;
 
 namespace Dalbeto.Tests.Screens;
@@ -75,5 +76,48 @@ public class CustomersScreensTests
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         page.WaitForAssertion(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task EditCli_with_a_CUIT_that_fails_its_check_digit_says_so_and_saves_nothing()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var notifications = screens.Render<RadzenNotification>();
+
+        // Customer 2 is held with CUIT 27222333444, whose check digit should be 6.
+        var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 2L));
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=Telefono]")), TimeSpan.FromSeconds(10));
+        page.Find("input[name=Telefono]").Change("341-5558888");
+        page.Find("form").Submit();
+
+        notifications.WaitForAssertion(() => Assert.Contains("clientes.cuitInvalido", notifications.Markup), TimeSpan.FromSeconds(10));
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        Assert.Equal("341-5550002", store.Get("clientes", 2)?["telefono"]?.GetValue<string>());
+    }
+
+    [Fact]
+    public async Task Proveedores_adds_a_supplier_through_its_dialog_and_lists_it_with_the_others()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var page = screens.Render<Proveedores>();
+        page.WaitForAssertion(() => Assert.Contains("Distribuidora Norte SA", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("Juan Pérez", page.Markup);
+
+        page.FindAll("button").First(b => b.TextContent.Contains("botones.agregar")).Click();
+        dialogs.WaitForAssertion(() => Assert.NotEmpty(dialogs.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
+        dialogs.Find("input[name=nombre]").Change("Molino del Sur");
+        dialogs.Find("form").Submit();
+
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        page.WaitForAssertion(() => Assert.Contains("Molino del Sur", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains(store.List("clientes"), c => c["nombre"]?.GetValue<string>() == "Molino del Sur" && c["tipoCliente"]?.GetValue<decimal>() == 2);
     }
 }
