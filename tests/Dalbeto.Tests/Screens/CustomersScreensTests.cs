@@ -120,4 +120,42 @@ public class CustomersScreensTests
         page.WaitForAssertion(() => Assert.Contains("Molino del Sur", page.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains(store.List("clientes"), c => c["nombre"]?.GetValue<string>() == "Molino del Sur" && c["tipoCliente"]?.GetValue<decimal>() == 2);
     }
+
+    [Fact]
+    public async Task VistaCtasctes_lists_the_pending_entries_of_the_customer_kept_from_the_last_visit()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        screens.JSInterop.Setup<string>("localStorage.getItem", "vistaCtasctes_clienteId").SetResult("2");
+
+        var page = screens.Render<VistaCtasctes>();
+
+        // María Gómez owes the 1500 of her budget (PR X 0001-00000001).
+        page.WaitForAssertion(() =>
+        {
+            var row = Assert.Single(page.FindComponent<RadzenDataGrid<Dalbeto.Shared.Models.DTOs.VistaCtascteDto>>().FindAll("tr.rz-data-row"));
+            Assert.Contains("PR", row.TextContent);
+            Assert.Contains("Admin", row.TextContent);
+        }, TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task VistaCtasctesProv_lists_the_pending_entries_of_the_supplier_kept_from_the_last_visit()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        screens.JSInterop.Setup<string>("localStorage.getItem", "vistaCtasctesProv_proveedorId").SetResult("3");
+
+        var page = screens.Render<VistaCtasctesProv>();
+
+        page.WaitForAssertion(() =>
+        {
+            var row = Assert.Single(page.FindComponent<RadzenDataGrid<VistaCtasctesProv.VistaCtascteProvDto>>().FindAll("tr.rz-data-row"));
+            Assert.Contains("2500", row.TextContent.Replace(".", "").Replace(",", ""));
+        }, TimeSpan.FromSeconds(10));
+    }
 }
