@@ -1,3 +1,4 @@
+using Blazored.LocalStorage;
 using Bunit;
 using Dalbeto.UI.Pages;
 using Microsoft.Extensions.DependencyInjection;
@@ -157,5 +158,76 @@ public class CustomersScreensTests
             var row = Assert.Single(page.FindComponent<RadzenDataGrid<VistaCtasctesProv.VistaCtascteProvDto>>().FindAll("tr.rz-data-row"));
             Assert.Contains("2500", row.TextContent.Replace(".", "").Replace(",", ""));
         }, TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task Recibos_lists_the_receipts_and_deletes_the_confirmed_one_from_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var page = screens.Render<Recibos>();
+        page.WaitForAssertion(() => Assert.Contains("Pago a cuenta", page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll("button").First(b => b.TextContent.Contains("delete")).Click();
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("recibos.siEliminar")).Click(), TimeSpan.FromSeconds(10));
+
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        page.WaitForAssertion(() => Assert.Empty(store.List("recibos")), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task OrdenPago_without_supplier_and_reason_shows_its_message()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<OrdenPago>();
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("botones.siguiente")).Click(), TimeSpan.FromSeconds(10));
+
+        page.WaitForAssertion(() => Assert.Contains("ordenPago.errorCampos", page.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task A_payment_order_paid_over_its_total_asks_about_the_change_and_is_created_with_its_payments()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var dialogs = screens.Render<RadzenDialog>();
+        var storage = scope.ServiceProvider.GetRequiredService<ILocalStorageService>();
+        // What the earlier steps leave: supplier, reason and the total to pay.
+        await storage.SetItemAsync("ordenpago_id_proveedor", 3m);
+        await storage.SetItemAsStringAsync("ordenpago_motivo", "Pago factura enero");
+        await storage.SetItemAsync("ordenpago_total", 1000m);
+        await storage.SetItemAsync("ordenpago_neto", 1000m);
+
+        var pagos = screens.Render<PagosOrdenPago>();
+        pagos.WaitForAssertion(() => Assert.NotEmpty(pagos.FindAll("input.rz-numeric-input")), TimeSpan.FromSeconds(10));
+        pagos.Find("input.rz-numeric-input").Change("1200");
+        pagos.FindAll("button").First(b => b.TextContent.Contains("botones.seleccionar")).Click();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        pagos.WaitForAssertion(() => Assert.Single(store.List("pagos")), TimeSpan.FromSeconds(10));
+        pagos.FindAll("button").First(b => b.TextContent.Contains("botones.finalizar")).Click();
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Vuelto en efectivo")).Click(), TimeSpan.FromSeconds(10));
+        pagos.WaitForAssertion(() => Assert.Equal("1", storage.GetItemAsStringAsync("ordenpago_ready").AsTask().Result), TimeSpan.FromSeconds(10));
+
+        var orden = screens.Render<OrdenPago>();
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("common.ok")).Click(), TimeSpan.FromSeconds(10));
+
+        orden.WaitForAssertion(() =>
+        {
+            var creada = Assert.Single(store.List("ordenes-pago"));
+            Assert.Equal("Pago factura enero", creada["motivo"]?.GetValue<string>());
+            Assert.Equal(200m, creada["importeEfectivo"]?.GetValue<decimal>());
+            Assert.Equal("VUELTO", creada["opcionEfectivo"]?.GetValue<string>());
+            Assert.Equal(1200m, Assert.Single(creada["pagos"]!.AsArray())!["importe"]!.GetValue<decimal>());
+        }, TimeSpan.FromSeconds(10));
+        Assert.Empty(store.List("pagos"));
     }
 }
