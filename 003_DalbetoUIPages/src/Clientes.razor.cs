@@ -376,7 +376,7 @@ public class Clientes : ComponentBase
     {
         // The id is a decimal. Casting to long drops any fraction and scale, so the route gets a
         // plain integer such as "42" rather than "42.0".
-        NavigationManager.NavigateTo($"/edit-cliente/{(long)id}");
+        NavigationManager.NavigateTo($"/edit-cli/{(long)id}");
     }
 
     private async Task DeleteCliente(ClienteDto cliente)

@@ -457,14 +457,14 @@ public class VerProveedores : ComponentBase
 
     private void AddButtonClick()
     {
-        NavigationManager.NavigateTo($"/add-prov");
+        NavigationManager.NavigateTo($"/add-cli-prov");
     }
 
     private void EditarProveedor(ClienteDto proveedor)
     {
         // Editing is done on a separate page keyed by the supplier's Id, so this list only changes
         // after it is reloaded.
-        NavigationManager.NavigateTo($"/edit-prov/{proveedor.Id}");
+        NavigationManager.NavigateTo($"/edit-cli/{proveedor.Id}");
     }
 
     private async Task EliminarProveedor(ClienteDto proveedor)

@@ -230,4 +230,45 @@ public class CustomersScreensTests
         }, TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("pagos"));
     }
+
+    [Fact]
+    public async Task VerProveedores_lists_the_suppliers_and_opens_the_chosen_one_for_editing()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<VerProveedores>();
+        page.WaitForAssertion(() => Assert.Contains("Distribuidora Norte SA", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("María Gómez", page.Markup);
+        page.FindAll("button").First(b => b.TextContent.Contains("edit")).Click();
+
+        Assert.EndsWith("/edit-cli/3", screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public async Task AddCliProv_asks_for_the_type_then_saves_the_new_supplier()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var notifications = screens.Render<RadzenNotification>();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var before = store.List("clientes").Count;
+
+        var page = screens.Render<AddCliProv>();
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=Nombre]")), TimeSpan.FromSeconds(10));
+        page.Find("input[name=Nombre]").Change("Aserradero Oeste");
+        page.Find("form").Submit();
+        notifications.WaitForAssertion(() => Assert.Contains("cliProv.tipoClienteInvalido", notifications.Markup), TimeSpan.FromSeconds(10));
+        Assert.Equal(before, store.List("clientes").Count);
+
+        page.FindAll("li.rz-dropdown-item").First(li => li.TextContent.Trim() == "Proveedor").Click();
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.Contains(store.List("clientes"), c =>
+            c["nombre"]?.GetValue<string>() == "Aserradero Oeste" && c["tipoCliente"]?.GetValue<decimal>() == 2), TimeSpan.FromSeconds(10));
+    }
 }
