@@ -271,4 +271,42 @@ public class CustomersScreensTests
         page.WaitForAssertion(() => Assert.Contains(store.List("clientes"), c =>
             c["nombre"]?.GetValue<string>() == "Aserradero Oeste" && c["tipoCliente"]?.GetValue<decimal>() == 2), TimeSpan.FromSeconds(10));
     }
+
+    [Fact]
+    public async Task ImpClientesExcel_reads_the_workbook_and_imports_new_customers_and_updates_those_found_by_code()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        using var libro = new ClosedXML.Excel.XLWorkbook();
+        var hoja = libro.AddWorksheet("Clientes");
+        hoja.Cell(1, 1).Value = "Código"; hoja.Cell(1, 2).Value = "Nombre"; hoja.Cell(1, 3).Value = "Provincia";
+        hoja.Cell(2, 1).Value = "C100"; hoja.Cell(2, 2).Value = "Kiosco Centro"; hoja.Cell(2, 3).Value = "Santa Fe";
+        hoja.Cell(3, 1).Value = "C001"; hoja.Cell(3, 2).Value = "Juan Pérez e Hijos"; hoja.Cell(3, 3).Value = "Buenos Aires";
+        using var xlsx = new MemoryStream();
+        libro.SaveAs(xlsx);
+
+        var page = screens.Render<ImpClientesExcel>();
+        page.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromBinary(xlsx.ToArray(), "clientes.xlsx"));
+        var columnas = page.FindAll("input.rz-numeric-input");
+        columnas[0].Change("1"); // Código
+        page.FindAll("input.rz-numeric-input")[3].Change("2"); // Nombre
+        page.FindAll("input.rz-numeric-input")[6].Change("3"); // Provincia
+        page.FindAll("button").First(b => b.TextContent.Contains("Procesar")).Click();
+        page.WaitForAssertion(() => Assert.False(page.FindAll("button").First(b => b.TextContent.Contains("Importar")).HasAttribute("disabled")), TimeSpan.FromSeconds(10));
+        page.FindAll("button").First(b => b.TextContent.Contains("Importar")).Click();
+
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        page.WaitForAssertion(() =>
+        {
+            var nuevo = Assert.Single(store.List("clientes"), c => c["codigo"]?.GetValue<string>() == "C100");
+            Assert.Equal("Kiosco Centro", nuevo["nombre"]?.GetValue<string>());
+            Assert.Equal(1, nuevo["idProvincia"]?.GetValue<long>());
+            Assert.Equal(1, nuevo["tipoCliente"]?.GetValue<long>());
+            var existente = store.Get("clientes", 1);
+            Assert.Equal("Juan Pérez e Hijos", existente?["nombre"]?.GetValue<string>());
+            Assert.Equal(2, existente?["idProvincia"]?.GetValue<long>());
+        }, TimeSpan.FromSeconds(10));
+    }
 }
