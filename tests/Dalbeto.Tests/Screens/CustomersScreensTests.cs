@@ -309,4 +309,27 @@ public class CustomersScreensTests
             Assert.Equal(2, existente?["idProvincia"]?.GetValue<long>());
         }, TimeSpan.FromSeconds(10));
     }
+
+    [Fact]
+    public async Task EditMastersProveedore_asks_for_the_code_then_saves_the_supplier_article_to_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var notifications = screens.Render<RadzenNotification>();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<EditMastersProveedore>(p => p.Add(x => x.Id, 1m));
+        page.WaitForAssertion(() => Assert.Equal("DN-001", page.Find("input[name=codigo]").GetAttribute("value")), TimeSpan.FromSeconds(10));
+        page.Find("input[name=codigo]").Change("");
+        page.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click();
+        notifications.WaitForAssertion(() => Assert.Contains("mastersProveedores.debeIngresarCodigo", notifications.Markup), TimeSpan.FromSeconds(10));
+        Assert.Equal("DN-001", store.Get("proveedores/master", 1)?["codigo"]?.GetValue<string>());
+
+        page.Find("input[name=codigo]").Change("DN-002");
+        page.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click();
+
+        page.WaitForAssertion(() => Assert.Equal("DN-002", store.Get("proveedores/master", 1)?["codigo"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
+    }
 }
