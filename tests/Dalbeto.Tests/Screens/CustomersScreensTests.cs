@@ -332,4 +332,31 @@ public class CustomersScreensTests
 
         page.WaitForAssertion(() => Assert.Equal("DN-002", store.Get("proveedores/master", 1)?["codigo"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
     }
+
+    [Fact]
+    public async Task EditCli_takes_the_location_picked_on_the_map_picker_and_saves_it()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 1L));
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("location_on")).Click(), TimeSpan.FromSeconds(10));
+        dialogs.WaitForAssertion(() => Assert.Contains("San Martín 100, Rosario, Santa Fe", dialogs.Markup), TimeSpan.FromSeconds(10));
+        // Typed as the user's culture writes numbers, as the numeric boxes read them.
+        dialogs.Find("input[name=latitud]").Change((-32.9468m).ToString(System.Globalization.CultureInfo.CurrentCulture));
+        dialogs.Find("input[name=longitud]").Change((-60.6393m).ToString(System.Globalization.CultureInfo.CurrentCulture));
+        dialogs.FindAll("button").First(b => b.TextContent.Contains("Aceptar")).Click();
+        page.Find("form").Submit();
+
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        page.WaitForAssertion(() =>
+        {
+            var cliente = store.Get("clientes", 1);
+            Assert.Equal(-32.9468m, cliente?["latitud"]?.GetValue<decimal>());
+            Assert.Equal(-60.6393m, cliente?["longitud"]?.GetValue<decimal>());
+        }, TimeSpan.FromSeconds(10));
+    }
 }
