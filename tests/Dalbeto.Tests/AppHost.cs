@@ -46,6 +46,15 @@ public static class AppHost
         for (var i = 0; i < 300 && sync.IsSyncing; i++) await Task.Delay(100);
     }
 
+    /// <summary>The text the screens show for a key, from the app's own localization service.</summary>
+    public static string T(string key)
+    {
+        using var scope = App.Services.CreateScope();
+        var l = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+        Task.Run(l.InitializeAsync).GetAwaiter().GetResult(); // off the test's sync context
+        return l.T(key);
+    }
+
     /// <summary>A bUnit context whose services come from the app's container (scope), as the web view
     /// hands them to the screens; bUnit adds only the renderer's own (JS runtime, navigation).</summary>
     public static BunitContext Screens(IServiceScope scope)
