@@ -11,8 +11,6 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Dalbeto.Shared;
 using Dalbeto.UI;
-using Dalbeto.UI.Authentication;
-using Dalbeto.UI.Components;
 using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages

@@ -5,7 +5,6 @@ using Microsoft.JSInterop;
 using Radzen;
 using Radzen.Blazor;
 using Dalbeto.Shared.Models.DTOs;
-using Dalbeto.UI.Components.Controls;
 using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages

@@ -4,12 +4,8 @@ using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages
 {
-    [Route("/configurar-carrito")]
     public partial class ConfigurarCarrito : ComponentBase
     {
-        [Inject] private IThemeService ThemeService { get; set; } = default!;
-        [Inject] private IConfiguration Configuration { get; set; } = default!;
-
         /// <summary>
         /// Falls back only when the setting is absent, not when it is empty.
         /// </summary>

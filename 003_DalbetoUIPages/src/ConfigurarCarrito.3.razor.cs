@@ -1,30 +1,14 @@
 using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Components;
 using Radzen;
-using Dalbeto.Shared.Seguridad;
-using Dalbeto.Shared.Paginado;
 using System.Text.Json;
-using Dalbeto.Shared.CarritoCompra;
 using Radzen.Blazor;
-using static Dalbeto.UI.Shared.gridCarrito;
-using static Dalbeto.UI.Shared.gridCarritoCupon;
-using Dalbeto.Shared.Cupones;
-using Dalbeto.Shared.Units;
 using Dalbeto.UI.Shared;
 
 namespace Dalbeto.UI.Pages;
 
-[Route("/configurar-carrito")]
 public partial class ConfigurarCarrito
 {
-    /// <summary>
-    /// False whenever escala is null, so until escala is assigned the editor options use the light
-    /// skin and the default content style. Only escala.Theme equal to DarkTheme counts as dark; any
-    /// other value also gives the light look. tinyMceConf reads this on every access, so a theme
-    /// change shows up the next time the options are read.
-    /// </summary>
-    private bool IsDarkTheme => escala != null && escala.Theme == DarkTheme;
-
     private Dictionary<string, object> tinyMceConf => new Dictionary<string, object>
     {
         { "plugins", "table lists link image code fullscreen visualblocks template accordion preview insertdatetime nonbreaking anchor emoticons media charmap" },

@@ -32,7 +32,6 @@ public partial class ConfigurarCarrito : ComponentBase
     private List<LookupDto> tiposMovimientos = new();
     private List<BannerImageDto> bannerImages = new();
     private List<CarritoColorDto> paletas = new();
-    private long? selectedPaletaId;
     private bool isProcessing = false;
     private bool isUploadingBanner = false;
 
