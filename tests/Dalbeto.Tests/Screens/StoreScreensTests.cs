@@ -1,0 +1,162 @@
+using System.Text.Json.Nodes;
+using Bunit;
+using Dalbeto.UI.Pages;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen;
+using Xunit;
+
+namespace Dalbeto.Tests.Screens;
+
+[Collection("App")]
+public class StoreScreensTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    [Fact]
+    public async Task ConfigurarCarrito_shows_the_store_setup_and_saves_it_with_a_default_address_for_a_too_short_one()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<ConfigurarCarrito>();
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Destacados", page.Markup);
+            Assert.Contains("Cómo comprar", page.Markup);
+            Assert.Contains("Tarjeta de débito", page.Markup);
+        }, Wait);
+
+        page.Find("input[placeholder='Ej: micomercio']").Change("mitienda");
+        page.FindAll("input.rz-textbox")[0].Change("ab");
+        page.FindAll("button").Single(b => b.TextContent.Trim() is "Guardar" or "comun.guardar").Click();
+
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        page.WaitForAssertion(() => Assert.Equal("mitienda", Text(store.Single("datos-comercio"), "aliasWeb")), Wait);
+        Assert.Equal("https://tienda.example/", Text(store.Single("datos-comercio"), "urlSitio"));
+        await Settle();
+    }
+
+    [Fact]
+    public async Task ConfigurarCarrito_adds_a_section_only_with_a_name()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
+
+        var page = screens.Render<ConfigurarCarrito>();
+        page.WaitForAssertion(() => Assert.Contains("Agregar sección", page.Markup), Wait);
+        page.FindAll("button").Single(b => b.TextContent.Contains("Agregar sección")).Click();
+
+        // Left empty: the page's own warning, nothing sent.
+        page.FindAll("button").Single(b => b.TextContent.Trim() == "check").Click();
+        Assert.Contains(notifications.Messages, m => m.Detail == "Ingrese el nombre de la sección");
+        Assert.Equal(2, store.List("datos-comercio/carrito/secciones").Count);
+
+        page.Find("input[placeholder='Nombre de la sección']").Change("Novedades");
+        page.FindAll("button").Single(b => b.TextContent.Trim() == "check").Click();
+        page.WaitForAssertion(() => Assert.Contains(store.List("datos-comercio/carrito/secciones"), s => Text(s, "nombre") == "Novedades"), Wait);
+        page.WaitForAssertion(() => Assert.Contains("Novedades", page.Markup), Wait);
+        await Settle();
+    }
+
+    [Fact]
+    public async Task BuscarProductoPS_lists_the_shop_catalogue_and_narrows_it_to_the_search()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<BuscarProductoPS>();
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Yerba mate 1 kg", page.Markup);
+            Assert.Contains("Agua mineral 2 l", page.Markup);
+        }, Wait);
+
+        await Settle();
+
+        page.Find("input.rz-textbox").Change("agua");
+        page.FindAll("button").First(b => b.TextContent.Contains("buscar", StringComparison.OrdinalIgnoreCase)).Click();
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Agua mineral 2 l", page.Markup);
+            Assert.DoesNotContain("Yerba mate 1 kg", page.Markup);
+        }, Wait);
+        await Settle();
+    }
+
+    [Fact]
+    public async Task Marketplace_search_pages_list_their_catalogues()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        Shows<BuscarProductoMLPage>(screens, "Té en saquitos x25");
+        Shows<BuscarProductoPYPage>(screens, "Té en saquitos x25");
+        Shows<BuscarProductoTNPage>(screens, "Té en saquitos x25");
+        Shows<BuscarProductoWAPage>(screens, "Té en saquitos x25");
+        await Settle();
+    }
+
+    [Fact]
+    public async Task Each_marketplace_sync_queue_lists_its_pending_entries()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        Shows<ColaSincronizacionML>(screens, "ML-1001");
+        Shows<ColaSincronizacionPS>(screens, "PS-1001");
+        Shows<ColaSincronizacionSF>(screens, "SF-1001");
+        Shows<ColaSincronizacionTN>(screens, "TN-1001");
+        Shows<ColaSincronizacionWC>(screens, "WC-1001");
+        await Settle();
+    }
+
+    private static void Shows<TPage>(BunitContext screens, string text) where TPage : Microsoft.AspNetCore.Components.IComponent
+    {
+        var page = screens.Render<TPage>();
+        page.WaitForAssertion(() => Assert.Contains(text, page.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task ColaSincronizacionPY_shows_the_pending_entries_and_retries_a_failed_one()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<ColaSincronizacionPY>();
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Yerba mate 1 kg", page.Markup);
+            Assert.DoesNotContain("Té en saquitos x25", page.Markup);
+        }, Wait);
+
+        page.FindAll(".rz-tabview-nav button[role=tab]")[1].Click();
+        page.WaitForAssertion(() => Assert.Contains("Producto no encontrado en el canal", page.Markup), Wait);
+        page.FindAll("button").First(b => b.TextContent.Trim() == "replay" && b.Closest("tr") != null).Click();
+
+        page.WaitForAssertion(() => Assert.Equal("PENDIENTE", Text(store.Get("cola-sincronizacion-py", 2), "estado")), Wait);
+        await Settle();
+    }
+
+    /// <summary>
+    /// Each local-first read also starts a background refresh on the scope's database context; it
+    /// is given time to finish before the test disposes that scope.
+    /// </summary>
+    private static Task Settle() => Task.Delay(TimeSpan.FromSeconds(2));
+
+    private static string? Text(JsonObject? row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
+}
