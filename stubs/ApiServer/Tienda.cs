@@ -37,6 +37,48 @@ public static class Tienda
                 });
             });
 
+        // From a routed search page: a catalogue product becomes a new article (importar), or an
+        // existing article is linked to it (vincular) or takes its name and price as well (copiar).
+        // The article keeps the marketplace code in idMl / idPy / idTn / idWa.
+        foreach (var (sufijo, market, campo) in new[] { ("ml", "mercadolibre", "mlaCode"), ("py", "pedidosya", "pedidosYaId"), ("tn", "tiendanube", "productId"), ("wa", "whatsapp-catalog", "retailerId") })
+        {
+            var vinculo = "id" + char.ToUpperInvariant(sufijo[0]) + sufijo[1..];
+            JsonObject? Producto(JsonObject? body) =>
+                Store.Text(Store.Prop(body, campo)) is { } code
+                    ? store.FindWhere($"{market}/products", r => (Store.Text(Store.Prop(r, sufijo == "wa" ? "retailerId" : "id"))) == code)
+                    : null;
+            JsonObject Datos(JsonObject producto) => new()
+            {
+                ["nombre"] = (Store.Prop(producto, "name") ?? Store.Prop(producto, "title"))?.DeepClone(),
+                ["descripcion"] = (Store.Prop(producto, "name") ?? Store.Prop(producto, "title"))?.DeepClone(),
+                ["precio"] = Store.Prop(producto, "price")?.DeepClone()
+            };
+
+            app.MapPost($"/api/articulos/importar-{sufijo}", async (HttpContext ctx) =>
+            {
+                if (Producto(await Body(ctx)) is not { } producto) return Results.Json(Fail("Producto no encontrado"), statusCode: 404);
+                var code = Store.Text(Store.Prop(producto, sufijo == "wa" ? "retailerId" : "id"));
+                var articulo = Datos(producto);
+                articulo["codigo"] = code;
+                articulo[vinculo] = code;
+                articulo["activo"] = true;
+                articulo["baja"] = false;
+                var added = store.Add("articulos", articulo);
+                return Ok(new JsonObject { ["id"] = Store.IdOf(added) });
+            });
+
+            foreach (var accion in new[] { "vincular", "copiar" })
+                app.MapPost($"/api/articulos/{{id:long}}/{accion}-{sufijo}", async (HttpContext ctx, long id) =>
+                {
+                    if (Producto(await Body(ctx)) is not { } producto) return Results.Json(Fail("Producto no encontrado"), statusCode: 404);
+                    var cambios = accion == "copiar" ? Datos(producto) : new JsonObject();
+                    cambios[vinculo] = Store.Text(Store.Prop(producto, sufijo == "wa" ? "retailerId" : "id"));
+                    return store.Update("articulos", id, cambios) != null
+                        ? Results.Json(new { success = true })
+                        : Results.Json(Fail("Artículo no encontrado"), statusCode: 404);
+                });
+        }
+
         app.MapGet("/api/articulos/buscar-imagenes-ml", (HttpRequest req) =>
         {
             var (rows, total, _) = Page(store.List("mercadolibre/imagenes"), req.Query, "title");

@@ -107,6 +107,28 @@ public class StoreScreensTests
     }
 
     [Fact]
+    public async Task BuscarProductoPYPage_imports_a_catalogue_product_as_a_new_article()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<BuscarProductoPYPage>();
+        page.WaitForAssertion(() => Assert.Contains("PY-502", page.Markup), Wait);
+        page.FindAll("tr").First(r => r.TextContent.Contains("PY-502")).QuerySelectorAll("button")
+            .First(b => b.TextContent.Contains("content_copy")).Click();
+
+        page.WaitForAssertion(() =>
+        {
+            var articulo = Assert.Single(store.List("articulos"), a => Text(a, "idPy") == "PY-502");
+            Assert.Equal("Té en saquitos x25", Text(articulo, "nombre"));
+        }, Wait);
+        await Settle();
+    }
+
+    [Fact]
     public async Task Each_marketplace_sync_queue_lists_its_pending_entries()
     {
         await using var api = await AppHost.StartApiAsync();
