@@ -92,7 +92,7 @@ public class StoreScreensTests
     }
 
     [Fact]
-    public async Task Marketplace_search_pages_list_their_catalogues()
+    public async Task Marketplace_search_pages_and_dialogs_list_their_catalogues()
     {
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
@@ -103,6 +103,29 @@ public class StoreScreensTests
         Shows<BuscarProductoPYPage>(screens, "Té en saquitos x25");
         Shows<BuscarProductoTNPage>(screens, "Té en saquitos x25");
         Shows<BuscarProductoWAPage>(screens, "Té en saquitos x25");
+        Shows<BuscarProductoML>(screens, "Té en saquitos x25");
+        Shows<BuscarProductoSF>(screens, "Té en saquitos x25");
+        Shows<BuscarProductoWC>(screens, "Té en saquitos x25");
+        await Settle();
+    }
+
+    [Fact]
+    public async Task BuscarImagenML_finds_the_images_whose_title_matches()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<BuscarImagenML>();
+        page.Find("input.rz-textbox").Change("yerba");
+        page.FindAll("button").First(b => b.TextContent.Contains("Buscar")).Click();
+
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Yerba mate 500 g", page.Markup);
+            Assert.DoesNotContain("Agua mineral 2 l", page.Markup);
+        }, Wait);
         await Settle();
     }
 
