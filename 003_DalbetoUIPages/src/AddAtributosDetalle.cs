@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Radzen;
 using Dalbeto.UI.Services;
 using Radzen.Blazor;
-using Direction = Radzen.Direction;
 
 #pragma warning disable 1591
 

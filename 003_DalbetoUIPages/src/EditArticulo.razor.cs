@@ -25,8 +25,8 @@ namespace Dalbeto.UI.Pages
         /// fails until an instance is assigned.
         /// </summary>
         private RadzenDataGrid<ArticuloDto> gridVariaciones = default!;
-        private RadzenDataGrid<MasterProveedorDto> gridProveedores = default!;
-        private RadzenDataGrid<ArtVenDto> gridVendedores = default!;
+        private RadzenDataGrid<EditMastersProveedore.MasterProveedorDto> gridProveedores = default!;
+        private RadzenDataGrid<AddArtVen.ArtVenResultDto> gridVendedores = default!;
 
         private bool isSaving = false;
         private bool errorVisible = false;

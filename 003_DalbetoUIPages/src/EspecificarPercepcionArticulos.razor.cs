@@ -325,7 +325,7 @@ namespace Dalbeto.UI.Pages
                 };
 
                 // Llamar al backend para procesar masivamente
-                var response = await DataService.PostAsync<Shared.Models.DTOs.ApiResponse>(
+                var response = await DataService.PostAsync<Dalbeto.Shared.Models.DTOs.ApiResponse>(
                     "api/articulos/especificar-percepciones", dto);
 
                 // A null response counts as failure, not success.
