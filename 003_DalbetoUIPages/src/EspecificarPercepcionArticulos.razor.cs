@@ -376,10 +376,10 @@ namespace Dalbeto.UI.Pages
         public class ImpuestoDto
         {
             /// <summary>
-            /// Decimal on the wire. The page keeps the selection as long, and FinalizarClick
-            /// converts it back with an exact cast, for example 42L becomes 42m.
+            /// Long like the selectors' value (Radzen compares the two types as they are), and
+            /// FinalizarClick converts the selection with an exact cast, for example 42L becomes 42m.
             /// </summary>
-            public decimal Id { get; set; }
+            public long Id { get; set; }
             public string? Nombre { get; set; }
             public decimal? Porcentaje { get; set; }
             /// <summary>

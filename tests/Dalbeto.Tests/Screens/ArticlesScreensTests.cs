@@ -1,6 +1,8 @@
 using Bunit;
 using Dalbeto.UI.Pages;
 using Microsoft.Extensions.DependencyInjection;
+using Radzen;
+using Radzen.Blazor;
 using Xunit;
 
 namespace Dalbeto.Tests.Screens;
@@ -24,6 +26,8 @@ public class ArticlesScreensTests
         {
             Assert.Contains("Yerba mate 1 kg", page.Markup);
             Assert.Contains("Agua mineral 2 l", page.Markup);
+            var depositos = (IEnumerable<Dalbeto.Shared.Models.DTOs.DepositoDto>)page.FindComponent<RadzenDropDown<long>>().Instance.Data;
+            Assert.Equal(["Depósito central", "Salón"], depositos.Select(d => d.Nombre));
         }, Wait);
     }
 
@@ -89,5 +93,76 @@ public class ArticlesScreensTests
             Assert.Equal("Azul marino", row["nombre"]!.GetValue<string>());
             Assert.Equal(1, row["idAtributo"]!.GetValue<long>());
         }, Wait);
+    }
+
+    [Fact]
+    public async Task EspecificarPercepcionArticulos_offers_the_stand_in_taxes_by_type_and_sends_the_chosen_pair()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
+
+        var page = screens.Render<EspecificarPercepcionArticulos>();
+        RadzenDropDownDataGrid<long> Selector(int i) => page.FindComponents<RadzenDropDownDataGrid<long>>()[i].Instance;
+        string[] Nombres(int i) => ((IEnumerable<EspecificarPercepcionArticulos.ImpuestoDto>)Selector(i).Data).Select(t => t.Nombre!).ToArray();
+        page.WaitForAssertion(() =>
+        {
+            Assert.Equal(["Percepción IIBB Santa Fe"], Nombres(0));
+            Assert.Equal(["IVA 21%", "IVA 10,5%"], Nombres(1));
+        }, Wait);
+
+        // Only the perception chosen: the page's own message, nothing sent.
+        await page.InvokeAsync(() => Selector(0).ValueChanged.InvokeAsync(3L));
+        page.Find("button").Click();
+        Assert.Contains(notifications.Messages, m => m.Detail == "especificarPercepcion.debeSeleccionarImpuestos");
+        Assert.Empty(store.List("especificar_percepciones"));
+
+        await page.InvokeAsync(() => Selector(1).ValueChanged.InvokeAsync(1L));
+        page.Find("button").Click();
+        page.WaitForAssertion(() =>
+        {
+            var sent = Assert.Single(store.List("especificar_percepciones"));
+            Assert.Equal(3m, sent["idPercepcion"]!.GetValue<decimal>());
+            Assert.Equal(1m, sent["idIva"]!.GetValue<decimal>());
+            Assert.True(sent["marcar"]!.GetValue<bool>());
+        }, Wait);
+        Assert.Contains(notifications.Messages, m => m.Detail == "especificarPercepcion.procesoExitoso");
+    }
+
+    [Fact]
+    public async Task Precios_shows_the_plan_amounts_the_back_end_sets_and_zero_when_it_does_not_answer()
+    {
+        await using (var api = await AppHost.StartApiAsync())
+        {
+            // The page formats in the culture the app sets for its threads (MauiProgram).
+            var culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+            string servidor = 15000m.ToString("N0", culture), terminal = 4500m.ToString("N0", culture);
+            using var scope = AppHost.App.Services.CreateScope();
+            await using var screens = PreciosScreens(scope);
+            var page = screens.Render<Precios>();
+            page.WaitForAssertion(() =>
+            {
+                Assert.Equal(["$0", "$" + servidor, "$" + servidor], page.FindAll(".price").Select(p => p.TextContent));
+                Assert.Contains(terminal, page.Markup);
+            }, Wait);
+        }
+
+        using (var scope = AppHost.App.Services.CreateScope())
+        {
+            await using var screens = PreciosScreens(scope);
+            var page = screens.Render<Precios>();
+            page.WaitForAssertion(() => Assert.All(page.FindAll(".price"), p => Assert.Equal("$0", p.TextContent)), Wait);
+        }
+    }
+
+    /// <summary>bUnit puts a placeholder HttpClient ahead of the app's; Precios gets the app's, as in the web view.</summary>
+    private static BunitContext PreciosScreens(IServiceScope scope)
+    {
+        var screens = AppHost.Screens(scope);
+        screens.Services.AddSingleton(scope.ServiceProvider.GetRequiredService<HttpClient>());
+        return screens;
     }
 }
