@@ -290,7 +290,17 @@ public partial class HybridDataService : IDataService
         using (await DbLock.AcquireAsync())
         {
             await _localDb.CachedData.Where(c => c.Key == endpoint).ExecuteDeleteAsync();
+            ForgetCached(c => c.Key == endpoint);
         }
+    }
+
+    /// <summary>ExecuteDelete bypasses the change tracker: the entries it removed are let go too, or
+    /// caching the same key again finds the old entry still tracked and throws (the read then
+    /// answers null).</summary>
+    private void ForgetCached(Func<CachedData, bool> match)
+    {
+        foreach (var entry in _localDb.ChangeTracker.Entries<CachedData>().Where(e => match(e.Entity)).ToList())
+            entry.State = EntityState.Detached;
     }
 
     /// <summary>
@@ -310,6 +320,7 @@ public partial class HybridDataService : IDataService
             await _localDb.CachedData
                 .Where(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery))
                 .ExecuteDeleteAsync();
+            ForgetCached(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery));
         }
     }
 

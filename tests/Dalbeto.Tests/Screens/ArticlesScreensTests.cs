@@ -96,6 +96,42 @@ public class ArticlesScreensTests
     }
 
     [Fact]
+    public async Task RubrosArticulos_lists_a_groups_rubros_and_the_group_and_rubro_dialogs_save_to_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var rubros = screens.Render<RubrosArticulos>(p => p.Add(x => x.GrupoId, 2L));
+        rubros.WaitForAssertion(() =>
+        {
+            Assert.Contains("Gaseosas", rubros.Markup);
+            Assert.DoesNotContain("Infusiones", rubros.Markup);
+        }, Wait);
+
+        var add = screens.Render<AddRubrosArticulo>(p => p.Add(x => x.IdGrupo, 2L));
+        // The dialog renders again when its groups arrive; the change goes to the input then on screen.
+        add.WaitForAssertion(() => add.Find("input[name=nombre]").Change("Aguas"), Wait);
+        add.Find("form").Submit();
+        add.WaitForAssertion(() => Assert.Contains(store.List("rubros_articulos"),
+            r => r["nombre"]?.GetValue<string>() == "Aguas" && r["idGrupo"]?.GetValue<long>() == 2), Wait);
+
+        var editRubro = screens.Render<EditRubrosArticulo>(p => p.Add(x => x.id, 1L));
+        editRubro.WaitForAssertion(() => Assert.Equal("Infusiones", editRubro.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        editRubro.Find("input[name=nombre]").Change("Yerbas e infusiones");
+        editRubro.Find("form").Submit();
+        editRubro.WaitForAssertion(() => Assert.Equal("Yerbas e infusiones", store.Get("rubros_articulos", 1)!["nombre"]!.GetValue<string>()), Wait);
+
+        var editGrupo = screens.Render<EditGruposArticulo>(p => p.Add(x => x.id, 2L));
+        editGrupo.WaitForAssertion(() => Assert.Equal("Bebidas", editGrupo.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        editGrupo.Find("input[name=nombre]").Change("Bebidas sin alcohol");
+        editGrupo.Find("form").Submit();
+        editGrupo.WaitForAssertion(() => Assert.Equal("Bebidas sin alcohol", store.Get("grupos_articulos", 2)!["nombre"]!.GetValue<string>()), Wait);
+    }
+
+    [Fact]
     public async Task EspecificarPercepcionArticulos_offers_the_stand_in_taxes_by_type_and_sends_the_chosen_pair()
     {
         await using var api = await AppHost.StartApiAsync();
