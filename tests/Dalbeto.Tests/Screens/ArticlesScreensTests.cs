@@ -132,6 +132,29 @@ public class ArticlesScreensTests
     }
 
     [Fact]
+    public async Task BuscarArticulosAlquiler_finds_the_rental_articles_and_hands_the_chosen_one_back()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo("/buscararticulosalquiler?search=andamio");
+
+        var page = screens.Render<BuscarArticulosAlquiler>();
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Andamio tubular", page.Markup);
+            Assert.DoesNotContain("Hormigonera", page.Markup);
+        }, Wait);
+
+        page.FindAll("button").First(b => b.TextContent.Contains("Seleccionar")).Click();
+        var storage = scope.ServiceProvider.GetRequiredService<Blazored.LocalStorage.ILocalStorageService>();
+        Assert.Equal("1", await storage.GetItemAsStringAsync("alquiler_art_ready"));
+        Assert.Equal(101L, await storage.GetItemAsync<long>("alquiler_art_id"));
+        Assert.Equal(3500m, await storage.GetItemAsync<decimal>("alquiler_art_precio"));
+    }
+
+    [Fact]
     public async Task EspecificarPercepcionArticulos_offers_the_stand_in_taxes_by_type_and_sends_the_chosen_pair()
     {
         await using var api = await AppHost.StartApiAsync();
