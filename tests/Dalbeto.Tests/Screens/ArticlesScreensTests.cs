@@ -64,7 +64,8 @@ public class ArticlesScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var add = screens.Render<AddAtributo>();
-        add.Find("form").Submit();
+        // A dialog renders again once its texts load; the first event goes to the element then on screen.
+        add.WaitForAssertion(() => add.Find("form").Submit(), Wait);
         add.WaitForAssertion(() => Assert.Contains("formularios.campoRequerido", add.Markup), Wait);
         Assert.Equal(2, store.List("atributos").Count);
         add.Find("input[name=nombre]").Change("Material");
@@ -78,7 +79,7 @@ public class ArticlesScreensTests
         edit.WaitForAssertion(() => Assert.Equal("Talle de ropa", store.Get("atributos", 2)!["nombre"]!.GetValue<string>()), Wait);
 
         var addDetalle = screens.Render<AddAtributosDetalle>(p => p.Add(x => x.id_atributo, 2L));
-        addDetalle.Find("input[name=nombre]").Change("XL");
+        addDetalle.WaitForAssertion(() => addDetalle.Find("input[name=nombre]").Change("XL"), Wait);
         addDetalle.Find("form").Submit();
         addDetalle.WaitForAssertion(() => Assert.Contains(store.List("atributos/detalles"),
             r => r["nombre"]?.GetValue<string>() == "XL" && r["idAtributo"]?.GetValue<long>() == 2), Wait);
@@ -152,6 +153,30 @@ public class ArticlesScreensTests
         Assert.Equal("1", await storage.GetItemAsStringAsync("alquiler_art_ready"));
         Assert.Equal(101L, await storage.GetItemAsync<long>("alquiler_art_id"));
         Assert.Equal(3500m, await storage.GetItemAsync<decimal>("alquiler_art_precio"));
+    }
+
+    [Fact]
+    public async Task ImportarFotosArticulos_sends_the_barcode_articles_without_photo_and_logs_each_result()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
+        var page = screens.Render<ImportarFotosArticulos>();
+        // The page renders again once its texts load; each event goes to the element then on screen.
+        void Iniciar() => page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("Iniciar")).Click(), Wait);
+        void Prefijo(string text) => page.WaitForAssertion(() => page.Find("input[name=prefijo]").Change(text), Wait);
+
+        // A name prefix no such article has: the page's own message, nothing processed.
+        Prefijo("Yerba");
+        Iniciar();
+        page.WaitForAssertion(() => Assert.Contains(notifications.Messages, m => m.Detail == "No se encontraron artículos sin foto con código de barras"), Wait);
+
+        Prefijo("galle");
+        Iniciar();
+        page.WaitForAssertion(() => Assert.Contains("[7790001000012] Sin foto", page.Markup), Wait);
+        Assert.DoesNotContain("A001", page.Markup);
     }
 
     [Fact]
