@@ -180,6 +180,48 @@ public class ArticlesScreensTests
     }
 
     [Fact]
+    public async Task ImpArtExcel_reads_the_mapped_columns_of_a_sheet_and_updates_the_costs_of_the_articles_found_by_code()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
+        var page = screens.Render<ImpArtExcel>();
+        page.WaitForAssertion(() => Assert.Equal(2, ((IEnumerable<ImpArtExcel.ListaPrecioLookupDto>)page.FindComponents<RadzenDropDown<decimal?>>().Last().Instance.Data).Count()), Wait);
+
+        // Nothing processed yet: the page's own message, nothing sent.
+        page.FindAll("button").First(b => b.TextContent.Contains("impArtExcel.importar")).Click();
+        Assert.Contains(notifications.Messages, m => m.Detail == "impArtExcel.debeProcesar");
+
+        // Columns A (code), B (name), C (cost); the code column is mapped in lower case.
+        page.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromBinary(
+            Sheet(["A001", "Yerba mate 1 kg", "1950.5"], ["ZZ99", "No existe", "10"], ["B001", "Agua mineral 2 l", "sin dato"]), "costos.xlsx"));
+        page.Find("input[placeholder=A]").Change("a");
+        page.Find("input[placeholder=C]").Change("C");
+        page.FindAll("button").First(b => b.TextContent.Contains("impArtExcel.procesar")).Click();
+        page.WaitForAssertion(() => Assert.Contains("ZZ99", page.Markup), Wait);
+
+        page.FindAll("button").First(b => b.TextContent.Contains("impArtExcel.importar")).Click();
+        page.WaitForAssertion(() => Assert.Contains(notifications.Messages, m => m.Detail == "impArtExcel.importacionExitosa"), Wait);
+        Assert.Equal(1950.5m, store.Get("articulos", 1)!["costo"]!.GetValue<decimal>());
+        Assert.Equal(700m, store.Get("articulos", 3)!["costo"]!.GetValue<decimal>());
+    }
+
+    /// <summary>A one-sheet .xlsx whose rows hold the given cells as inline strings from column A on.</summary>
+    private static byte[] Sheet(params string[][] rows)
+    {
+        using var ms = new MemoryStream();
+        using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create))
+        using (var w = new StreamWriter(zip.CreateEntry("xl/worksheets/sheet1.xml").Open()))
+            w.Write("<worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><sheetData>" + string.Concat(rows.Select((r, i) =>
+                $"<row r=\"{i + 1}\">" + string.Concat(r.Select((v, j) => $"<c r=\"{(char)('A' + j)}{i + 1}\" t=\"inlineStr\"><is><t>{v}</t></is></c>")) + "</row>"))
+                + "</sheetData></worksheet>");
+        return ms.ToArray();
+    }
+
+    [Fact]
     public async Task EspecificarPercepcionArticulos_offers_the_stand_in_taxes_by_type_and_sends_the_chosen_pair()
     {
         await using var api = await AppHost.StartApiAsync();
