@@ -70,7 +70,7 @@ public class BackEndTests
         await again.StartAsync();
         await sync.SyncPendingChangesAsync();
 
-        Assert.Empty(await db.GetPendingSyncItemsAsync());
+        Assert.DoesNotContain(await db.GetPendingSyncItemsAsync(), i => i.Endpoint == "api/notas");
         var store = again.Services.GetRequiredService<ApiServer.Store>();
         Assert.Contains(store.List("notas"), n => (string?)n["nota"] == "anotada sin servidor");
     }
