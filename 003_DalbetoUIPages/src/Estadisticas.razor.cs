@@ -579,42 +579,42 @@ public class Estadisticas : ComponentBase
         // AutoSelectChartType and IsTimeBased, so a renamed key must change in all three places.
         ventasTipoOptions =
         [
-            new cp<string,string> ("operador", L.T("estadisticas.porOperador") ),
-            new cp<string,string> ("articulo", L.T("estadisticas.porArticulo") ),
-            new cp<string,string> ("hora", L.T("estadisticas.porHora") ),
-            new cp<string,string> ("dia", L.T("estadisticas.porDia") ),
-            new cp<string,string> ("semana", L.T("estadisticas.porSemana") ),
-            new cp<string,string> ("mes", L.T("estadisticas.porMes") ),
-            new cp<string,string> ("cliente", L.T("estadisticas.porCliente") ),
-            new cp<string,string> ("mesa", L.T("estadisticas.porMesa") ),
-            new cp<string,string> ("comprobante", L.T("estadisticas.porComprobante") ),
-            new cp<string,string> ("tipopago", L.T("estadisticas.porTipoPago") ),
-            new cp<string,string> ("vendedor", L.T("estadisticas.porVendedor") ),
-            new cp<string,string> ("grupo", L.T("estadisticas.porGrupo") ),
-            new cp<string,string> ("grupo-rubro", L.T("estadisticas.porGrupoRubro") ),
+            new { Value = "operador", Text = L.T("estadisticas.porOperador") },
+            new { Value = "articulo", Text = L.T("estadisticas.porArticulo") },
+            new { Value = "hora", Text = L.T("estadisticas.porHora") },
+            new { Value = "dia", Text = L.T("estadisticas.porDia") },
+            new { Value = "semana", Text = L.T("estadisticas.porSemana") },
+            new { Value = "mes", Text = L.T("estadisticas.porMes") },
+            new { Value = "cliente", Text = L.T("estadisticas.porCliente") },
+            new { Value = "mesa", Text = L.T("estadisticas.porMesa") },
+            new { Value = "comprobante", Text = L.T("estadisticas.porComprobante") },
+            new { Value = "tipopago", Text = L.T("estadisticas.porTipoPago") },
+            new { Value = "vendedor", Text = L.T("estadisticas.porVendedor") },
+            new { Value = "grupo", Text = L.T("estadisticas.porGrupo") },
+            new { Value = "grupo-rubro", Text = L.T("estadisticas.porGrupoRubro") },
         ];
 
         comprasTipoOptions =
         [
-            new cp<string,string> ("proveedor", L.T("estadisticas.porProveedor") ),
-            new cp<string,string> ("articulo", L.T("estadisticas.porArticulo") ),
-            new cp<string,string> ("comprobante", L.T("estadisticas.porComprobante") ),
-            new cp<string,string> ("grupo", L.T("estadisticas.porGrupo") ),
-            new cp<string,string> ("grupo-rubro", L.T("estadisticas.porGrupoRubro") ),
-            new cp<string,string> ("dia", L.T("estadisticas.porDia") ),
-            new cp<string,string> ("semana", L.T("estadisticas.porSemana") ),
-            new cp<string,string> ("mes", L.T("estadisticas.porMes") ),
+            new { Value = "proveedor", Text = L.T("estadisticas.porProveedor") },
+            new { Value = "articulo", Text = L.T("estadisticas.porArticulo") },
+            new { Value = "comprobante", Text = L.T("estadisticas.porComprobante") },
+            new { Value = "grupo", Text = L.T("estadisticas.porGrupo") },
+            new { Value = "grupo-rubro", Text = L.T("estadisticas.porGrupoRubro") },
+            new { Value = "dia", Text = L.T("estadisticas.porDia") },
+            new { Value = "semana", Text = L.T("estadisticas.porSemana") },
+            new { Value = "mes", Text = L.T("estadisticas.porMes") },
         ];
 
         // Profit groupings are sent as "agrupacion" and never go through AutoSelectChartType. The
         // profit tab keeps its own chart type, which starts as "area".
         utilidadAgrupacionOptions =
         [
-            new cp<string,string>("hora", "Por Hora"),
-            new cp<string,string>("dia", "Por Día"),
-            new cp<string,string>("semana", "Por Semana"),
-            new cp<string,string>("mes", "Por Mes"),
-            new cp<string,string>("anio", "Por Año"),
+            new { Value = "hora", Text = "Por Hora" },
+            new { Value = "dia", Text = "Por Día" },
+            new { Value = "semana", Text = "Por Semana" },
+            new { Value = "mes", Text = "Por Mes" },
+            new { Value = "anio", Text = "Por Año" },
         ];
 
         await LoadAll();

@@ -3,11 +3,11 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Radzen;
 using Radzen.Blazor;
+using Microsoft.JSInterop;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Dalbeto.Shared.Models.DTOs;
-using Dalbeto.Shared.Models.Enums;
 using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages

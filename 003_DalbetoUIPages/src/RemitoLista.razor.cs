@@ -7,7 +7,7 @@ using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages;
 
-public partial class RemitoLista
+public partial class RemitoLista : ComponentBase
 {
     [Inject] private NavigationManager NavigationManager { get; set; } = null!;
     [Inject] private IDataService DataService { get; set; } = null!;
