@@ -290,6 +290,8 @@ public partial class HybridDataService : IDataService
         using (await DbLock.AcquireAsync())
         {
             await _localDb.CachedData.Where(c => c.Key == endpoint).ExecuteDeleteAsync();
+            // ExecuteDeleteAsync skips the change tracker: a copy it still tracks would clash with the next CacheDataAsync of the key.
+            foreach (var e in _localDb.ChangeTracker.Entries<CachedData>().Where(e => e.Entity.Key == endpoint).ToList()) e.State = EntityState.Detached;
         }
     }
 
@@ -310,6 +312,8 @@ public partial class HybridDataService : IDataService
             await _localDb.CachedData
                 .Where(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery))
                 .ExecuteDeleteAsync();
+            foreach (var e in _localDb.ChangeTracker.Entries<CachedData>().Where(e => e.Entity.Key == recurso || e.Entity.Key.StartsWith(conBarra) || e.Entity.Key.StartsWith(conQuery)).ToList())
+                e.State = EntityState.Detached;
         }
     }
 

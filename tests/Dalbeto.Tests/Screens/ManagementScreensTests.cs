@@ -1,0 +1,119 @@
+using Bunit;
+using Radzen.Blazor;
+using Dalbeto.UI.Pages;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Dalbeto.Tests.Screens;
+
+[Collection("App")]
+public class ManagementScreensTests
+{
+    [Fact]
+    public async Task Notas_lists_the_notes_and_a_new_note_reaches_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<Notas>();
+        page.WaitForAssertion(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), TimeSpan.FromSeconds(10));
+
+        var dialog = screens.Render<NotaDialog>();
+        dialog.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click();
+        dialog.WaitForAssertion(() => Assert.Contains("notas.debeIngresarTexto", dialog.Markup));
+        Assert.Equal(2, store.List("notas").Count);
+
+        dialog.Find("textarea").Change("Llamar al técnico");
+        dialog.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click();
+        dialog.WaitForAssertion(() => Assert.Contains(store.List("notas"), n => n["nota"]?.ToString() == "Llamar al técnico"), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task AddTarea_posts_the_task_with_its_defaults_to_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var dialog = screens.Render<AddTarea>();
+        dialog.WaitForAssertion(() => Assert.Contains("Pendiente", dialog.Markup), TimeSpan.FromSeconds(10));
+        dialog.Find("textarea").Change("Reponer bolsas");
+        dialog.Find("form").Submit();
+
+        dialog.WaitForAssertion(() =>
+        {
+            var tarea = Assert.Single(store.List("tareas"), t => t["nota"]?.ToString() == "Reponer bolsas");
+            Assert.Equal("Pendiente", tarea["estado"]?.ToString());
+            Assert.NotNull(tarea["fecha"]);
+        }, TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task HojasRuta_lists_the_route_sheets_the_back_end_holds()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<HojasRuta>();
+
+        page.WaitForAssertion(() => Assert.Contains("Reparto zona norte", page.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task RemitosHarineros_emits_a_pending_delivery_note()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var page = screens.Render<RemitosHarineros>();
+        page.WaitForAssertion(() => Assert.Contains("Panadería La Espiga", page.Markup), TimeSpan.FromSeconds(10));
+        page.Find("button[title=Emitir]").Click();
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Emitir")).Click());
+
+        page.WaitForAssertion(() =>
+        {
+            Assert.Equal("EMI", store.Get("remitos-harineros", 1)!["estado"]?.ToString());
+            Assert.Empty(page.FindAll("button[title=Emitir]"));
+        }, TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task DisenadorMesas_saves_the_floor_size_with_its_tables_and_a_new_floor()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var dialogs = screens.Render<RadzenDialog>();
+        var notifications = screens.Render<RadzenNotification>();
+
+        var page = screens.Render<DisenadorMesas>();
+        page.WaitForAssertion(() => Assert.Contains("Planta baja", page.Find(".piso-tab").TextContent), TimeSpan.FromSeconds(10));
+        page.Find(".rz-numeric input").Change("1000");
+        page.FindAll("button").First(b => b.TextContent.Contains("disenadorMesas.guardarTodo")).Click();
+        page.WaitForAssertion(() =>
+        {
+            Assert.Equal("1000", store.Get("mesas_pisos", 1)!["ancho"]?.ToString());
+            Assert.Contains("disenadorMesas.todoGuardado", notifications.Markup);
+        }, TimeSpan.FromSeconds(10));
+
+        page.FindAll("button").First(b => b.TextContent.Contains("disenadorMesas.nuevoPiso")).Click();
+        dialogs.WaitForAssertion(() => dialogs.Find("input").Change("Terraza"));
+        dialogs.FindAll("button").First(b => b.TextContent.Contains("disenadorMesasDialogPiso.guardar")).Click();
+
+        page.WaitForAssertion(() => Assert.Contains(store.List("mesas_pisos"), p => p["nombre"]?.ToString() == "Terraza"), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Terraza", page.Find(".piso-tab.active").TextContent), TimeSpan.FromSeconds(10));
+    }
+}
