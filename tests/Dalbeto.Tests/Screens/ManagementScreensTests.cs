@@ -67,6 +67,32 @@ public class ManagementScreensTests
     }
 
     [Fact]
+    public async Task EditHojaRuta_assigns_a_free_sale_and_MapaHojaRuta_draws_the_located_stops()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var edit = screens.Render<EditHojaRuta>(p => p.Add(x => x.HojaRutaId, 2));
+        edit.WaitForAssertion(() => Assert.Contains("María Gómez", edit.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("Juan Pérez", edit.Markup);
+        edit.FindAll(".rz-data-grid")[0].QuerySelectorAll("tbody .rz-chkbox-box")[0].Click();
+        edit.FindAll("button").First(b => b.TextContent.Contains("chevron_right")).Click();
+        edit.Find("form").Submit();
+        edit.WaitForAssertion(() => Assert.Contains(store.List("hojasruta_paradas"),
+            p => p["idHojaRuta"]?.ToString() == "2" && p["idMovimiento"]?.ToString() == "2"), TimeSpan.FromSeconds(10));
+        Assert.Equal(1, (int)store.Get("hojasruta", 2)!["cantParadas"]!);
+
+        var map = screens.Render<MapaHojaRuta>(p => p.Add(x => x.HojaRutaId, 1));
+        map.WaitForAssertion(() => Assert.Contains("Juan Pérez", map.Markup), TimeSpan.FromSeconds(10));
+        for (var i = 0; i < 50 && screens.JSInterop.Invocations["mapHojaRuta.initMap"].Count == 0; i++) await Task.Delay(100);
+        var located = Assert.IsAssignableFrom<IEnumerable<Dalbeto.Shared.Models.DTOs.ClienteMapaDto>>(Assert.Single(screens.JSInterop.Invocations["mapHojaRuta.initMap"]).Arguments[0]);
+        Assert.Equal(-32.9468m, Assert.Single(located).Latitud);
+    }
+
+    [Fact]
     public async Task RemitosHarineros_emits_a_pending_delivery_note()
     {
         await using var api = await AppHost.StartApiAsync();
