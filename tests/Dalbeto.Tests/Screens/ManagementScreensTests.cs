@@ -93,6 +93,46 @@ public class ManagementScreensTests
     }
 
     [Fact]
+    public async Task EditReserva_asks_for_a_table_and_books_the_table_given()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var sinMesa = screens.Render<EditReserva>();
+        sinMesa.WaitForAssertion(() => sinMesa.Find("form"), TimeSpan.FromSeconds(10));
+        sinMesa.Find("form").Submit();
+        sinMesa.WaitForAssertion(() => Assert.Contains("reservas.debeSeleccionarMesa", sinMesa.Markup));
+
+        var inicio = DateTime.Today.AddDays(1).AddHours(21);
+        var conMesa = screens.Render<EditReserva>(p => p.Add(x => x.id_mesa, 2).Add(x => x.fecha_inicial, inicio));
+        conMesa.WaitForAssertion(() => conMesa.Find("form"), TimeSpan.FromSeconds(10));
+        conMesa.Find("form").Submit();
+        conMesa.WaitForAssertion(() =>
+        {
+            var reserva = Assert.Single(store.List("reservas"));
+            Assert.Equal("2", reserva["idMesa"]?.ToString());
+            Assert.Equal(inicio, DateTime.Parse(reserva["fechaInicio"]!.ToString()));
+        }, TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task Glistados_lists_the_groups_and_a_group_its_listings()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<Glistados>();
+        page.WaitForAssertion(() => Assert.Contains("Ventas", page.Markup), TimeSpan.FromSeconds(10));
+        page.Find(".rz-row-toggler").Click();
+        page.WaitForAssertion(() => Assert.Contains("Ventas por día", page.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task RemitosHarineros_emits_a_pending_delivery_note()
     {
         await using var api = await AppHost.StartApiAsync();
