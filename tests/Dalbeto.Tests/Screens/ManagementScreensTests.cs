@@ -133,6 +133,30 @@ public class ManagementScreensTests
     }
 
     [Fact]
+    public async Task Estadisticas_totals_the_sales_of_the_chosen_period()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        // The chart asks the browser for its size, as the web view answers it.
+        screens.JSInterop.Setup<Radzen.Blazor.Rendering.Rect>("Radzen.createChart", _ => true).SetResult(new Radzen.Blazor.Rendering.Rect { Width = 600, Height = 400 });
+
+        var page = screens.Render<Estadisticas>();
+        page.WaitForAssertion(() => Assert.Contains("estadisticas.totalPeriodo", page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll(".rz-datepicker input")[0].Change("01/01/2025");
+        page.FindAll("button").First(b => b.TextContent.Contains("estadisticas.buscar")).Click();
+
+        // The seed's two sales of 10/01/2025: 3400 and 1100.
+        page.WaitForAssertion(() =>
+        {
+            var kpis = page.FindAll(".kpi-card").Select(c => c.TextContent).ToList();
+            Assert.Contains(kpis, k => k.Contains("estadisticas.totalPeriodo") && k.Contains(4500m.ToString("N0")));
+            Assert.Contains(kpis, k => k.Contains(2250m.ToString("N0")));
+        }, TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task RemitosHarineros_emits_a_pending_delivery_note()
     {
         await using var api = await AppHost.StartApiAsync();
