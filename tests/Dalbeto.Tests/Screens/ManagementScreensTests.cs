@@ -32,6 +32,30 @@ public class ManagementScreensTests
     }
 
     [Fact]
+    public async Task Editing_a_note_from_the_list_and_a_task_reaches_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<Notas>();
+        page.WaitForAssertion(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll("button").First(b => b.TextContent.Contains("edit")).Click();
+        page.WaitForAssertion(() => page.Find(".rz-dialog textarea").Change("Pedir yerba y azúcar"), TimeSpan.FromSeconds(10));
+        page.FindAll(".rz-dialog button").First(b => b.TextContent.Contains("botones.guardar")).Click();
+        page.WaitForAssertion(() => Assert.Contains("Pedir yerba y azúcar", page.Find(".rz-data-grid").TextContent), TimeSpan.FromSeconds(10));
+        Assert.Equal("Pedir yerba y azúcar", store.Get("notas", 1)!["nota"]?.ToString());
+
+        var tarea = screens.Render<EditTarea>(p => p.Add(x => x.Id, 1));
+        tarea.WaitForAssertion(() => Assert.Contains("Contar la caja chica", tarea.Markup), TimeSpan.FromSeconds(10));
+        tarea.Find("textarea").Change("Contar la caja chica y la grande");
+        tarea.Find("form").Submit();
+        tarea.WaitForAssertion(() => Assert.Equal("Contar la caja chica y la grande", store.Get("tareas", 1)!["nota"]?.ToString()), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task AddTarea_posts_the_task_with_its_defaults_to_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
@@ -176,6 +200,22 @@ public class ManagementScreensTests
             Assert.Equal("EMI", store.Get("remitos-harineros", 1)!["estado"]?.ToString());
             Assert.Empty(page.FindAll("button[title=Emitir]"));
         }, TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task RemitosCarnicos_lists_by_the_state_chosen()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<RemitosCarnicos>();
+        page.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll("button").First(b => b.TextContent.Trim() == "EMI").Click();
+        page.WaitForAssertion(() => Assert.DoesNotContain("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll("button").First(b => b.TextContent.Trim() == "PEM").Click();
+        page.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
