@@ -29,6 +29,7 @@ public class ManagementScreensTests
         dialog.Find("textarea").Change("Llamar al técnico");
         dialog.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click();
         dialog.WaitForAssertion(() => Assert.Contains(store.List("notas"), n => n["nota"]?.ToString() == "Llamar al técnico"), TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -53,6 +54,7 @@ public class ManagementScreensTests
         tarea.Find("textarea").Change("Contar la caja chica y la grande");
         tarea.Find("form").Submit();
         tarea.WaitForAssertion(() => Assert.Equal("Contar la caja chica y la grande", store.Get("tareas", 1)!["nota"]?.ToString()), TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -75,6 +77,7 @@ public class ManagementScreensTests
             Assert.Equal("Pendiente", tarea["estado"]?.ToString());
             Assert.NotNull(tarea["fecha"]);
         }, TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -88,6 +91,7 @@ public class ManagementScreensTests
         var page = screens.Render<HojasRuta>();
 
         page.WaitForAssertion(() => Assert.Contains("Reparto zona norte", page.Markup), TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -114,6 +118,7 @@ public class ManagementScreensTests
         for (var i = 0; i < 50 && screens.JSInterop.Invocations["mapHojaRuta.initMap"].Count == 0; i++) await Task.Delay(100);
         var located = Assert.IsAssignableFrom<IEnumerable<Dalbeto.Shared.Models.DTOs.ClienteMapaDto>>(Assert.Single(screens.JSInterop.Invocations["mapHojaRuta.initMap"]).Arguments[0]);
         Assert.Equal(-32.9468m, Assert.Single(located).Latitud);
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -140,6 +145,7 @@ public class ManagementScreensTests
             Assert.Equal("2", reserva["idMesa"]?.ToString());
             Assert.Equal(inicio, DateTime.Parse(reserva["fechaInicio"]!.ToString()));
         }, TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -154,6 +160,7 @@ public class ManagementScreensTests
         page.WaitForAssertion(() => Assert.Contains("Ventas", page.Markup), TimeSpan.FromSeconds(10));
         page.Find(".rz-row-toggler").Click();
         page.WaitForAssertion(() => Assert.Contains("Ventas por día", page.Markup), TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -178,6 +185,7 @@ public class ManagementScreensTests
             Assert.Contains(kpis, k => k.Contains("estadisticas.totalPeriodo") && k.Contains(4500m.ToString("N0")));
             Assert.Contains(kpis, k => k.Contains(2250m.ToString("N0")));
         }, TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -200,6 +208,7 @@ public class ManagementScreensTests
             Assert.Equal("EMI", store.Get("remitos-harineros", 1)!["estado"]?.ToString());
             Assert.Empty(page.FindAll("button[title=Emitir]"));
         }, TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -216,6 +225,7 @@ public class ManagementScreensTests
         page.WaitForAssertion(() => Assert.DoesNotContain("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
         page.FindAll("button").First(b => b.TextContent.Trim() == "PEM").Click();
         page.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
 
     [Fact]
@@ -245,5 +255,10 @@ public class ManagementScreensTests
 
         page.WaitForAssertion(() => Assert.Contains(store.List("mesas_pisos"), p => p["nombre"]?.ToString() == "Terraza"), TimeSpan.FromSeconds(10));
         page.WaitForAssertion(() => Assert.Contains("Terraza", page.Find(".piso-tab.active").TextContent), TimeSpan.FromSeconds(10));
+        await BackgroundRefreshAsync();
     }
+
+    /// <summary>A local-first read also refreshes its copy from the server in the background (fire
+    /// and forget) on the scope's database; the test waits for it before the scope is disposed.</summary>
+    private static Task BackgroundRefreshAsync() => Task.Delay(TimeSpan.FromSeconds(1));
 }
