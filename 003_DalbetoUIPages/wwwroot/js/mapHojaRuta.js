@@ -28,8 +28,9 @@ window.mapHojaRuta = (function () {
             const minLat = Math.min(...lats), maxLat = Math.max(...lats), minLon = Math.min(...lons), maxLon = Math.max(...lons);
             const span = Math.max(maxLat - minLat, maxLon - minLon) || 0.01;
             points = clientes.map((c, i) => {
-                const x = pad + (Number(c.longitud) - minLon) / span * (size - 2 * pad);
-                const y = size - pad - (Number(c.latitud) - minLat) / span * (size - 2 * pad);
+                // Centred on the middle of the box, so a single stop sits in the middle.
+                const x = size / 2 + (Number(c.longitud) - (minLon + maxLon) / 2) / span * (size - 2 * pad);
+                const y = size / 2 - (Number(c.latitud) - (minLat + maxLat) / 2) / span * (size - 2 * pad);
                 const g = el("g", {});
                 const title = el("title", {});
                 title.textContent = [c.nombre, c.direccion, c.localidad].filter(Boolean).join(" - ");
