@@ -63,6 +63,8 @@ public static class AppHost
         var nav = scope.ServiceProvider.GetRequiredService<NavigationManager>();
         typeof(NavigationManager).GetMethod("Initialize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
             .Invoke(nav, ["http://0.0.0.1/", "http://0.0.0.1/"]);
+        // The sign-in screens have loaded the texts before any other screen opens.
+        Task.Run(scope.ServiceProvider.GetRequiredService<ILocalizationService>().InitializeAsync).GetAwaiter().GetResult();
         var ctx = new BunitContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         ctx.Services.AddFallbackServiceProvider(scope.ServiceProvider);
