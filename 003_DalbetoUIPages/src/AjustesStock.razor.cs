@@ -5,6 +5,7 @@ using Radzen;
 using Radzen.Blazor;
 using Dalbeto.Shared.Models.DTOs;
 using Dalbeto.UI.Services;
+using Microsoft.JSInterop;
 
 namespace Dalbeto.UI.Pages;
 

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Radzen;
 using Radzen.Blazor;
 using Dalbeto.Shared.Models.DTOs;
-using Dalbeto.UI.Components;
 using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages;

@@ -30,4 +30,21 @@ namespace Dalbeto.Shared.Models.DTOs
         public long AgrupadorCaja { get; set; }
         public decimal PuestoVenta { get; set; }
     }
+
+    /// <summary>
+    /// Body of PUT api/bancos/{id}: the bank's new name.
+    /// </summary>
+    public class BancoUpdateDto
+    {
+        public long Id { get; set; }
+        public string Nombre { get; set; } = "";
+    }
+
+    /// <summary>
+    /// Body of POST api/bancos: the name of the new bank.
+    /// </summary>
+    public class BancoCreateDto
+    {
+        public string Nombre { get; set; } = "";
+    }
 }

@@ -236,9 +236,17 @@ public class VistaMovimientoDto
     public long Id { get; set; }
     public string? Letra { get; set; }
     public long Punto { get; set; }
-    public long Numero { get; set; }
+    public long? Pv { get; set; }
+    public long? Numero { get; set; }
     public DateTime? Fecha { get; set; }
     public string? Cliente { get; set; }
+    public string? Tipo { get; set; }
+    public string? NombreComprobante { get; set; }
+    public string? Codigo { get; set; }
+    public string? Nombre { get; set; }
+    public string? Estado { get; set; }
+    public string? Observacion { get; set; }
+    public string? OpeNombre { get; set; }
     public string? TipoMovimiento { get; set; }
     public decimal? Total { get; set; }
     public DateTime? FechaUpdate { get; set; }
