@@ -1,0 +1,91 @@
+using Bunit;
+using Dalbeto.UI.Pages;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen;
+using Radzen.Blazor;
+using Xunit;
+
+namespace Dalbeto.Tests.Screens;
+
+[Collection("App")]
+public class StockScreensTests
+{
+    [Fact]
+    public async Task AjustesStock_and_ConsultaCompras_list_the_adjustments_and_purchases_the_back_end_holds()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var ajustes = screens.Render<AjustesStock>();
+        var compras = screens.Render<ConsultaCompras>();
+
+        ajustes.WaitForAssertion(() => Assert.Contains("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("0007", ajustes.Markup);
+        compras.WaitForAssertion(() => Assert.Contains("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("00004521", compras.Markup);
+    }
+
+    [Fact]
+    public async Task ReacomodarStock_recomputes_the_deposit_stock_from_the_lines_of_stock_moving_movements()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var dialog = screens.Render<RadzenDialog>();
+        var page = screens.Render<ReacomodarStock>();
+        ChooseDeposit(page, "Depósito central");
+        page.FindAll("button").First(b => b.TextContent.Contains("Reacomodar Stock")).Click();
+        Confirm(dialog, "Sí, reacomodar");
+
+        // The seed's sale (type 1: moves stock, subtracts) sold one of articles 1 and 2; the quote
+        // (type 2) moves none, so article 3 ends at 0.
+        page.WaitForAssertion(() => Assert.Equal("-1", Stock(store, 1)), TimeSpan.FromSeconds(10));
+        Assert.Equal("-1", Stock(store, 2));
+        Assert.Equal("0", Stock(store, 3));
+        var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
+        Assert.Contains(notifications.Messages, m => m.Severity == NotificationSeverity.Success && m.Detail.Contains("3 actualizados, 0 creados"));
+    }
+
+    [Fact]
+    public async Task PuestaCeroStock_zeroes_the_stock_of_the_chosen_deposit_only_after_confirming()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var dialog = screens.Render<RadzenDialog>();
+        var page = screens.Render<PuestaCeroStock>();
+        ChooseDeposit(page, "Depósito central");
+        page.FindAll("button").First(b => b.TextContent.Contains("puestaCeroStock.ponerCeroStock")).Click();
+        dialog.WaitForAssertion(() => Assert.Contains("puestaCeroStock.siPonerCero", dialog.Markup), TimeSpan.FromSeconds(5));
+        Assert.Equal("40", Stock(store, 1)); // nothing posted before the confirmation
+        Confirm(dialog, "puestaCeroStock.siPonerCero");
+
+        page.WaitForAssertion(() => Assert.Equal("0", Stock(store, 1)), TimeSpan.FromSeconds(10));
+        Assert.All(new[] { 2, 3 }, id => Assert.Equal("0", Stock(store, id)));
+    }
+
+    private static void ChooseDeposit<T>(IRenderedComponent<T> page, string nombre) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        page.WaitForAssertion(() => Assert.Contains(nombre, page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll("li").First(li => li.TextContent.Contains(nombre)).Click();
+    }
+
+    private static void Confirm(IRenderedComponent<RadzenDialog> dialog, string okText)
+    {
+        dialog.WaitForAssertion(() => Assert.Contains(okText, dialog.Markup), TimeSpan.FromSeconds(5));
+        dialog.FindAll("button").First(b => b.TextContent.Contains(okText)).Click();
+    }
+
+    private static string Stock(ApiServer.Store store, int idArticulo) =>
+        ApiServer.Store.Text(ApiServer.Store.Prop(store.List("stock").Single(s =>
+            ApiServer.Store.Text(ApiServer.Store.Prop(s, "idArticulo")) == idArticulo.ToString() &&
+            ApiServer.Store.Text(ApiServer.Store.Prop(s, "idDeposito")) == "1"), "stock"));
+}
