@@ -1,0 +1,103 @@
+using Blazored.LocalStorage;
+using Bunit;
+using Dalbeto.UI.Pages;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen.Blazor;
+using Xunit;
+
+namespace Dalbeto.Tests.Screens;
+
+[Collection("App")]
+public class CashScreensTests
+{
+    [Fact]
+    public async Task Bancos_lists_the_banks_saves_a_new_one_and_asks_for_its_name()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<Bancos>();
+        page.WaitForAssertion(() => Assert.Contains("Banco Nación", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.FindAll("button").First(b => b.TextContent.Contains("botones.agregar")).Click();
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("formularios.requerido", page.Markup), TimeSpan.FromSeconds(5));
+
+        page.Find("input[name=nombre]").Change("Banco Galicia");
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains(store.List("bancos"), b => ApiServer.Store.Text(ApiServer.Store.Prop(b, "nombre")) == "Banco Galicia"), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Banco Galicia", page.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task VistaCheques_shows_the_available_cheques_then_the_used_ones_and_VistaChequesPropios_the_own()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var terceros = screens.Render<VistaCheques>();
+        terceros.WaitForAssertion(() => Assert.Contains("00012345", terceros.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("00054321", terceros.Markup);
+
+        terceros.FindAll("button[role=tab]").First(b => b.TextContent.Contains("vistaCheques.usados")).Click();
+        // The used cheque names the payment order it went into.
+        terceros.WaitForAssertion(() => Assert.Contains("OP X 0001-00000008", terceros.Markup), TimeSpan.FromSeconds(10));
+
+        var propios = screens.Render<VistaChequesPropios>();
+        propios.WaitForAssertion(() => Assert.Contains("00700001", propios.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("Distribuidora del Norte", propios.Markup);
+    }
+
+    [Fact]
+    public async Task IngresoCaja_asks_for_a_reason_and_a_positive_amount()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<IngresoCaja>();
+        page.WaitForAssertion(() => Assert.Contains("common.siguiente", page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll("button").First(b => b.TextContent.Contains("common.siguiente")).Click();
+        page.WaitForAssertion(() => Assert.Contains("caja.errorMotivoRequerido", page.Markup), TimeSpan.FromSeconds(5));
+
+        page.Find("textarea").Change("Cambio para la caja");
+        page.FindAll("button").First(b => b.TextContent.Contains("common.siguiente")).Click();
+        page.WaitForAssertion(() => Assert.Contains("caja.errorImporteMayorCero", page.Markup), TimeSpan.FromSeconds(5));
+    }
+
+    [Fact]
+    public async Task IngresoCaja_back_from_the_payments_posts_the_income_after_confirming_and_IngresosCaja_lists_it()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        // What Siguiente and the payments page leave behind before returning here.
+        var storage = scope.ServiceProvider.GetRequiredService<ILocalStorageService>();
+        await storage.SetItemAsync("ingreso_caja_motivo", "Aporte del dueño");
+        await storage.SetItemAsync("ingreso_caja_importe", 7500m);
+        await storage.SetItemAsync("pagos_origen", "ingreso-caja");
+        await storage.SetItemAsync("pagos_ready", 1);
+
+        var dialog = screens.Render<RadzenDialog>();
+        var ing = screens.Render<IngresoCaja>();
+        dialog.WaitForAssertion(() => Assert.Contains("common.confirmar", dialog.Markup), TimeSpan.FromSeconds(10));
+        dialog.FindAll("button").First(b => b.TextContent.Contains("common.confirmar")).Click();
+
+        ing.WaitForAssertion(() => Assert.Contains(store.List("caja-movimientos"), m =>
+            ApiServer.Store.Text(ApiServer.Store.Prop(m, "motivo")) == "Aporte del dueño" &&
+            ApiServer.Store.Text(ApiServer.Store.Prop(m, "importe")) == "7500"), TimeSpan.FromSeconds(10));
+        Assert.Null(await storage.GetItemAsync<string>("ingreso_caja_motivo"));
+
+        var lista = screens.Render<IngresosCaja>();
+        lista.WaitForAssertion(() => Assert.Contains("Cambio inicial", lista.Markup), TimeSpan.FromSeconds(10));
+    }
+}
