@@ -100,4 +100,43 @@ public class CashScreensTests
         var lista = screens.Render<IngresosCaja>();
         lista.WaitForAssertion(() => Assert.Contains("Cambio inicial", lista.Markup), TimeSpan.FromSeconds(10));
     }
+
+    [Fact]
+    public async Task Cash_and_bank_lists_show_the_rows_the_back_end_holds()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        void Shows<T>(params string[] texts) where T : Microsoft.AspNetCore.Components.IComponent
+        {
+            var page = screens.Render<T>();
+            page.WaitForAssertion(() => Assert.All(texts, t => Assert.Contains(t, page.Markup)), TimeSpan.FromSeconds(10));
+        }
+
+        Shows<Cajas>("Salón");
+        Shows<CuentasBancaria>("123-456/7", "Banco Nación");
+        Shows<Depositos>("Depósito central");
+        Shows<TarjetasCredito>("Visa");
+        Shows<DepositosBancarios>("Depósito del día", "DEP X 0001-00000004");
+        Shows<CuponesDeposito>("Visa", "0001");
+        Shows<VistaCuponesTarjeta>("Juan Pérez"); // the pending coupons (estado false) on the first tab
+    }
+
+    [Fact]
+    public async Task CajaMovimientos_filters_incomes_and_expenses()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<CajaMovimientos>();
+        page.WaitForAssertion(() => Assert.Contains("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll("button").First(b => b.TextContent.Contains("caja.egresos")).Click();
+        page.WaitForAssertion(() => Assert.DoesNotContain("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll("button").First(b => b.TextContent.Contains("caja.ingresos")).Click();
+        page.WaitForAssertion(() => Assert.Contains("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
+    }
 }
