@@ -72,6 +72,52 @@ public class StockScreensTests
         Assert.All(new[] { 2, 3 }, id => Assert.Equal("0", Stock(store, id)));
     }
 
+    [Fact]
+    public async Task EditRenglonAjusteMovimiento_rejects_a_zero_quantity_and_saves_a_new_one()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<EditRenglonAjusteMovimiento>(p => p.Add(x => x.IdMovimiento, 1m).Add(x => x.IdRenglon, 1m));
+        page.WaitForAssertion(() => Assert.Contains("Té en saquitos x25", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.Find("input.rz-numeric-input").Change("0");
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("ajustesStock.cantidadMayorCero", page.Markup), TimeSpan.FromSeconds(5));
+        Assert.Equal("2", Field(store.List("ajustesstock/1/renglones").Single(), "cantidad"));
+
+        page.Find("input.rz-numeric-input").Change("5");
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Equal("5", Field(store.List("ajustesstock/1/renglones").Single(), "cantidad")), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task AgregarRenglonAjusteEditMovimiento_shows_the_article_stock_and_adds_the_line_to_the_adjustment()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<AgregarRenglonAjusteEditMovimiento>(p => p
+            .Add(x => x.IdMovimiento, 1m).Add(x => x.IdArticulo, 3m).Add(x => x.IdDeposito, 1m).Add(x => x.Cantidad, 4m));
+        // Article 3 holds 60 in deposit 1, so the badge tells the stock instead of "no stock".
+        page.WaitForAssertion(() => Assert.Contains("agregarRenglon.existencia", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("agregarRenglon.sinExistencias", page.Markup);
+
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/1/renglones"), r =>
+            Field(r, "idArticulo") == "3" && Field(r, "cantidad") == "4" && Field(r, "observacion") == "Agua mineral 2 l"), TimeSpan.FromSeconds(10));
+        var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
+        Assert.DoesNotContain(notifications.Messages, m => m.Severity == NotificationSeverity.Error);
+    }
+
+    private static string Field(System.Text.Json.Nodes.JsonObject row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
+
     private static void ChooseDeposit<T>(IRenderedComponent<T> page, string nombre) where T : Microsoft.AspNetCore.Components.IComponent
     {
         page.WaitForAssertion(() => Assert.Contains(nombre, page.Markup), TimeSpan.FromSeconds(10));
