@@ -28,6 +28,33 @@ public class StockScreensTests
     }
 
     [Fact]
+    public async Task An_adjustment_and_a_purchase_are_deleted_only_after_confirming()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var dialog = screens.Render<RadzenDialog>();
+
+        var ajustes = screens.Render<AjustesStock>();
+        ajustes.WaitForAssertion(() => Assert.Contains("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
+        ajustes.Find("button[title='botones.eliminar']").Click();
+        dialog.WaitForAssertion(() => Assert.Contains("ajustesStock.confirmarEliminar", dialog.Markup), TimeSpan.FromSeconds(5));
+        Assert.Single(store.List("ajustesstock"));
+        Confirm(dialog, "botones.eliminar");
+        ajustes.WaitForAssertion(() => Assert.DoesNotContain("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
+        Assert.Empty(store.List("ajustesstock"));
+
+        var compras = screens.Render<ConsultaCompras>();
+        compras.WaitForAssertion(() => Assert.Contains("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
+        compras.Find("button[title='consultaCompras.eliminar']").Click();
+        Confirm(dialog, "consultaCompras.eliminar");
+        compras.WaitForAssertion(() => Assert.DoesNotContain("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
+        Assert.Empty(store.List("compras"));
+    }
+
+    [Fact]
     public async Task ReacomodarStock_recomputes_the_deposit_stock_from_the_lines_of_stock_moving_movements()
     {
         await using var api = await AppHost.StartApiAsync();
