@@ -290,7 +290,19 @@ public partial class HybridDataService : IDataService
         using (await DbLock.AcquireAsync())
         {
             await _localDb.CachedData.Where(c => c.Key == endpoint).ExecuteDeleteAsync();
+            DetachCached(key => key == endpoint);
         }
+    }
+
+    /// <summary>
+    /// ExecuteDeleteAsync bypasses the change tracker: a CachedData the context still tracks for a
+    /// deleted key would clash with the row the next CacheDataAsync adds under that key (and leave
+    /// the context failing every later save), so those entries are let go too.
+    /// </summary>
+    private void DetachCached(Func<string, bool> deleted)
+    {
+        foreach (var entry in _localDb.ChangeTracker.Entries<CachedData>().Where(e => deleted(e.Entity.Key)).ToList())
+            entry.State = EntityState.Detached;
     }
 
     /// <summary>
@@ -310,6 +322,7 @@ public partial class HybridDataService : IDataService
             await _localDb.CachedData
                 .Where(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery))
                 .ExecuteDeleteAsync();
+            DetachCached(key => key == recurso || key.StartsWith(conBarra) || key.StartsWith(conQuery));
         }
     }
 

@@ -139,4 +139,40 @@ public class CashScreensTests
         page.FindAll("button").First(b => b.TextContent.Contains("caja.ingresos")).Click();
         page.WaitForAssertion(() => Assert.Contains("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
     }
+
+    [Fact]
+    public async Task New_cards_and_bank_accounts_reach_the_back_end_while_deposits_stay_read_only_in_the_app()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        // On the MAUI platform the deposits page leaves out its add button and form.
+        var depositos = screens.Render<Depositos>();
+        depositos.WaitForAssertion(() => Assert.Contains("Depósito central", depositos.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("botones.agregar", depositos.Markup);
+        Assert.Empty(depositos.FindAll("form"));
+
+        var cuentas = screens.Render<CuentasBancaria>();
+        cuentas.WaitForAssertion(() => Assert.Contains("123-456/7", cuentas.Markup), TimeSpan.FromSeconds(10));
+        cuentas.FindAll("button").First(b => b.TextContent.Contains("botones.agregar")).Click();
+        cuentas.Find("input[name=descripcion]").Change("Caja de ahorro");
+        cuentas.Find("input[name=nro_cuenta]").Change("555-1/2");
+        cuentas.FindAll("li").First(li => li.TextContent.Contains("Banco Santa Fe")).Click();
+        cuentas.Find("form").Submit();
+        cuentas.WaitForAssertion(() => Assert.Contains(store.List("cuentasbancarias"), r =>
+            ApiServer.Store.Text(ApiServer.Store.Prop(r, "nroCuenta")) == "555-1/2" && ApiServer.Store.Text(ApiServer.Store.Prop(r, "idBanco")) == "2"), TimeSpan.FromSeconds(10));
+        cuentas.WaitForAssertion(() => Assert.Contains("555-1/2", cuentas.Markup), TimeSpan.FromSeconds(10));
+
+        // After the account's save the card list still loads (the save's cache invalidation used
+        // to leave the local cache failing every later read).
+        var tarjetas = screens.Render<TarjetasCredito>();
+        tarjetas.WaitForAssertion(() => Assert.Contains("Visa", tarjetas.Markup), TimeSpan.FromSeconds(10));
+        tarjetas.FindAll("button").First(b => b.TextContent.Contains("botones.agregar")).Click();
+        tarjetas.Find("input[name=nombre]").Change("Cabal");
+        tarjetas.Find("form").Submit();
+        tarjetas.WaitForAssertion(() => Assert.Contains(store.List("tarjetas"), r => ApiServer.Store.Text(ApiServer.Store.Prop(r, "nombre")) == "Cabal"), TimeSpan.FromSeconds(10));
+    }
 }
