@@ -55,6 +55,48 @@ public class StockScreensTests
     }
 
     [Fact]
+    public async Task VerImpuestosCompra_lists_the_purchase_taxes_and_the_utilities_open_their_tools()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var nav = screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
+
+        var impuestos = screens.Render<VerImpuestosCompra>();
+        impuestos.WaitForAssertion(() => Assert.Contains("IVA 21% compras", impuestos.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("$ 8.400,00", impuestos.Markup);
+
+        var compras = screens.Render<UtilidadesCompras>();
+        compras.FindAll("button").First(b => b.TextContent.Contains("botones.abrir")).Click();
+        Assert.EndsWith("/imp-clientes-excel", nav.Uri);
+
+        var stock = screens.Render<UtilidadesStock>();
+        stock.FindAll("button").Where(b => b.TextContent.Contains("botones.abrir")).ElementAt(5).Click();
+        Assert.EndsWith("/puesta-cero-stock", nav.Uri);
+    }
+
+    [Fact]
+    public async Task The_VAT_book_exports_tell_when_the_back_end_gives_no_book_for_the_period()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
+
+        // The stand-in keeps no VAT book, so both requests come back unanswered.
+        var ventas = screens.Render<ExportLibroIvaDigital>();
+        ventas.FindAll("button").First(b => b.TextContent.Contains("libroIvaDigital.generar")).Click();
+        ventas.WaitForAssertion(() => Assert.Contains(notifications.Messages, m => m.Detail == "libroIvaDigital.errorGenerar"), TimeSpan.FromSeconds(10));
+
+        var compras = screens.Render<ExportLibroIvaDigitalCompras>();
+        compras.FindAll("button").First(b => b.TextContent.Contains("libroIvaDigitalCompras.generar")).Click();
+        compras.WaitForAssertion(() => Assert.Contains(notifications.Messages, m => m.Detail == "libroIvaDigitalCompras.errorGenerar"), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain(notifications.Messages, m => m.Severity == NotificationSeverity.Success);
+    }
+
+    [Fact]
     public async Task ReacomodarStock_recomputes_the_deposit_stock_from_the_lines_of_stock_moving_movements()
     {
         await using var api = await AppHost.StartApiAsync();
