@@ -95,6 +95,9 @@ public class CashScreensTests
         ing.WaitForAssertion(() => Assert.Contains(store.List("caja-movimientos"), m =>
             ApiServer.Store.Text(ApiServer.Store.Prop(m, "motivo")) == "Aporte del dueño" &&
             ApiServer.Store.Text(ApiServer.Store.Prop(m, "importe")) == "7500"), TimeSpan.FromSeconds(10));
+        // On success the page clears the stored entry and goes to the incomes list.
+        var nav = screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
+        ing.WaitForAssertion(() => Assert.EndsWith("/ingresos-cajas", nav.Uri), TimeSpan.FromSeconds(10));
         Assert.Null(await storage.GetItemAsync<string>("ingreso_caja_motivo"));
 
         var lista = screens.Render<IngresosCaja>();
@@ -174,5 +177,36 @@ public class CashScreensTests
         tarjetas.Find("input[name=nombre]").Change("Cabal");
         tarjetas.Find("form").Submit();
         tarjetas.WaitForAssertion(() => Assert.Contains(store.List("tarjetas"), r => ApiServer.Store.Text(ApiServer.Store.Prop(r, "nombre")) == "Cabal"), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task A_bank_deposit_and_a_card_coupon_are_deleted_after_confirming()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var dialog = screens.Render<RadzenDialog>();
+
+        void ConfirmWith(string okText)
+        {
+            dialog.WaitForAssertion(() => Assert.Contains(okText, dialog.Markup), TimeSpan.FromSeconds(5));
+            dialog.FindAll("button").First(b => b.TextContent.Contains(okText)).Click();
+        }
+
+        var depositos = screens.Render<DepositosBancarios>();
+        depositos.WaitForAssertion(() => Assert.Contains("Depósito del día", depositos.Markup), TimeSpan.FromSeconds(10));
+        depositos.Find("button[title='botones.eliminar']").Click();
+        ConfirmWith("depositosBancarios.siAnular");
+        depositos.WaitForAssertion(() => Assert.DoesNotContain("Depósito del día", depositos.Markup), TimeSpan.FromSeconds(10));
+        Assert.Empty(store.List("depositosbancarios"));
+
+        var cupones = screens.Render<VistaCuponesTarjeta>();
+        cupones.WaitForAssertion(() => Assert.Contains("Juan Pérez", cupones.Markup), TimeSpan.FromSeconds(10));
+        cupones.FindAll("button").First(b => b.InnerHtml.Contains(">delete<")).Click();
+        ConfirmWith("common.ok");
+        cupones.WaitForAssertion(() => Assert.DoesNotContain("Juan Pérez", cupones.Markup), TimeSpan.FromSeconds(10));
+        Assert.Empty(store.List("cupones_tarjetas"));
     }
 }
