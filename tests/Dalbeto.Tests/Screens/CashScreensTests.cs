@@ -16,6 +16,7 @@ public class CashScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -38,6 +39,7 @@ public class CashScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
 
         var terceros = screens.Render<VistaCheques>();
@@ -59,6 +61,7 @@ public class CashScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<IngresoCaja>();
@@ -77,6 +80,7 @@ public class CashScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -110,6 +114,7 @@ public class CashScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
 
         void Shows<T>(params string[] texts) where T : Microsoft.AspNetCore.Components.IComponent
@@ -133,6 +138,7 @@ public class CashScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<CajaMovimientos>();
@@ -149,6 +155,7 @@ public class CashScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -185,6 +192,7 @@ public class CashScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         var dialog = screens.Render<RadzenDialog>();

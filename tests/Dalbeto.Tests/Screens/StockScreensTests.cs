@@ -1,5 +1,6 @@
 using Bunit;
 using Dalbeto.UI.Pages;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Radzen;
 using Radzen.Blazor;
@@ -16,6 +17,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
 
         var ajustes = screens.Render<AjustesStock>();
@@ -33,6 +35,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         var dialog = screens.Render<RadzenDialog>();
@@ -60,6 +63,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var nav = screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
 
@@ -82,6 +86,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
 
@@ -102,6 +107,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -126,6 +132,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -147,6 +154,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -169,6 +177,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -186,6 +195,15 @@ public class StockScreensTests
     }
 
     private static string Field(System.Text.Json.Nodes.JsonObject row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
+
+    /// <summary>Each test starts its own stand-in, so the answers the app cached from an earlier
+    /// test's back end (a list emptied by a delete there) are dropped before the screens read.</summary>
+    internal static async Task ForgetCachedAnswersAsync(IServiceScope scope)
+    {
+        var db = scope.ServiceProvider.GetRequiredService<Dalbeto.Maui.Data.LocalDbContext>();
+        await db.CachedData.ExecuteDeleteAsync();
+        db.ChangeTracker.Clear();
+    }
 
     private static void ChooseDeposit<T>(IRenderedComponent<T> page, string nombre) where T : Microsoft.AspNetCore.Components.IComponent
     {
