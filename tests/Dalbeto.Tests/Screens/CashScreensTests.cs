@@ -217,4 +217,28 @@ public class CashScreensTests
         cupones.WaitForAssertion(() => Assert.DoesNotContain("Juan Pérez", cupones.Markup), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("cupones_tarjetas"));
     }
+
+    [Fact]
+    public async Task CuponesDeposito_offers_Siguiente_once_a_coupon_is_chosen_and_keeps_the_chosen_ones_for_the_deposit_payments()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await using var screens = AppHost.Screens(scope);
+        var nav = screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
+        var storage = scope.ServiceProvider.GetRequiredService<ILocalStorageService>();
+
+        var page = screens.Render<CuponesDeposito>();
+        page.WaitForAssertion(() => Assert.Contains("0001", page.Markup), TimeSpan.FromSeconds(10));
+        // Siguiente shows only once a coupon is chosen.
+        Assert.DoesNotContain("botones.siguiente", page.Markup);
+
+        page.FindAll("button").First(b => b.InnerHtml.Contains(">add<")).Click();
+        page.WaitForAssertion(() => Assert.Contains("cuponesDeposito.totalSeleccionado: $ 2.500,00", page.Markup), TimeSpan.FromSeconds(5));
+        page.FindAll("button").First(b => b.TextContent.Contains("botones.siguiente")).Click();
+
+        page.WaitForAssertion(() => Assert.EndsWith("/pagos-deposito", nav.Uri), TimeSpan.FromSeconds(5));
+        Assert.Equal(new List<long> { 1 }, await storage.GetItemAsync<List<long>>("deposito_cupones_ids"));
+    }
 }
