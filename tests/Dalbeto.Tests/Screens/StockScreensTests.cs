@@ -102,6 +102,39 @@ public class StockScreensTests
     }
 
     [Fact]
+    public async Task AgregarRenglonAjuste_rejects_a_zero_quantity_and_sends_lines_of_a_new_adjustment_to_the_temporary_ones()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        void Guardar(IRenderedComponent<AgregarRenglonAjuste> dialogo) =>
+            dialogo.FindAll("button").First(b => b.TextContent.Contains("agregarRenglon.guardar")).Click();
+
+        // No adjustment yet (and ids up to 1): the line goes to the temporary lines.
+        var nueva = screens.Render<AgregarRenglonAjuste>(p => p.Add(x => x.IdArticulo, 1m).Add(x => x.IdDeposito, 1m));
+        nueva.WaitForAssertion(() => Assert.Contains("agregarRenglon.guardar", nueva.Markup), TimeSpan.FromSeconds(10));
+        nueva.Find("input.rz-numeric-input").Change("0");
+        Guardar(nueva);
+        nueva.WaitForAssertion(() => Assert.Contains("agregarRenglon.errorCantidad", nueva.Markup), TimeSpan.FromSeconds(5));
+        Assert.Empty(store.List("ajustesstock/renglones-temp"));
+        nueva.Find("input.rz-numeric-input").Change("3");
+        Guardar(nueva);
+        nueva.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/renglones-temp"), r =>
+            Field(r, "idArticulo") == "1" && Field(r, "cantidad") == "3" && Field(r, "descripcion") == "Yerba mate 1 kg"), TimeSpan.FromSeconds(10));
+
+        // An existing adjustment (id 2): the line goes to its lines.
+        var existente = screens.Render<AgregarRenglonAjuste>(p => p.Add(x => x.IdArticulo, 2m).Add(x => x.IdDeposito, 1m).Add(x => x.IdMovimiento, 2m));
+        existente.WaitForAssertion(() => Assert.Contains("agregarRenglon.guardar", existente.Markup), TimeSpan.FromSeconds(10));
+        existente.Find("input.rz-numeric-input").Change("2");
+        Guardar(existente);
+        existente.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/2/renglones"), r => Field(r, "idArticulo") == "2"), TimeSpan.FromSeconds(10));
+        Assert.Single(store.List("ajustesstock/renglones-temp"));
+    }
+
+    [Fact]
     public async Task ReacomodarStock_recomputes_the_deposit_stock_from_the_lines_of_stock_moving_movements()
     {
         await using var api = await AppHost.StartApiAsync();
