@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Radzen;
 using Radzen.Blazor;
 using System.Net.Http.Json;
-using Dalbeto.Shared.DTOs;
 using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages;

@@ -11,6 +11,8 @@ using Radzen.Blazor;
 
 namespace Dalbeto.UI.Pages
 {
+    using Shared = global::Dalbeto.Shared;
+
     [Route("/medios-pago")]
     public class MediosPago : ComponentBase
     {

@@ -73,7 +73,6 @@ using Dalbeto.UI;
 #nullable disable
 #nullable restore
 #line 10 "_Imports.razor"
-using Dalbeto.UI.Layout;
 
 #line default
 #line hidden
@@ -94,7 +93,6 @@ using Radzen.Blazor;
 #nullable disable
 #nullable restore
 #line 13 "_Imports.razor"
-using Dalbeto.UI.Components;
 
 #line default
 #line hidden
@@ -134,14 +132,12 @@ using System.Collections.Generic;
 #nullable disable
 #nullable restore
 #line 21 "_Imports.razor"
-using Microsoft.AspNetCore.Components.WebAssembly.Http;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 22 "_Imports.razor"
-using Dalbeto.Shared.Models.Entidades;
 
 #line default
 #line hidden
@@ -155,7 +151,6 @@ using Dalbeto.Shared.Models.DTOs;
 #nullable disable
 #nullable restore
 #line 1 "Pages\MediosPagosCategoria.razor"
-using Microsoft.AspNetCore.Components.QuickGrid;
 
 #line default
 #line hidden

@@ -639,12 +639,12 @@ namespace Dalbeto.UI.Pages
 
         private async Task AddCotizacionClick(MouseEventArgs args)
         {
-            // The dictionary key must match the parameter name on AddCotizacion. A null result
+            // The dictionary key must match the parameter name on AddCotizacione. A null result
             // means the dialog closed without a value, and nothing is reloaded.
-            var result = await DialogService.OpenAsync<AddCotizacion>(L.T("monedas.agregarCotizacion"),
+            var result = await DialogService.OpenAsync<AddCotizacione>(L.T("monedas.agregarCotizacion"),
                 new Dictionary<string, object>
                 {
-                    { "IdMoneda", moneda.Id }
+                    { "IdMoneda", (decimal)moneda.Id }
                 });
             if (result != null)
             {

@@ -198,12 +198,8 @@ public class CuponTarjetaDtoSync
     public bool? Baja { get; set; }
 }
 
-public class MediosPagoDtoSync
+public class MediosPagoDtoSync : MediosPagoDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-    public long? IdCategoria { get; set; }
-    public string? Imagen { get; set; }
     public bool? Baja { get; set; }
 }
 
@@ -242,12 +238,8 @@ public class ModeloControladorDtoSync
     public bool? Baja { get; set; }
 }
 
-public class MonedaDtoSync
+public class MonedaDtoSync : MonedaDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-    public string? Sigla { get; set; }
-    public string? Imagen { get; set; }
     public bool? Baja { get; set; }
 }
 
@@ -274,15 +266,8 @@ public class CajaDtoSync : CajaDto
 {
 }
 
-public class ImpuestoDtoSync
+public class ImpuestoDtoSync : ImpuestoDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-    public string? Tipo { get; set; }
-    public decimal? Porcentaje { get; set; }
-    public decimal? MinimoImponible { get; set; }
-    public decimal? CodAfip { get; set; }
-    public long? IdProvincia { get; set; }
     public bool? Baja { get; set; }
 }
 
@@ -303,10 +288,8 @@ public class OperadorDtoSync
     public bool? Baja { get; set; }
 }
 
-public class CategoriaUsuarioDtoSync
+public class CategoriaUsuarioDtoSync : CategoriaUsuarioDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
     public bool? Baja { get; set; }
 }
 
