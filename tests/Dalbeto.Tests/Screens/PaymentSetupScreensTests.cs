@@ -1,0 +1,146 @@
+using System.Text.Json.Nodes;
+using Bunit;
+using Dalbeto.UI.Pages;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen;
+using Xunit;
+
+namespace Dalbeto.Tests.Screens;
+
+[Collection("App")]
+public class PaymentSetupScreensTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private static IRenderedComponent<IComponent> Open(BunitContext screens, Type screen, params (string Name, object Value)[] parameters) =>
+        screens.Render(b =>
+        {
+            b.OpenComponent(0, screen);
+            foreach (var (name, value) in parameters) b.AddComponentParameter(1, name, value);
+            b.CloseComponent();
+        });
+
+    private static bool Holds(ApiServer.Store store, string collection, string field, string value) =>
+        store.List(collection).Any(r => ApiServer.Store.Text(r[field]) == value);
+
+    [Theory]
+    [InlineData(typeof(MediosPago), "Tarjeta de débito")]
+    [InlineData(typeof(MediosPagosCategoria), "Tarjetas")]
+    [InlineData(typeof(Monedas), "Dólar")]
+    [InlineData(typeof(Percepciones), "Percepción IIBB Santa Fe")]
+    [InlineData(typeof(Retenciones), "Retención Ganancias")]
+    [InlineData(typeof(ConceptosNoGravados), "Concepto no gravado")]
+    [InlineData(typeof(TiposMovimientos), "Factura A compra")]
+    public async Task The_list_shows_the_rows_the_back_end_holds(Type screen, string row)
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = Open(screens, screen);
+
+        page.WaitForAssertion(() => Assert.Contains(row, page.Markup), Wait);
+    }
+
+    // Taxes and payment types are split into tabs by their type letters.
+    [Theory]
+    [InlineData(typeof(AdminImpuestos), "adminImpuestos.tipoR", "Retención Ganancias", "IVA 21%")]
+    [InlineData(typeof(TiposPagos), "tiposPagos.recibos", "Transferencia", "Visa")]
+    public async Task A_tab_lists_the_rows_of_its_type(Type screen, string tab, string row, string otherType)
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var page = Open(screens, screen);
+        page.WaitForAssertion(() => Assert.Contains(tab, page.Markup), Wait);
+
+        // Picked again until the rows have come in (a tab picked before they arrive stays empty).
+        page.WaitForAssertion(() =>
+        {
+            page.FindAll("[role=tab]").Single(t => t.TextContent.Contains(tab)).Click();
+            Assert.Contains(row, page.Markup);
+        }, Wait);
+        Assert.DoesNotContain(otherType, page.Markup);
+    }
+
+    [Theory]
+    [InlineData(typeof(MediosPagosCategoria), "comun.agregar", "mediospagoscategorias")]
+    [InlineData(typeof(MediosPago), "botones.agregar", "medios_pagos")]
+    [InlineData(typeof(AdminImpuestos), "botones.agregar", "impuestos")]
+    public async Task Adding_a_row_reaches_the_back_end(Type screen, string addButton, string collection)
+    {
+        await using var api = await AppHost.StartApiAsync();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var page = Open(screens, screen);
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(addButton)).Click(), Wait);
+
+        page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Nuevo registro"), Wait);
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.True(Holds(store, collection, "nombre", "Nuevo registro")), Wait);
+    }
+
+    // In the app (a MAUI platform) the currency screen is read-only: picking a currency shows its rates.
+    [Fact]
+    public async Task Monedas_shows_the_rates_of_the_picked_currency()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var page = Open(screens, typeof(Monedas));
+
+        page.WaitForAssertion(() => page.FindAll("td").First(td => td.TextContent.Contains("Dólar")).Click(), Wait);
+
+        page.WaitForAssertion(() => Assert.Contains("1.150,00", page.Markup), Wait);
+        Assert.Contains("1.200,00", page.Markup);
+        Assert.DoesNotContain("add_circle_outline", page.Markup);
+    }
+
+    [Fact]
+    public async Task AdminImpuestos_without_a_name_warns_and_sends_nothing()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
+        var page = Open(screens, typeof(AdminImpuestos));
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("botones.agregar")).Click(), Wait);
+
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.Contains(notices.Messages, m => m.Detail == "adminImpuestos.nombre es requerido"), Wait);
+        Assert.Contains("adminImpuestos.errorGuardar", page.Markup);
+        Assert.Equal(5, store.List("impuestos").Count);
+    }
+
+    [Fact]
+    public async Task The_edit_dialogs_save_to_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var categoria = Open(screens, typeof(EditMediosPagosCategoria), ("Id", 2m));
+        categoria.WaitForAssertion(() => Assert.Equal("Tarjetas", categoria.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        categoria.Find("input[name=nombre]").Change("Tarjetas y billeteras");
+        categoria.FindAll("button").First(b => b.TextContent.Contains("guardar", StringComparison.OrdinalIgnoreCase)).Click();
+        categoria.WaitForAssertion(() => Assert.Equal("Tarjetas y billeteras", ApiServer.Store.Text(store.Get("mediospagoscategorias", 2)!["nombre"])), Wait);
+
+        var cotizacion = Open(screens, typeof(EditCotizacion), ("Id", 1L));
+        cotizacion.WaitForAssertion(() => Assert.NotNull(cotizacion.Find("input[name=cotizacion]")), Wait);
+        cotizacion.Find("input[name=cotizacion]").Change("1300");
+        cotizacion.Find("form").Submit();
+        cotizacion.WaitForAssertion(() => Assert.Equal("1300", ApiServer.Store.Text(store.Get("cotizaciones", 1)!["cotizacion"])), Wait);
+    }
+}
