@@ -1,0 +1,165 @@
+using Blazored.LocalStorage;
+using Bunit;
+using Dalbeto.Shared.Models.DTOs;
+using Dalbeto.UI.Pages;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen;
+using Xunit;
+
+namespace Dalbeto.Tests.Screens;
+
+[Collection("App")]
+public class AccountsScreensTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private static IRenderedComponent<IComponent> Open(BunitContext screens, Type screen, params (string Name, object Value)[] parameters) =>
+        screens.Render(b =>
+        {
+            b.OpenComponent(0, screen);
+            foreach (var (name, value) in parameters) b.AddComponentParameter(1, name, value);
+            b.CloseComponent();
+        });
+
+    private static async Task<(Microsoft.AspNetCore.Builder.WebApplication Api, IServiceScope Scope, BunitContext Screens)> SignedInAsync()
+    {
+        var api = await AppHost.StartApiAsync();
+        var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        return (api, scope, AppHost.Screens(scope));
+    }
+
+    private static ApiServer.Store StoreOf(Microsoft.AspNetCore.Builder.WebApplication api) => api.Services.GetRequiredService<ApiServer.Store>();
+
+    [Theory]
+    [InlineData(typeof(Operadors), "Caja")]
+    [InlineData(typeof(CategoriasUsuarios), "Administrador")]
+    [InlineData(typeof(VistaPermisosEmpresas), "Comercio Demo")]
+    public async Task The_list_shows_the_rows_the_back_end_holds(Type screen, string row)
+    {
+        var (api, scope, screens) = await SignedInAsync();
+        await using (api) using (scope) await using (screens)
+        {
+            var page = Open(screens, screen);
+
+            page.WaitForAssertion(() => Assert.Contains(row, page.Markup), Wait);
+            // A read answered from the local copy refreshes it in the background through the
+            // scope's database; it has to end before the scope is disposed.
+            await Task.Delay(1000);
+        }
+    }
+
+    [Fact]
+    public async Task CategoriasUsuarios_adds_a_category_on_the_back_end()
+    {
+        var (api, scope, screens) = await SignedInAsync();
+        await using (api) using (scope) await using (screens)
+        {
+            var page = Open(screens, typeof(CategoriasUsuarios));
+            page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("botones.agregar")).Click(), Wait);
+
+            page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Supervisor"), Wait);
+            page.Find("form").Submit();
+
+            page.WaitForAssertion(() => Assert.Contains(StoreOf(api).List("categorias_usuarios"), c => ApiServer.Store.Text(c["nombre"]) == "Supervisor"), Wait);
+        }
+    }
+
+    [Fact]
+    public async Task EditarUsuario_shows_the_profile_and_saves_it_on_the_user()
+    {
+        var (api, scope, screens) = await SignedInAsync();
+        await using (api) using (scope) await using (screens)
+        {
+            var page = Open(screens, typeof(EditarUsuario));
+            page.WaitForAssertion(() => Assert.Contains("Usuario Demo", page.Markup), Wait);
+
+            page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Usuaria Demo"), Wait);
+            page.Find("form").Submit();
+
+            page.WaitForAssertion(() => Assert.Equal("Usuaria Demo", ApiServer.Store.Text(StoreOf(api).Get("usuarios", 1)!["nombre"])), Wait);
+            Assert.Equal("demo1234", ApiServer.Store.Text(StoreOf(api).Get("usuarios", 1)!["password"]));
+        }
+    }
+
+    // Registration and password reset: an empty email is refused on the page; otherwise the
+    // stand-in decides by the users it holds.
+    [Theory]
+    [InlineData(typeof(Registro), "", "auth.debeIngresarEmail")]
+    [InlineData(typeof(Registro), "nuevo@dalbeto.test", "auth.enviamosContrasena")]
+    [InlineData(typeof(Registro), "demo@dalbeto.test", "El email ya está registrado")]
+    [InlineData(typeof(Olvido), "", "auth.debeIngresarEmail")]
+    [InlineData(typeof(Olvido), "demo@dalbeto.test", "auth.contrasenaEnviada")]
+    [InlineData(typeof(Olvido), "nadie@dalbeto.test", "No hay un usuario con ese email")]
+    public async Task Registro_and_Olvido_answer_through_the_back_end(Type screen, string email, string message)
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await using var screens = AppHost.Screens(scope);
+        var page = Open(screens, screen);
+
+        page.WaitForAssertion(() => page.Find("input[type=email]").Change(email), Wait);
+        page.Find("button.btn-primary").Click();
+
+        page.WaitForAssertion(() => Assert.Contains(message, page.Markup), Wait);
+        if (screen == typeof(Registro) && message == "auth.enviamosContrasena")
+            Assert.Contains(StoreOf(api).List("usuarios"), u => ApiServer.Store.Text(u["email"]) == email);
+    }
+
+    [Fact]
+    public async Task CompraLicencia_stays_unpaid()
+    {
+        var (api, scope, screens) = await SignedInAsync();
+        await using (api) using (scope) await using (screens)
+        {
+            var storage = scope.ServiceProvider.GetRequiredService<ILocalStorageService>();
+            await storage.SetItemAsync("licencia_cantidad", 1m);
+            await storage.SetItemAsync("licencia_total", 10000m);
+            var nav = screens.Services.GetRequiredService<NavigationManager>();
+            var page = Open(screens, typeof(CompraLicencia));
+
+            page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("compraLicencia.pagarMercadoPago")).Click(), Wait);
+
+            page.WaitForAssertion(() => Assert.Contains("Pago pendiente: no hay licencia paga", page.Markup), Wait);
+            Assert.DoesNotContain("compraLicencia.licenciaActivada", page.Markup);
+            Assert.Equal("", nav.ToBaseRelativePath(nav.Uri));
+        }
+    }
+
+    [Fact]
+    public async Task CompraLicencia_without_a_chosen_purchase_goes_back_to_the_trial()
+    {
+        var (api, scope, screens) = await SignedInAsync();
+        await using (api) using (scope) await using (screens)
+        {
+            var storage = scope.ServiceProvider.GetRequiredService<ILocalStorageService>();
+            await storage.RemoveItemAsync("licencia_cantidad");
+            await storage.RemoveItemAsync("licencia_total");
+            var nav = screens.Services.GetRequiredService<NavigationManager>();
+
+            Open(screens, typeof(CompraLicencia));
+
+            Assert.Equal("trial", nav.ToBaseRelativePath(nav.Uri));
+        }
+    }
+
+    [Fact]
+    public async Task The_subscription_dialogs_offer_the_plans_and_ask_for_client_and_plan()
+    {
+        var (api, scope, screens) = await SignedInAsync();
+        await using (api) using (scope) await using (screens)
+        {
+            var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
+            var agregar = Open(screens, typeof(AgregarSuscripcionDialog));
+            agregar.WaitForAssertion(() => Assert.Contains("Plan anual", agregar.Markup), Wait);
+
+            agregar.FindAll("button").First(b => b.TextContent.Contains("Guardar")).Click();
+
+            Assert.Contains(notices.Messages, m => m.Detail == "Debe seleccionar un cliente y un plan");
+
+            var editar = Open(screens, typeof(EditarSuscripcionDialog), ("IdPlanActual", 2L));
+            editar.WaitForAssertion(() => Assert.Contains("Plan mensual", editar.Markup), Wait);
+        }
+    }
+}
