@@ -148,6 +148,9 @@ public class AdminImpuestos : ComponentBase
     private void BuildPestanas(RenderTreeBuilder builder)
     {
         builder.OpenComponent<RadzenTabs>(0);
+        // Keyed by the loaded list: RadzenTabs draws the selected tab's content before its items
+        // take their new content, so a load that only re-rendered it would leave the grids empty.
+        builder.SetKey(impuestos);
         builder.AddComponentParameter(1, "Change", EventCallback.Factory.Create<int>(this, OnTabChange));
         // The tab index is bound both ways, and OnTabChange also sets it. This keeps
         // selectedTabIndex on the visible tab, which TipoDePestanaActual relies on.

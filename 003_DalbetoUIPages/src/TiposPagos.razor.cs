@@ -93,6 +93,10 @@ public class TiposPagos : ComponentBase
                     column.AddAttribute(22, "ChildContent", (RenderFragment)(card =>
                     {
                         card.OpenComponent<RadzenTabs>(23);
+                        // Keyed by the loaded list: RadzenTabs draws the selected tab's content
+                        // before its items take their new content, so a load that only re-rendered
+                        // it would leave the grids empty.
+                        card.SetKey(tiposPagos);
                         card.AddAttribute(24, "SelectedIndex", selectedTabIndex);
                         // Storing the chosen index keeps the same tab selected when the component
                         // re-renders after loading.

@@ -290,7 +290,18 @@ public partial class HybridDataService : IDataService
         using (await DbLock.AcquireAsync())
         {
             await _localDb.CachedData.Where(c => c.Key == endpoint).ExecuteDeleteAsync();
+            DetachCached(c => c.Key == endpoint);
         }
+    }
+
+    /// <summary>
+    /// ExecuteDelete leaves the deleted rows' tracked copies in the context; they go too, or the
+    /// next CacheDataAsync of the same key would clash with them and the read would come back empty.
+    /// </summary>
+    private void DetachCached(Func<CachedData, bool> match)
+    {
+        foreach (var entry in _localDb.ChangeTracker.Entries<CachedData>().Where(e => match(e.Entity)).ToList())
+            entry.State = EntityState.Detached;
     }
 
     /// <summary>
@@ -310,6 +321,7 @@ public partial class HybridDataService : IDataService
             await _localDb.CachedData
                 .Where(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery))
                 .ExecuteDeleteAsync();
+            DetachCached(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery));
         }
     }
 

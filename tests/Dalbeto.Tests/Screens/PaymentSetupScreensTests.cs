@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using Blazored.LocalStorage;
 using Bunit;
 using Dalbeto.UI.Pages;
 using Microsoft.AspNetCore.Components;
@@ -44,25 +45,23 @@ public class PaymentSetupScreensTests
         page.WaitForAssertion(() => Assert.Contains(row, page.Markup), Wait);
     }
 
-    // Taxes and payment types are split into tabs by their type letters.
+    // Taxes and payment types are split into tabs by their type letters; the first tab shows its
+    // rows as soon as they have loaded.
     [Theory]
-    [InlineData(typeof(AdminImpuestos), "adminImpuestos.tipoR", "Retención Ganancias", "IVA 21%")]
-    [InlineData(typeof(TiposPagos), "tiposPagos.recibos", "Transferencia", "Visa")]
-    public async Task A_tab_lists_the_rows_of_its_type(Type screen, string tab, string row, string otherType)
+    [InlineData(typeof(AdminImpuestos), "IVA 10,5%", "adminImpuestos.tipoR", "Retención Ganancias", "IVA 21%")]
+    [InlineData(typeof(TiposPagos), "Transferencia", "tiposPagos.recibos", "Transferencia", "Visa")]
+    public async Task A_tab_lists_the_rows_of_its_type(Type screen, string firstTabRow, string tab, string row, string otherType)
     {
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var page = Open(screens, screen);
-        page.WaitForAssertion(() => Assert.Contains(tab, page.Markup), Wait);
+        page.WaitForAssertion(() => Assert.Contains(firstTabRow, page.Markup), Wait);
 
-        // Picked again until the rows have come in (a tab picked before they arrive stays empty).
-        page.WaitForAssertion(() =>
-        {
-            page.FindAll("[role=tab]").Single(t => t.TextContent.Contains(tab)).Click();
-            Assert.Contains(row, page.Markup);
-        }, Wait);
+        page.FindAll("[role=tab]").Single(t => t.TextContent.Contains(tab)).Click();
+
+        page.WaitForAssertion(() => Assert.Contains(row, page.Markup), Wait);
         Assert.DoesNotContain(otherType, page.Markup);
     }
 
@@ -70,7 +69,7 @@ public class PaymentSetupScreensTests
     [InlineData(typeof(MediosPagosCategoria), "comun.agregar", "mediospagoscategorias")]
     [InlineData(typeof(MediosPago), "botones.agregar", "medios_pagos")]
     [InlineData(typeof(AdminImpuestos), "botones.agregar", "impuestos")]
-    public async Task Adding_a_row_reaches_the_back_end(Type screen, string addButton, string collection)
+    public async Task An_added_row_reaches_the_back_end_and_the_list(Type screen, string addButton, string collection)
     {
         await using var api = await AppHost.StartApiAsync();
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -84,6 +83,7 @@ public class PaymentSetupScreensTests
         page.Find("form").Submit();
 
         page.WaitForAssertion(() => Assert.True(Holds(store, collection, "nombre", "Nuevo registro")), Wait);
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("td"), td => td.TextContent.Contains("Nuevo registro")), Wait);
     }
 
     // In the app (a MAUI platform) the currency screen is read-only: picking a currency shows its rates.
@@ -120,6 +120,37 @@ public class PaymentSetupScreensTests
         page.WaitForAssertion(() => Assert.Contains(notices.Messages, m => m.Detail == "adminImpuestos.nombre es requerido"), Wait);
         Assert.Contains("adminImpuestos.errorGuardar", page.Markup);
         Assert.Equal(5, store.List("impuestos").Count);
+    }
+
+    // A payment order's withholdings: each needs tax, certificate branch and number, and an amount
+    // (prefilled with what is still due); Next shows once they add up to the amount due.
+    [Fact]
+    public async Task CargarRetenciones_loads_a_withholding_on_the_back_end()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await scope.ServiceProvider.GetRequiredService<ILocalStorageService>().SetItemAsync("pago_retenciones_total", 500m);
+        await using var screens = AppHost.Screens(scope);
+        var page = Open(screens, typeof(CargarRetenciones));
+        page.WaitForAssertion(() => Assert.Contains("Retención Ganancias", page.Markup), Wait);
+        Assert.DoesNotContain("IVA 21%", page.Markup);
+
+        page.FindAll("button").First(b => b.TextContent.Contains("cargarRetenciones.agregarRetencion")).Click();
+        page.WaitForAssertion(() => Assert.Contains("cargarRetenciones.reviseDatos", page.Markup), Wait);
+
+        page.FindAll("td").First(td => td.TextContent.Contains("Retención Ganancias")).Click();
+        page.FindAll("input.rz-numeric-input")[0].Change("1");
+        page.FindAll("input.rz-numeric-input")[1].Change("123");
+        page.FindAll("button").First(b => b.TextContent.Contains("cargarRetenciones.agregarRetencion")).Click();
+
+        page.WaitForAssertion(() => Assert.Single(store.List("ordenes-pago/movimientos-impuestos")), Wait);
+        var cargada = store.List("ordenes-pago/movimientos-impuestos")[0];
+        Assert.Equal("Retención Ganancias", ApiServer.Store.Text(cargada["nombreImpuesto"]));
+        Assert.Equal("500", ApiServer.Store.Text(cargada["importe"]));
+        page.WaitForAssertion(() => Assert.Contains("comun.siguiente", page.Markup), Wait);
+        Assert.Contains("cargarRetenciones.totalRetenciones: $ 500,00", page.Markup);
     }
 
     [Fact]
