@@ -162,4 +162,40 @@ public class AccountsScreensTests
             editar.WaitForAssertion(() => Assert.Contains("Plan mensual", editar.Markup), Wait);
         }
     }
+
+    [Fact]
+    public async Task The_company_and_branch_dialogs_save_or_ask_for_the_name()
+    {
+        var (api, scope, screens) = await SignedInAsync();
+        await using (api) using (scope) await using (screens)
+        {
+            var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
+            var empresa = Open(screens, typeof(AdminEmpresaDialog), ("UsuarioId", 1L), ("IsNew", true), ("Empresa", new EmpresaUsuarioAdminDto()));
+            empresa.WaitForAssertion(() => empresa.Find("input[name=nombre]").Change("Sucursal Norte"), Wait);
+            empresa.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click();
+            empresa.WaitForAssertion(() => Assert.Contains(StoreOf(api).List("empresas"),
+                e => ApiServer.Store.Text(e["nombre"]) == "Sucursal Norte" && ApiServer.Store.Text(e["usuario"]) == "1"), Wait);
+
+            var sucursal = Open(screens, typeof(CrearSucursalDialog));
+            sucursal.WaitForAssertion(() => sucursal.FindAll("button").First(b => b.TextContent.Contains("crearSucursalDialog.crear")).Click(), Wait);
+            Assert.Contains(notices.Messages, m => m.Detail == "crearSucursalDialog.ingreseNombre");
+        }
+    }
+
+    // The pages Mercado Pago returns to only inform; their button leads to the sign-in.
+    [Theory]
+    [InlineData(typeof(CompraLicenciaSuccess), "compraLicenciaSuccess.ingresar")]
+    [InlineData(typeof(MpPendiente), "mercadoPago.pendiente.retryButton")]
+    public async Task A_payment_return_page_leads_to_the_sign_in(Type screen, string button)
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await using var screens = AppHost.Screens(scope);
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+        var page = Open(screens, screen);
+
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(button)).Click(), Wait);
+
+        Assert.Equal("login", nav.ToBaseRelativePath(nav.Uri));
+    }
 }

@@ -154,23 +154,42 @@ public class PaymentSetupScreensTests
     }
 
     [Fact]
-    public async Task The_edit_dialogs_save_to_the_back_end()
+    public async Task The_add_and_edit_dialogs_save_to_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         using var scope = AppHost.App.Services.CreateScope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
+        var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
+
+        var medio = Open(screens, typeof(AddMediosPago));
+        medio.WaitForAssertion(() => medio.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click(), Wait);
+        Assert.Contains(notices.Messages, m => m.Detail == "mediosPago.debeIngresarNombre");
+        medio.WaitForAssertion(() => medio.Find("input[name=nombre]").Change("Mercado Pago"), Wait);
+        medio.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click();
+        medio.WaitForAssertion(() => Assert.True(Holds(store, "medios_pagos", "nombre", "Mercado Pago")), Wait);
+
+        var edicion = Open(screens, typeof(EditMediosPago), ("Id", 1m));
+        edicion.WaitForAssertion(() => Assert.Equal("Efectivo", edicion.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        edicion.WaitForAssertion(() => edicion.Find("input[name=nombre]").Change("Efectivo en caja"), Wait);
+        edicion.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click();
+        edicion.WaitForAssertion(() => Assert.Equal("Efectivo en caja", ApiServer.Store.Text(store.Get("medios_pagos", 1)!["nombre"])), Wait);
+
+        var nueva = Open(screens, typeof(AddMediosPagosCategoria));
+        nueva.WaitForAssertion(() => nueva.Find("input[name=nombre]").Change("Billeteras"), Wait);
+        nueva.FindAll("button").First(b => b.TextContent.Contains("botones.guardar")).Click();
+        nueva.WaitForAssertion(() => Assert.True(Holds(store, "mediospagoscategorias", "nombre", "Billeteras")), Wait);
 
         var categoria = Open(screens, typeof(EditMediosPagosCategoria), ("Id", 2m));
         categoria.WaitForAssertion(() => Assert.Equal("Tarjetas", categoria.Find("input[name=nombre]").GetAttribute("value")), Wait);
-        categoria.Find("input[name=nombre]").Change("Tarjetas y billeteras");
+        categoria.WaitForAssertion(() => categoria.Find("input[name=nombre]").Change("Tarjetas y billeteras"), Wait);
         categoria.FindAll("button").First(b => b.TextContent.Contains("guardar", StringComparison.OrdinalIgnoreCase)).Click();
         categoria.WaitForAssertion(() => Assert.Equal("Tarjetas y billeteras", ApiServer.Store.Text(store.Get("mediospagoscategorias", 2)!["nombre"])), Wait);
 
         var cotizacion = Open(screens, typeof(EditCotizacion), ("Id", 1L));
         cotizacion.WaitForAssertion(() => Assert.NotNull(cotizacion.Find("input[name=cotizacion]")), Wait);
-        cotizacion.Find("input[name=cotizacion]").Change("1300");
+        cotizacion.WaitForAssertion(() => cotizacion.Find("input[name=cotizacion]").Change("1300"), Wait);
         cotizacion.Find("form").Submit();
         cotizacion.WaitForAssertion(() => Assert.Equal("1300", ApiServer.Store.Text(store.Get("cotizaciones", 1)!["cotizacion"])), Wait);
     }
