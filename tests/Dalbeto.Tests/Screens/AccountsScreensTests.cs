@@ -182,11 +182,14 @@ public class AccountsScreensTests
         }
     }
 
-    // The pages Mercado Pago returns to only inform; their button leads to the sign-in.
+    // The pages Mercado Pago returns to, and the features page, only inform; their button leads on.
     [Theory]
-    [InlineData(typeof(CompraLicenciaSuccess), "compraLicenciaSuccess.ingresar")]
-    [InlineData(typeof(MpPendiente), "mercadoPago.pendiente.retryButton")]
-    public async Task A_payment_return_page_leads_to_the_sign_in(Type screen, string button)
+    [InlineData(typeof(CompraLicenciaSuccess), "compraLicenciaSuccess.ingresar", "login")]
+    [InlineData(typeof(CompraLicenciaPending), "compraLicenciaPending.reintentar", "login")]
+    [InlineData(typeof(CompraLicenciaFailure), "compraLicenciaFailure.reintentar", "trial")]
+    [InlineData(typeof(MpPendiente), "mercadoPago.pendiente.retryButton", "login")]
+    [InlineData(typeof(Funcionalidades), "nav.ingresar", "login")]
+    public async Task An_information_page_leads_on(Type screen, string button, string target)
     {
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
@@ -196,6 +199,6 @@ public class AccountsScreensTests
 
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(button)).Click(), Wait);
 
-        Assert.Equal("login", nav.ToBaseRelativePath(nav.Uri));
+        Assert.Equal(target, nav.ToBaseRelativePath(nav.Uri));
     }
 }
