@@ -22,6 +22,23 @@ public static class AppHost
 
     public static MauiApp App => _app.Value;
 
+    /// <summary>A scope of the app's container. The data service refreshes its local copy in the
+    /// background on the scope's database context (the app keeps one scope for its whole life), so
+    /// disposing it first lets a refresh under way finish.</summary>
+    public static IServiceScope Scope() => new SettlingScope(App.Services.CreateScope());
+
+    private sealed class SettlingScope(IServiceScope inner) : IServiceScope
+    {
+        public IServiceProvider ServiceProvider => inner.ServiceProvider;
+
+        public void Dispose()
+        {
+            Thread.Sleep(300);
+            Task.Run(async () => { using (await Dalbeto.Maui.Data.DbLock.AcquireAsync()) { } }).GetAwaiter().GetResult();
+            inner.Dispose();
+        }
+    }
+
     /// <summary>Starts the back-end stand-in on a free loopback port and points the app at it.</summary>
     public static async Task<Microsoft.AspNetCore.Builder.WebApplication> StartApiAsync()
     {

@@ -15,7 +15,7 @@ public class AppTests
     [Fact]
     public void Every_service_the_screens_inject_resolves_from_MauiProgram()
     {
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         // The web view attaches its NavigationManager to the page's address before any component runs.
         var nav = scope.ServiceProvider.GetRequiredService<NavigationManager>();
         typeof(NavigationManager).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic)!
@@ -40,7 +40,7 @@ public class AppTests
     {
         _ = AppHost.App;
         AppSettings.ApiBaseUrl = "http://127.0.0.1:9/";
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         var db = scope.ServiceProvider.GetRequiredService<LocalDbContext>();
         await db.CacheDataAsync("api/monedas", "[{\"id\":7,\"nombre\":\"Peso\"}]");
 

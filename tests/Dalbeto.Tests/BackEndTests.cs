@@ -14,7 +14,7 @@ public class BackEndTests
     public async Task Login_accepts_the_seed_user_and_refuses_a_wrong_password()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         var auth = scope.ServiceProvider.GetRequiredService<IAuthService>();
 
         var wrong = await auth.Login("demo@dalbeto.test", "otra");
@@ -29,7 +29,7 @@ public class BackEndTests
     public async Task Full_sync_fills_the_local_tables_after_signing_in()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         var auth = scope.ServiceProvider.GetRequiredService<IAuthService>();
         var login = await auth.Login("demo@dalbeto.test", "demo1234");
         Assert.True(login.Success, login.Error);
@@ -53,7 +53,7 @@ public class BackEndTests
     {
         var api = await AppHost.StartApiAsync();
         var url = AppSettings.ApiBaseUrl;
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         var auth = scope.ServiceProvider.GetRequiredService<IAuthService>();
         Assert.True((await auth.Login("demo@dalbeto.test", "demo1234")).Success);
         var sync = scope.ServiceProvider.GetRequiredService<SyncManager>();

@@ -36,7 +36,7 @@ public class LocalizationTests
     [Fact]
     public async Task Every_literal_key_of_the_screens_resolves_to_text_and_formats_its_placeholders()
     {
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         var l = await LocalizationAsync(scope);
 
         var keys = ScreenKeys();
@@ -51,7 +51,7 @@ public class LocalizationTests
     public async Task The_operator_sign_in_and_the_dashboard_show_texts_and_no_raw_key()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await using var screens = AppHost.Screens(scope);
         var keys = ScreenKeys().Where(k => k.Contains('.')).ToList();
 

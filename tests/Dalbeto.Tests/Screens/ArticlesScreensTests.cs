@@ -16,7 +16,7 @@ public class ArticlesScreensTests
     public async Task Articulos_lists_the_articles_the_back_end_holds()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -36,7 +36,7 @@ public class ArticlesScreensTests
     {
         await using var api = await AppHost.StartApiAsync();
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -59,7 +59,7 @@ public class ArticlesScreensTests
     {
         await using var api = await AppHost.StartApiAsync();
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -101,7 +101,7 @@ public class ArticlesScreensTests
     {
         await using var api = await AppHost.StartApiAsync();
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -136,7 +136,7 @@ public class ArticlesScreensTests
     public async Task BuscarArticulosAlquiler_finds_the_rental_articles_and_hands_the_chosen_one_back()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo("/buscararticulosalquiler?search=andamio");
@@ -159,7 +159,7 @@ public class ArticlesScreensTests
     public async Task ImportarFotosArticulos_sends_the_barcode_articles_without_photo_and_logs_each_result()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
@@ -184,7 +184,7 @@ public class ArticlesScreensTests
     {
         await using var api = await AppHost.StartApiAsync();
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
@@ -226,7 +226,7 @@ public class ArticlesScreensTests
     {
         await using var api = await AppHost.StartApiAsync();
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
@@ -266,7 +266,7 @@ public class ArticlesScreensTests
             // The page formats in the culture the app sets for its threads (MauiProgram).
             var culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
             string servidor = 15000m.ToString("N0", culture), terminal = 4500m.ToString("N0", culture);
-            using var scope = AppHost.App.Services.CreateScope();
+            using var scope = AppHost.Scope();
             await using var screens = PreciosScreens(scope);
             var page = screens.Render<Precios>();
             page.WaitForAssertion(() =>
@@ -276,7 +276,7 @@ public class ArticlesScreensTests
             }, Wait);
         }
 
-        using (var scope = AppHost.App.Services.CreateScope())
+        using (var scope = AppHost.Scope())
         {
             await using var screens = PreciosScreens(scope);
             var page = screens.Render<Precios>();

@@ -14,7 +14,7 @@ public class CashScreensTests
     public async Task Bancos_lists_the_banks_saves_a_new_one_and_asks_for_its_name()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -37,7 +37,7 @@ public class CashScreensTests
     public async Task VistaCheques_shows_the_available_cheques_then_the_used_ones_and_VistaChequesPropios_the_own()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -59,7 +59,7 @@ public class CashScreensTests
     public async Task IngresoCaja_asks_for_a_reason_and_a_positive_amount()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -78,7 +78,7 @@ public class CashScreensTests
     public async Task IngresoCaja_back_from_the_payments_posts_the_income_after_confirming_and_IngresosCaja_lists_it()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -112,7 +112,7 @@ public class CashScreensTests
     public async Task Cash_and_bank_lists_show_the_rows_the_back_end_holds()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -136,7 +136,7 @@ public class CashScreensTests
     public async Task CajaMovimientos_filters_incomes_and_expenses()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -153,7 +153,7 @@ public class CashScreensTests
     public async Task New_cards_and_bank_accounts_reach_the_back_end_while_deposits_stay_read_only_in_the_app()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -190,7 +190,7 @@ public class CashScreensTests
     public async Task A_bank_deposit_and_a_card_coupon_are_deleted_after_confirming()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -222,7 +222,7 @@ public class CashScreensTests
     public async Task CuponesDeposito_offers_Siguiente_once_a_coupon_is_chosen_and_keeps_the_chosen_ones_for_the_deposit_payments()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);

@@ -14,7 +14,7 @@ public class CustomersScreensTests
     public async Task Clientes_lists_the_customers_the_back_end_holds()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -27,7 +27,7 @@ public class CustomersScreensTests
     public async Task AddCliente_saves_the_new_customer_to_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -47,7 +47,7 @@ public class CustomersScreensTests
     public async Task AddCliente_without_a_name_shows_the_required_message_and_saves_nothing()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -66,7 +66,7 @@ public class CustomersScreensTests
     public async Task EditCli_saves_the_changed_customer_to_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -83,7 +83,7 @@ public class CustomersScreensTests
     public async Task EditCli_with_a_CUIT_that_fails_its_check_digit_says_so_and_saves_nothing()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var notifications = screens.Render<RadzenNotification>();
@@ -103,7 +103,7 @@ public class CustomersScreensTests
     public async Task Proveedores_adds_a_supplier_through_its_dialog_and_lists_it_with_the_others()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var dialogs = screens.Render<RadzenDialog>();
@@ -126,7 +126,7 @@ public class CustomersScreensTests
     public async Task VistaCtasctes_lists_the_pending_entries_of_the_customer_kept_from_the_last_visit()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         screens.JSInterop.Setup<string>("localStorage.getItem", "vistaCtasctes_clienteId").SetResult("2");
@@ -146,7 +146,7 @@ public class CustomersScreensTests
     public async Task VistaCtasctesProv_lists_the_pending_entries_of_the_supplier_kept_from_the_last_visit()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         screens.JSInterop.Setup<string>("localStorage.getItem", "vistaCtasctesProv_proveedorId").SetResult("3");
@@ -164,7 +164,7 @@ public class CustomersScreensTests
     public async Task Recibos_lists_the_receipts_and_deletes_the_confirmed_one_from_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var dialogs = screens.Render<RadzenDialog>();
@@ -182,7 +182,7 @@ public class CustomersScreensTests
     public async Task OrdenPago_without_supplier_and_reason_shows_its_message()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -196,7 +196,7 @@ public class CustomersScreensTests
     public async Task A_payment_order_paid_over_its_total_asks_about_the_change_and_is_created_with_its_payments()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var dialogs = screens.Render<RadzenDialog>();
@@ -235,7 +235,7 @@ public class CustomersScreensTests
     public async Task VerProveedores_lists_the_suppliers_and_opens_the_chosen_one_for_editing()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -251,7 +251,7 @@ public class CustomersScreensTests
     public async Task AddCliProv_asks_for_the_type_then_saves_the_new_supplier()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var notifications = screens.Render<RadzenNotification>();
@@ -276,7 +276,7 @@ public class CustomersScreensTests
     public async Task ImpClientesExcel_reads_the_workbook_and_imports_new_customers_and_updates_those_found_by_code()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         using var libro = new ClosedXML.Excel.XLWorkbook();
@@ -313,7 +313,7 @@ public class CustomersScreensTests
     public async Task EditMastersProveedore_asks_for_the_code_then_saves_the_supplier_article_to_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var notifications = screens.Render<RadzenNotification>();
@@ -336,7 +336,7 @@ public class CustomersScreensTests
     public async Task EditCli_takes_the_location_picked_on_the_map_picker_and_saves_it()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var dialogs = screens.Render<RadzenDialog>();

@@ -13,7 +13,7 @@ public class ManagementScreensTests
     public async Task Notas_lists_the_notes_and_a_new_note_reaches_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -36,7 +36,7 @@ public class ManagementScreensTests
     public async Task Editing_a_note_from_the_list_and_a_task_reaches_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -61,7 +61,7 @@ public class ManagementScreensTests
     public async Task AddTarea_posts_the_task_with_its_defaults_to_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -84,7 +84,7 @@ public class ManagementScreensTests
     public async Task HojasRuta_lists_the_route_sheets_the_back_end_holds()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -98,7 +98,7 @@ public class ManagementScreensTests
     public async Task EditHojaRuta_assigns_a_free_sale_and_MapaHojaRuta_draws_the_located_stops()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -125,7 +125,7 @@ public class ManagementScreensTests
     public async Task EditReserva_asks_for_a_table_and_books_the_table_given()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -152,7 +152,7 @@ public class ManagementScreensTests
     public async Task Glistados_lists_the_groups_and_a_group_its_listings()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -167,7 +167,7 @@ public class ManagementScreensTests
     public async Task Estadisticas_totals_the_sales_of_the_chosen_period()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         // The chart asks the browser for its size, as the web view answers it.
@@ -192,7 +192,7 @@ public class ManagementScreensTests
     public async Task RemitosHarineros_emits_a_pending_delivery_note()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -215,7 +215,7 @@ public class ManagementScreensTests
     public async Task RemitosCarnicos_lists_by_the_state_chosen()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -232,7 +232,7 @@ public class ManagementScreensTests
     public async Task DisenadorMesas_saves_the_floor_size_with_its_tables_and_a_new_floor()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();

@@ -15,16 +15,15 @@ public class StockScreensTests
     public async Task AjustesStock_and_ConsultaCompras_list_the_adjustments_and_purchases_the_back_end_holds()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
 
         var ajustes = screens.Render<AjustesStock>();
-        var compras = screens.Render<ConsultaCompras>();
-
         ajustes.WaitForAssertion(() => Assert.Contains("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains("0007", ajustes.Markup);
+        var compras = screens.Render<ConsultaCompras>();
         compras.WaitForAssertion(() => Assert.Contains("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains("00004521", compras.Markup);
     }
@@ -33,7 +32,7 @@ public class StockScreensTests
     public async Task An_adjustment_and_a_purchase_are_deleted_only_after_confirming()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -61,7 +60,7 @@ public class StockScreensTests
     public async Task VerImpuestosCompra_lists_the_purchase_taxes_and_the_utilities_open_their_tools()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -84,7 +83,7 @@ public class StockScreensTests
     public async Task The_VAT_book_exports_tell_when_the_back_end_gives_no_book_for_the_period()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -105,7 +104,7 @@ public class StockScreensTests
     public async Task AgregarRenglonAjuste_rejects_a_zero_quantity_and_sends_lines_of_a_new_adjustment_to_the_temporary_ones()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -138,7 +137,7 @@ public class StockScreensTests
     public async Task ReacomodarStock_recomputes_the_deposit_stock_from_the_lines_of_stock_moving_movements()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -163,7 +162,7 @@ public class StockScreensTests
     public async Task PuestaCeroStock_zeroes_the_stock_of_the_chosen_deposit_only_after_confirming()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -185,7 +184,7 @@ public class StockScreensTests
     public async Task EditRenglonAjusteMovimiento_rejects_a_zero_quantity_and_saves_a_new_one()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
@@ -208,7 +207,7 @@ public class StockScreensTests
     public async Task AgregarRenglonAjusteEditMovimiento_shows_the_article_stock_and_adds_the_line_to_the_adjustment()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);

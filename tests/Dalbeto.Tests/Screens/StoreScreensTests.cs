@@ -16,7 +16,7 @@ public class StoreScreensTests
     public async Task ConfigurarCarrito_shows_the_store_setup_and_saves_it_with_a_default_address_for_a_too_short_one()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -42,7 +42,7 @@ public class StoreScreensTests
     public async Task ConfigurarCarrito_adds_a_section_only_with_a_name()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -68,7 +68,7 @@ public class StoreScreensTests
     public async Task BuscarProductoPS_lists_the_shop_catalogue_and_narrows_it_to_the_search()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -95,7 +95,7 @@ public class StoreScreensTests
     public async Task Marketplace_search_pages_and_dialogs_list_their_catalogues()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -113,7 +113,7 @@ public class StoreScreensTests
     public async Task BuscarImagenML_finds_the_images_whose_title_matches()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -133,7 +133,7 @@ public class StoreScreensTests
     public async Task BuscarProductoPYPage_imports_a_catalogue_product_as_a_new_article()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -155,7 +155,7 @@ public class StoreScreensTests
     public async Task Each_marketplace_sync_queue_lists_its_pending_entries()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
@@ -177,7 +177,7 @@ public class StoreScreensTests
     public async Task ColaSincronizacionPY_shows_the_pending_entries_and_retries_a_failed_one()
     {
         await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.App.Services.CreateScope();
+        using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();

@@ -1,12 +1,5 @@
 namespace Dalbeto.Shared.Models.DTOs;
 
-/// <summary>Operador as the task dialogs list it (api/operadores): Id and Nombre feed the dropdowns.</summary>
-public class OperadorDto
-{
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-}
-
 /// <summary>Task priority (api/prioridades); Prioridad is the text the dropdown shows.</summary>
 public class PrioridadDto
 {
