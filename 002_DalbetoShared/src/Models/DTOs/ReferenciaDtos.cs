@@ -246,4 +246,9 @@ public class VistaMovimientoDto
     public string? NroMovimiento { get; set; }
     public long? Id_Operador { get; set; }
     public decimal? Neto { get; set; }
+    public Dictionary<string, decimal>? PagosPorTipo { get; set; }
+    public string? NombreComprobante { get; set; }
+    public long? Pv { get; set; }
+    public string? Nombre { get; set; }
+    public string? Observacion { get; set; }
 }
