@@ -48,6 +48,25 @@ public static class Ventas
             });
         });
 
+        // The signed-in operator's invoicing choices (cliente, deposito, moneda, lista-precios,
+        // vendedor, puesto): the body's fields are written onto its operador row; the post goes
+        // to idPv and answers with the post.
+        app.MapPut("/api/ventas/facturacion/operador/{campo}", async (HttpContext ctx, string campo) =>
+        {
+            var claims = (JsonObject)ctx.Items["claims"]!;
+            var operadorId = long.TryParse(Store.Text(claims["operadorId"]), out var o) ? o : 0;
+            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || store.Get("operador", operadorId) == null)
+                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Operador o datos inválidos" }, statusCode: 400);
+            if (campo.Equals("puesto", StringComparison.OrdinalIgnoreCase))
+            {
+                var idPv = Store.Prop(body, "puestoId") ?? Store.Prop(body, "idPuesto");
+                store.Update("operador", operadorId, new JsonObject { ["idPv"] = idPv?.DeepClone() });
+                var puesto = long.TryParse(Store.Text(idPv), out var p) ? store.Get("puestos", p) : null;
+                return Results.Json(new JsonObject { ["success"] = puesto != null, ["data"] = puesto });
+            }
+            return Results.Json(new JsonObject { ["success"] = true, ["data"] = store.Update("operador", operadorId, body) });
+        });
+
         // Taxes of an invoice: its movimientos_impuestos rows with the tax's name and minimum.
         app.MapGet("/api/movimientos/impuestos-factura", (long? idMovimiento) =>
         {

@@ -1,5 +1,9 @@
 using Bunit;
+using Dalbeto.Maui;
+using Dalbeto.Maui.Data;
+using Dalbeto.Shared.Models.DTOs;
 using Dalbeto.UI.Pages;
+using Dalbeto.UI.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -59,5 +63,49 @@ public class SalesScreensTests
             Assert.Contains("IVA 21%", page.Markup);
             Assert.Contains("590", page.Markup);
         }, TimeSpan.FromSeconds(10));
+    }
+
+    /// <summary>Invoicing while the back end is down, through the calls the invoicing screen makes:
+    /// HybridDataService keeps the lines, numbers and saves the sale locally, and the next sync posts it.</summary>
+    [Fact]
+    public async Task A_sale_invoiced_while_the_server_is_down_is_saved_locally_and_reaches_the_stand_in_on_the_next_sync()
+    {
+        var api = await AppHost.StartApiAsync();
+        var url = AppSettings.ApiBaseUrl;
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        // The signed-in operator's claims into the global state (nothing in the app calls this yet).
+        await scope.ServiceProvider.GetRequiredService<Dalbeto.Maui.Services.MauiGlobalStateService>().LoadFromStorage();
+        await api.StopAsync();
+        await api.DisposeAsync();
+        var data = scope.ServiceProvider.GetRequiredService<IDataService>();
+
+        // No lines yet: the sale is refused rather than saved at $ 0.
+        await data.PutAsync<object>("api/ventas/facturacion/operador/cliente", new { idCliente = 1 });
+        var vacia = await data.PostAsync<ApiResponse<GuardarFacturaResponseDto>>("api/ventas/facturacion/guardar", new { IdTipoMovimiento = 1L, IdPuesto = 1L });
+        Assert.False(vacia!.Success);
+        Assert.Contains("no tiene ítems", vacia.Error);
+
+        var renglon = await data.PostAsync<ApiResponse<RenglonConTotalesDto>>("api/ventas/facturacion/renglones",
+            new { idArticulo = 1L, descripcion = "Yerba mate 1 kg", cantidad = 2m, precio = 2500m, neto = 2066.12m, idIva = 1L, idDeposito = 1L });
+        Assert.True(renglon!.Success);
+        Assert.Equal(2 * 2066.12m * 1.21m, renglon.Data.Totales.Total); // net of both units plus IVA 21%
+
+        var guardada = await data.PostAsync<ApiResponse<GuardarFacturaResponseDto>>("api/ventas/facturacion/guardar", new { IdTipoMovimiento = 1L, IdPuesto = 1L });
+        Assert.True(guardada!.Success, guardada.Error);
+        var db = scope.ServiceProvider.GetRequiredService<LocalDbContext>();
+        var mov = await db.Movimientos.FindAsync(guardada.Data.Id);
+        Assert.True(mov!.PendienteSync);
+
+        await using var again = ApiServer.Program.Build([], url.TrimEnd('/'));
+        await again.StartAsync();
+        await scope.ServiceProvider.GetRequiredService<SyncManager>().SyncPendingChangesAsync();
+
+        Assert.Empty(await db.GetPendingSyncItemsAsync());
+        var store = again.Services.GetRequiredService<ApiServer.Store>();
+        var enviado = Assert.Single(store.List("movimientos"), m => (long?)m["id"] == mov.ServerId);
+        Assert.Equal(1, (long)enviado["tipoMovimientoId"]!);
+        Assert.Equal(mov.Total, (decimal)enviado["total"]!);
+        Assert.Equal(1, (long)Assert.Single(store.List("operador"), o => (long?)o["id"] == 1)["idCliente"]!);
     }
 }
