@@ -1,6 +1,6 @@
 // Part of the back-end stand-in (see Program.cs), not the real server: the sales routes whose
 // answers the generic collection routes cannot shape, computed from the rows the store holds
-// (cajas, movimientos, pagos_movimientos, movimientos_impuestos, impuestos).
+// (cajas, movimientos, renglon, pagos_movimientos, movimientos_impuestos, impuestos, operador).
 using System.Globalization;
 using System.Text.Json.Nodes;
 
@@ -23,8 +23,11 @@ public static class Ventas
             var movs = store.List("movimientos")
                 .Where(m => Num(m, "caja") == id && Store.Text(Store.Prop(m, "baja")) != "true").ToList();
             var ids = movs.Select(Store.IdOf).ToHashSet();
+            var tiposPago = store.List("tipos_pagos");
             var pagos = store.List("pagos_movimientos")
                 .Where(p => ids.Contains((long?)Num(p, "idMovimiento")) && Store.Text(Store.Prop(p, "baja")) != "true").ToList();
+            foreach (var p in pagos.Where(p => Store.Prop(p, "tipoPagoNombre") == null))
+                p["tipoPagoNombre"] = Store.Text(Store.Prop(tiposPago.FirstOrDefault(t => Store.IdOf(t) == Num(p, "idTipoPago")), "nombre"));
 
             var filas = new JsonArray();
             foreach (var m in movs)
@@ -65,6 +68,29 @@ public static class Ventas
                 return Results.Json(new JsonObject { ["success"] = puesto != null, ["data"] = puesto });
             }
             return Results.Json(new JsonObject { ["success"] = true, ["data"] = store.Update("operador", operadorId, body) });
+        });
+
+        // The lines that move an article (in a deposit when idDeposito is given), with their
+        // movement's date, party and number; nostock picks the lines with that noStock value.
+        app.MapGet("/api/articulos/{id:long}/renglones", (long id, long? idDeposito, int? nostock) =>
+        {
+            var movs = store.List("movimientos");
+            var depositos = store.List("depositos");
+            var filas = store.List("renglon")
+                .Where(r => Num(r, "idArticulo") == id && Store.Text(Store.Prop(r, "baja")) != "true"
+                    && (idDeposito is null or 0 || Num(r, "idDeposito") == idDeposito)
+                    && (nostock == null || Num(r, "noStock") == nostock))
+                .Select(r =>
+                {
+                    var fila = Store.Clone(r);
+                    var mov = movs.FirstOrDefault(m => Store.IdOf(m) == Num(r, "idMovimiento"));
+                    foreach (var (campo, desde) in new[] { ("fecha", "fecha"), ("tipo", "tipo"), ("letra", "letra"), ("pv", "pv"), ("numero", "numero"), ("cliprovNombre", "nombre"), ("observacion", "observacion") })
+                        fila[campo] = Store.Prop(mov, desde)?.DeepClone();
+                    fila["deposito"] = Store.Text(Store.Prop(depositos.FirstOrDefault(d => Store.IdOf(d) == Num(r, "idDeposito")), "nombre"));
+                    fila["importe"] = Num(r, "precio") * Num(r, "cantidad");
+                    return (JsonNode?)fila;
+                });
+            return Results.Json(new JsonArray(filas.ToArray()));
         });
 
         // Taxes of an invoice: its movimientos_impuestos rows with the tax's name and minimum.

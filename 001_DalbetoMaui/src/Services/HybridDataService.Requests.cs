@@ -289,8 +289,17 @@ public partial class HybridDataService : IDataService
     {
         using (await DbLock.AcquireAsync())
         {
+            DetachCached(c => c.Key == endpoint);
             await _localDb.CachedData.Where(c => c.Key == endpoint).ExecuteDeleteAsync();
         }
+    }
+
+    /// <summary>ExecuteDelete bypasses the change tracker: a row it deletes that was read before
+    /// stays tracked, and caching the same key again then fails. Such rows are let go first.</summary>
+    private void DetachCached(Func<CachedData, bool> match)
+    {
+        foreach (var entry in _localDb.ChangeTracker.Entries<CachedData>().Where(e => match(e.Entity)).ToList())
+            entry.State = EntityState.Detached;
     }
 
     /// <summary>
@@ -307,6 +316,7 @@ public partial class HybridDataService : IDataService
 
         using (await DbLock.AcquireAsync())
         {
+            DetachCached(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery));
             await _localDb.CachedData
                 .Where(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery))
                 .ExecuteDeleteAsync();

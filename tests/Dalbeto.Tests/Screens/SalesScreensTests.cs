@@ -5,6 +5,8 @@ using Dalbeto.Shared.Models.DTOs;
 using Dalbeto.UI.Pages;
 using Dalbeto.UI.Services;
 using Microsoft.AspNetCore.Components;
+using Radzen;
+using Radzen.Blazor;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -108,4 +110,102 @@ public class SalesScreensTests
         Assert.Equal(mov.Total, (decimal)enviado["total"]!);
         Assert.Equal(1, (long)Assert.Single(store.List("operador"), o => (long?)o["id"] == 1)["idCliente"]!);
     }
+
+    [Fact]
+    public async Task AddCotizacione_saves_the_rate_to_the_stand_in_and_asks_for_the_currency_when_none_is_chosen()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var antes = store.List("cotizaciones").Count;
+
+        var page = screens.Render<AddCotizacione>(p => p.Add(x => x.IdMoneda, 1m));
+        page.WaitForAssertion(() => Assert.Contains("Dólar", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("rz-alert", page.Markup));
+        Assert.Equal(antes, store.List("cotizaciones").Count);
+
+        var moneda = page.FindComponent<RadzenDropDown<decimal?>>();
+        await page.InvokeAsync(() => moneda.Instance.ValueChanged.InvokeAsync(2m));
+        page.Find("input[name=cotizacion]").Change("1250");
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.Equal(antes + 1, store.List("cotizaciones").Count), TimeSpan.FromSeconds(10));
+        var nueva = store.List("cotizaciones").Last();
+        Assert.Equal(2m, (decimal)nueva["idMonedaSecundaria"]!);
+        Assert.Equal(1250m, (decimal)nueva["cotizacion"]!);
+        Assert.Equal("M", (string?)nueva["tipo"]);
+    }
+
+    [Fact]
+    public async Task AddPagosMovimiento_posts_the_payment_and_the_movement_list_shows_it_in_its_payment_column()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<AddPagosMovimiento>(p => p.Add(x => x.IdMovimiento, 2m).Add(x => x.IdTipoPago, 2m));
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=importe]")), TimeSpan.FromSeconds(10));
+        page.Find("input[name=importe]").Change("1100");
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.Contains(store.List("pagos_movimientos"), r => (decimal?)r["idMovimiento"] == 2 && (decimal?)r["importe"] == 1100), TimeSpan.FromSeconds(10));
+        var movimientos = screens.Render<Movimientos>();
+        var segundo = (string?)store.Get("tipos_pagos", 2)!["nombre"];
+        movimientos.WaitForAssertion(() => Assert.Contains(segundo!, movimientos.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task AdminReportesMovimientos_lists_creates_and_requires_a_name()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+        var avisos = scope.ServiceProvider.GetRequiredService<NotificationService>();
+
+        var page = screens.Render<AdminReportesMovimientos>();
+        page.WaitForAssertion(() => Assert.Contains("Ventas del día", page.Markup), TimeSpan.FromSeconds(10));
+
+        Boton(page, L.T("botones.nuevo")).Click();
+        Boton(page, L.T("botones.guardar")).Click();
+        Assert.Contains(avisos.Messages, m => m.Detail == L.T("reportesMovimientos.nombreRequerido"));
+        Assert.Single(store.List("reportes-movimientos"));
+
+        var campos = page.FindComponents<RadzenTextBox>();
+        campos[^3].Find("input").Change("Cierre de caja");
+        Boton(page, L.T("botones.guardar")).Click();
+
+        // The save drops the list kept locally, and the reload takes the stand-in's again.
+        page.WaitForAssertion(() => Assert.Contains("Cierre de caja", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains(store.List("reportes-movimientos"), r => (string?)r["nombre"] == "Cierre de caja");
+    }
+
+    [Fact]
+    public async Task VistaRenglons_lists_the_lines_that_moved_the_article()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<VistaRenglons>(p => p.Add(x => x.IdArticulo, 1L).Add(x => x.IdDeposito, 1L));
+
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Yerba mate 1 kg", page.Markup);
+            Assert.Contains("Juan Pérez", page.Markup);
+        }, TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("Agua mineral", page.Markup);
+    }
+
+    private static AngleSharp.Dom.IElement Boton<T>(IRenderedComponent<T> page, string texto) where T : IComponent =>
+        page.FindAll("button").First(b => b.TextContent.Contains(texto));
 }
