@@ -1,6 +1,7 @@
 // Part of the back-end stand-in (see Program.cs), not the real server: the sales routes whose
 // answers the generic collection routes cannot shape, computed from the rows the store holds
-// (cajas, movimientos, renglon, pagos_movimientos, movimientos_impuestos, impuestos, operador).
+// (cajas, movimientos, renglon, pagos_movimientos, movimientos_impuestos, impuestos, operador,
+// articulos, listas_precios, cotizaciones, cliprov_ret, renglones_pendientes).
 using System.Globalization;
 using System.Text.Json.Nodes;
 
@@ -56,8 +57,7 @@ public static class Ventas
         // to idPv and answers with the post.
         app.MapPut("/api/ventas/facturacion/operador/{campo}", async (HttpContext ctx, string campo) =>
         {
-            var claims = (JsonObject)ctx.Items["claims"]!;
-            var operadorId = long.TryParse(Store.Text(claims["operadorId"]), out var o) ? o : 0;
+            var operadorId = Operador(ctx);
             if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || store.Get("operador", operadorId) == null)
                 return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Operador o datos inválidos" }, statusCode: 400);
             if (campo.Equals("puesto", StringComparison.OrdinalIgnoreCase))
@@ -93,6 +93,76 @@ public static class Ventas
             return Results.Json(new JsonArray(filas.ToArray()));
         });
 
+        // The invoice being built: the signed-in operator's lines wait in renglones_pendientes
+        // (with their table, if any) until the invoice is saved.
+        app.MapGet("/api/ventas/facturacion/articulo/{id:long}", (long id) => Data(store.Get("articulos", id)));
+        app.MapGet("/api/ventas/facturacion/impuesto/{id:long}", (long id) => Data(store.Get("impuestos", id)));
+        app.MapGet("/api/ventas/facturacion/page-data", (HttpContext ctx) =>
+            Data(new JsonObject { ["operador"] = store.Get("operador", Operador(ctx)) }));
+
+        // An article's price in a list and currency: its price, moved by the list's percentage,
+        // converted with the rate between the article's currency and the one asked for.
+        app.MapGet("/api/ventas/facturacion/precio-cotizado", (long idLista, long idArticulo, long idMoneda) =>
+        {
+            var articulo = store.Get("articulos", idArticulo);
+            var lista = store.Get("listas_precios", idLista);
+            if (articulo == null || lista == null) return Data(null);
+            var precio = Num(articulo, "precio") * (1 + Num(lista, "porcentaje") / 100);
+            var desde = (long)Num(articulo, "idMoneda");
+            if (desde != idMoneda)
+            {
+                var cot = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == desde && Num(c, "idMonedaSecundaria") == idMoneda);
+                var inversa = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == idMoneda && Num(c, "idMonedaSecundaria") == desde);
+                if (cot != null) precio = Store.Text(Store.Prop(cot, "tipo")) == "D" ? precio / Num(cot, "cotizacion") : precio * Num(cot, "cotizacion");
+                else if (inversa != null && Num(inversa, "cotizacion") != 0) precio = Store.Text(Store.Prop(inversa, "tipo")) == "D" ? precio * Num(inversa, "cotizacion") : precio / Num(inversa, "cotizacion");
+                else return Data(null);
+            }
+            return Data(new JsonObject { ["precioCotizado"] = Math.Round(precio, 2) });
+        });
+
+        app.MapPost("/api/ventas/facturacion/renglones", async (HttpContext ctx) =>
+        {
+            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || Num(body, "cantidad") <= 0)
+                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Renglón inválido" }, statusCode: 400);
+            body["idOperador"] = Operador(ctx);
+            var renglon = store.Add("renglones_pendientes", body);
+            var idMesa = Store.Prop(body, "idMesa") == null ? (long?)null : (long)Num(body, "idMesa");
+            var totales = new JsonObject();
+            decimal neto = 0, iva = 0;
+            foreach (var r in Pendientes(store, ctx, idMesa))
+            {
+                neto += NetoDe(r);
+                iva += NetoDe(r) * Num(store.Get("impuestos", (long)Num(r, "idIva")), "porcentaje") / 100;
+            }
+            totales["neto"] = neto;
+            totales["iva"] = iva;
+            totales["totalImpuestos"] = iva;
+            totales["total"] = neto + iva;
+            return Data(new JsonObject { ["renglon"] = renglon, ["totales"] = totales });
+        });
+
+        // The taxes of the invoice being built: the IVA of its lines by rate, and the perceptions
+        // its customer bears (cliprov_ret charged "S"), each only from its taxable minimum on.
+        app.MapGet("/api/ventas/facturacion/impuestos", (HttpContext ctx, long? idMesa) =>
+        {
+            var lineas = Pendientes(store, ctx, idMesa).ToList();
+            var filas = new JsonArray();
+            foreach (var g in lineas.GroupBy(r => (long)Num(r, "idIva")).Where(g => g.Key != 0))
+            {
+                var imp = store.Get("impuestos", g.Key);
+                var base_ = g.Sum(NetoDe);
+                filas.Add(Impuesto(imp, base_, base_ * Num(imp, "porcentaje") / 100));
+            }
+            var neto = lineas.Sum(NetoDe);
+            var cliente = Num(store.Get("operador", Operador(ctx)), "idCliente");
+            foreach (var ret in store.List("cliprov_ret").Where(r => Num(r, "idCliprov") == cliente && cliente != 0 && Store.Text(Store.Prop(r, "seCobra")) == "S"))
+            {
+                var imp = store.Get("impuestos", (long)Num(ret, "idImpuesto"));
+                filas.Add(Impuesto(imp, neto, neto >= Num(imp, "minimoImponible") ? neto * Num(ret, "porcentaje") / 100 : 0));
+            }
+            return Results.Json(filas);
+        });
+
         // Taxes of an invoice: its movimientos_impuestos rows with the tax's name and minimum.
         app.MapGet("/api/movimientos/impuestos-factura", (long? idMovimiento) =>
         {
@@ -113,6 +183,28 @@ public static class Ventas
             return Results.Json(new JsonArray(filas.ToArray()));
         });
     }
+
+    private static IResult Data(JsonObject? data) =>
+        Results.Json(new JsonObject { ["success"] = data != null, ["data"] = data, ["error"] = data == null ? "No encontrado" : null });
+
+    private static long Operador(HttpContext ctx) =>
+        long.TryParse(Store.Text(((JsonObject)ctx.Items["claims"]!)["operadorId"]), out var id) ? id : 0;
+
+    private static IEnumerable<JsonObject> Pendientes(Store store, HttpContext ctx, long? idMesa) =>
+        store.List("renglones_pendientes").Where(r => Num(r, "idOperador") == Operador(ctx)
+            && (idMesa == null ? Store.Prop(r, "idMesa") == null : Num(r, "idMesa") == idMesa));
+
+    /// <summary>A line's net: unit net times quantity, less its discount percentage.</summary>
+    private static decimal NetoDe(JsonObject r) => Num(r, "neto") * Num(r, "cantidad") * (1 - Num(r, "descuento") / 100);
+
+    private static JsonNode Impuesto(JsonObject? imp, decimal neto, decimal importe) => new JsonObject
+    {
+        ["nombre"] = Store.Text(Store.Prop(imp, "nombre")),
+        ["neto"] = Math.Round(neto, 2),
+        ["totalImpuesto"] = Math.Round(importe, 2),
+        ["importe"] = Math.Round(importe, 2),
+        ["minimoImponible"] = Num(imp, "minimoImponible")
+    };
 
     private static decimal Num(JsonObject? row, string key) =>
         decimal.TryParse(Store.Text(Store.Prop(row, key)), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out var v) ? v : 0m;

@@ -206,6 +206,42 @@ public class SalesScreensTests
         Assert.DoesNotContain("Agua mineral", page.Markup);
     }
 
+    [Fact]
+    public async Task AgregarRenglonFacturacion_adds_the_line_at_the_list_price_and_VerPercepciones_shows_its_IVA_and_the_customers_perception()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+
+        var vacio = screens.Render<AgregarRenglonFacturacion>(p => p.Add(x => x.IdArticulo, 1L).Add(x => x.Cantidad, 0m));
+        vacio.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", vacio.Markup), TimeSpan.FromSeconds(10));
+        Boton(vacio, L.T("agregarRenglon.guardar")).Click();
+        Assert.Contains("rz-alert", vacio.Markup);
+        Assert.Empty(store.List("renglones_pendientes"));
+
+        var page = screens.Render<AgregarRenglonFacturacion>(p => p.Add(x => x.IdArticulo, 1L).Add(x => x.Cantidad, 1m));
+        page.WaitForAssertion(() => Assert.Contains("2.500", page.Find("input.rz-spinner-input, .rz-numeric input").GetAttribute("value") ?? ""), TimeSpan.FromSeconds(10));
+        Boton(page, L.T("agregarRenglon.guardar")).Click();
+        page.WaitForAssertion(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        var renglon = store.List("renglones_pendientes")[0];
+        Assert.Equal(2500m, (decimal)renglon["precio"]!);
+        Assert.Equal(Math.Round(2500m / 1.21m, 2), Math.Round((decimal)renglon["neto"]!, 2)); // the price carries IVA 21%
+
+        // Customer 2 bears the IIBB perception (2.5% from a taxable 1000 on).
+        await scope.ServiceProvider.GetRequiredService<IDataService>().PutAsync<object>("api/ventas/facturacion/operador/cliente", new { idCliente = 2 });
+        var impuestos = screens.Render<VerPercepcionesFacturacion>(p => p.Add(x => x.IdCliente, 2L));
+        impuestos.WaitForAssertion(() =>
+        {
+            Assert.Contains("IVA 21%", impuestos.Markup);
+            Assert.Contains("433,88", impuestos.Markup);
+            Assert.Contains("Percepción IIBB Santa Fe", impuestos.Markup);
+            Assert.Contains("51,65", impuestos.Markup);
+        }, TimeSpan.FromSeconds(10));
+    }
+
     private static AngleSharp.Dom.IElement Boton<T>(IRenderedComponent<T> page, string texto) where T : IComponent =>
         page.FindAll("button").First(b => b.TextContent.Contains(texto));
 }
