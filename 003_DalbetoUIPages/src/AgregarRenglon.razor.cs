@@ -256,8 +256,8 @@ namespace Dalbeto.UI.Pages
             {
                 // If the article call returns null, articulo stays null and the loading text
                 // remains instead of the form.
-                var articuloResult = await DataService.GetAsync<ArticuloDto>($"api/articulos/{Id}");
-                articulo = articuloResult;
+                var articuloResult = await DataService.GetAsync<ApiResponse<ArticuloDto>>($"api/articulos/{Id}");
+                articulo = articuloResult?.Data;
                 
                 if (articulo != null)
                 {

@@ -103,22 +103,11 @@ public static class Ventas
         // An article's price in a list and currency: its price, moved by the list's percentage,
         // converted with the rate between the article's currency and the one asked for.
         app.MapGet("/api/ventas/facturacion/precio-cotizado", (long idLista, long idArticulo, long idMoneda) =>
-        {
-            var articulo = store.Get("articulos", idArticulo);
-            var lista = store.Get("listas_precios", idLista);
-            if (articulo == null || lista == null) return Data(null);
-            var precio = Num(articulo, "precio") * (1 + Num(lista, "porcentaje") / 100);
-            var desde = (long)Num(articulo, "idMoneda");
-            if (desde != idMoneda)
-            {
-                var cot = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == desde && Num(c, "idMonedaSecundaria") == idMoneda);
-                var inversa = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == idMoneda && Num(c, "idMonedaSecundaria") == desde);
-                if (cot != null) precio = Store.Text(Store.Prop(cot, "tipo")) == "D" ? precio / Num(cot, "cotizacion") : precio * Num(cot, "cotizacion");
-                else if (inversa != null && Num(inversa, "cotizacion") != 0) precio = Store.Text(Store.Prop(inversa, "tipo")) == "D" ? precio * Num(inversa, "cotizacion") : precio / Num(inversa, "cotizacion");
-                else return Data(null);
-            }
-            return Data(new JsonObject { ["precioCotizado"] = Math.Round(precio, 2) });
-        });
+            Precio(store, idLista, idArticulo, idMoneda) is { } precio ? Data(new JsonObject { ["precioCotizado"] = precio }) : Data(null));
+        app.MapGet("/api/articulos/{id:long}/precio", (long id, long idLista, long idMoneda) =>
+            Precio(store, idLista, id, idMoneda) is { } precio
+                ? Data(new JsonObject { ["precioOriginal"] = Num(store.Get("articulos", id), "precio"), ["precioConvertido"] = precio })
+                : Data(null));
 
         app.MapPost("/api/ventas/facturacion/renglones", async (HttpContext ctx) =>
         {
@@ -163,6 +152,25 @@ public static class Ventas
             return Results.Json(filas);
         });
 
+        // A salesperson's commission on an article, kept in articulos_vendedores.
+        app.MapPost("/api/articulos/{id:long}/vendedores", async (HttpContext ctx, long id) =>
+        {
+            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var vendedor = store.Get("vendedores", (long)Num(body, "idVendedor"));
+            if (store.Get("articulos", id) == null || vendedor == null) return Data(null);
+            return Data(store.Add("articulos_vendedores", new JsonObject
+            {
+                ["idArticulo"] = id,
+                ["idVendedor"] = Store.IdOf(vendedor),
+                ["vendedorNombre"] = Store.Text(Store.Prop(vendedor, "nombre")),
+                ["porcComision"] = Store.Prop(body, "porcComision")?.DeepClone()
+            }));
+        });
+
+        // A reservation customer is read bare (the quick-customer dialog reads it so).
+        app.MapGet("/api/reservas/clientes/{id:long}", (long id) =>
+            store.Get("reservas/clientes", id) is { } cliente ? Results.Json(cliente) : Results.Json(new JsonObject { ["success"] = false, ["error"] = "No encontrado" }, statusCode: 404));
+
         // Taxes of an invoice: its movimientos_impuestos rows with the tax's name and minimum.
         app.MapGet("/api/movimientos/impuestos-factura", (long? idMovimiento) =>
         {
@@ -182,6 +190,26 @@ public static class Ventas
                 });
             return Results.Json(new JsonArray(filas.ToArray()));
         });
+    }
+
+    /// <summary>An article's price in a list and currency: its price, moved by the list's
+    /// percentage, converted with the rate between the article's currency and the one asked for.</summary>
+    private static decimal? Precio(Store store, long idLista, long idArticulo, long idMoneda)
+    {
+        var articulo = store.Get("articulos", idArticulo);
+        var lista = store.Get("listas_precios", idLista);
+        if (articulo == null || lista == null) return null;
+        var precio = Num(articulo, "precio") * (1 + Num(lista, "porcentaje") / 100);
+        var desde = (long)Num(articulo, "idMoneda");
+        if (desde != idMoneda)
+        {
+            var cot = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == desde && Num(c, "idMonedaSecundaria") == idMoneda);
+            var inversa = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == idMoneda && Num(c, "idMonedaSecundaria") == desde);
+            if (cot != null) precio = Store.Text(Store.Prop(cot, "tipo")) == "D" ? precio / Num(cot, "cotizacion") : precio * Num(cot, "cotizacion");
+            else if (inversa != null && Num(inversa, "cotizacion") != 0) precio = Store.Text(Store.Prop(inversa, "tipo")) == "D" ? precio * Num(inversa, "cotizacion") : precio / Num(inversa, "cotizacion");
+            else return null;
+        }
+        return Math.Round(precio, 2);
     }
 
     private static IResult Data(JsonObject? data) =>

@@ -242,6 +242,98 @@ public class SalesScreensTests
         }, TimeSpan.FromSeconds(10));
     }
 
+    [Fact]
+    public async Task AgregarRenglon_posts_the_article_at_the_operators_list_price_and_refuses_a_zero_quantity()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        // The signed-in operator's claims into the global state (nothing in the app calls this yet).
+        await scope.ServiceProvider.GetRequiredService<IGlobalStateService>().LoadFromStorage();
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var page = screens.Render<AgregarRenglon>(p => p.Add(x => x.Id, 2L));
+        page.WaitForAssertion(() => Assert.Contains("Té en saquitos x25", page.Markup), TimeSpan.FromSeconds(10));
+        page.Find("input[name=cantidad]").Change("0");
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("rz-alert", page.Markup));
+        Assert.Empty(store.List("renglones"));
+
+        page.Find("input[name=cantidad]").Change("3");
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Single(store.List("renglones")), TimeSpan.FromSeconds(10));
+        var renglon = store.List("renglones")[0];
+        Assert.Equal(3m, (decimal)renglon["cantidad"]!);
+        Assert.Equal((decimal)store.Get("articulos", 2)!["precio"]!, (decimal)renglon["precio"]!);
+        Assert.Equal(1m, (decimal)renglon["idOperador"]!);
+    }
+
+    [Fact]
+    public async Task AddArtVen_gives_the_article_a_salesperson_and_asks_for_one_when_none_is_chosen()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+        var avisos = scope.ServiceProvider.GetRequiredService<NotificationService>();
+
+        var page = screens.Render<AddArtVen>(p => p.Add(x => x.IdArticulo, 1L));
+        Boton(page, L.T("botones.guardar")).Click();
+        page.WaitForAssertion(() => Assert.Contains(avisos.Messages, m => m.Detail == "Debe seleccionar un vendedor"));
+
+        await page.InvokeAsync(() => page.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(2L));
+        page.Find("input[name=porcComision]").Change("5");
+        Boton(page, L.T("botones.guardar")).Click();
+
+        page.WaitForAssertion(() => Assert.Single(store.List("articulos_vendedores")), TimeSpan.FromSeconds(10));
+        var fila = store.List("articulos_vendedores")[0];
+        Assert.Equal(1L, (long)fila["idArticulo"]!);
+        Assert.Equal(2L, (long)fila["idVendedor"]!);
+        Assert.Equal(5m, (decimal)fila["porcComision"]!);
+    }
+
+    [Fact]
+    public async Task AddClienteRapido_creates_a_quick_customer_and_edits_an_existing_one()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+
+        var nuevo = screens.Render<AddClienteRapido>();
+        nuevo.Find("input[name=nombre]").Change("Pedro Gil");
+        nuevo.FindComponents<RadzenTextBox>()[1].Find("input").Change("341-5550002");
+        nuevo.Find("form").Submit();
+        nuevo.WaitForAssertion(() => Assert.Contains(store.List("reservas/clientes"), c => (string?)c["nombre"] == "Pedro Gil" && (string?)c["telefono"] == "341-5550002"), TimeSpan.FromSeconds(10));
+
+        var edicion = screens.Render<AddClienteRapido>(p => p.Add(x => x.id, 1L));
+        edicion.WaitForAssertion(() => Assert.Equal("Lucía Fernández", edicion.Find("input[name=nombre]").GetAttribute("value")), TimeSpan.FromSeconds(10));
+        edicion.Find("input[name=nombre]").Change("Lucía Fernández Paz");
+        edicion.Find("form").Submit();
+        edicion.WaitForAssertion(() => Assert.Equal("Lucía Fernández Paz", (string?)store.Get("reservas/clientes", 1)!["nombre"]), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task BuscarClienteFacturacion_lists_the_customers_to_pick_from()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var page = screens.Render<BuscarClienteFacturacion>();
+
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Juan Pérez", page.Markup);
+            Assert.Contains("María Gómez", page.Markup);
+        }, TimeSpan.FromSeconds(10));
+    }
+
     private static AngleSharp.Dom.IElement Boton<T>(IRenderedComponent<T> page, string texto) where T : IComponent =>
         page.FindAll("button").First(b => b.TextContent.Contains(texto));
 }
