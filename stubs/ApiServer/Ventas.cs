@@ -109,6 +109,33 @@ public static class Ventas
                 ? Data(new JsonObject { ["precioOriginal"] = Num(store.Get("articulos", id), "precio"), ["precioConvertido"] = precio })
                 : Data(null));
 
+        app.MapGet("/api/ventas/facturacion/articulo-completo/{id:long}", (long id) => Data(store.Get("articulos", id)));
+        app.MapGet("/api/ventas/facturacion/stock", (long idDeposito, long idArticulo) =>
+            Data(new JsonObject { ["existencia"] = store.List("stock").Where(r => Num(r, "idArticulo") == idArticulo && Num(r, "idDeposito") == idDeposito).Sum(r => Num(r, "stock")) }));
+        app.MapGet("/api/ventas/facturacion/articulo-imagenes/{id:long}", (long id) =>
+            Results.Json(new JsonArray(store.List("articulos_imagenes").Where(r => Num(r, "idArticulo") == id).ToArray<JsonNode?>())));
+
+        // A variable article's variations are the articles whose idArticuloPadre is it; each
+        // carries one detail per attribute in articulos_atributos.
+        app.MapGet("/api/ventas/facturacion/articulo-atributos/{id:long}", (long id) =>
+            Results.Json(new JsonArray(AtributosDeVariaciones(store, id).Select(r => (long)Num(r, "idAtributo")).Distinct()
+                .Select(a => (JsonNode?)new JsonObject { ["idAtributo"] = a, ["nombre"] = Store.Text(Store.Prop(store.Get("atributos", a), "nombre")) }).ToArray())));
+        app.MapGet("/api/ventas/facturacion/articulo-detalle-atributos/{id:long}", (long id) =>
+            Results.Json(new JsonArray(AtributosDeVariaciones(store, id).Select(r => (long)Num(r, "idDetalleAtributo")).Distinct()
+                .Select(d => store.Get("atributos_detalle", d))
+                .Select(d => (JsonNode?)new JsonObject { ["idAtributo"] = Num(d, "idAtributo"), ["idDetalleAtributo"] = Store.IdOf(d!), ["nombreDetalle"] = Store.Text(Store.Prop(d, "nombre")) }).ToArray())));
+        app.MapPost("/api/ventas/facturacion/buscar-variacion", async (HttpContext ctx) =>
+        {
+            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var pedidos = (Store.Prop(body, "atributos") as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                .Select(a => ((long)Num(a, "idAtributo"), (long)Num(a, "idDetalleAtributo"))).ToHashSet();
+            var rows = AtributosDeVariaciones(store, (long)Num(body, "idArticuloPadre")).ToList();
+            var id = rows.GroupBy(r => (long)Num(r, "idArticulo"))
+                .FirstOrDefault(g => g.Select(r => ((long)Num(r, "idAtributo"), (long)Num(r, "idDetalleAtributo"))).ToHashSet().SetEquals(pedidos))?.Key;
+            var variacion = id == null ? null : store.Get("articulos", id.Value);
+            return Data(variacion == null ? null : new JsonObject { ["idArticulo"] = id, ["nombre"] = Store.Text(Store.Prop(variacion, "nombre")), ["imagen"] = Store.Prop(variacion, "imagen")?.DeepClone() });
+        });
+
         app.MapPost("/api/ventas/facturacion/renglones", async (HttpContext ctx) =>
         {
             if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || Num(body, "cantidad") <= 0)
@@ -171,6 +198,11 @@ public static class Ventas
         app.MapGet("/api/reservas/clientes/{id:long}", (long id) =>
             store.Get("reservas/clientes", id) is { } cliente ? Results.Json(cliente) : Results.Json(new JsonObject { ["success"] = false, ["error"] = "No encontrado" }, statusCode: 404));
 
+        // The marketplace catalogues (WhatsApp, PedidosYa) cannot be had here: their product
+        // searches answer that the catalogue is not connected.
+        foreach (var (ruta, nombre) in new[] { ("/api/whatsapp-catalog/products", "WhatsApp"), ("/api/pedidosya/products", "PedidosYa") })
+            app.MapGet(ruta, () => Results.Json(new JsonObject { ["items"] = new JsonArray(), ["total"] = 0, ["error"] = $"El catálogo de {nombre} no está conectado a este servidor" }));
+
         // Taxes of an invoice: its movimientos_impuestos rows with the tax's name and minimum.
         app.MapGet("/api/movimientos/impuestos-factura", (long? idMovimiento) =>
         {
@@ -210,6 +242,12 @@ public static class Ventas
             else return null;
         }
         return Math.Round(precio, 2);
+    }
+
+    private static IEnumerable<JsonObject> AtributosDeVariaciones(Store store, long idPadre)
+    {
+        var variaciones = store.List("articulos").Where(a => Num(a, "idArticuloPadre") == idPadre && idPadre != 0).Select(Store.IdOf).ToHashSet();
+        return store.List("articulos_atributos").Where(r => variaciones.Contains((long)Num(r, "idArticulo")));
     }
 
     private static IResult Data(JsonObject? data) =>

@@ -334,6 +334,45 @@ public class SalesScreensTests
         }, TimeSpan.FromSeconds(10));
     }
 
+    [Fact]
+    public async Task SeleccionarVariacionFacturacion_adds_the_variation_of_the_chosen_size_at_its_price()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+
+        var page = screens.Render<SeleccionarVariacionFacturacion>(p => p.Add(x => x.IdArticulo, 4L).Add(x => x.Cantidad, 2m));
+        page.WaitForAssertion(() => Assert.Contains("Talle", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.FindAll("button").First(b => b.TextContent.Trim() == "L").Click();
+        page.WaitForAssertion(() => Assert.Contains("Remera talle L", page.Markup), TimeSpan.FromSeconds(10));
+        Boton(page, L.T("seleccionarVariacion.guardar")).Click();
+
+        page.WaitForAssertion(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        var renglon = store.List("renglones_pendientes")[0];
+        Assert.Equal(6L, (long)renglon["idArticulo"]!);
+        Assert.Equal(8500m, (decimal)renglon["precio"]!);
+        Assert.Equal(2m, (decimal)renglon["cantidad"]!);
+    }
+
+    [Fact]
+    public async Task The_marketplace_product_searches_show_that_their_catalogue_is_not_connected()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.App.Services.CreateScope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var whatsapp = screens.Render<BuscarProductoWA>();
+        var pedidosYa = screens.Render<BuscarProductoPY>();
+
+        whatsapp.WaitForAssertion(() => Assert.Contains("El catálogo de WhatsApp no está conectado", whatsapp.Markup), TimeSpan.FromSeconds(10));
+        pedidosYa.WaitForAssertion(() => Assert.Contains("El catálogo de PedidosYa no está conectado", pedidosYa.Markup), TimeSpan.FromSeconds(10));
+    }
+
     private static AngleSharp.Dom.IElement Boton<T>(IRenderedComponent<T> page, string texto) where T : IComponent =>
         page.FindAll("button").First(b => b.TextContent.Contains(texto));
 }
