@@ -100,8 +100,7 @@ public static class Ventas
         app.MapGet("/api/ventas/facturacion/page-data", (HttpContext ctx) =>
             Data(new JsonObject { ["operador"] = store.Get("operador", Operador(ctx)) }));
 
-        // An article's price in a list and currency: its price, moved by the list's percentage,
-        // converted with the rate between the article's currency and the one asked for.
+        // An article's price in a list and currency (see Precio).
         app.MapGet("/api/ventas/facturacion/precio-cotizado", (long idLista, long idArticulo, long idMoneda) =>
             Precio(store, idLista, idArticulo, idMoneda) is { } precio ? Data(new JsonObject { ["precioCotizado"] = precio }) : Data(null));
         app.MapGet("/api/articulos/{id:long}/precio", (long id, long idLista, long idMoneda) =>
