@@ -296,7 +296,7 @@ public class SalesScreensTests
     }
 
     [Fact]
-    public async Task AddClienteRapido_creates_a_quick_customer_and_edits_an_existing_one()
+    public async Task AddClienteRapido_requires_a_name_creates_a_quick_customer_and_edits_an_existing_one()
     {
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.App.Services.CreateScope();
@@ -305,6 +305,10 @@ public class SalesScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var nuevo = screens.Render<AddClienteRapido>();
+        nuevo.Find("form").Submit();
+        nuevo.WaitForAssertion(() => Assert.Contains(scope.ServiceProvider.GetRequiredService<ILocalizationService>().T("validacion.requerido"), nuevo.Markup));
+        Assert.Single(store.List("reservas/clientes"));
+
         nuevo.Find("input[name=nombre]").Change("Pedro Gil");
         nuevo.FindComponents<RadzenTextBox>()[1].Find("input").Change("341-5550002");
         nuevo.Find("form").Submit();
