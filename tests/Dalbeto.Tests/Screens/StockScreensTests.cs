@@ -155,7 +155,7 @@ public class StockScreensTests
         Assert.Equal("-1", Stock(store, 2));
         Assert.Equal("0", Stock(store, 3));
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
-        Assert.Contains(notifications.Messages, m => m.Severity == NotificationSeverity.Success && m.Detail.Contains("3 actualizados, 0 creados"));
+        Assert.Contains(notifications.Messages, m => m.Severity == NotificationSeverity.Success && m.Detail.Contains("5 actualizados, 0 creados")); // the five stock rows of deposit 1
     }
 
     [Fact]

@@ -254,4 +254,5 @@ public class VistaMovimientoDto
     public string? NroMovimiento { get; set; }
     public long? Id_Operador { get; set; }
     public decimal? Neto { get; set; }
+    public Dictionary<string, decimal>? PagosPorTipo { get; set; }
 }

@@ -1,0 +1,271 @@
+// Part of the back-end stand-in (see Program.cs), not the real server: the sales routes whose
+// answers the generic collection routes cannot shape, computed from the rows the store holds
+// (cajas, movimientos, renglon, pagos_movimientos, movimientos_impuestos, impuestos, operador,
+// articulos, listas_precios, cotizaciones, cliprov_ret, renglones_pendientes).
+using System.Globalization;
+using System.Text.Json.Nodes;
+
+namespace ApiServer;
+
+public static class Ventas
+{
+    public static void Map(WebApplication app, Store store)
+    {
+        // Summary of a cash session: the given cajaId, else the last one still open.
+        app.MapGet("/api/caja-movimientos/resumen", (long? cajaId) =>
+        {
+            var caja = cajaId != null
+                ? store.Get("cajas", cajaId.Value)
+                : store.List("cajas").LastOrDefault(c => Store.Prop(c, "fechaCierre") == null);
+            if (caja == null)
+                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "No hay una caja abierta" });
+
+            var id = Store.IdOf(caja);
+            var movs = store.List("movimientos")
+                .Where(m => Num(m, "caja") == id && Store.Text(Store.Prop(m, "baja")) != "true").ToList();
+            var ids = movs.Select(Store.IdOf).ToHashSet();
+            var tiposPago = store.List("tipos_pagos");
+            var pagos = store.List("pagos_movimientos")
+                .Where(p => ids.Contains((long?)Num(p, "idMovimiento")) && Store.Text(Store.Prop(p, "baja")) != "true").ToList();
+            foreach (var p in pagos.Where(p => Store.Prop(p, "tipoPagoNombre") == null))
+                p["tipoPagoNombre"] = Store.Text(Store.Prop(tiposPago.FirstOrDefault(t => Store.IdOf(t) == Num(p, "idTipoPago")), "nombre"));
+
+            var filas = new JsonArray();
+            foreach (var m in movs)
+            {
+                var fila = Store.Clone(m);
+                var porTipo = new JsonObject();
+                foreach (var g in pagos.Where(p => Num(p, "idMovimiento") == Store.IdOf(m)).GroupBy(p => Store.Text(Store.Prop(p, "tipoPagoNombre")) ?? ""))
+                    porTipo[g.Key] = g.Sum(p => Num(p, "importe"));
+                fila["pagosPorTipo"] = porTipo;
+                filas.Add(fila);
+            }
+            var resumenPago = new JsonArray(pagos.GroupBy(p => Store.Text(Store.Prop(p, "tipoPagoNombre")) ?? "")
+                .Select(g => (JsonNode?)new JsonObject { ["nombre"] = g.Key, ["importe"] = g.Sum(p => Num(p, "importe")), ["original"] = g.Sum(p => Num(p, "importeOriginal")) }).ToArray());
+            var resumenMov = new JsonArray(movs.GroupBy(m => Store.Text(Store.Prop(m, "nombreComprobante")) ?? "")
+                .Select(g => (JsonNode?)new JsonObject { ["nombre"] = g.Key, ["importe"] = g.Sum(m => Num(m, "total")) }).ToArray());
+
+            return Results.Json(new JsonObject
+            {
+                ["success"] = true,
+                ["data"] = new JsonObject { ["caja"] = caja, ["movimientos"] = filas, ["resumenTipoPago"] = resumenPago, ["resumenTipoMovimiento"] = resumenMov }
+            });
+        });
+
+        // The signed-in operator's invoicing choices (cliente, deposito, moneda, lista-precios,
+        // vendedor, puesto): the body's fields are written onto its operador row; the post goes
+        // to idPv and answers with the post.
+        app.MapPut("/api/ventas/facturacion/operador/{campo}", async (HttpContext ctx, string campo) =>
+        {
+            var operadorId = Operador(ctx);
+            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || store.Get("operador", operadorId) == null)
+                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Operador o datos inválidos" }, statusCode: 400);
+            if (campo.Equals("puesto", StringComparison.OrdinalIgnoreCase))
+            {
+                var idPv = Store.Prop(body, "puestoId") ?? Store.Prop(body, "idPuesto");
+                store.Update("operador", operadorId, new JsonObject { ["idPv"] = idPv?.DeepClone() });
+                var puesto = long.TryParse(Store.Text(idPv), out var p) ? store.Get("puestos", p) : null;
+                return Results.Json(new JsonObject { ["success"] = puesto != null, ["data"] = puesto });
+            }
+            return Results.Json(new JsonObject { ["success"] = true, ["data"] = store.Update("operador", operadorId, body) });
+        });
+
+        // The lines that move an article (in a deposit when idDeposito is given), with their
+        // movement's date, party and number; nostock picks the lines with that noStock value.
+        app.MapGet("/api/articulos/{id:long}/renglones", (long id, long? idDeposito, int? nostock) =>
+        {
+            var movs = store.List("movimientos");
+            var depositos = store.List("depositos");
+            var filas = store.List("renglon")
+                .Where(r => Num(r, "idArticulo") == id && Store.Text(Store.Prop(r, "baja")) != "true"
+                    && (idDeposito is null or 0 || Num(r, "idDeposito") == idDeposito)
+                    && (nostock == null || Num(r, "noStock") == nostock))
+                .Select(r =>
+                {
+                    var fila = Store.Clone(r);
+                    var mov = movs.FirstOrDefault(m => Store.IdOf(m) == Num(r, "idMovimiento"));
+                    foreach (var (campo, desde) in new[] { ("fecha", "fecha"), ("tipo", "tipo"), ("letra", "letra"), ("pv", "pv"), ("numero", "numero"), ("cliprovNombre", "nombre"), ("observacion", "observacion") })
+                        fila[campo] = Store.Prop(mov, desde)?.DeepClone();
+                    fila["deposito"] = Store.Text(Store.Prop(depositos.FirstOrDefault(d => Store.IdOf(d) == Num(r, "idDeposito")), "nombre"));
+                    fila["importe"] = Num(r, "precio") * Num(r, "cantidad");
+                    return (JsonNode?)fila;
+                });
+            return Results.Json(new JsonArray(filas.ToArray()));
+        });
+
+        // The invoice being built: the signed-in operator's lines wait in renglones_pendientes
+        // (with their table, if any) until the invoice is saved.
+        app.MapGet("/api/ventas/facturacion/articulo/{id:long}", (long id) => Data(store.Get("articulos", id)));
+        app.MapGet("/api/ventas/facturacion/impuesto/{id:long}", (long id) => Data(store.Get("impuestos", id)));
+        app.MapGet("/api/ventas/facturacion/page-data", (HttpContext ctx) =>
+            Data(new JsonObject { ["operador"] = store.Get("operador", Operador(ctx)) }));
+
+        // An article's price in a list and currency (see Precio).
+        app.MapGet("/api/ventas/facturacion/precio-cotizado", (long idLista, long idArticulo, long idMoneda) =>
+            Precio(store, idLista, idArticulo, idMoneda) is { } precio ? Data(new JsonObject { ["precioCotizado"] = precio }) : Data(null));
+        app.MapGet("/api/articulos/{id:long}/precio", (long id, long idLista, long idMoneda) =>
+            Precio(store, idLista, id, idMoneda) is { } precio
+                ? Data(new JsonObject { ["precioOriginal"] = Num(store.Get("articulos", id), "precio"), ["precioConvertido"] = precio })
+                : Data(null));
+
+        app.MapGet("/api/ventas/facturacion/articulo-completo/{id:long}", (long id) => Data(store.Get("articulos", id)));
+        app.MapGet("/api/ventas/facturacion/stock", (long idDeposito, long idArticulo) =>
+            Data(new JsonObject { ["existencia"] = store.List("stock").Where(r => Num(r, "idArticulo") == idArticulo && Num(r, "idDeposito") == idDeposito).Sum(r => Num(r, "stock")) }));
+        app.MapGet("/api/ventas/facturacion/articulo-imagenes/{id:long}", (long id) =>
+            Results.Json(new JsonArray(store.List("articulos_imagenes").Where(r => Num(r, "idArticulo") == id).ToArray<JsonNode?>())));
+
+        // A variable article's variations are the articles whose idArticuloPadre is it; each
+        // carries one detail per attribute in articulos_atributos.
+        app.MapGet("/api/ventas/facturacion/articulo-atributos/{id:long}", (long id) =>
+            Results.Json(new JsonArray(AtributosDeVariaciones(store, id).Select(r => (long)Num(r, "idAtributo")).Distinct()
+                .Select(a => (JsonNode?)new JsonObject { ["idAtributo"] = a, ["nombre"] = Store.Text(Store.Prop(store.Get("atributos", a), "nombre")) }).ToArray())));
+        app.MapGet("/api/ventas/facturacion/articulo-detalle-atributos/{id:long}", (long id) =>
+            Results.Json(new JsonArray(AtributosDeVariaciones(store, id).Select(r => (long)Num(r, "idDetalleAtributo")).Distinct()
+                .Select(d => store.Get("atributos_detalles", d))
+                .Select(d => (JsonNode?)new JsonObject { ["idAtributo"] = Num(d, "idAtributo"), ["idDetalleAtributo"] = Store.IdOf(d!), ["nombreDetalle"] = Store.Text(Store.Prop(d, "nombre")) }).ToArray())));
+        app.MapPost("/api/ventas/facturacion/buscar-variacion", async (HttpContext ctx) =>
+        {
+            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var pedidos = (Store.Prop(body, "atributos") as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                .Select(a => ((long)Num(a, "idAtributo"), (long)Num(a, "idDetalleAtributo"))).ToHashSet();
+            var rows = AtributosDeVariaciones(store, (long)Num(body, "idArticuloPadre")).ToList();
+            var id = rows.GroupBy(r => (long)Num(r, "idArticulo"))
+                .FirstOrDefault(g => g.Select(r => ((long)Num(r, "idAtributo"), (long)Num(r, "idDetalleAtributo"))).ToHashSet().SetEquals(pedidos))?.Key;
+            var variacion = id == null ? null : store.Get("articulos", id.Value);
+            return Data(variacion == null ? null : new JsonObject { ["idArticulo"] = id, ["nombre"] = Store.Text(Store.Prop(variacion, "nombre")), ["imagen"] = Store.Prop(variacion, "imagen")?.DeepClone() });
+        });
+
+        app.MapPost("/api/ventas/facturacion/renglones", async (HttpContext ctx) =>
+        {
+            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || Num(body, "cantidad") <= 0)
+                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Renglón inválido" }, statusCode: 400);
+            body["idOperador"] = Operador(ctx);
+            var renglon = store.Add("renglones_pendientes", body);
+            var idMesa = Store.Prop(body, "idMesa") == null ? (long?)null : (long)Num(body, "idMesa");
+            var totales = new JsonObject();
+            decimal neto = 0, iva = 0;
+            foreach (var r in Pendientes(store, ctx, idMesa))
+            {
+                neto += NetoDe(r);
+                iva += NetoDe(r) * Num(store.Get("impuestos", (long)Num(r, "idIva")), "porcentaje") / 100;
+            }
+            totales["neto"] = neto;
+            totales["iva"] = iva;
+            totales["totalImpuestos"] = iva;
+            totales["total"] = neto + iva;
+            return Data(new JsonObject { ["renglon"] = renglon, ["totales"] = totales });
+        });
+
+        // The taxes of the invoice being built: the IVA of its lines by rate, and the perceptions
+        // its customer bears (cliprov_ret charged "S"), each only from its taxable minimum on.
+        app.MapGet("/api/ventas/facturacion/impuestos", (HttpContext ctx, long? idMesa) =>
+        {
+            var lineas = Pendientes(store, ctx, idMesa).ToList();
+            var filas = new JsonArray();
+            foreach (var g in lineas.GroupBy(r => (long)Num(r, "idIva")).Where(g => g.Key != 0))
+            {
+                var imp = store.Get("impuestos", g.Key);
+                var base_ = g.Sum(NetoDe);
+                filas.Add(Impuesto(imp, base_, base_ * Num(imp, "porcentaje") / 100));
+            }
+            var neto = lineas.Sum(NetoDe);
+            var cliente = Num(store.Get("operador", Operador(ctx)), "idCliente");
+            foreach (var ret in store.List("cliprov_ret").Where(r => Num(r, "idCliprov") == cliente && cliente != 0 && Store.Text(Store.Prop(r, "seCobra")) == "S"))
+            {
+                var imp = store.Get("impuestos", (long)Num(ret, "idImpuesto"));
+                filas.Add(Impuesto(imp, neto, neto >= Num(imp, "minimoImponible") ? neto * Num(ret, "porcentaje") / 100 : 0));
+            }
+            return Results.Json(filas);
+        });
+
+        // A salesperson's commission on an article, kept in articulos_vendedores.
+        app.MapPost("/api/articulos/{id:long}/vendedores", async (HttpContext ctx, long id) =>
+        {
+            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var vendedor = store.Get("vendedores", (long)Num(body, "idVendedor"));
+            if (store.Get("articulos", id) == null || vendedor == null) return Data(null);
+            return Data(store.Add("articulos_vendedores", new JsonObject
+            {
+                ["idArticulo"] = id,
+                ["idVendedor"] = Store.IdOf(vendedor),
+                ["vendedorNombre"] = Store.Text(Store.Prop(vendedor, "nombre")),
+                ["porcComision"] = Store.Prop(body, "porcComision")?.DeepClone()
+            }));
+        });
+
+        // A reservation customer is read bare (the quick-customer dialog reads it so).
+        app.MapGet("/api/reservas/clientes/{id:long}", (long id) =>
+            store.Get("reservas/clientes", id) is { } cliente ? Results.Json(cliente) : Results.Json(new JsonObject { ["success"] = false, ["error"] = "No encontrado" }, statusCode: 404));
+
+        // Taxes of an invoice: its movimientos_impuestos rows with the tax's name and minimum.
+        app.MapGet("/api/movimientos/impuestos-factura", (long? idMovimiento) =>
+        {
+            var impuestos = store.List("impuestos");
+            var filas = store.List("movimientos_impuestos")
+                .Where(r => idMovimiento != null && Num(r, "idMovimiento") == idMovimiento && Store.Text(Store.Prop(r, "baja")) != "true")
+                .Select(r =>
+                {
+                    var imp = impuestos.FirstOrDefault(i => Store.IdOf(i) == Num(r, "idImpuesto"));
+                    return (JsonNode?)new JsonObject
+                    {
+                        ["nombre"] = Store.Text(Store.Prop(imp, "nombre")),
+                        ["neto"] = Num(r, "neto"),
+                        ["totalImpuesto"] = Num(r, "importe"),
+                        ["minimoImponible"] = Num(imp, "minimoImponible")
+                    };
+                });
+            return Results.Json(new JsonArray(filas.ToArray()));
+        });
+    }
+
+    /// <summary>An article's price in a list and currency: its price, moved by the list's
+    /// percentage, converted with the rate between the article's currency and the one asked for.</summary>
+    private static decimal? Precio(Store store, long idLista, long idArticulo, long idMoneda)
+    {
+        var articulo = store.Get("articulos", idArticulo);
+        var lista = store.Get("listas_precios", idLista);
+        if (articulo == null || lista == null) return null;
+        var precio = Num(articulo, "precio") * (1 + Num(lista, "porcentaje") / 100);
+        var desde = (long)Num(articulo, "idMoneda");
+        if (desde != idMoneda)
+        {
+            var cot = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == desde && Num(c, "idMonedaSecundaria") == idMoneda);
+            var inversa = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == idMoneda && Num(c, "idMonedaSecundaria") == desde);
+            if (cot != null) precio = Store.Text(Store.Prop(cot, "tipo")) == "D" ? precio / Num(cot, "cotizacion") : precio * Num(cot, "cotizacion");
+            else if (inversa != null && Num(inversa, "cotizacion") != 0) precio = Store.Text(Store.Prop(inversa, "tipo")) == "D" ? precio * Num(inversa, "cotizacion") : precio / Num(inversa, "cotizacion");
+            else return null;
+        }
+        return Math.Round(precio, 2);
+    }
+
+    private static IEnumerable<JsonObject> AtributosDeVariaciones(Store store, long idPadre)
+    {
+        var variaciones = store.List("articulos").Where(a => Num(a, "idArticuloPadre") == idPadre && idPadre != 0).Select(Store.IdOf).ToHashSet();
+        return store.List("articulos_atributos").Where(r => variaciones.Contains((long)Num(r, "idArticulo")));
+    }
+
+    private static IResult Data(JsonObject? data) =>
+        Results.Json(new JsonObject { ["success"] = data != null, ["data"] = data, ["error"] = data == null ? "No encontrado" : null });
+
+    private static long Operador(HttpContext ctx) =>
+        long.TryParse(Store.Text(((JsonObject)ctx.Items["claims"]!)["operadorId"]), out var id) ? id : 0;
+
+    private static IEnumerable<JsonObject> Pendientes(Store store, HttpContext ctx, long? idMesa) =>
+        store.List("renglones_pendientes").Where(r => Num(r, "idOperador") == Operador(ctx)
+            && (idMesa == null ? Store.Prop(r, "idMesa") == null : Num(r, "idMesa") == idMesa));
+
+    /// <summary>A line's net: unit net times quantity, less its discount percentage.</summary>
+    private static decimal NetoDe(JsonObject r) => Num(r, "neto") * Num(r, "cantidad") * (1 - Num(r, "descuento") / 100);
+
+    private static JsonNode Impuesto(JsonObject? imp, decimal neto, decimal importe) => new JsonObject
+    {
+        ["nombre"] = Store.Text(Store.Prop(imp, "nombre")),
+        ["neto"] = Math.Round(neto, 2),
+        ["totalImpuesto"] = Math.Round(importe, 2),
+        ["importe"] = Math.Round(importe, 2),
+        ["minimoImponible"] = Num(imp, "minimoImponible")
+    };
+
+    private static decimal Num(JsonObject? row, string key) =>
+        decimal.TryParse(Store.Text(Store.Prop(row, key)), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out var v) ? v : 0m;
+}
