@@ -24,6 +24,7 @@ public class Ingresar : ComponentBase
     [Inject] private IJSRuntime JSRuntime { get; set; } = default!;
     [Inject] private NavigationManager NavigationManager { get; set; } = default!;
     [Inject] private IDataService DataService { get; set; } = default!;
+    [Inject] private IAuthService AuthService { get; set; } = default!;
 
     private string clave = "";
     private bool showAlert = false;
@@ -172,12 +173,9 @@ public class Ingresar : ComponentBase
             // Otherwise neither change would show until the call finishes.
             StateHasChanged();
 
-            var request = new ValidateOperadorRequest
-            {
-                Clave = clave
-            };
-
-            var response = await DataService.PostAsync<SelectOperadorResponse>("api/auth/validate-operador", request);
+            // The app's auth service checks the key and keeps the operator's token and claims where
+            // the data service and the global state read them.
+            var response = await AuthService.ValidateOperador(clave);
 
             // Both Success and a non-empty Token are required. A null response or a failed result
             // shows the wrong-key alert rather than the error notification.
