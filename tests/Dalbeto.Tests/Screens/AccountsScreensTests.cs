@@ -156,7 +156,7 @@ public class AccountsScreensTests
 
             agregar.FindAll("button").First(b => b.TextContent.Contains("Guardar")).Click();
 
-            Assert.Contains(notices.Messages, m => m.Detail == "Debe seleccionar un cliente y un plan");
+            Assert.Contains(notices.Messages.ToArray(), m => m.Detail == "Debe seleccionar un cliente y un plan");
 
             var editar = Open(screens, typeof(EditarSuscripcionDialog), ("IdPlanActual", 2L));
             editar.WaitForAssertion(() => Assert.Contains("Plan mensual", editar.Markup), Wait);
@@ -178,7 +178,7 @@ public class AccountsScreensTests
 
             var sucursal = Open(screens, typeof(CrearSucursalDialog));
             sucursal.WaitForAssertion(() => sucursal.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("crearSucursalDialog.crear"))).Click(), Wait);
-            Assert.Contains(notices.Messages, m => m.Detail == AppHost.T("crearSucursalDialog.ingreseNombre"));
+            Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("crearSucursalDialog.ingreseNombre"));
         }
     }
 

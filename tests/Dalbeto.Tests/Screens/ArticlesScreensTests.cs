@@ -171,7 +171,7 @@ public class ArticlesScreensTests
         // A name prefix no such article has: the page's own message, nothing processed.
         Prefijo("Yerba");
         Iniciar();
-        page.WaitForAssertion(() => Assert.Contains(notifications.Messages, m => m.Detail == "No se encontraron artículos sin foto con código de barras"), Wait);
+        page.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == "No se encontraron artículos sin foto con código de barras"), Wait);
 
         Prefijo("galle");
         Iniciar();
@@ -193,7 +193,7 @@ public class ArticlesScreensTests
 
         // Nothing processed yet: the page's own message, nothing sent.
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.importar"))).Click(), Wait);
-        Assert.Contains(notifications.Messages, m => m.Detail == AppHost.T("impArtExcel.debeProcesar"));
+        Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("impArtExcel.debeProcesar"));
 
         // Columns A (code), B (name), C (cost); the code column is mapped in lower case.
         page.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromBinary(
@@ -204,7 +204,7 @@ public class ArticlesScreensTests
         page.WaitForAssertion(() => Assert.Contains("ZZ99", page.Markup), Wait);
 
         page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.importar"))).Click();
-        page.WaitForAssertion(() => Assert.Contains(notifications.Messages, m => m.Detail == AppHost.T("impArtExcel.importacionExitosa")), Wait);
+        page.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("impArtExcel.importacionExitosa")), Wait);
         Assert.Equal(1950.5m, store.Get("articulos", 1)!["costo"]!.GetValue<decimal>());
         Assert.Equal(700m, store.Get("articulos", 3)!["costo"]!.GetValue<decimal>());
     }
@@ -243,7 +243,7 @@ public class ArticlesScreensTests
         // Only the perception chosen: the page's own message, nothing sent.
         await page.InvokeAsync(() => Selector(0).ValueChanged.InvokeAsync(3L));
         page.Find("button").Click();
-        Assert.Contains(notifications.Messages, m => m.Detail == AppHost.T("especificarPercepcion.debeSeleccionarImpuestos"));
+        Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("especificarPercepcion.debeSeleccionarImpuestos"));
         Assert.Empty(store.List("especificar_percepciones"));
 
         await page.InvokeAsync(() => Selector(1).ValueChanged.InvokeAsync(1L));
@@ -255,7 +255,7 @@ public class ArticlesScreensTests
             Assert.Equal(1m, sent["idIva"]!.GetValue<decimal>());
             Assert.True(sent["marcar"]!.GetValue<bool>());
         }, Wait);
-        Assert.Contains(notifications.Messages, m => m.Detail == AppHost.T("especificarPercepcion.procesoExitoso"));
+        Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("especificarPercepcion.procesoExitoso"));
     }
 
     [Fact]

@@ -117,7 +117,7 @@ public class PaymentSetupScreensTests
 
         page.Find("form").Submit();
 
-        page.WaitForAssertion(() => Assert.Contains(notices.Messages, m => m.Detail == AppHost.T("adminImpuestos.nombre") + " es requerido"), Wait);
+        page.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("adminImpuestos.nombre") + " es requerido"), Wait);
         Assert.Contains(AppHost.T("adminImpuestos.errorGuardar"), page.Markup);
         Assert.Equal(5, store.List("impuestos").Count);
     }
@@ -165,7 +165,7 @@ public class PaymentSetupScreensTests
 
         var medio = Open(screens, typeof(AddMediosPago));
         medio.WaitForAssertion(() => medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click(), Wait);
-        Assert.Contains(notices.Messages, m => m.Detail == AppHost.T("mediosPago.debeIngresarNombre"));
+        Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("mediosPago.debeIngresarNombre"));
         medio.WaitForAssertion(() => medio.Find("input[name=nombre]").Change("Mercado Pago"), Wait);
         medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
         medio.WaitForAssertion(() => Assert.True(Holds(store, "medios_pagos", "nombre", "Mercado Pago")), Wait);

@@ -176,7 +176,7 @@ public class SalesScreensTests
 
         Boton(page, L.T("botones.nuevo")).Click();
         Boton(page, L.T("botones.guardar")).Click();
-        Assert.Contains(avisos.Messages, m => m.Detail == L.T("reportesMovimientos.nombreRequerido"));
+        Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == L.T("reportesMovimientos.nombreRequerido"));
         Assert.Single(store.List("reportes-movimientos"));
 
         var campos = page.FindComponents<RadzenTextBox>();
@@ -282,7 +282,7 @@ public class SalesScreensTests
 
         var page = screens.Render<AddArtVen>(p => p.Add(x => x.IdArticulo, 1L));
         Boton(page, L.T("botones.guardar")).Click();
-        page.WaitForAssertion(() => Assert.Contains(avisos.Messages, m => m.Detail == "Debe seleccionar un vendedor"));
+        page.WaitForAssertion(() => Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == "Debe seleccionar un vendedor"));
 
         await page.InvokeAsync(() => page.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(2L));
         page.Find("input[name=porcComision]").Change("5");

@@ -92,12 +92,12 @@ public class StockScreensTests
         // The stand-in keeps no VAT book, so both requests come back unanswered.
         var ventas = screens.Render<ExportLibroIvaDigital>();
         ventas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("libroIvaDigital.generar"))).Click();
-        ventas.WaitForAssertion(() => Assert.Contains(notifications.Messages, m => m.Detail == AppHost.T("libroIvaDigital.errorGenerar")), TimeSpan.FromSeconds(10));
+        ventas.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("libroIvaDigital.errorGenerar")), TimeSpan.FromSeconds(10));
 
         var compras = screens.Render<ExportLibroIvaDigitalCompras>();
         compras.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("libroIvaDigitalCompras.generar"))).Click();
-        compras.WaitForAssertion(() => Assert.Contains(notifications.Messages, m => m.Detail == AppHost.T("libroIvaDigitalCompras.errorGenerar")), TimeSpan.FromSeconds(10));
-        Assert.DoesNotContain(notifications.Messages, m => m.Severity == NotificationSeverity.Success);
+        compras.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("libroIvaDigitalCompras.errorGenerar")), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain(notifications.Messages.ToArray(), m => m.Severity == NotificationSeverity.Success);
     }
 
     [Fact]
@@ -155,7 +155,7 @@ public class StockScreensTests
         Assert.Equal("-1", Stock(store, 2));
         Assert.Equal("0", Stock(store, 3));
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
-        Assert.Contains(notifications.Messages, m => m.Severity == NotificationSeverity.Success && m.Detail.Contains("5 actualizados, 0 creados")); // the five stock rows of deposit 1
+        Assert.Contains(notifications.Messages.ToArray(), m => m.Severity == NotificationSeverity.Success && m.Detail.Contains("5 actualizados, 0 creados")); // the five stock rows of deposit 1
     }
 
     [Fact]
@@ -223,7 +223,7 @@ public class StockScreensTests
         page.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/1/renglones"), r =>
             Field(r, "idArticulo") == "3" && Field(r, "cantidad") == "4" && Field(r, "observacion") == "Agua mineral 2 l"), TimeSpan.FromSeconds(10));
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
-        Assert.DoesNotContain(notifications.Messages, m => m.Severity == NotificationSeverity.Error);
+        Assert.DoesNotContain(notifications.Messages.ToArray(), m => m.Severity == NotificationSeverity.Error);
     }
 
     private static string Field(System.Text.Json.Nodes.JsonObject row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));

@@ -54,7 +54,7 @@ public class StoreScreensTests
 
         // Left empty: the page's own warning, nothing sent.
         page.FindAll("button").Single(b => b.TextContent.Trim() == "check").Click();
-        Assert.Contains(notifications.Messages, m => m.Detail == "Ingrese el nombre de la sección");
+        Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == "Ingrese el nombre de la sección");
         Assert.Equal(2, store.List("datos-comercio/carrito/secciones").Count);
 
         page.Find("input[placeholder='Nombre de la sección']").Change("Novedades");
