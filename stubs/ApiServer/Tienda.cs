@@ -8,6 +8,7 @@
 // and clean-up. Everything is computed from what the store holds.
 using System.Globalization;
 using System.Text.Json.Nodes;
+using static ApiServer.Program;
 
 namespace ApiServer;
 
@@ -56,7 +57,7 @@ public static class Tienda
 
             app.MapPost($"/api/articulos/importar-{sufijo}", async (HttpContext ctx) =>
             {
-                if (Producto(await Body(ctx)) is not { } producto) return Results.Json(Fail("Producto no encontrado"), statusCode: 404);
+                if (Producto(await ReadBody(ctx)) is not { } producto) return Results.Json(Fail("Producto no encontrado"), statusCode: 404);
                 var code = Store.Text(Store.Prop(producto, sufijo == "wa" ? "retailerId" : "id"));
                 var articulo = Datos(producto);
                 articulo["codigo"] = code;
@@ -70,7 +71,7 @@ public static class Tienda
             foreach (var accion in new[] { "vincular", "copiar" })
                 app.MapPost($"/api/articulos/{{id:long}}/{accion}-{sufijo}", async (HttpContext ctx, long id) =>
                 {
-                    if (Producto(await Body(ctx)) is not { } producto) return Results.Json(Fail("Producto no encontrado"), statusCode: 404);
+                    if (Producto(await ReadBody(ctx)) is not { } producto) return Results.Json(Fail("Producto no encontrado"), statusCode: 404);
                     var cambios = accion == "copiar" ? Datos(producto) : new JsonObject();
                     cambios[vinculo] = Store.Text(Store.Prop(producto, sufijo == "wa" ? "retailerId" : "id"));
                     return store.Update("articulos", id, cambios) != null
@@ -133,7 +134,7 @@ public static class Tienda
             // A retried entry goes back to PENDIENTE without its error.
             app.MapPost($"/api/{cola}/reintentar", async (HttpContext ctx) =>
             {
-                var body = await Body(ctx);
+                var body = await ReadBody(ctx);
                 var id = long.TryParse(Store.Text(Store.Prop(body, "id")), NumberStyles.Number, CultureInfo.InvariantCulture, out var n) ? n : (long?)null;
                 return id != null && store.Update(cola, id, Reintento()) != null
                     ? Results.Json(new { success = true })
@@ -180,20 +181,10 @@ public static class Tienda
 
     private static async Task<string?> DataUrl(HttpContext ctx)
     {
-        var body = await Body(ctx);
+        var body = await ReadBody(ctx);
         var content = Store.Text(Store.Prop(body, "fileContent"));
         if (string.IsNullOrEmpty(content)) return null;
         var type = Store.Text(Store.Prop(body, "contentType"));
         return $"data:{(string.IsNullOrEmpty(type) ? "application/octet-stream" : type)};base64,{content}";
     }
-
-    private static async Task<JsonObject?> Body(HttpContext ctx)
-    {
-        try { return await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject; }
-        catch (System.Text.Json.JsonException) { return null; }
-    }
-
-    private static IResult Ok(JsonNode? data) => Results.Json(new JsonObject { ["success"] = true, ["data"] = data });
-
-    private static JsonObject Fail(string error) => new() { ["success"] = false, ["error"] = error };
 }

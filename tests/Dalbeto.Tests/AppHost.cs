@@ -72,14 +72,17 @@ public static class AppHost
         return l.T(key);
     }
 
+    /// <summary>Attaches the app's NavigationManager to the page's address, as the web view does
+    /// before any component runs.</summary>
+    public static void AttachNavigation(IServiceProvider services) =>
+        typeof(NavigationManager).GetMethod("Initialize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(services.GetRequiredService<NavigationManager>(), ["http://0.0.0.1/", "http://0.0.0.1/"]);
+
     /// <summary>A bUnit context whose services come from the app's container (scope), as the web view
     /// hands them to the screens; bUnit adds only the renderer's own (JS runtime, navigation).</summary>
     public static BunitContext Screens(IServiceScope scope)
     {
-        // The web view attaches the app's NavigationManager to the page's address before any component runs.
-        var nav = scope.ServiceProvider.GetRequiredService<NavigationManager>();
-        typeof(NavigationManager).GetMethod("Initialize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(nav, ["http://0.0.0.1/", "http://0.0.0.1/"]);
+        AttachNavigation(scope.ServiceProvider);
         // The sign-in screens have loaded the texts before any other screen opens.
         Task.Run(scope.ServiceProvider.GetRequiredService<ILocalizationService>().InitializeAsync).GetAwaiter().GetResult();
         var ctx = new BunitContext();

@@ -16,10 +16,7 @@ public class AppTests
     public void Every_service_the_screens_inject_resolves_from_MauiProgram()
     {
         using var scope = AppHost.Scope();
-        // The web view attaches its NavigationManager to the page's address before any component runs.
-        var nav = scope.ServiceProvider.GetRequiredService<NavigationManager>();
-        typeof(NavigationManager).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic)!
-            .Invoke(nav, ["http://0.0.0.1/", "http://0.0.0.1/"]);
+        AppHost.AttachNavigation(scope.ServiceProvider);
         var components = typeof(Dalbeto.UI._Imports).Assembly.GetTypes()
             .Concat(typeof(MauiProgram).Assembly.GetTypes())
             .Where(t => typeof(ComponentBase).IsAssignableFrom(t) && !t.IsAbstract);
