@@ -6,9 +6,7 @@ using Radzen;
 using TinyMCE.Blazor;
 using Dalbeto.Shared.Models;
 using Dalbeto.Shared.Models.DTOs;
-using Dalbeto.Shared.Models.Entities;
 using Dalbeto.UI.Extensions;
-using Dalbeto.UI.Models;
 using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages

@@ -1,11 +1,9 @@
 using Microsoft.AspNetCore.Components;
 using Radzen;
 using Blazored.LocalStorage;
-using Dalbeto.UI.Core.Services;
-using Dalbeto.UI.Core.JsInterop;
 using Dalbeto.Shared.Constants;
-using Dalbeto.UI.Core.Extensions;
 using System.Web;
+using static Dalbeto.Shared.Estacionamiento;
 using Microsoft.Extensions.Configuration;
 using Dalbeto.Shared.Models.DTOs;
 
@@ -47,7 +45,7 @@ public partial class Facturacion : ComponentBase, IAsyncDisposable
             // Asignar el puesto al operador
             var puestoResponse = await DataService.PutAsync<ApiResponse<PuestoInfoDto>>(
                 "api/ventas/facturacion/operador/puesto",
-                new { puestoId = puestoId.Value });
+                new { idPuesto = puestoId.Value });
             
             if (puestoResponse?.Success == true)
             {
@@ -160,7 +158,7 @@ public partial class Facturacion : ComponentBase, IAsyncDisposable
             var tiempoStr = hs > 0 ? $"{hs}h {mins}min" : $"{mins}min";
             var descripcion = $"{nombreArticuloEstacionamiento} - {estacionamientoPatente} ({tiempoStr})";
 
-            var req = new RenglonCreateDto
+            var req = new RenglonFacturacionCreateDto
             {
                 IdArticulo = effIdArt,
                 Descripcion = descripcion,
@@ -179,7 +177,7 @@ public partial class Facturacion : ComponentBase, IAsyncDisposable
             if (res?.Success == true && res.Data != null)
             {
                 // Replicar el refresco local con los totales del backend
-                renglones = new List<RenglonDto>(renglones) { res.Data.Renglon };
+                renglones = new List<VistaRenglonFacturacionDto>(renglones) { res.Data.Renglon };
                 totales = res.Data.Totales;
                 // The backend totals carry no receipt discount, so it is applied again on top of
                 // them.

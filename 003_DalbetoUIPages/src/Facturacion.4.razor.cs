@@ -4,8 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Radzen;
 using Dalbeto.Shared.Models.DTOs;
-using Dalbeto.Shared.Models.Entities;
-using Dalbeto.UI.Localization;
 using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages;

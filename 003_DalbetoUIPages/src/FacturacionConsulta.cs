@@ -6,9 +6,7 @@ using Microsoft.JSInterop;
 using Radzen;
 using Radzen.Blazor;
 using Dalbeto.Shared.Models.DTOs;
-using Dalbeto.Shared.Models.DTOs.Articulos;
 using Dalbeto.UI.Services;
-using Dalbeto.UI.Components.Dialogs;
 using global::System.Text.Json;
 using global::System.Globalization;
 
@@ -170,7 +168,7 @@ private async Task AgregarArticulo(ArticuloDto articulo, decimal? precioOverride
             }
 
             // Under monotributo the line always carries idIva0 instead of the item's own VAT code.
-            var createDto = new RenglonCreateDto
+            var createDto = new RenglonFacturacionCreateDto
             {
                 IdArticulo = articulo.Id,
                 Descripcion = articulo.Nombre,
@@ -193,7 +191,7 @@ private async Task AgregarArticulo(ArticuloDto articulo, decimal? precioOverride
                 {
                     // New list and set instances replace the old ones instead of being changed in
                     // place, so components bound to them see a new reference.
-                    var nuevaLista = new List<RenglonDto>(renglones);
+                    var nuevaLista = new List<VistaRenglonFacturacionDto>(renglones);
                     nuevaLista.Add(data.Renglon);
                     renglones = nuevaLista;
                     totales = data.Totales;

@@ -65,6 +65,7 @@ public static class Ventas
                 var idPv = Store.Prop(body, "puestoId") ?? Store.Prop(body, "idPuesto");
                 store.Update("operador", operadorId, new JsonObject { ["idPv"] = idPv?.DeepClone() });
                 var puesto = long.TryParse(Store.Text(idPv), out var p) ? store.Get("puestos", p) : null;
+                if (puesto != null) puesto["agrupadorCaja"] = Store.Prop(puesto, "agrupadoCaja")?.DeepClone();
                 return Results.Json(new JsonObject { ["success"] = puesto != null, ["data"] = puesto });
             }
             return Results.Json(new JsonObject { ["success"] = true, ["data"] = store.Update("operador", operadorId, body) });
@@ -142,18 +143,127 @@ public static class Ventas
             body["idOperador"] = Operador(ctx);
             var renglon = store.Add("renglones_pendientes", body);
             var idMesa = Store.Prop(body, "idMesa") == null ? (long?)null : (long)Num(body, "idMesa");
-            var totales = new JsonObject();
-            decimal neto = 0, iva = 0;
-            foreach (var r in Pendientes(store, ctx, idMesa))
+            return Data(new JsonObject { ["renglon"] = Vista(store, renglon), ["totales"] = Totales(store, Pendientes(store, ctx, idMesa)) });
+        });
+
+        app.MapGet("/api/ventas/facturacion/renglones", (HttpContext ctx, long? idMesa) => Results.Json(new JsonObject
+        {
+            ["success"] = true,
+            ["data"] = new JsonArray(Pendientes(store, ctx, idMesa).Select(r => (JsonNode?)Vista(store, r)).ToArray())
+        }));
+        app.MapGet("/api/ventas/facturacion/totales", (HttpContext ctx, long? idMesa) => Data(Totales(store, Pendientes(store, ctx, idMesa))));
+
+        // A pending line's quantity, price, net and discount; its marked flag; its removal.
+        app.MapPut("/api/ventas/facturacion/renglones/{id:long}", async (HttpContext ctx, long id) =>
+        {
+            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || Store.Prop(body, "cantidad") is { } c && Num(body, "cantidad") <= 0)
+                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Renglón inválido" }, statusCode: 400);
+            var cambios = new JsonObject();
+            foreach (var campo in new[] { "cantidad", "precio", "neto", "descuento", "descripcion" })
+                if (Store.Prop(body, campo) is { } valor) cambios[campo] = valor.DeepClone();
+            if (store.FindWhere("renglones_pendientes", r => Store.IdOf(r) == id && Num(r, "idOperador") == Operador(ctx)) == null
+                || store.Update("renglones_pendientes", id, cambios) is not { } renglon)
+                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "No encontrado" }, statusCode: 404);
+            var idMesa = Store.Prop(renglon, "idMesa") == null ? (long?)null : (long)Num(renglon, "idMesa");
+            return Data(new JsonObject { ["renglon"] = Vista(store, renglon), ["totales"] = Totales(store, Pendientes(store, ctx, idMesa)) });
+        });
+        app.MapPatch("/api/ventas/facturacion/renglones/{id:long}/marcar", async (HttpContext ctx, long id) =>
+        {
+            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            return Data(store.Update("renglones_pendientes", id, new JsonObject { ["marcado"] = Store.Text(Store.Prop(body, "marcado")) == "true" }));
+        });
+        app.MapDelete("/api/ventas/facturacion/renglones/{id:long}", (HttpContext ctx, long id) =>
+            store.DeleteWhere("renglones_pendientes", r => Store.IdOf(r) == id && Num(r, "idOperador") == Operador(ctx)) > 0
+                ? Results.Json(new JsonObject { ["success"] = true })
+                : Results.Json(new JsonObject { ["success"] = false, ["error"] = "No encontrado" }, statusCode: 404));
+
+        // An article by its code (the code reader and scale labels); its master price and stock.
+        app.MapGet("/api/ventas/facturacion/articulo/codigo/{codigo}", (string codigo) =>
+            Data(store.FindWhere("articulos", a => Store.Text(Store.Prop(a, "codigo")) == codigo && Store.Text(Store.Prop(a, "baja")) != "true")));
+        app.MapGet("/api/catalogo/articulos/{id:long}/precio-master", (long id) =>
+            Data(store.Get("articulos", id) is { } a ? new JsonObject { ["precio"] = Num(a, "precio") } : null));
+        app.MapGet("/api/ventas/facturacion/master-precio", (long idLista, long idArticulo) =>
+            Precio(store, idLista, idArticulo, (long)Num(store.Get("articulos", idArticulo), "idMoneda")) is { } precio ? Data(new JsonObject { ["precio"] = precio }) : Data(null));
+        app.MapGet("/api/catalogo/articulos/{id:long}/stock", (long id) =>
+            Data(new JsonObject { ["stock"] = store.List("stock").Where(r => Num(r, "idArticulo") == id).Sum(r => Num(r, "stock")) }));
+
+        // Saving the invoice: preparar tells the number the voucher will take, guardar checks it
+        // is still that one and turns the pending lines into a movement with its lines.
+        app.MapPost("/api/ventas/facturacion/preparar", async (HttpContext ctx) =>
+        {
+            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var tipo = store.Get("tipos_movimientos", (long)Num(body, "tipoMovimientoId"));
+            if (tipo == null) return Data(null);
+            var pv = Pv(store, ctx, body);
+            return Data(new JsonObject
             {
-                neto += NetoDe(r);
-                iva += NetoDe(r) * Num(store.Get("impuestos", (long)Num(r, "idIva")), "porcentaje") / 100;
+                ["numeroComprobante"] = ProximoNumero(store, tipo, pv),
+                ["tipoMovimientoNombre"] = Store.Text(Store.Prop(tipo, "nombre")),
+                ["pv"] = pv,
+                ["tipo"] = Store.Text(Store.Prop(tipo, "tipoComprobante")),
+                ["letra"] = Store.Text(Store.Prop(tipo, "letraComprobante")),
+                ["esFiscal"] = false
+            });
+        });
+        app.MapPost("/api/ventas/facturacion/guardar", async (HttpContext ctx) =>
+        {
+            static IResult Error(string mensaje) => Results.Json(new JsonObject { ["success"] = false, ["error"] = mensaje });
+            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var tipo = store.Get("tipos_movimientos", (long)Num(body, "tipoMovimientoId"));
+            if (tipo == null) return Error("Tipo de movimiento no encontrado");
+            var idMesa = Store.Prop(body, "idMesa") == null ? (long?)null : (long)Num(body, "idMesa");
+            var lineas = Pendientes(store, ctx, idMesa).ToList();
+            if (lineas.Count == 0) return Error("El comprobante no tiene ítems cargados");
+            var pv = Pv(store, ctx, body);
+            var numero = ProximoNumero(store, tipo, pv);
+            if (numero != (long)Num(body, "numeroComprobanteEsperado"))
+                return Error($"El número del comprobante cambió: ahora es {numero}");
+
+            var totales = Totales(store, lineas);
+            var descuento = Math.Round(Num(totales, "total") * Num(body, "porcentajeDescuento") / 100, 2);
+            var operador = store.Get("operador", Operador(ctx));
+            var cliente = store.Get("cli_prov", (long)Num(operador, "idCliente"));
+            var caja = store.List("cajas").LastOrDefault(c => Store.Prop(c, "fechaCierre") == null);
+            var mov = store.Add("movimientos", new JsonObject
+            {
+                ["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture),
+                ["idTipoMov"] = Store.IdOf(tipo), ["tipoMov"] = Store.Text(Store.Prop(tipo, "tipoMov")),
+                ["tipo"] = Store.Text(Store.Prop(tipo, "tipoComprobante")), ["letra"] = Store.Text(Store.Prop(tipo, "letraComprobante")),
+                ["pv"] = pv, ["numero"] = numero, ["nombreComprobante"] = Store.Text(Store.Prop(tipo, "nombre")),
+                ["idCliProv"] = cliente == null ? null : Store.IdOf(cliente), ["nombre"] = Store.Text(Store.Prop(cliente, "nombre")),
+                ["total"] = Num(totales, "total") - descuento, ["neto"] = Num(totales, "neto"), ["impuestos"] = Num(totales, "totalImpuestos"),
+                ["descuento"] = descuento, ["exento"] = 0, ["estado"] = "C", ["caja"] = caja == null ? null : Store.IdOf(caja),
+                ["observacion"] = Store.Text(Store.Prop(body, "observacion")), ["idMovimientoAsociado"] = Store.Prop(body, "idMovimientoAsociado")?.DeepClone(),
+                ["idMesa"] = idMesa, ["idVendedor"] = Store.Prop(body, "idVendedor")?.DeepClone(),
+                ["opeNombre"] = Store.Text(Store.Prop(operador, "nombre")), ["baja"] = false
+            });
+            foreach (var linea in lineas)
+            {
+                var renglon = Store.Clone(linea);
+                foreach (var campo in new[] { "id", "idOperador", "idMesa", "marcado" }) renglon.Remove(campo);
+                renglon["idMovimiento"] = Store.IdOf(mov);
+                renglon["baja"] = false;
+                store.Add("renglon", renglon);
             }
-            totales["neto"] = neto;
-            totales["iva"] = iva;
-            totales["totalImpuestos"] = iva;
-            totales["total"] = neto + iva;
-            return Data(new JsonObject { ["renglon"] = renglon, ["totales"] = totales });
+            var ids = lineas.Select(Store.IdOf).ToHashSet();
+            store.DeleteWhere("renglones_pendientes", r => ids.Contains(Store.IdOf(r)));
+            return Data(new JsonObject { ["id"] = Store.IdOf(mov), ["nombreReporte"] = Store.Text(Store.Prop(tipo, "nombreReporte")) });
+        });
+
+        // Holding the invoice: the operator's pending lines without a table go to espera under a name.
+        app.MapPost("/api/ventas/facturacion/espera", async (HttpContext ctx) =>
+        {
+            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body)
+                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Datos inválidos" }, statusCode: 400);
+            var lineas = Pendientes(store, ctx, null).ToList();
+            body["idOperador"] = Operador(ctx);
+            body["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture);
+            body["estado"] = "Abierta";
+            body["renglones"] = new JsonArray(lineas.Select(r => (JsonNode?)r).ToArray());
+            var espera = store.Add("espera", body);
+            var ids = lineas.Select(Store.IdOf).ToHashSet();
+            store.DeleteWhere("renglones_pendientes", r => ids.Contains(Store.IdOf(r)));
+            return Data(espera);
         });
 
         // The taxes of the invoice being built: the IVA of its lines by rate, and the perceptions
@@ -253,6 +363,40 @@ public static class Ventas
     private static IEnumerable<JsonObject> Pendientes(Store store, HttpContext ctx, long? idMesa) =>
         store.List("renglones_pendientes").Where(r => Num(r, "idOperador") == Operador(ctx)
             && (idMesa == null ? Store.Prop(r, "idMesa") == null : Num(r, "idMesa") == idMesa));
+
+    /// <summary>A pending line as the grid shows it: its amount, deposit, article code and VAT rate.</summary>
+    private static JsonObject Vista(Store store, JsonObject r)
+    {
+        var fila = Store.Clone(r);
+        fila["importe"] = Math.Round(Num(r, "precio") * Num(r, "cantidad") * (1 - Num(r, "descuento") / 100), 2);
+        fila["deposito"] = Store.Text(Store.Prop(store.Get("depositos", (long)Num(r, "idDeposito")), "nombre"));
+        fila["codigo"] = Store.Text(Store.Prop(store.Get("articulos", (long)Num(r, "idArticulo")), "codigo"));
+        fila["porcentajeIva"] = Num(store.Get("impuestos", (long)Num(r, "idIva")), "porcentaje");
+        return fila;
+    }
+
+    /// <summary>The totals of some lines: their net, the VAT of each line's rate, and both.</summary>
+    private static JsonObject Totales(Store store, IEnumerable<JsonObject> lineas)
+    {
+        decimal neto = 0, iva = 0;
+        foreach (var r in lineas)
+        {
+            neto += NetoDe(r);
+            iva += NetoDe(r) * Num(store.Get("impuestos", (long)Num(r, "idIva")), "porcentaje") / 100;
+        }
+        return new JsonObject { ["neto"] = Math.Round(neto, 2), ["iva"] = Math.Round(iva, 2), ["totalImpuestos"] = Math.Round(iva, 2), ["total"] = Math.Round(neto + iva, 2) };
+    }
+
+    /// <summary>The point of sale's number: the one sent (idPuesto), else the operator's.</summary>
+    private static long Pv(Store store, HttpContext ctx, JsonObject? body)
+    {
+        var idPuesto = Store.Prop(body, "idPuesto") != null ? (long)Num(body, "idPuesto") : (long)Num(store.Get("operador", Operador(ctx)), "idPv");
+        return (long)Num(store.Get("puestos", idPuesto), "pv");
+    }
+
+    private static long ProximoNumero(Store store, JsonObject tipo, long pv) =>
+        (long)store.List("movimientos").Where(m => Num(m, "idTipoMov") == Store.IdOf(tipo) && Num(m, "pv") == pv)
+            .Select(m => Num(m, "numero")).DefaultIfEmpty(0).Max() + 1;
 
     /// <summary>A line's net: unit net times quantity, less its discount percentage.</summary>
     private static decimal NetoDe(JsonObject r) => Num(r, "neto") * Num(r, "cantidad") * (1 - Num(r, "descuento") / 100);

@@ -18,7 +18,7 @@ public partial class HybridDataService : IDataService
     {
         // Prepares receipt data without reserving a number: the returned number is only a
         // prediction, so two calls before a sale is stored get the same value. Any failure yields
-        // null, while a handled rejection yields exito = false with a message.
+        // null, while a handled rejection yields Success = false with a message.
         try
         {
             PrepararFacturaLocalRequestDto? dto;
@@ -32,7 +32,7 @@ public partial class HybridDataService : IDataService
             var tipoMovimiento = await _localDb.TiposMovimientos
                 .FirstOrDefaultAsync(t => t.Id == dto.IdTipoMovimiento);
             if (tipoMovimiento == null)
-                return new { exito = false, datos = (object?)null, mensaje = "Tipo de movimiento no encontrado" };
+                return new { Success = false, Data = (object?)null, Error = "Tipo de movimiento no encontrado" };
 
             var operadorId = _globalState?.OperadorId ?? 0;
             long? pv = null;
@@ -55,12 +55,12 @@ public partial class HybridDataService : IDataService
             }
 
             if (ConfiguracionElectronicaIncompleta(puestoLocal, tipoMovimiento, out var msgOffline))
-                return new { exito = false, datos = (object?)null, mensaje = msgOffline };
+                return new { Success = false, Data = (object?)null, Error = msgOffline };
 
             // Electronic invoicing needs the server, so an electronic sale point with an
             // electronic receipt type is refused offline.
             if (puestoLocal?.IdCuentaBancaria != null && tipoMovimiento.TipoComprobanteAfip != null)
-                return new { exito = false, datos = (object?)null, mensaje =
+                return new { Success = false, Data = (object?)null, Error =
                     "La facturación electrónica requiere conexión al servidor para consultar AFIP." };
             
             //Para simplificar aca ya comprobamos que el puesto es fiscal, para no meternos en el método de impresión.
@@ -70,10 +70,10 @@ public partial class HybridDataService : IDataService
             if (esFiscal)
             {
                  if (string.IsNullOrEmpty(puestoLocal?.CfPuerto))
-                    return new { exito = false, datos = (object?)null, mensaje =
+                    return new { Success = false, Data = (object?)null, Error =
                         "Puerto del controlador fiscal no configurado en el puesto de venta" };
 
-                return new { exito = false, datos = (object?)null, mensaje =
+                return new { Success = false, Data = (object?)null, Error =
                     "La impresión fiscal solo está disponible en Windows" };
             }
 
@@ -107,17 +107,17 @@ public partial class HybridDataService : IDataService
 
             return new
             {
-                exito = true,
-                datos = new
+                Success = true,
+                Data = new
                 {
-                    NumeroTicket = numeroTicket,
-                    PuntoVenta = tipoMovimiento.Descripcion,
+                    NumeroComprobante = numeroTicket,
+                    TipoMovimientoNombre = tipoMovimiento.Descripcion,
                     Pv = pv,
                     TipoComprobante = tipoMovimiento.TipoComprobante,
                     LetraComprobante = tipoMovimiento.LetraComprobante,
                     EsFiscal = esFiscal
                 },
-                mensaje = (string?)null
+                Error = (string?)null
             };
         }
         catch (Exception)

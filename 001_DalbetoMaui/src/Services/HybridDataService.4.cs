@@ -422,6 +422,7 @@ namespace Dalbeto.Maui.Services
 
         private class PrepararFacturaLocalRequestDto
         {
+            [System.Text.Json.Serialization.JsonPropertyName("tipoMovimientoId")]
             public long IdTipoMovimiento { get; set; }
             public string? Observacion { get; set; }
             public long? IdMovimientoAsociado { get; set; }
@@ -431,12 +432,14 @@ namespace Dalbeto.Maui.Services
 
         private class GuardarFacturaLocalRequestDto
         {
+            [System.Text.Json.Serialization.JsonPropertyName("tipoMovimientoId")]
             public long IdTipoMovimiento { get; set; }
             public string? Observacion { get; set; }
             public long? IdMovimientoAsociado { get; set; }
             public long NumeroComprobante { get; set; }
             public long? IdMesa { get; set; }
             public long? IdPuesto { get; set; }
+            [System.Text.Json.Serialization.JsonPropertyName("totalPagosCuenta")]
             public decimal PagosCuenta { get; set; }
             public decimal? PorcentajeDescuento { get; set; }
             public decimal? ImporteDescuento { get; set; }

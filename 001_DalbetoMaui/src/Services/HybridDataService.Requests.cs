@@ -129,6 +129,11 @@ public partial class HybridDataService : IDataService
             localResult = await GuardarFacturaLocalAsync(data);
             encolar = false;
         }
+        else if (data != null && normalizedPostEp.Equals("api/ventas/facturacion/espera", StringComparison.OrdinalIgnoreCase))
+        {
+            localResult = await AbrirEsperaAsync(data);
+            encolar = false;
+        }
 
         // Encolar para sincronizar cuando vuelva internet
         if (encolar)

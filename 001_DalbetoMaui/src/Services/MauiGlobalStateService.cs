@@ -45,6 +45,9 @@ public class MauiGlobalStateService : IGlobalStateService
     public bool EmiteRemitosCarnicos => _currentClaims?.EmiteRemitosCarnicos ?? false;
     public bool EstacionamientoActivo => _currentClaims?.EstacionamientoActivo ?? false;
     public bool FidelizacionActivo => _currentClaims?.FidelizacionActivo ?? false;
+    public string ValorAtributo5 { get; set; } = "";
+    /// <summary>The last message for the user (e.g. the kitchen-order one), until cleared.</summary>
+    public string? UserMessage { get; private set; }
 
     // Properties matching Legacy/JS state if needed, mapping them
     public long num_user => UserId;
@@ -155,6 +158,18 @@ public class MauiGlobalStateService : IGlobalStateService
             cleanPath = "/" + cleanPath;
 
         return $"{CdnUrl}{cleanPath}";
+    }
+
+    public void SetComandaMessage(string mensaje)
+    {
+        UserMessage = mensaje;
+        NotifyStateChanged();
+    }
+
+    public void ClearUserMessage()
+    {
+        UserMessage = null;
+        NotifyStateChanged();
     }
 
     private void NotifyStateChanged() => OnChange?.Invoke();

@@ -84,7 +84,7 @@ public class SalesScreensTests
 
         // No lines yet: the sale is refused rather than saved at $ 0.
         await data.PutAsync<object>("api/ventas/facturacion/operador/cliente", new { idCliente = 1 });
-        var vacia = await data.PostAsync<ApiResponse<GuardarFacturaResponseDto>>("api/ventas/facturacion/guardar", new { IdTipoMovimiento = 1L, IdPuesto = 1L });
+        var vacia = await data.PostAsync<ApiResponse<GuardarFacturaResponseDto>>("api/ventas/facturacion/guardar", new { TipoMovimientoId = 1L, IdPuesto = 1L });
         Assert.False(vacia!.Success);
         Assert.Contains("no tiene ítems", vacia.Error);
 
@@ -93,7 +93,7 @@ public class SalesScreensTests
         Assert.True(renglon!.Success);
         Assert.Equal(2 * 2066.12m * 1.21m, renglon.Data.Totales.Total); // net of both units plus IVA 21%
 
-        var guardada = await data.PostAsync<ApiResponse<GuardarFacturaResponseDto>>("api/ventas/facturacion/guardar", new { IdTipoMovimiento = 1L, IdPuesto = 1L });
+        var guardada = await data.PostAsync<ApiResponse<GuardarFacturaResponseDto>>("api/ventas/facturacion/guardar", new { TipoMovimientoId = 1L, IdPuesto = 1L });
         Assert.True(guardada!.Success, guardada.Error);
         var db = scope.ServiceProvider.GetRequiredService<LocalDbContext>();
         var mov = await db.Movimientos.FindAsync(guardada.Data.Id);
@@ -360,6 +360,104 @@ public class SalesScreensTests
         Assert.Equal(6L, (long)renglon["idArticulo"]!);
         Assert.Equal(8500m, (decimal)renglon["precio"]!);
         Assert.Equal(2m, (decimal)renglon["cantidad"]!);
+    }
+
+    /// <summary>The invoicing screen: a code read adds its article at the list price, and Finalizar
+    /// (voucher type required) saves the invoice under the number it confirmed.</summary>
+    [Fact]
+    public async Task Facturacion_adds_the_article_of_a_code_and_finalizar_saves_the_invoice_with_its_line()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+        var numero = store.List("movimientos").Where(m => (long?)m["idTipoMov"] == 1 && (long?)m["pv"] == 1).Max(m => (long)m["numero"]!) + 1;
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var page = screens.Render<Facturacion>();
+        page.WaitForAssertion(() => page.Find("input[name=inputCode]").Change("A001"), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains(string.Format(L.T("facturacion.totalFormato"), 2500m.ToString("N2")), page.Markup), TimeSpan.FromSeconds(10));
+        var linea = Assert.Single(store.List("renglones_pendientes"));
+        Assert.Equal(2500m, (decimal)linea["precio"]!);
+
+        Boton(page, L.T("facturacion.finalizar")).Click();
+        dialogs.WaitForAssertion(() => Boton(dialogs, L.T("facturacion.confirmar")).Click(), TimeSpan.FromSeconds(10));
+        dialogs.WaitForAssertion(() => Assert.Contains(L.T("facturacion.seleccioneTipoComprobante"), dialogs.Markup));
+        Assert.Single(store.List("renglones_pendientes"));
+
+        await dialogs.InvokeAsync(() => dialogs.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(1L));
+        Boton(dialogs, L.T("facturacion.confirmar")).Click();
+        var pregunta = string.Format(L.T("facturacion.confirmaComprobante"), "Factura B", numero);
+        dialogs.WaitForAssertion(() => Assert.Contains(pregunta, dialogs.Markup), TimeSpan.FromSeconds(10));
+        dialogs.FindAll("button").Last(b => b.TextContent.Contains(L.T("facturacion.confirmar"))).Click();
+
+        page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        var mov = Assert.Single(store.List("movimientos"), m => (long?)m["numero"] == numero && (long?)m["idTipoMov"] == 1);
+        Assert.Equal(2500m, (decimal)mov["total"]!);
+        Assert.Contains(store.List("renglon"), r => (long?)r["idMovimiento"] == (long?)mov["id"] && (string?)r["descripcion"] == "Yerba mate 1 kg");
+        page.WaitForAssertion(() => Assert.Contains(string.Format(L.T("facturacion.totalFormato"), 0m.ToString("N2")), page.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    /// <summary>An article on offer taken from the catalogue asks which price: with the cut it goes
+    /// in at its offer price; a new quantity and the delete button reach the pending line.</summary>
+    [Fact]
+    public async Task Facturacion_catalogue_article_on_offer_can_take_its_cut_and_its_line_is_edited_and_removed()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var page = screens.Render<Facturacion>();
+        // A click on the article's picture adds it, as a double click on its row does.
+        page.WaitForAssertion(() => page.FindComponent<RadzenDataGrid<ArticuloDto>>().FindAll("tr")
+            .First(tr => tr.TextContent.Contains("Té en saquitos x25")).QuerySelector("div[style*=pointer]")!.Click(), TimeSpan.FromSeconds(10));
+        dialogs.WaitForAssertion(() => Boton(dialogs, L.T("facturacion.quita")).Click(), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Equal(800m, (decimal)Assert.Single(store.List("renglones_pendientes"))["precio"]!), TimeSpan.FromSeconds(10));
+
+        var lineas = page.FindComponent<RadzenDataGrid<VistaRenglonFacturacionDto>>();
+        lineas.WaitForAssertion(() => lineas.Find(".rz-data-row .rz-numeric input").Change("3"), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Equal(3m, (decimal)store.List("renglones_pendientes")[0]["cantidad"]!), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains(string.Format(L.T("facturacion.totalFormato"), 2400m.ToString("N2")), page.Markup), TimeSpan.FromSeconds(10));
+
+        lineas.WaitForAssertion(() => lineas.FindAll("button").First(b => b.InnerHtml.Contains("delete")).Click());
+        page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+    }
+
+    /// <summary>A code nobody has warns and adds nothing; holding the invoice takes its lines away
+    /// under the name given.</summary>
+    [Fact]
+    public async Task Facturacion_warns_of_an_unknown_code_and_holds_the_invoice_under_a_name()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+        var avisos = scope.ServiceProvider.GetRequiredService<NotificationService>();
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var page = screens.Render<Facturacion>();
+        page.WaitForAssertion(() => page.Find("input[name=inputCode]").Change("NO-EXISTE"), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == string.Format(L.T("facturacion.codigoNoEncontrado"), "NO-EXISTE")), TimeSpan.FromSeconds(10));
+        Assert.Empty(store.List("renglones_pendientes"));
+
+        page.Find("input[name=inputCode]").Change("A001");
+        page.WaitForAssertion(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.GetAttribute("title") == L.T("facturacion.guardarEnEspera")).Click(), TimeSpan.FromSeconds(10));
+        dialogs.WaitForAssertion(() => dialogs.Find("input[name=nombre]").Change("Mesa del fondo"), TimeSpan.FromSeconds(10));
+        Boton(dialogs, L.T("facturacion.guardarEnEspera")).Click();
+
+        page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        var espera = Assert.Single(store.List("espera"));
+        Assert.Equal("Mesa del fondo", (string?)espera["nombre"]);
+        Assert.Single(espera["renglones"]!.AsArray());
     }
 
     private static AngleSharp.Dom.IElement Boton<T>(IRenderedComponent<T> page, string texto) where T : IComponent =>

@@ -84,4 +84,10 @@ public class ArticuloDto
     public bool? ControlaVencimientos { get; set; }
     [JsonPropertyName("controlaSeries")]
     public bool? ControlaSeries { get; set; }
+    /// <summary>
+    /// The value of the article's fifth attribute, shown and filtered on by the invoicing
+    /// catalogue.
+    /// </summary>
+    [JsonPropertyName("a5")]
+    public string? A5 { get; set; }
 }

@@ -40,6 +40,9 @@ public class VistaRenglonFacturacionDto
     public decimal? PrecioDescuento { get; set; }
     public decimal? PorcentajeIva { get; set; }
     public long? IdEstacionamiento { get; set; }
+    public bool? VieneDeArtis { get; set; }
+    public long? EmpresaProductoCombo { get; set; }
+    public bool? VieneDeEmpresaProductoCombo { get; set; }
 }
 
 public class TotalesFacturacionDto
@@ -50,6 +53,78 @@ public class TotalesFacturacionDto
     public decimal Percepciones { get; set; }
     public decimal TotalImpuestos { get; set; }
     public decimal Total { get; set; }
+}
+
+// ═══ CONSULTAS DE LA PANTALLA DE FACTURACIÓN ═══
+
+public class PrecioCotizadoDto
+{
+    public decimal? PrecioCotizado { get; set; }
+}
+
+public class MasterPrecioDto
+{
+    public decimal? Precio { get; set; }
+}
+
+/// <summary>
+/// An article's stock: the catalogue answers Stock, the invoicing screen's per-deposit query
+/// answers Existencia.
+/// </summary>
+public class StockDto
+{
+    public decimal? Stock { get; set; }
+    public decimal? Existencia { get; set; }
+}
+
+public class OfertaAplicableDto
+{
+    public decimal Descuento { get; set; }
+}
+
+public class PuestoInfoDto
+{
+    public long? AgrupadorCaja { get; set; }
+}
+
+/// <summary>
+/// The operator's invoicing choices kept by the server (api/ventas/facturacion/page-data).
+/// </summary>
+public class FacturacionPageDataDto
+{
+    public OperadorFacturacionDto? Operador { get; set; }
+}
+
+public class OperadorFacturacionDto
+{
+    public long? IdCliente { get; set; }
+    public long? IdDeposito { get; set; }
+    public long? IdListaPrecios { get; set; }
+    public long? IdMoneda { get; set; }
+    public long? IdPv { get; set; }
+    public long? IdVendedor { get; set; }
+    public long? IdMovimientoAsociado { get; set; }
+}
+
+public class EstacionamientoTarifaDto
+{
+    public long IdArticulo { get; set; }
+    public int MinutosMinimo { get; set; } = 15;
+    public decimal? PrecioBajadaBandera { get; set; }
+}
+
+public class MesaFacturacionDto
+{
+    public long Id { get; set; }
+    public string? Numero { get; set; }
+    public int? PosicionX { get; set; }
+    public int? PosicionY { get; set; }
+    public int? Ancho { get; set; }
+    public int? Alto { get; set; }
+    public string? Forma { get; set; }
+    public int? Capacidad { get; set; }
+    public int? Rotacion { get; set; }
+    public string? Color { get; set; }
 }
 
 public class RenglonConTotalesDto

@@ -55,6 +55,7 @@ public class TipoContribuyenteDto
 {
     public long Id { get; set; }
     public string Nombre { get; set; }
+    public string? Tipo { get; set; }
 }
 
 /// <summary>Datos iniciales del perfil: datos propios + catalogos.</summary>

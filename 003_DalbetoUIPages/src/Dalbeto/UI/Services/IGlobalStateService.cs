@@ -30,6 +30,8 @@ namespace Dalbeto.UI.Services
         bool EmiteRemitosCarnicos { get; }
         bool EstacionamientoActivo { get; }
         bool FidelizacionActivo { get; }
+        // Invoicing catalogue: the fifth attribute's value it filters on.
+        string ValorAtributo5 { get; set; }
 
         long num_user { get; }
         long num_empresa { get; }
@@ -58,5 +60,7 @@ namespace Dalbeto.UI.Services
         Task UpdateAliasWeb(string? aliasWeb);
         Task UpdateFidelizacionActivo(bool activo);
         Task UpdateEmiteFacturasExportacion(bool activo);
+        void SetComandaMessage(string mensaje);
+        void ClearUserMessage();
     }
 }
