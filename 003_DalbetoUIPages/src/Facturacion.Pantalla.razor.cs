@@ -149,7 +149,7 @@ public partial class Facturacion
     private sealed class DialogoQuita(DialogService dialogos, ILocalizationService L)
     {
         public Task<bool?> ShowAsync(Quita quita) => dialogos.Confirm(
-            string.Format(L.T("facturacion.quitaPendiente"), quita.PrecioUsar.ToString("N2")), L.T("facturacion.quita"),
+            string.Format(L.T("facturacion.quitaPendiente"), quita.PrecioUsar.ToString("N2")), L.T("facturacion.agregarItem"),
             new ConfirmOptions { OkButtonText = L.T("facturacion.precioLista"), CancelButtonText = L.T("facturacion.quita") });
     }
 
@@ -177,7 +177,6 @@ public partial class Facturacion
         {
             await LoadPageData();
             await LoadRenglonesInternal();
-            await LoadTotalesInternal();
             await LoadOtherData();
             await CargarCatalogo("");
         }

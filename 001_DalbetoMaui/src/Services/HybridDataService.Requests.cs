@@ -303,8 +303,11 @@ public partial class HybridDataService : IDataService
     /// keeps the rows it has read or written tracked, and a tracked row left behind by a bulk delete
     /// makes the next CacheDataAsync of the same key fail (another instance with that key).
     /// </summary>
+    private int _invalidaciones;
+
     private async Task RemoveCachedAsync(System.Linq.Expressions.Expression<Func<CachedData, bool>> match)
     {
+        Interlocked.Increment(ref _invalidaciones);
         _localDb.CachedData.RemoveRange(await _localDb.CachedData.Where(match).ToListAsync());
         await _localDb.SaveChangesAsync();
     }

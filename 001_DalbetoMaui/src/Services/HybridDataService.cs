@@ -583,13 +583,16 @@ public partial class HybridDataService : IDataService
 
             await SetAuthHeader();
 
+            var invalidacionesAntes = _invalidaciones;
             using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(15));
             var response = await _httpClient.GetAsync(endpoint, cts.Token);
 
             if (response.IsSuccessStatusCode)
             {
                 var json = await response.Content.ReadAsStringAsync(cts.Token);
-                await CacheDataAsync(endpoint, json);
+                // A write that dropped cached answers meanwhile makes this answer older than the
+                // server's data, so it is not kept.
+                if (invalidacionesAntes == _invalidaciones) await CacheDataAsync(endpoint, json);
                 return;
             }
 

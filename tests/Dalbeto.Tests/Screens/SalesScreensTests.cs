@@ -429,6 +429,64 @@ public class SalesScreensTests
         page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
     }
 
+    /// <summary>With tables on, a line read while a table is chosen belongs to that table: the
+    /// invoice without a table does not show it.</summary>
+    [Fact]
+    public async Task Facturacion_bills_a_chosen_table_apart_from_the_invoice_without_one()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        // MainLayout loads the operator's claims (the seed company works with tables) before any screen.
+        await scope.ServiceProvider.GetRequiredService<Dalbeto.Maui.Services.MauiGlobalStateService>().LoadFromStorage();
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+        var total = (decimal t) => string.Format(L.T("facturacion.totalFormato"), t.ToString("N2"));
+
+        var page = screens.Render<Facturacion>();
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("Mesa")).Click(), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => page.FindAll("div[style*=pointer]").First(d => d.TextContent.Contains("4 " + L.T("facturacion.pers"))).Click(), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Mesa 1", page.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll("button").First(b => b.GetAttribute("title") == L.T("facturacion.mostrarBusqueda")).Click();
+        page.Find("input[name=inputCode]").Change("A001");
+
+        page.WaitForAssertion(() => Assert.Equal(1m, (decimal)Assert.Single(store.List("renglones_pendientes"))["idMesa"]!), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains(total(2500m), page.Markup), TimeSpan.FromSeconds(10));
+
+        page.FindAll("button").First(b => b.TextContent.Contains("Mesa")).Click();
+        page.WaitForAssertion(() => page.FindAll("div[style*=pointer]").First(d => d.TextContent.Contains("4 " + L.T("facturacion.pers"))).Click(), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains(total(0m), page.Markup), TimeSpan.FromSeconds(10));
+        Assert.Single(store.List("renglones_pendientes"));
+    }
+
+    /// <summary>Scale labels (flag 20, PLU, value, check digit): a price label's amount is divided by
+    /// the article's price, a weight label's value is the quantity.</summary>
+    [Fact]
+    public async Task Facturacion_reads_price_and_weight_scale_labels_as_quantities_of_the_plu_article()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        store.Update("datos-comercio", null, new System.Text.Json.Nodes.JsonObject
+        {
+            ["balanzaBanderaPesables"] = "20", ["balanzaTipoPesable"] = "PRECIO", ["balanzaDecimalesPrecio"] = 2, ["balanzaDecimalesPeso"] = 3
+        });
+        store.Update("articulos", 1, new System.Text.Json.Nodes.JsonObject { ["codigo"] = "00001" });
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var precio = screens.Render<Facturacion>();
+        precio.WaitForAssertion(() => precio.Find("input[name=inputCode]").Change("2000001012505"), TimeSpan.FromSeconds(10));
+        precio.WaitForAssertion(() => Assert.Equal(0.005m, (decimal)Assert.Single(store.List("renglones_pendientes"))["cantidad"]!), TimeSpan.FromSeconds(10)); // $ 12,50 of a $ 2.500 article
+
+        // Changed through the app's data service, which keeps its own copy of the company's data.
+        await scope.ServiceProvider.GetRequiredService<IDataService>().PutAsync<ApiResponse<object>>("api/datos-comercio", new { balanzaTipoPesable = "PESO" });
+        var peso = screens.Render<Facturacion>();
+        peso.WaitForAssertion(() => peso.Find("input[name=inputCode]").Change("2000001012505"), TimeSpan.FromSeconds(10));
+        peso.WaitForAssertion(() => Assert.Equal(1.25m, (decimal)store.List("renglones_pendientes")[^1]["cantidad"]!), TimeSpan.FromSeconds(10)); // 1,250 kg
+    }
+
     /// <summary>A code nobody has warns and adds nothing; holding the invoice takes its lines away
     /// under the name given.</summary>
     [Fact]
