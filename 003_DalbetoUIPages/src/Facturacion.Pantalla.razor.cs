@@ -392,15 +392,9 @@ public partial class Facturacion
 
     private async Task VerPagosCuentaClick()
     {
-        var pagos = await DataService.GetAsync<List<PagoCuentaDto>>("api/pagos") ?? new();
+        var pagos = await DataService.GetAsync<List<PagosDeposito.VistaPagoMovimientoDto>>("api/pagos/movimientos") ?? new();
         await DialogService.Alert(string.Join(" - ", pagos.Select(p => $"{p.Nombre}: $ {p.Importe ?? 0:N2}")),
             string.Format(L.T("facturacion.pagosCuentaFormato"), totalPagosCuenta.ToString("N2")));
-    }
-
-    private sealed class PagoCuentaDto
-    {
-        public string? Nombre { get; set; }
-        public decimal? Importe { get; set; }
     }
 
     /// <summary>The invoice total in each other currency, at the rates kept between the two.</summary>
@@ -505,15 +499,13 @@ public partial class Facturacion
         if (articulo != null) await AgregarArticulo(articulo, precio);
     }
 
+    private Task GuardarRenglon(VistaRenglonFacturacionDto renglon) =>
+        DataService.PutAsync<ApiResponse<object>>($"api/ventas/facturacion/renglones/{renglon.Id}",
+            new { cantidad = renglon.Cantidad, precio = renglon.Precio, neto = renglon.Neto, descuento = renglon.Descuento });
+
     private async Task ActualizarRenglon(VistaRenglonFacturacionDto renglon)
     {
-        await DataService.PutAsync<ApiResponse<object>>($"api/ventas/facturacion/renglones/{renglon.Id}", new
-        {
-            cantidad = renglon.Cantidad,
-            precio = renglon.Precio,
-            neto = renglon.Neto,
-            descuento = renglon.Descuento
-        });
+        await GuardarRenglon(renglon);
         await LoadRenglonesInternal();
         await LoadOtherData();
     }
@@ -567,8 +559,7 @@ public partial class Facturacion
             if (precio == null) continue;
             renglon.Precio = precio;
             renglon.Neto = NetoDe(precio, renglon);
-            await DataService.PutAsync<ApiResponse<object>>($"api/ventas/facturacion/renglones/{renglon.Id}",
-                new { cantidad = renglon.Cantidad, precio = renglon.Precio, neto = renglon.Neto, descuento = renglon.Descuento });
+            await GuardarRenglon(renglon);
         }
         await LoadRenglonesInternal();
         await LoadOtherData();

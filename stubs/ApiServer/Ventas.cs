@@ -4,6 +4,7 @@
 // articulos, listas_precios, cotizaciones, cliprov_ret, renglones_pendientes).
 using System.Globalization;
 using System.Text.Json.Nodes;
+using static ApiServer.Program;
 
 namespace ApiServer;
 
@@ -18,7 +19,7 @@ public static class Ventas
                 ? store.Get("cajas", cajaId.Value)
                 : store.List("cajas").LastOrDefault(c => Store.Prop(c, "fechaCierre") == null);
             if (caja == null)
-                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "No hay una caja abierta" });
+                return Results.Json(Fail("No hay una caja abierta"));
 
             var id = Store.IdOf(caja);
             var movs = store.List("movimientos")
@@ -58,8 +59,8 @@ public static class Ventas
         app.MapPut("/api/ventas/facturacion/operador/{campo}", async (HttpContext ctx, string campo) =>
         {
             var operadorId = Operador(ctx);
-            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || store.Get("operador", operadorId) == null)
-                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Operador o datos inválidos" }, statusCode: 400);
+            if (await ReadBody(ctx) is not { } body || store.Get("operador", operadorId) == null)
+                return Results.Json(Fail("Operador o datos inválidos"), statusCode: 400);
             if (campo.Equals("puesto", StringComparison.OrdinalIgnoreCase))
             {
                 var idPv = Store.Prop(body, "puestoId") ?? Store.Prop(body, "idPuesto");
@@ -126,7 +127,7 @@ public static class Ventas
                 .Select(d => (JsonNode?)new JsonObject { ["idAtributo"] = Num(d, "idAtributo"), ["idDetalleAtributo"] = Store.IdOf(d!), ["nombreDetalle"] = Store.Text(Store.Prop(d, "nombre")) }).ToArray())));
         app.MapPost("/api/ventas/facturacion/buscar-variacion", async (HttpContext ctx) =>
         {
-            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var body = await ReadBody(ctx);
             var pedidos = (Store.Prop(body, "atributos") as JsonArray ?? new JsonArray()).OfType<JsonObject>()
                 .Select(a => ((long)Num(a, "idAtributo"), (long)Num(a, "idDetalleAtributo"))).ToHashSet();
             var rows = AtributosDeVariaciones(store, (long)Num(body, "idArticuloPadre")).ToList();
@@ -138,11 +139,11 @@ public static class Ventas
 
         app.MapPost("/api/ventas/facturacion/renglones", async (HttpContext ctx) =>
         {
-            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || Num(body, "cantidad") <= 0)
-                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Renglón inválido" }, statusCode: 400);
+            if (await ReadBody(ctx) is not { } body || Num(body, "cantidad") <= 0)
+                return Results.Json(Fail("Renglón inválido"), statusCode: 400);
             body["idOperador"] = Operador(ctx);
             var renglon = store.Add("renglones_pendientes", body);
-            var idMesa = Store.Prop(body, "idMesa") == null ? (long?)null : (long)Num(body, "idMesa");
+            var idMesa = IdMesa(body);
             return Data(new JsonObject { ["renglon"] = Vista(store, renglon), ["totales"] = Totales(store, Pendientes(store, ctx, idMesa)) });
         });
 
@@ -156,26 +157,26 @@ public static class Ventas
         // A pending line's quantity, price, net and discount; its marked flag; its removal.
         app.MapPut("/api/ventas/facturacion/renglones/{id:long}", async (HttpContext ctx, long id) =>
         {
-            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body || Store.Prop(body, "cantidad") is { } c && Num(body, "cantidad") <= 0)
-                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Renglón inválido" }, statusCode: 400);
+            if (await ReadBody(ctx) is not { } body || Store.Prop(body, "cantidad") != null && Num(body, "cantidad") <= 0)
+                return Results.Json(Fail("Renglón inválido"), statusCode: 400);
             var cambios = new JsonObject();
             foreach (var campo in new[] { "cantidad", "precio", "neto", "descuento", "descripcion" })
                 if (Store.Prop(body, campo) is { } valor) cambios[campo] = valor.DeepClone();
             if (store.FindWhere("renglones_pendientes", r => Store.IdOf(r) == id && Num(r, "idOperador") == Operador(ctx)) == null
                 || store.Update("renglones_pendientes", id, cambios) is not { } renglon)
-                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "No encontrado" }, statusCode: 404);
-            var idMesa = Store.Prop(renglon, "idMesa") == null ? (long?)null : (long)Num(renglon, "idMesa");
+                return Results.Json(Fail("No encontrado"), statusCode: 404);
+            var idMesa = IdMesa(renglon);
             return Data(new JsonObject { ["renglon"] = Vista(store, renglon), ["totales"] = Totales(store, Pendientes(store, ctx, idMesa)) });
         });
         app.MapPatch("/api/ventas/facturacion/renglones/{id:long}/marcar", async (HttpContext ctx, long id) =>
         {
-            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var body = await ReadBody(ctx);
             return Data(store.Update("renglones_pendientes", id, new JsonObject { ["marcado"] = Store.Text(Store.Prop(body, "marcado")) == "true" }));
         });
         app.MapDelete("/api/ventas/facturacion/renglones/{id:long}", (HttpContext ctx, long id) =>
             store.DeleteWhere("renglones_pendientes", r => Store.IdOf(r) == id && Num(r, "idOperador") == Operador(ctx)) > 0
                 ? Results.Json(new JsonObject { ["success"] = true })
-                : Results.Json(new JsonObject { ["success"] = false, ["error"] = "No encontrado" }, statusCode: 404));
+                : Results.Json(Fail("No encontrado"), statusCode: 404));
 
         // An article by its code (the code reader and scale labels); its master price and stock.
         app.MapGet("/api/ventas/facturacion/articulo/codigo/{codigo}", (string codigo) =>
@@ -191,7 +192,7 @@ public static class Ventas
         // is still that one and turns the pending lines into a movement with its lines.
         app.MapPost("/api/ventas/facturacion/preparar", async (HttpContext ctx) =>
         {
-            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var body = await ReadBody(ctx);
             var tipo = store.Get("tipos_movimientos", (long)Num(body, "tipoMovimientoId"));
             if (tipo == null) return Data(null);
             var pv = Pv(store, ctx, body);
@@ -207,17 +208,16 @@ public static class Ventas
         });
         app.MapPost("/api/ventas/facturacion/guardar", async (HttpContext ctx) =>
         {
-            static IResult Error(string mensaje) => Results.Json(new JsonObject { ["success"] = false, ["error"] = mensaje });
-            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var body = await ReadBody(ctx);
             var tipo = store.Get("tipos_movimientos", (long)Num(body, "tipoMovimientoId"));
-            if (tipo == null) return Error("Tipo de movimiento no encontrado");
-            var idMesa = Store.Prop(body, "idMesa") == null ? (long?)null : (long)Num(body, "idMesa");
+            if (tipo == null) return Results.Json(Fail("Tipo de movimiento no encontrado"));
+            var idMesa = IdMesa(body);
             var lineas = Pendientes(store, ctx, idMesa).ToList();
-            if (lineas.Count == 0) return Error("El comprobante no tiene ítems cargados");
+            if (lineas.Count == 0) return Results.Json(Fail("El comprobante no tiene ítems cargados"));
             var pv = Pv(store, ctx, body);
             var numero = ProximoNumero(store, tipo, pv);
             if (numero != (long)Num(body, "numeroComprobanteEsperado"))
-                return Error($"El número del comprobante cambió: ahora es {numero}");
+                return Results.Json(Fail($"El número del comprobante cambió: ahora es {numero}"));
 
             var totales = Totales(store, lineas);
             var descuento = Math.Round(Num(totales, "total") * Num(body, "porcentajeDescuento") / 100, 2);
@@ -253,8 +253,8 @@ public static class Ventas
         // Holding the invoice: the operator's pending lines without a table go to espera under a name.
         app.MapPost("/api/ventas/facturacion/espera", async (HttpContext ctx) =>
         {
-            if (await JsonNode.ParseAsync(ctx.Request.Body) is not JsonObject body)
-                return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Datos inválidos" }, statusCode: 400);
+            if (await ReadBody(ctx) is not { } body)
+                return Results.Json(Fail("Datos inválidos"), statusCode: 400);
             var lineas = Pendientes(store, ctx, null).ToList();
             body["idOperador"] = Operador(ctx);
             body["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture);
@@ -291,7 +291,7 @@ public static class Ventas
         // A salesperson's commission on an article, kept in articulos_vendedores.
         app.MapPost("/api/articulos/{id:long}/vendedores", async (HttpContext ctx, long id) =>
         {
-            var body = await JsonNode.ParseAsync(ctx.Request.Body) as JsonObject;
+            var body = await ReadBody(ctx);
             var vendedor = store.Get("vendedores", (long)Num(body, "idVendedor"));
             if (store.Get("articulos", id) == null || vendedor == null) return Data(null);
             return Data(store.Add("articulos_vendedores", new JsonObject
@@ -305,7 +305,7 @@ public static class Ventas
 
         // A reservation customer is read bare (the quick-customer dialog reads it so).
         app.MapGet("/api/reservas/clientes/{id:long}", (long id) =>
-            store.Get("reservas/clientes", id) is { } cliente ? Results.Json(cliente) : Results.Json(new JsonObject { ["success"] = false, ["error"] = "No encontrado" }, statusCode: 404));
+            store.Get("reservas/clientes", id) is { } cliente ? Results.Json(cliente) : Results.Json(Fail("No encontrado"), statusCode: 404));
 
         // Taxes of an invoice: its movimientos_impuestos rows with the tax's name and minimum.
         app.MapGet("/api/movimientos/impuestos-factura", (long? idMovimiento) =>
@@ -397,6 +397,8 @@ public static class Ventas
     private static long ProximoNumero(Store store, JsonObject tipo, long pv) =>
         (long)store.List("movimientos").Where(m => Num(m, "idTipoMov") == Store.IdOf(tipo) && Num(m, "pv") == pv)
             .Select(m => Num(m, "numero")).DefaultIfEmpty(0).Max() + 1;
+
+    private static long? IdMesa(JsonObject? row) => Store.Prop(row, "idMesa") == null ? null : (long)Num(row, "idMesa");
 
     /// <summary>A line's net: unit net times quantity, less its discount percentage.</summary>
     private static decimal NetoDe(JsonObject r) => Num(r, "neto") * Num(r, "cantidad") * (1 - Num(r, "descuento") / 100);

@@ -445,8 +445,11 @@ public class SalesScreensTests
         var total = (decimal t) => string.Format(L.T("facturacion.totalFormato"), t.ToString("N2"));
 
         var page = screens.Render<Facturacion>();
+        var mesa1 = () => page.FindAll("div[style*=pointer]").First(d => d.TextContent.Contains("4 " + L.T("facturacion.pers")));
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("Mesa")).Click(), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => page.FindAll("div[style*=pointer]").First(d => d.TextContent.Contains("4 " + L.T("facturacion.pers"))).Click(), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => mesa1(), TimeSpan.FromSeconds(10));
+        // Choosing a table reloads its lines and totals; the code is read once that is done.
+        await mesa1().ClickAsync(new());
         page.WaitForAssertion(() => Assert.Contains("Mesa 1", page.Markup), TimeSpan.FromSeconds(10));
         page.FindAll("button").First(b => b.GetAttribute("title") == L.T("facturacion.mostrarBusqueda")).Click();
         page.Find("input[name=inputCode]").Change("A001");
@@ -455,7 +458,8 @@ public class SalesScreensTests
         page.WaitForAssertion(() => Assert.Contains(total(2500m), page.Markup), TimeSpan.FromSeconds(10));
 
         page.FindAll("button").First(b => b.TextContent.Contains("Mesa")).Click();
-        page.WaitForAssertion(() => page.FindAll("div[style*=pointer]").First(d => d.TextContent.Contains("4 " + L.T("facturacion.pers"))).Click(), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => mesa1(), TimeSpan.FromSeconds(10));
+        await mesa1().ClickAsync(new());
         page.WaitForAssertion(() => Assert.Contains(total(0m), page.Markup), TimeSpan.FromSeconds(10));
         Assert.Single(store.List("renglones_pendientes"));
     }

@@ -4,17 +4,8 @@ namespace Dalbeto.Shared.Models.Auth
 {
     // Respuestas de api/auth que el cliente deserializa.
 
-    public class LoginResponse
+    public class LoginResponse : SelectEmpresaResponse
     {
-        [JsonPropertyName("success")]
-        public bool Success { get; set; }
-
-        [JsonPropertyName("error")]
-        public string? Error { get; set; }
-
-        [JsonPropertyName("token")]
-        public string? Token { get; set; }
-
         [JsonPropertyName("refreshToken")]
         public string? RefreshToken { get; set; }
     }
@@ -31,17 +22,8 @@ namespace Dalbeto.Shared.Models.Auth
         public string? Token { get; set; }
     }
 
-    public class SelectOperadorResponse
+    public class SelectOperadorResponse : SelectEmpresaResponse
     {
-        [JsonPropertyName("success")]
-        public bool Success { get; set; }
-
-        [JsonPropertyName("error")]
-        public string? Error { get; set; }
-
-        [JsonPropertyName("token")]
-        public string? Token { get; set; }
-
         [JsonPropertyName("claims")]
         public UserClaims? Claims { get; set; }
     }

@@ -6,20 +6,10 @@ namespace Dalbeto.Shared.Models.DTOs;
 /// An operator (a user of the point of sale, signed in with Clave). Categoria is the id of its
 /// user category.
 /// </summary>
-public class OperadorDto
+public class OperadorDto : OperadorUpdateDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-    public string? Clave { get; set; }
-    public long Categoria { get; set; }
-    public long? IdCliente { get; set; }
-    public long? IdListaPrecios { get; set; }
-    public long? IdPv { get; set; }
-    public long? IdDeposito { get; set; }
-    public long? IdMoneda { get; set; }
-    public long? IdMovimientoAsociado { get; set; }
-    public string? Tema { get; set; }
-    public bool? Baja { get; set; }
+    /// <summary>The salesperson the invoicing screen bills for.</summary>
+    public long? IdVendedor { get; set; }
 }
 
 public class OperadorCreateDto

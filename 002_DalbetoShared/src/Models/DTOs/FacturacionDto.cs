@@ -92,18 +92,7 @@ public class PuestoInfoDto
 /// </summary>
 public class FacturacionPageDataDto
 {
-    public OperadorFacturacionDto? Operador { get; set; }
-}
-
-public class OperadorFacturacionDto
-{
-    public long? IdCliente { get; set; }
-    public long? IdDeposito { get; set; }
-    public long? IdListaPrecios { get; set; }
-    public long? IdMoneda { get; set; }
-    public long? IdPv { get; set; }
-    public long? IdVendedor { get; set; }
-    public long? IdMovimientoAsociado { get; set; }
+    public OperadorDto? Operador { get; set; }
 }
 
 public class EstacionamientoTarifaDto

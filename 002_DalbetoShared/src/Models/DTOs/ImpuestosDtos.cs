@@ -3,15 +3,8 @@ namespace Dalbeto.Shared.Models.DTOs;
 /// <summary>
 /// A tax. Tipo is "I" (IVA), "R" (retención), "P" (percepción) or "N" (concepto no gravado).
 /// </summary>
-public class ImpuestoDto
+public class ImpuestoDto : ImpuestoUpdateDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-    public string? Tipo { get; set; }
-    public decimal? Porcentaje { get; set; }
-    public decimal? MinimoImponible { get; set; }
-    public decimal? CodAfip { get; set; }
-    public long? IdProvincia { get; set; }
 }
 
 public class ImpuestoCreateDto
@@ -29,12 +22,8 @@ public class ImpuestoUpdateDto : ImpuestoCreateDto
     public long Id { get; set; }
 }
 
-public class MonedaDto
+public class MonedaDto : MonedaUpdateDto
 {
-    public long Id { get; set; }
-    public string? Nombre { get; set; }
-    public string? Sigla { get; set; }
-    public string? Imagen { get; set; }
 }
 
 public class MonedaCreateDto
@@ -52,12 +41,8 @@ public class MonedaUpdateDto : MonedaCreateDto
 /// <summary>
 /// A payment method; CategoriaNombre is the display name of IdCategoria.
 /// </summary>
-public class MediosPagoDto
+public class MediosPagoDto : MediosPagoUpdateDto
 {
-    public long Id { get; set; }
-    public long? IdCategoria { get; set; }
-    public string? Nombre { get; set; }
-    public string? Imagen { get; set; }
     public string? CategoriaNombre { get; set; }
 }
 

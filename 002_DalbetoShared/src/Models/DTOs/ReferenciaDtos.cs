@@ -202,25 +202,12 @@ public class RemitoCarnicoEstadoDto
     public DateTime? Fecha { get; set; }
 }
 
-public class RemitoHarineroMercaderiaDto
+public class RemitoHarineroMercaderiaDto : RemitoCarnicoMercaderiaDto
 {
-    [JsonPropertyName("descripcion")]
-    public string? Descripcion { get; set; }
-
-    [JsonPropertyName("cantidad")]
-    public decimal Cantidad { get; set; }
-
-    [JsonPropertyName("peso")]
-    public decimal Peso { get; set; }
 }
 
-public class RemitoHarineroEstadoDto
+public class RemitoHarineroEstadoDto : RemitoCarnicoEstadoDto
 {
-    [JsonPropertyName("estado")]
-    public string? Estado { get; set; }
-
-    [JsonPropertyName("fecha")]
-    public DateTime? Fecha { get; set; }
 }
 
 public class RenglonTraerDto
