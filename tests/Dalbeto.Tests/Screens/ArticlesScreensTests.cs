@@ -242,7 +242,7 @@ public class ArticlesScreensTests
 
         // Only the perception chosen: the page's own message, nothing sent.
         await page.InvokeAsync(() => Selector(0).ValueChanged.InvokeAsync(3L));
-        page.Find("button").Click();
+        await page.Find("button").ClickAsync(new());
         Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("especificarPercepcion.debeSeleccionarImpuestos"));
         Assert.Empty(store.List("especificar_percepciones"));
 

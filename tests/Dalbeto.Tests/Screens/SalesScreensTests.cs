@@ -174,8 +174,8 @@ public class SalesScreensTests
         var page = screens.Render<AdminReportesMovimientos>();
         page.WaitForAssertion(() => Assert.Contains("Ventas del día", page.Markup), TimeSpan.FromSeconds(10));
 
-        Boton(page, L.T("botones.nuevo")).Click();
-        Boton(page, L.T("botones.guardar")).Click();
+        await Boton(page, L.T("botones.nuevo")).ClickAsync(new());
+        await Boton(page, L.T("botones.guardar")).ClickAsync(new());
         Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == L.T("reportesMovimientos.nombreRequerido"));
         Assert.Single(store.List("reportes-movimientos"));
 
@@ -218,7 +218,7 @@ public class SalesScreensTests
 
         var vacio = screens.Render<AgregarRenglonFacturacion>(p => p.Add(x => x.IdArticulo, 1L).Add(x => x.Cantidad, 0m));
         vacio.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", vacio.Markup), TimeSpan.FromSeconds(10));
-        Boton(vacio, L.T("agregarRenglon.guardar")).Click();
+        await Boton(vacio, L.T("agregarRenglon.guardar")).ClickAsync(new());
         Assert.Contains("rz-alert", vacio.Markup);
         Assert.Empty(store.List("renglones_pendientes"));
 

@@ -71,11 +71,11 @@ public class StockScreensTests
         Assert.Contains("$ 8.400,00", impuestos.Markup);
 
         var compras = screens.Render<UtilidadesCompras>();
-        compras.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.abrir"))).Click();
+        await compras.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.abrir"))).ClickAsync(new());
         Assert.EndsWith("/imp-clientes-excel", nav.Uri);
 
         var stock = screens.Render<UtilidadesStock>();
-        stock.FindAll("button").Where(b => b.TextContent.Contains(AppHost.T("botones.abrir"))).ElementAt(5).Click();
+        await stock.FindAll("button").Where(b => b.TextContent.Contains(AppHost.T("botones.abrir"))).ElementAt(5).ClickAsync(new());
         Assert.EndsWith("/puesta-cero-stock", nav.Uri);
     }
 

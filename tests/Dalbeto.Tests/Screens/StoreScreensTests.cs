@@ -53,7 +53,7 @@ public class StoreScreensTests
         page.FindAll("button").Single(b => b.TextContent.Contains("Agregar sección")).Click();
 
         // Left empty: the page's own warning, nothing sent.
-        page.FindAll("button").Single(b => b.TextContent.Trim() == "check").Click();
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "check").ClickAsync(new());
         Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == "Ingrese el nombre de la sección");
         Assert.Equal(2, store.List("datos-comercio/carrito/secciones").Count);
 
