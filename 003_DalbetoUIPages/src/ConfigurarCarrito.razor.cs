@@ -293,21 +293,11 @@ public partial class ConfigurarCarrito
                 TipoVista = nuevaSeccionTipoVista,
                 Visible = true
             };
-            var response = await DataService.PostAsync<ApiResponse<CarritoSeccionDto>>("api/datos-comercio/carrito/secciones", seccion);
-            if (response?.Success == true && response.Data != null)
+            if (await Crear("secciones", seccion, "Sección creada", "Error al crear la sección") is { } creada)
             {
-                secciones.Add(response.Data);
+                secciones.Add(creada);
                 mostrarNuevaSeccion = false;
-                Avisar(NotificationSeverity.Success, "Sección creada");
             }
-            else
-            {
-                Avisar(NotificationSeverity.Error, response?.Error ?? "Error al crear la sección");
-            }
-        }
-        catch (Exception)
-        {
-            Avisar(NotificationSeverity.Error, "Error al crear la sección");
         }
         finally
         {
@@ -369,41 +359,14 @@ public partial class ConfigurarCarrito
             seccion.Visible = cambios.Visible;
     }
 
-    private async Task<bool> GuardarSeccion(CarritoSeccionDto seccion)
-    {
-        try
-        {
-            var response = await DataService.PutAsync<ApiResponse>($"api/datos-comercio/carrito/secciones/{seccion.Id}", seccion);
-            if (response?.Success == true) return true;
-            Avisar(NotificationSeverity.Error, response?.Error ?? "Error al guardar la sección");
-        }
-        catch (Exception)
-        {
-            Avisar(NotificationSeverity.Error, "Error al guardar la sección");
-        }
-        return false;
-    }
+    private Task<bool> GuardarSeccion(CarritoSeccionDto seccion) =>
+        Guardar($"secciones/{seccion.Id}", seccion, "Error al guardar la sección");
 
     private async Task EliminarSeccionClick(long id)
     {
-        var confirm = await DialogService.Confirm(
-            "Eliminar esta sección?",
-            "Confirmar",
-            new ConfirmOptions { OkButtonText = "Si", CancelButtonText = "No" });
-        if (confirm != true) return;
-
-        try
-        {
-            if (await DataService.DeleteAsync($"api/datos-comercio/carrito/secciones/{id}"))
-            {
-                secciones.RemoveAll(s => s.Id == id);
-                StateHasChanged();
-            }
-        }
-        catch (Exception)
-        {
-            Avisar(NotificationSeverity.Error, "Error al eliminar la sección");
-        }
+        if (!await Eliminar($"secciones/{id}", "Eliminar esta sección?", "Error al eliminar la sección")) return;
+        secciones.RemoveAll(s => s.Id == id);
+        StateHasChanged();
     }
 
     // ── Páginas ──
@@ -427,21 +390,11 @@ public partial class ConfigurarCarrito
                 Html = "",
                 Visible = true
             };
-            var response = await DataService.PostAsync<ApiResponse<CarritoPaginaDto>>("api/datos-comercio/carrito/paginas", pagina);
-            if (response?.Success == true && response.Data != null)
+            if (await Crear("paginas", pagina, "Página creada", "Error al crear la página") is { } creada)
             {
-                paginas.Add(response.Data);
+                paginas.Add(creada);
                 mostrarNuevaPagina = false;
-                Avisar(NotificationSeverity.Success, "Página creada");
             }
-            else
-            {
-                Avisar(NotificationSeverity.Error, response?.Error ?? "Error al crear la página");
-            }
-        }
-        catch (Exception)
-        {
-            Avisar(NotificationSeverity.Error, "Error al crear la página");
         }
         finally
         {
@@ -500,41 +453,67 @@ public partial class ConfigurarCarrito
             pagina.Visible = !pagina.Visible;
     }
 
-    private async Task<bool> GuardarPagina(CarritoPaginaDto pagina)
+    private Task<bool> GuardarPagina(CarritoPaginaDto pagina) =>
+        Guardar($"paginas/{pagina.Id}", pagina, "Error al guardar la página");
+
+    private async Task EliminarPaginaClick(long id)
+    {
+        if (!await Eliminar($"paginas/{id}", "Eliminar esta página?", "Error al eliminar la página")) return;
+        paginas.RemoveAll(p => p.Id == id);
+        if (paginaEditandoId == id) CancelarPaginaEdit();
+        StateHasChanged();
+    }
+
+    // ── Alta, cambio y baja de secciones y páginas ──
+
+    /// <summary>Posts a new item; on success says so and gives back the one the server kept.</summary>
+    private async Task<T?> Crear<T>(string ruta, T item, string exito, string error) where T : class
     {
         try
         {
-            var response = await DataService.PutAsync<ApiResponse>($"api/datos-comercio/carrito/paginas/{pagina.Id}", pagina);
-            if (response?.Success == true) return true;
-            Avisar(NotificationSeverity.Error, response?.Error ?? "Error al guardar la página");
+            var response = await DataService.PostAsync<ApiResponse<T>>($"api/datos-comercio/carrito/{ruta}", item);
+            if (response?.Success == true && response.Data != null)
+            {
+                Avisar(NotificationSeverity.Success, exito);
+                return response.Data;
+            }
+            Avisar(NotificationSeverity.Error, response?.Error ?? error);
         }
         catch (Exception)
         {
-            Avisar(NotificationSeverity.Error, "Error al guardar la página");
+            Avisar(NotificationSeverity.Error, error);
+        }
+        return null;
+    }
+
+    private async Task<bool> Guardar<T>(string ruta, T item, string error)
+    {
+        try
+        {
+            var response = await DataService.PutAsync<ApiResponse>($"api/datos-comercio/carrito/{ruta}", item);
+            if (response?.Success == true) return true;
+            Avisar(NotificationSeverity.Error, response?.Error ?? error);
+        }
+        catch (Exception)
+        {
+            Avisar(NotificationSeverity.Error, error);
         }
         return false;
     }
 
-    private async Task EliminarPaginaClick(long id)
+    /// <summary>Deletes after the user confirms; true when the server removed it.</summary>
+    private async Task<bool> Eliminar(string ruta, string pregunta, string error)
     {
-        var confirm = await DialogService.Confirm(
-            "Eliminar esta página?",
-            "Confirmar",
-            new ConfirmOptions { OkButtonText = "Si", CancelButtonText = "No" });
-        if (confirm != true) return;
-
+        var confirm = await DialogService.Confirm(pregunta, "Confirmar", new ConfirmOptions { OkButtonText = "Si", CancelButtonText = "No" });
+        if (confirm != true) return false;
         try
         {
-            if (await DataService.DeleteAsync($"api/datos-comercio/carrito/paginas/{id}"))
-            {
-                paginas.RemoveAll(p => p.Id == id);
-                if (paginaEditandoId == id) CancelarPaginaEdit();
-                StateHasChanged();
-            }
+            return await DataService.DeleteAsync($"api/datos-comercio/carrito/{ruta}");
         }
         catch (Exception)
         {
-            Avisar(NotificationSeverity.Error, "Error al eliminar la página");
+            Avisar(NotificationSeverity.Error, error);
+            return false;
         }
     }
 
