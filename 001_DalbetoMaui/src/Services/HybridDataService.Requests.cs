@@ -298,13 +298,14 @@ public partial class HybridDataService : IDataService
         }
     }
 
+    /// <summary>How many times cached answers were dropped; a background refresh that saw this change keeps no answer.</summary>
+    private int _invalidaciones;
+
     /// <summary>
     /// Removes the matching CachedData rows through the context, not with ExecuteDelete: the context
     /// keeps the rows it has read or written tracked, and a tracked row left behind by a bulk delete
     /// makes the next CacheDataAsync of the same key fail (another instance with that key).
     /// </summary>
-    private int _invalidaciones;
-
     private async Task RemoveCachedAsync(System.Linq.Expressions.Expression<Func<CachedData, bool>> match)
     {
         Interlocked.Increment(ref _invalidaciones);

@@ -178,7 +178,7 @@ public class AccountsScreensTests
 
             var sucursal = Open(screens, typeof(CrearSucursalDialog));
             sucursal.WaitForAssertion(() => sucursal.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("crearSucursalDialog.crear"))).Click(), Wait);
-            Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("crearSucursalDialog.ingreseNombre"));
+            sucursal.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("crearSucursalDialog.ingreseNombre")), Wait);
         }
     }
 

@@ -193,7 +193,7 @@ public class ArticlesScreensTests
 
         // Nothing processed yet: the page's own message, nothing sent.
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.importar"))).Click(), Wait);
-        Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("impArtExcel.debeProcesar"));
+        page.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("impArtExcel.debeProcesar")), Wait);
 
         // Columns A (code), B (name), C (cost); the code column is mapped in lower case.
         page.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromBinary(
@@ -254,8 +254,8 @@ public class ArticlesScreensTests
             Assert.Equal(3m, sent["idPercepcion"]!.GetValue<decimal>());
             Assert.Equal(1m, sent["idIva"]!.GetValue<decimal>());
             Assert.True(sent["marcar"]!.GetValue<bool>());
+            Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("especificarPercepcion.procesoExitoso"));
         }, Wait);
-        Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("especificarPercepcion.procesoExitoso"));
     }
 
     [Fact]

@@ -165,7 +165,7 @@ public class PaymentSetupScreensTests
 
         var medio = Open(screens, typeof(AddMediosPago));
         medio.WaitForAssertion(() => medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click(), Wait);
-        Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("mediosPago.debeIngresarNombre"));
+        medio.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("mediosPago.debeIngresarNombre")), Wait);
         medio.WaitForAssertion(() => medio.Find("input[name=nombre]").Change("Mercado Pago"), Wait);
         medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
         medio.WaitForAssertion(() => Assert.True(Holds(store, "medios_pagos", "nombre", "Mercado Pago")), Wait);
