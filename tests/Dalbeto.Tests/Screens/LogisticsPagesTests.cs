@@ -1,0 +1,179 @@
+using System.Text.Json.Nodes;
+using Bunit;
+using Dalbeto.UI.Pages;
+using Dalbeto.UI.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen.Blazor;
+using Xunit;
+
+namespace Dalbeto.Tests.Screens;
+
+/// <summary>The pages the route-sheet, delivery-note and invoicing screens open: reached from their
+/// caller, used as a user would, checked in the stand-in's store and on screen.</summary>
+[Collection("App")]
+public class LogisticsPagesTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    /// <summary>Agregar opens the new sheet's form; the sheet takes the next number with its driver
+    /// and vehicle, opens in the edit page, is listed and its edit is saved.</summary>
+    [Fact]
+    public async Task HojasRuta_agregar_creates_a_sheet_with_driver_and_vehicle_that_is_listed_and_edited()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+
+        var lista = screens.Render<HojasRuta>();
+        lista.WaitForAssertion(() => Assert.Contains("Reparto zona norte", lista.Markup), Wait);
+        lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click();
+        Assert.Equal("add-hoja-ruta", nav.ToBaseRelativePath(nav.Uri));
+
+        var alta = screens.Render<AddHojaRuta>();
+        alta.WaitForAssertion(() => Assert.Contains("Fiat Fiorino AB123CD", alta.Markup), Wait);
+        var (chofer, vehiculo) = (alta.FindComponents<RadzenDropDown<long?>>()[0], alta.FindComponents<RadzenDropDown<long?>>()[1]);
+        await alta.InvokeAsync(() => chofer.Instance.ValueChanged.InvokeAsync(2L));
+        await alta.InvokeAsync(() => vehiculo.Instance.ValueChanged.InvokeAsync(2L));
+        alta.Find("textarea[name=observacion]").Change("Reparto zona sur");
+        alta.Find("form").Submit();
+
+        alta.WaitForAssertion(() => Assert.StartsWith("edit-hoja-ruta/", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        var hoja = Assert.Single(store.List("hojasruta"), h => (string?)h["observacion"] == "Reparto zona sur");
+        Assert.Equal($"edit-hoja-ruta/{hoja["id"]}", nav.ToBaseRelativePath(nav.Uri));
+        Assert.Equal((1L, 3L), ((long)hoja["pv"]!, (long)hoja["numero"]!));
+        Assert.Equal(("Caja", "Renault Kangoo AC456EF"), ((string?)hoja["choferNombre"], (string?)hoja["vehiculoDescripcion"]));
+
+        var listada = screens.Render<HojasRuta>();
+        listada.WaitForAssertion(() => Assert.Contains("Reparto zona sur", listada.Markup), Wait);
+        var edicion = screens.Render<EditHojaRuta>(p => p.Add(x => x.HojaRutaId, (long)hoja["id"]!));
+        edicion.WaitForAssertion(() => edicion.Find("textarea[name=observacion]").Change("Reparto zona sur y oeste"), Wait);
+        edicion.Find("form").Submit();
+        edicion.WaitForAssertion(() => Assert.Equal("Reparto zona sur y oeste", (string?)store.Get("hojasruta", (long)hoja["id"]!)!["observacion"]), Wait);
+    }
+
+    /// <summary>Nuevo Remito opens the meat note's form with the company as the goods' holder; the
+    /// note saved is pending under the next number of its point of sale, listed, and opens read-only.</summary>
+    [Fact]
+    public async Task RemitosCarnicos_nuevo_creates_a_pending_note_that_is_listed_and_opened()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+
+        var lista = screens.Render<RemitosCarnicos>();
+        lista.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", lista.Markup), Wait);
+        lista.FindAll("button").First(b => b.TextContent.Contains("Nuevo Remito")).Click();
+        Assert.Equal("remito-carnico", nav.ToBaseRelativePath(nav.Uri));
+
+        var alta = screens.Render<RemitoCarnico>();
+        alta.WaitForAssertion(() => Assert.Equal("Comercio Demo SRL", alta.Find("input[name=razonSocialTitular]").GetAttribute("value")), Wait);
+        alta.Find("input[name=puntoVenta]").Change("1");
+        alta.Find("input[name=patente]").Change("AD789GH");
+        alta.Find("input[name=cuitReceptor]").Change("30712345674");
+        alta.Find("input[name=razonSocialReceptor]").Change("Frigorífico del Sur");
+        alta.Find("input[name=descripcion]").Change("Media res");
+        alta.Find("input[name=peso]").Change("180");
+        alta.Find("form").Submit();
+
+        alta.WaitForAssertion(() => Assert.Equal("remitos-carnicos", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        var remito = Assert.Single(store.List("remitos-carnicos"), r => (string?)r["razonSocialReceptor"] == "Frigorífico del Sur");
+        Assert.Equal(("PEM", 2L, 20123456786L), ((string?)remito["estado"], (long)remito["nroRemito"]!, (long)remito["cuitTitularMercaderia"]!));
+        Assert.Equal(180m, (decimal)remito["mercaderias"]![0]!["peso"]!);
+
+        var listado = screens.Render<RemitosCarnicos>();
+        listado.WaitForAssertion(() => listado.FindAll("tr").First(tr => tr.TextContent.Contains("Frigorífico del Sur")).QuerySelector("button[title='Ver detalle']")!.Click(), Wait);
+        Assert.Equal($"remito-carnico/{remito["id"]}", nav.ToBaseRelativePath(nav.Uri));
+        var vista = screens.Render<RemitoCarnico>(p => p.Add(x => x.Id, (long)remito["id"]!));
+        vista.WaitForAssertion(() => Assert.Contains("# 0001-00000002 · PEM", vista.Markup), Wait);
+        Assert.Equal("Media res", vista.Find("input[name=descripcion]").GetAttribute("value"));
+        Assert.NotNull(vista.Find("fieldset").GetAttribute("disabled"));
+    }
+
+    /// <summary>The same for flour: the company sends, the note is numbered, listed and opened.</summary>
+    [Fact]
+    public async Task RemitosHarineros_nuevo_creates_a_pending_note_that_is_listed_and_opened()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+
+        var lista = screens.Render<RemitosHarineros>();
+        lista.WaitForAssertion(() => Assert.Contains("Panadería La Espiga", lista.Markup), Wait);
+        lista.FindAll("button").First(b => b.TextContent.Contains("Nuevo Remito")).Click();
+        Assert.Equal("remito-harinero", nav.ToBaseRelativePath(nav.Uri));
+
+        var alta = screens.Render<RemitoHarinero>();
+        alta.WaitForAssertion(() => Assert.Equal("Comercio Demo SRL", alta.Find("input[name=razonSocialRemitente]").GetAttribute("value")), Wait);
+        alta.Find("input[name=puntoVenta]").Change("1");
+        alta.Find("input[name=cuitDestinatario]").Change("30712345674");
+        alta.Find("input[name=razonSocialDestinatario]").Change("Molino San José");
+        alta.Find("input[name=pesoNeto]").Change("25000");
+        alta.Find("form").Submit();
+
+        alta.WaitForAssertion(() => Assert.Equal("remitos-harineros", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        var remito = Assert.Single(store.List("remitos-harineros"), r => (string?)r["razonSocialDestinatario"] == "Molino San José");
+        Assert.Equal(("PEM", 2L, 20123456786L), ((string?)remito["estado"], (long)remito["nroRemito"]!, (long)remito["cuitRemitente"]!));
+
+        var listado = screens.Render<RemitosHarineros>();
+        listado.WaitForAssertion(() => listado.FindAll("tr").First(tr => tr.TextContent.Contains("Molino San José")).QuerySelector("button[title='Ver detalle']")!.Click(), Wait);
+        Assert.Equal($"remito-harinero/{remito["id"]}", nav.ToBaseRelativePath(nav.Uri));
+        var vista = screens.Render<RemitoHarinero>(p => p.Add(x => x.Id, (long)remito["id"]!));
+        vista.WaitForAssertion(() => Assert.Contains("# 0001-00000002 · PEM", vista.Markup), Wait);
+        Assert.Equal("Molino San José", vista.Find("input[name=razonSocialDestinatario]").GetAttribute("value"));
+    }
+
+    /// <summary>The invoicing screen's parking button opens the lot. A car that came in 90 minutes
+    /// ago is billed at the Auto tariff's hourly price (1000) for the first hour plus each started
+    /// quarter after it: 90 minutes and some seconds bill as 91, three quarters of 250, 1750. A car
+    /// just in is within the tariff's minimum and pays its flag-drop price, 400. Billing takes each
+    /// car out of the lot.</summary>
+    [Fact]
+    public async Task Estacionamiento_exit_is_billed_in_facturacion_at_the_tariff_and_within_the_minimum_at_the_flag_drop()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+        var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
+
+        var caja = screens.Render<Facturacion>();
+        caja.WaitForAssertion(() => caja.FindAll("button").First(b => b.GetAttribute("title") == L.T("estacionamiento.configuracion")).Click(), Wait);
+        Assert.Equal("estacionamiento", nav.ToBaseRelativePath(nav.Uri));
+
+        var lote = screens.Render<Estacionamiento>();
+        lote.WaitForAssertion(() => lote.Find("input[name=patente]").Change("ab123cd"), Wait);
+        await lote.InvokeAsync(() => lote.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(8L));
+        lote.Find("form").Submit();
+        lote.WaitForAssertion(() => Assert.Contains("AB123CD", lote.Find("table").TextContent), Wait);
+        var auto = Assert.Single(store.List("estacionamiento"));
+        Assert.Equal("Auto", (string?)auto["tipoVehiculo"]);
+        store.Update("estacionamiento", (long)auto["id"]!, new JsonObject { ["fecha"] = DateTime.Now.AddMinutes(-90).ToString("s") });
+        lote.Find("input[name=patente]").Change("AC456EF");
+        lote.Find("form").Submit();
+        lote.WaitForAssertion(() => Assert.Contains("AC456EF", lote.Find("table").TextContent), Wait);
+
+        foreach (var (patente, importe) in new[] { ("AB123CD", 1750m), ("AC456EF", 400m) })
+        {
+            var salida = screens.Render<Estacionamiento>();
+            salida.WaitForAssertion(() => salida.FindAll("tr").First(tr => tr.TextContent.Contains(patente)).QuerySelector("button")!.Click(), Wait);
+            Assert.StartsWith("facturacion?estId=", nav.ToBaseRelativePath(nav.Uri));
+            var factura = screens.Render<Facturacion>();
+            factura.WaitForAssertion(() => Assert.DoesNotContain(store.List("estacionamiento"), e => (string?)e["patente"] == patente), Wait);
+            var linea = store.List("renglones_pendientes").Last();
+            Assert.Contains(patente, (string?)linea["descripcion"]);
+            Assert.Equal((importe, 8L), ((decimal)linea["precio"]!, (long)linea["idArticulo"]!));
+        }
+    }
+}
