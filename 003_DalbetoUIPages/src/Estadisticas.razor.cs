@@ -570,10 +570,6 @@ public class Estadisticas : ComponentBase
     protected override async Task OnInitializedAsync()
     {
         await L.InitializeAsync();
-        // Without the permission, the user is redirected and initialization stops here, so no
-        // options are built and nothing is loaded. Localization is initialized first because every
-        // L.T call depends on it.
-        if (!GlobalState.TienePermiso("Estadisticas")) { NavigationManager.NavigateTo("/no-autorizado", false, false); return; }
 
         // Option values are sent to the API as "tipo". They are also matched by
         // AutoSelectChartType and IsTimeBased, so a renamed key must change in all three places.
@@ -616,6 +612,10 @@ public class Estadisticas : ComponentBase
             new { Value = "mes", Text = "Por Mes" },
             new { Value = "anio", Text = "Por Año" },
         ];
+
+        // Without the permission, the user is redirected and nothing is loaded. The options come
+        // first: the page still renders once, and its drop-downs read Value and Text from the items.
+        if (!GlobalState.TienePermiso("Estadisticas")) { NavigationManager.NavigateTo("/no-autorizado", false, false); return; }
 
         await LoadAll();
     }
