@@ -1,7 +1,7 @@
 // Part of the back-end stand-in (see Program.cs), not the real server: the sales routes whose
 // answers the generic collection routes cannot shape, computed from the rows the store holds
 // (cajas, movimientos, renglon, pagos_movimientos, movimientos_impuestos, impuestos, operador,
-// articulos, listas_precios, cotizaciones, cliprov_ret, renglones_pendientes).
+// articulos, listas_precios, precios, cotizaciones, cliprov_ret, renglones_pendientes).
 using System.Globalization;
 using System.Text.Json.Nodes;
 using static ApiServer.Program;
@@ -328,14 +328,16 @@ public static class Ventas
         });
     }
 
-    /// <summary>An article's price in a list and currency: its price, moved by the list's
-    /// percentage, converted with the rate between the article's currency and the one asked for.</summary>
-    private static decimal? Precio(Store store, long idLista, long idArticulo, long idMoneda)
+    /// <summary>An article's price in a list and currency: its fixed price in the list (a `precios`
+    /// row not marked relativo), else its price moved by the list's percentage, converted with the
+    /// rate between the article's currency and the one asked for.</summary>
+    internal static decimal? Precio(Store store, long idLista, long idArticulo, long idMoneda)
     {
         var articulo = store.Get("articulos", idArticulo);
         var lista = store.Get("listas_precios", idLista);
         if (articulo == null || lista == null) return null;
-        var precio = Num(articulo, "precio") * (1 + Num(lista, "porcentaje") / 100);
+        var fijo = store.FindWhere("precios", p => Num(p, "idArticulo") == idArticulo && Num(p, "idListaPrecios") == idLista && Store.Text(Store.Prop(p, "relativo")) != "true");
+        var precio = fijo != null ? Num(fijo, "precio") : Num(articulo, "precio") * (1 + Num(lista, "porcentaje") / 100);
         var desde = (long)Num(articulo, "idMoneda");
         if (desde != idMoneda)
         {

@@ -210,7 +210,7 @@ public class ArticlesScreensTests
     }
 
     /// <summary>A one-sheet .xlsx whose rows hold the given cells as inline strings from column A on.</summary>
-    private static byte[] Sheet(params string[][] rows)
+    internal static byte[] Sheet(params string[][] rows)
     {
         using var ms = new MemoryStream();
         using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create))
