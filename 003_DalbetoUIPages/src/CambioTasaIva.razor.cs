@@ -17,6 +17,11 @@ public partial class CambioTasaIva : ComponentBase
 
     private List<ImpuestoDto> tasas = new();
     private List<ArticuloDto> articulos = new();
+    /// <summary>
+    /// The articles at the current rate, kept as one list between renders: a list built anew on
+    /// each render makes the multiple selection lose the items picked.
+    /// </summary>
+    private List<ArticuloDto> articulosOrigen = new();
     private long idOrigen;
     private long idDestino;
     private IEnumerable<long> seleccionados = [];
@@ -29,8 +34,17 @@ public partial class CambioTasaIva : ComponentBase
         await CargarArticulos();
     }
 
-    private async Task CargarArticulos() =>
+    private async Task CargarArticulos()
+    {
         articulos = await DataService.GetAsync<List<ArticuloDto>>("api/articulos?baja=false") ?? new();
+        Filtrar();
+    }
+
+    private void Filtrar()
+    {
+        articulosOrigen = articulos.Where(a => a.IdIva == idOrigen).ToList();
+        seleccionados = [];
+    }
 
     private async Task AplicarClick()
     {
@@ -42,7 +56,6 @@ public partial class CambioTasaIva : ComponentBase
             ? new NotificationMessage { Severity = NotificationSeverity.Success, Summary = L.T("cambioTasaIva.titulo"), Detail = string.Format(L.T("cambioTasaIva.hecho"), response.Data) }
             : new NotificationMessage { Severity = NotificationSeverity.Error, Summary = L.T("comun.error"), Detail = response?.Error ?? L.T("cambioTasaIva.error") });
         // The moved articles leave the current rate's list.
-        seleccionados = [];
         await CargarArticulos();
     }
 }

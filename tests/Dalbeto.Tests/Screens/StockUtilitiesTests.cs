@@ -53,7 +53,7 @@ public class StockUtilitiesTests
         var articulos = page.FindComponent<RadzenDropDown<IEnumerable<long>>>();
         page.WaitForAssertion(() => Assert.Equal(7, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
 
-        await page.InvokeAsync(() => articulos.Instance.ValueChanged.InvokeAsync(new long[] { 1, 2 }));
+        Choose(articulos, "Yerba mate 1 kg", "Té en saquitos x25");
         await page.InvokeAsync(() => page.FindComponent<RadzenNumeric<decimal>>().Instance.ValueChanged.InvokeAsync(10m));
         await ClickAsync(page, "botones.aplicar", string.Format(AppHost.T("actualizarPrecios.hecho"), 2), scope);
 
@@ -98,7 +98,7 @@ public class StockUtilitiesTests
         await page.InvokeAsync(() => tasas[0].Instance.ValueChanged.InvokeAsync(1L));
         var articulos = page.FindComponent<RadzenDropDown<IEnumerable<long>>>();
         page.WaitForAssertion(() => Assert.Equal(7, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
-        await page.InvokeAsync(() => articulos.Instance.ValueChanged.InvokeAsync(new long[] { 1, 3 }));
+        Choose(articulos, "Yerba mate 1 kg", "Agua mineral 2 l");
         await page.InvokeAsync(() => tasas[1].Instance.ValueChanged.InvokeAsync(2L));
         await ClickAsync(page, "botones.aplicar", string.Format(AppHost.T("cambioTasaIva.hecho"), 2), scope);
 
@@ -169,6 +169,14 @@ public class StockUtilitiesTests
         var nav = screens.Services.GetRequiredService<NavigationManager>();
         Assert.Equal(typeof(T).GetCustomAttribute<RouteAttribute>()!.Template, "/" + nav.ToBaseRelativePath(nav.Uri));
         return screens.Render<T>();
+    }
+
+    /// <summary>Clicks the named items of a list of articles, as a user picks them.</summary>
+    private static void Choose(IRenderedComponent<RadzenDropDown<IEnumerable<long>>> articulos, params string[] nombres)
+    {
+        foreach (var nombre in nombres)
+            articulos.FindAll("li").First(li => li.TextContent.Trim() == nombre).Click();
+        articulos.WaitForAssertion(() => Assert.Equal(nombres.Length, articulos.Instance.Value?.Count()), Wait);
     }
 
     /// <summary>Clicks the button once it is enabled and waits for the success notice.</summary>
