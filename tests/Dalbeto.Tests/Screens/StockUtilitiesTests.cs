@@ -51,7 +51,7 @@ public class StockUtilitiesTests
         await using var __ = screens;
         var page = await OpenAsync<ActualizarPrecios>(screens, 2);
         var articulos = page.FindComponent<RadzenDropDown<IEnumerable<long>>>();
-        page.WaitForAssertion(() => Assert.Equal(7, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
+        page.WaitForAssertion(() => Assert.Equal(8, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
 
         Choose(articulos, "Yerba mate 1 kg", "Té en saquitos x25");
         await page.InvokeAsync(() => page.FindComponent<RadzenNumeric<decimal>>().Instance.ValueChanged.InvokeAsync(10m));
@@ -76,10 +76,10 @@ public class StockUtilitiesTests
         // Lista general (the articles' prices) into Mayorista (10% below them).
         await page.InvokeAsync(() => listas[0].Instance.ValueChanged.InvokeAsync(1L));
         await page.InvokeAsync(() => listas[1].Instance.ValueChanged.InvokeAsync(2L));
-        await ClickAsync(page, "copiarListaPrecios.copiar", string.Format(AppHost.T("copiarListaPrecios.hecho"), 7), scope);
+        await ClickAsync(page, "copiarListaPrecios.copiar", string.Format(AppHost.T("copiarListaPrecios.hecho"), 8), scope);
 
         var mayorista = store.List("precios").Where(p => Num(p["idListaPrecios"]) == 2).ToList();
-        Assert.Equal(7, mayorista.Count);
+        Assert.Equal(8, mayorista.Count);
         Assert.Equal(2500m, Num(mayorista.Single(p => Num(p["idArticulo"]) == 1)["precio"]));
         Assert.Equal(8500m, Num(mayorista.Single(p => Num(p["idArticulo"]) == 6)["precio"]));
     }
@@ -97,7 +97,7 @@ public class StockUtilitiesTests
 
         await page.InvokeAsync(() => tasas[0].Instance.ValueChanged.InvokeAsync(1L));
         var articulos = page.FindComponent<RadzenDropDown<IEnumerable<long>>>();
-        page.WaitForAssertion(() => Assert.Equal(7, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
+        page.WaitForAssertion(() => Assert.Equal(8, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
         Choose(articulos, "Yerba mate 1 kg", "Agua mineral 2 l");
         await page.InvokeAsync(() => tasas[1].Instance.ValueChanged.InvokeAsync(2L));
         await ClickAsync(page, "botones.aplicar", string.Format(AppHost.T("cambioTasaIva.hecho"), 2), scope);
@@ -105,7 +105,7 @@ public class StockUtilitiesTests
         Assert.Equal(["IVA 10,5%", "IVA 21%", "IVA 10,5%"], new long[] { 1, 2, 3 }.Select(id => store.Get("articulos", id)!["ivaNombre"]!.GetValue<string>()));
         Assert.Equal(2m, Num(store.Get("articulos", 3)!["idIva"]));
         // The moved articles leave the 21% list.
-        page.WaitForAssertion(() => Assert.Equal(5, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
+        page.WaitForAssertion(() => Assert.Equal(6, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
     }
 
     [Fact]
