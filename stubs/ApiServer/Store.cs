@@ -72,13 +72,13 @@ public sealed class Store
         lock (_colls) return Find(name, true)!.Rows.Where(r => match(r.Data)).Select(r => Clone(r.Data)).FirstOrDefault();
     }
 
-    /// <summary>Stores a new record under the next free id and returns it.</summary>
-    public JsonObject Add(string name, JsonObject data)
+    /// <summary>Stores a new record under the given id, else the next free id, and returns it.</summary>
+    public JsonObject Add(string name, JsonObject data, long? id = null)
     {
         lock (_colls)
         {
             var coll = Find(name, true)!;
-            var id = coll.Rows.Select(r => IdOf(r.Data) ?? 0).Concat(coll.Deleted.Select(d => d.Id)).DefaultIfEmpty(0).Max() + 1;
+            id ??= coll.Rows.Select(r => IdOf(r.Data) ?? 0).Concat(coll.Deleted.Select(d => d.Id)).DefaultIfEmpty(0).Max() + 1;
             var row = Clone(data);
             Set(row, "id", id);
             coll.Rows.Add(new Row { Data = row, Seq = ++_seq, Time = DateTime.UtcNow });
