@@ -430,7 +430,7 @@ public class AdminImpuestos : ComponentBase
 
     private void VolverClick()
     {
-        NavigationManager.NavigateTo("/administracion");
+        NavigationManager.NavigateTo("/");
     }
 
     /// <summary>

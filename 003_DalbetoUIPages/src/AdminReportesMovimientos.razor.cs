@@ -14,7 +14,7 @@ using global::Dalbeto.UI.Services;
 namespace Dalbeto.UI.Pages
 {
     /// <summary>
-    /// Route of this page. The back button returns to the administration page.
+    /// Route of this page. The back button returns to the dashboard.
     /// </summary>
     [Route("/admin-reportes-movimientos")]
     public class AdminReportesMovimientos : ComponentBase
@@ -608,7 +608,7 @@ namespace Dalbeto.UI.Pages
         private void Volver()
         {
             // Client-side navigation. The page is not reloaded, and a new history entry is added.
-            NavigationManager.NavigateTo("/administracion", false, false);
+            NavigationManager.NavigateTo("/", false, false);
         }
     }
 }
