@@ -97,7 +97,9 @@ public static class Ventas
 
         // The invoice being built: the signed-in operator's lines wait in renglones_pendientes
         // (with their table, if any) until the invoice is saved.
-        app.MapGet("/api/ventas/facturacion/articulo/{id:long}", (long id) => Data(store.Get("articulos", id)));
+        // (The purchase line dialog reads an article and its stock the same way.)
+        foreach (var ruta in new[] { "/api/ventas/facturacion/articulo/{id:long}", "/api/compras/articulo/{id:long}" })
+            app.MapGet(ruta, (long id) => Data(store.Get("articulos", id)));
         app.MapGet("/api/ventas/facturacion/impuesto/{id:long}", (long id) => Data(store.Get("impuestos", id)));
         app.MapGet("/api/ventas/facturacion/page-data", (HttpContext ctx) =>
             Data(new JsonObject { ["operador"] = store.Get("operador", Operador(ctx)) }));
@@ -111,28 +113,30 @@ public static class Ventas
                 : Data(null));
 
         app.MapGet("/api/ventas/facturacion/articulo-completo/{id:long}", (long id) => Data(store.Get("articulos", id)));
-        app.MapGet("/api/ventas/facturacion/stock", (long idDeposito, long idArticulo) =>
-            Data(new JsonObject { ["existencia"] = store.List("stock").Where(r => Num(r, "idArticulo") == idArticulo && Num(r, "idDeposito") == idDeposito).Sum(r => Num(r, "stock")) }));
+        foreach (var ruta in new[] { "/api/ventas/facturacion/stock", "/api/compras/stock" })
+            app.MapGet(ruta, (long idDeposito, long idArticulo) =>
+                Data(new JsonObject { ["existencia"] = store.List("stock").Where(r => Num(r, "idArticulo") == idArticulo && Num(r, "idDeposito") == idDeposito).Sum(r => Num(r, "stock")) }));
         app.MapGet("/api/ventas/facturacion/articulo-imagenes/{id:long}", (long id) =>
             Results.Json(new JsonArray(store.List("articulos_imagenes").Where(r => Num(r, "idArticulo") == id).ToArray<JsonNode?>())));
 
         // A variable article's variations are the articles whose idArticuloPadre is it; each
-        // carries one detail per attribute in articulos_atributos.
-        app.MapGet("/api/ventas/facturacion/articulo-atributos/{id:long}", (long id) =>
-            Results.Json(new JsonArray(AtributosDeVariaciones(store, id).Select(r => (long)Num(r, "idAtributo")).Distinct()
-                .Select(a => (JsonNode?)new JsonObject { ["idAtributo"] = a, ["nombre"] = Store.Text(Store.Prop(store.Get("atributos", a), "nombre")) }).ToArray())));
-        app.MapGet("/api/ventas/facturacion/articulo-detalle-atributos/{id:long}", (long id) =>
-            Results.Json(new JsonArray(AtributosDeVariaciones(store, id).Select(r => (long)Num(r, "idDetalleAtributo")).Distinct()
-                .Select(d => store.Get("atributos_detalles", d))
-                .Select(d => (JsonNode?)new JsonObject { ["idAtributo"] = Num(d, "idAtributo"), ["idDetalleAtributo"] = Store.IdOf(d!), ["nombreDetalle"] = Store.Text(Store.Prop(d, "nombre")) }).ToArray())));
+        // carries one detail per attribute in articulos_atributos. (The stock adjustment's variation
+        // dialog reads them the same way.)
+        foreach (var ruta in new[] { "/api/ventas/facturacion/articulo-atributos/{id:long}", "/api/ajustesstock/articulo/{id:long}/atributos" })
+            app.MapGet(ruta, (long id) =>
+                Results.Json(new JsonArray(AtributosDeVariaciones(store, id).Select(r => (long)Num(r, "idAtributo")).Distinct()
+                    .Select(a => (JsonNode?)new JsonObject { ["idAtributo"] = a, ["nombre"] = Store.Text(Store.Prop(store.Get("atributos", a), "nombre")) }).ToArray())));
+        foreach (var ruta in new[] { "/api/ventas/facturacion/articulo-detalle-atributos/{id:long}", "/api/ajustesstock/articulo/{id:long}/atributos-detalles" })
+            app.MapGet(ruta, (long id) =>
+                Results.Json(new JsonArray(AtributosDeVariaciones(store, id).Select(r => (long)Num(r, "idDetalleAtributo")).Distinct()
+                    .Select(d => store.Get("atributos_detalles", d))
+                    .Select(d => (JsonNode?)new JsonObject { ["idAtributo"] = Num(d, "idAtributo"), ["idDetalleAtributo"] = Store.IdOf(d!), ["nombreDetalle"] = Store.Text(Store.Prop(d, "nombre")) }).ToArray())));
         app.MapPost("/api/ventas/facturacion/buscar-variacion", async (HttpContext ctx) =>
         {
             var body = await ReadBody(ctx);
             var pedidos = (Store.Prop(body, "atributos") as JsonArray ?? new JsonArray()).OfType<JsonObject>()
                 .Select(a => ((long)Num(a, "idAtributo"), (long)Num(a, "idDetalleAtributo"))).ToHashSet();
-            var rows = AtributosDeVariaciones(store, (long)Num(body, "idArticuloPadre")).ToList();
-            var id = rows.GroupBy(r => (long)Num(r, "idArticulo"))
-                .FirstOrDefault(g => g.Select(r => ((long)Num(r, "idAtributo"), (long)Num(r, "idDetalleAtributo"))).ToHashSet().SetEquals(pedidos))?.Key;
+            var id = Variacion(store, (long)Num(body, "idArticuloPadre"), pedidos);
             var variacion = id == null ? null : store.Get("articulos", id.Value);
             return Data(variacion == null ? null : new JsonObject { ["idArticulo"] = id, ["nombre"] = Store.Text(Store.Prop(variacion, "nombre")), ["imagen"] = Store.Prop(variacion, "imagen")?.DeepClone() });
         });
@@ -348,6 +352,11 @@ public static class Ventas
         return Math.Round(precio, 2);
     }
 
+    /// <summary>The variation of a variable article whose (attribute, detail) pairs are exactly those asked for.</summary>
+    internal static long? Variacion(Store store, long idPadre, HashSet<(long, long)> pedidos) =>
+        AtributosDeVariaciones(store, idPadre).GroupBy(r => (long)Num(r, "idArticulo"))
+            .FirstOrDefault(g => g.Select(r => ((long)Num(r, "idAtributo"), (long)Num(r, "idDetalleAtributo"))).ToHashSet().SetEquals(pedidos))?.Key;
+
     private static IEnumerable<JsonObject> AtributosDeVariaciones(Store store, long idPadre)
     {
         var variaciones = store.List("articulos").Where(a => Num(a, "idArticuloPadre") == idPadre && idPadre != 0).Select(Store.IdOf).ToHashSet();
@@ -412,6 +421,6 @@ public static class Ventas
         ["minimoImponible"] = Num(imp, "minimoImponible")
     };
 
-    private static decimal Num(JsonObject? row, string key) =>
+    internal static decimal Num(JsonObject? row, string key) =>
         decimal.TryParse(Store.Text(Store.Prop(row, key)), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out var v) ? v : 0m;
 }
