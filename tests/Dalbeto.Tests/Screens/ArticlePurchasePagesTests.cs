@@ -1,0 +1,203 @@
+using System.Text.Json.Nodes;
+using Bunit;
+using Dalbeto.UI.Pages;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen;
+using Radzen.Blazor;
+using Xunit;
+
+namespace Dalbeto.Tests.Screens;
+
+/// <summary>The pages the articles, stock-adjustment, purchases, supplier, dashboard and tax screens
+/// open: reached from their caller, used as a user would, checked in the stand-in's store and on screen.</summary>
+[Collection("App")]
+public class ArticlePurchasePagesTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    [Fact]
+    public async Task Articulos_agregar_creates_an_article_that_the_list_then_shows()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+
+        // Articulos hides its Agregar on the MAUI platform (the app's), so the page is opened at the
+        // address that button goes to: EditArticulo without an id.
+        Assert.Contains(typeof(EditArticulo).GetCustomAttributes(typeof(RouteAttribute), false), r => ((RouteAttribute)r).Template == "/add-articulo");
+        var alta = screens.Render<EditArticulo>();
+        alta.WaitForAssertion(() => alta.Find("input[name=nombre]").Change("Café 500 g"), Wait);
+        Assert.Contains(AppHost.T("articulos.nuevoArticulo"), alta.Markup);
+        alta.Find("input[name=codigo]").Change("CAF500");
+        alta.Find("form").Submit();
+
+        alta.WaitForAssertion(() => Assert.StartsWith("articulos?", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        var cafe = Assert.Single(store.List("articulos"), a => Text(a, "nombre") == "Café 500 g");
+        Assert.Equal("CAF500", Text(cafe, "codigo"));
+        Assert.EndsWith($"selectedId={cafe["id"]}", nav.Uri);
+        var listada = screens.Render<Articulos>();
+        listada.WaitForAssertion(() => Assert.Contains("Café 500 g", listada.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task AjustesStock_agregar_saves_an_adjustment_whose_lines_move_the_deposit_stock()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await scope.ServiceProvider.GetRequiredService<Dalbeto.UI.Services.IGlobalStateService>().LoadFromStorage(); // as the app's layout does
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var lista = screens.Render<AjustesStock>();
+        lista.WaitForAssertion(() => Assert.Contains("Rotura de envase", lista.Markup), Wait);
+        await lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).ClickAsync(new());
+        Assert.Equal("ajustes", nav.ToBaseRelativePath(nav.Uri));
+
+        var page = screens.Render<Ajustes>();
+        page.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", page.Markup), Wait);
+        Assert.Equal("Depósito central", page.Find(".rz-dropdown-label").TextContent.Trim()); // the operator's deposit
+        async Task Agregar(long idArticulo)
+        {
+            await page.InvokeAsync(() => page.FindComponents<RadzenDropDown<long?>>()[1].Instance.ValueChanged.InvokeAsync(idArticulo));
+            page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("ajustes.agregarRenglon"))).Click(); // its handler waits for the dialog
+        }
+
+        // +5 of Yerba: a plain article's line dialog.
+        await Agregar(1);
+        dialogs.WaitForAssertion(() => dialogs.Find("input[name=cantidad]").Change("5"), Wait);
+        dialogs.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", page.Find("table").TextContent), Wait);
+
+        // 2 of the Remera in size M: the variation dialog, then the line is marked to subtract.
+        await Agregar(4);
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Trim() == "M").Click(), Wait);
+        dialogs.WaitForAssertion(() => Assert.Contains("Remera talle M", dialogs.Markup), Wait);
+        dialogs.Find("input[name=cantidad]").Change("2");
+        dialogs.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("Remera talle M", page.Find("table").TextContent), Wait);
+        await page.InvokeAsync(() => page.FindComponents<RadzenCheckBox<bool>>()[1].Instance.Change.InvokeAsync(true));
+        page.WaitForAssertion(() => Assert.Contains("-2", page.Find("table").TextContent), Wait);
+
+        page.Find("input[name=observacion]").Change("Recuento de enero");
+        await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
+        page.WaitForAssertion(() => Assert.Equal("ajustes-stock", nav.ToBaseRelativePath(nav.Uri)), Wait);
+
+        var ajuste = Assert.Single(store.List("ajustesstock"), a => Text(a, "observacion") == "Recuento de enero");
+        Assert.Equal(("1", "8"), (Text(ajuste, "pv"), Text(ajuste, "numero")));
+        Assert.Equal(2, store.List($"ajustesstock/{ajuste["id"]}/renglones").Count);
+        Assert.Equal(45m, Stock(store, 1));
+        Assert.Equal(10m, Stock(store, 5));
+        var listado = screens.Render<AjustesStock>();
+        listado.WaitForAssertion(() => Assert.Contains("Recuento de enero", listado.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task ConsultaCompras_agregar_saves_a_purchase_of_two_lines_with_its_taxes_that_is_listed()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await scope.ServiceProvider.GetRequiredService<Dalbeto.UI.Services.IGlobalStateService>().LoadFromStorage(); // as the app's layout does
+        await using var screens = AppHost.Screens(scope);
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var lista = screens.Render<ConsultaCompras>();
+        lista.WaitForAssertion(() => Assert.Contains("Distribuidora del Norte", lista.Markup), Wait);
+        await lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("consultaCompras.agregar"))).ClickAsync(new());
+        Assert.Equal("compras", nav.ToBaseRelativePath(nav.Uri));
+
+        var page = screens.Render<Compras>();
+        page.WaitForAssertion(() => Assert.Contains("Distribuidora Norte SA", page.Markup), Wait);
+        var listas = page.FindComponents<RadzenDropDown<long?>>(); // supplier, type, deposit, article
+        await page.InvokeAsync(() => listas[0].Instance.ValueChanged.InvokeAsync(3L));
+        page.Find("input[name=pv]").Change("3");
+        page.Find("input[name=numero]").Change("4522");
+        foreach (var (idArticulo, cantidad) in new[] { (1L, "10"), (3L, "6") })
+        {
+            await page.InvokeAsync(() => listas[3].Instance.ValueChanged.InvokeAsync(idArticulo));
+            page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("facturacion.agregarItem"))).Click();
+            dialogs.WaitForAssertion(() => dialogs.Find("input[name=cantidad]").Change(cantidad), Wait);
+            await dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("agregarRenglon.guardar"))).ClickAsync(new());
+            dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll("input[name=cantidad]")), Wait);
+        }
+        // Yerba at the supplier's cost (850), water at its own (700), and their 21% VAT.
+        page.WaitForAssertion(() => Assert.Contains("$ 15.367,00", page.Markup), Wait);
+        await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
+        page.WaitForAssertion(() => Assert.Equal("consulta-compras", nav.ToBaseRelativePath(nav.Uri)), Wait);
+
+        var compra = Assert.Single(store.List("movimientos"), m => Text(m, "tipoMov") == "C");
+        Assert.Equal(("3", "3", "4522", "15367"), (Text(compra, "idCliProv"), Text(compra, "pv"), Text(compra, "numero"), Text(compra, "total")));
+        Assert.Equal(["850", "700"], store.List("renglon").Where(r => Text(r, "idMovimiento") == Text(compra, "id")).Select(r => Text(r, "costo")));
+        var iva = Assert.Single(store.List("movimientos_impuestos"), i => Text(i, "idMovimiento") == Text(compra, "id"));
+        Assert.Equal(("1", "12700", "2667"), (Text(iva, "idImpuesto"), Text(iva, "neto"), Text(iva, "importe")));
+        var listado = screens.Render<ConsultaCompras>();
+        listado.WaitForAssertion(() => Assert.Contains("00004522", listado.Markup), Wait);
+        Assert.Contains("Distribuidora Norte SA", listado.Markup);
+    }
+
+    [Fact]
+    public async Task Proveedores_ver_lista_shows_the_supplier_costs_of_its_articles()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+        var dialogs = screens.Render<RadzenDialog>();
+
+        var lista = screens.Render<Proveedores>();
+        // "Ver lista" opens the list of the supplier last opened from its row.
+        lista.WaitForAssertion(() => lista.FindAll("tr").First(tr => tr.TextContent.Contains("Distribuidora Norte SA")).Click(), Wait);
+        dialogs.WaitForAssertion(() => Assert.Contains(AppHost.T("proveedores.editando"), dialogs.Markup), Wait);
+        await dialogs.InvokeAsync(() => scope.ServiceProvider.GetRequiredService<DialogService>().Close());
+        await lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("proveedores.listaPreciosProveedor"))).ClickAsync(new());
+        Assert.Equal("vista-master-proveedores/3", nav.ToBaseRelativePath(nav.Uri));
+
+        var page = screens.Render<VistaMasterProveedores>(p => p.Add(x => x.Id, 3L));
+        page.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", page.Find("table").TextContent), Wait);
+        Assert.Contains("Distribuidora Norte SA", page.Markup);
+        Assert.Contains("DN-001", page.Markup);
+        Assert.Contains("$ 850,00", page.Markup);
+    }
+
+    [Fact]
+    public async Task The_dashboard_customers_figure_opens_the_customers_and_the_tax_screens_go_back_to_the_dashboard()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+
+        var index = screens.Render<Dalbeto.UI.Pages.Index>();
+        index.WaitForAssertion(() => index.FindAll("span.kpi-change").First(s => s.TextContent.Contains(AppHost.T("index.clientes"))).Click(), Wait);
+        Assert.Equal("clientes", nav.ToBaseRelativePath(nav.Uri));
+
+        async Task Volver<T>() where T : IComponent
+        {
+            nav.NavigateTo("/clientes");
+            var page = screens.Render<T>();
+            await page.FindAll("button").First(b => b.TextContent.Contains("arrow_back")).ClickAsync(new());
+            Assert.Equal("", nav.ToBaseRelativePath(nav.Uri));
+        }
+        await Volver<AdminImpuestos>();
+        await Volver<AdminReportesMovimientos>();
+    }
+
+    private static string? Text(JsonObject row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
+
+    private static decimal Stock(ApiServer.Store store, int idArticulo) =>
+        decimal.Parse(Text(store.List("stock").Single(s => Text(s, "idArticulo") == idArticulo.ToString() && Text(s, "idDeposito") == "1"), "stock")!,
+            System.Globalization.CultureInfo.InvariantCulture);
+}
