@@ -22,6 +22,14 @@ public class MovementPagesTests
     private static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click(), Wait);
 
+    /// <summary>The payments step has loaded once its amount offers what is still missing.</summary>
+    private static IRenderedComponent<PagosMovimientos> RenderPagos(BunitContext screens)
+    {
+        var pagos = screens.Render<PagosMovimientos>();
+        pagos.WaitForAssertion(() => Assert.DoesNotMatch("^0([.,]0+)?$", pagos.Find("input.rz-numeric-input").GetAttribute("value") ?? "0"), Wait);
+        return pagos;
+    }
+
     [Fact]
     public async Task A_cash_income_goes_through_its_payments_step_and_is_listed_with_them()
     {
@@ -42,7 +50,7 @@ public class MovementPagesTests
         ingreso.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click();
         ingreso.WaitForAssertion(() => Assert.EndsWith("/pagos-movimientos?total=1500&clear=true&origen=ingreso-caja", nav.Uri), Wait);
 
-        var pagos = screens.Render<PagosMovimientos>();
+        var pagos = RenderPagos(screens);
         pagos.WaitForAssertion(() => Assert.Empty(store.List("pagos")), Wait);
         // The amount offered is what is still missing: the whole total.
         Click(pagos, "Efectivo");
@@ -81,7 +89,7 @@ public class MovementPagesTests
         var storage = scope.ServiceProvider.GetRequiredService<ILocalStorageService>();
 
         nav.NavigateTo("pagos-movimientos?total=200&clear=true&origen=recibo");
-        var pagos = screens.Render<PagosMovimientos>();
+        var pagos = RenderPagos(screens);
         Click(pagos, "Retenciones");
         pagos.WaitForAssertion(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
         Click(pagos, AppHost.T("botones.finalizar"));
@@ -112,7 +120,7 @@ public class MovementPagesTests
         egreso.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click();
         egreso.WaitForAssertion(() => Assert.EndsWith("/pagos-movimientos?total=300&clear=true&origen=egreso-caja", nav.Uri), Wait);
 
-        var pagos = screens.Render<PagosMovimientos>();
+        var pagos = RenderPagos(screens);
         Click(pagos, "Efectivo");
         pagos.WaitForAssertion(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
         Click(pagos, AppHost.T("botones.finalizar"));
