@@ -119,8 +119,8 @@ public class AccountPagesTests
         await storage.RemoveItemAsync("licencia_cantidad");
         await storage.RemoveItemAsync("licencia_total");
 
-        screens.Render<CompraLicencia>();
-        Assert.Equal("trial", Here(nav));
+        var sinDatos = screens.Render<CompraLicencia>();
+        sinDatos.WaitForAssertion(() => Assert.Equal("trial", Here(nav)), Wait);
 
         var trial = screens.Render<Trial>();
         trial.WaitForAssertion(() => Assert.Contains(AppHost.T("trial.licenciaNoPaga"), trial.Markup), Wait);
