@@ -223,13 +223,17 @@ public partial class HybridDataService : IDataService
     /// Probes the server once ServerCheckInterval has passed since the last check (a network
     /// change resets the time so the probe runs at once). Any HTTP answer counts as reachable;
     /// only a transport failure or the QuickTimeout marks it down. Listeners hear of a change.
+    /// Calls that come while a probe runs wait for its answer (a screen's first requests go out
+    /// together, and all but the first would otherwise read the server as down).
     /// </summary>
     private async Task CheckServerAvailabilityAsync()
     {
         if (_forceOffline || _connectivity?.IsConnected != true) return;
-        if (DateTime.Now - _lastServerCheck < ServerCheckInterval) return;
+        if (DateTime.Now - _lastServerCheck < ServerCheckInterval) { await _serverCheck; return; }
 
         _lastServerCheck = DateTime.Now;
+        var sondeo = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        _serverCheck = sondeo.Task;
         var estabaDisponible = _serverAvailable;
         try
         {
@@ -241,10 +245,14 @@ public partial class HybridDataService : IDataService
         {
             _serverAvailable = false;
         }
+        sondeo.SetResult();
 
         if (estabaDisponible != _serverAvailable)
             OnConnectivityChanged?.Invoke(IsOnline);
     }
+
+    /// <summary>The server probe under way, or the last one.</summary>
+    private Task _serverCheck = Task.CompletedTask;
 
     /// <summary>
     /// Local read of a GET: the copy of the endpoint's last answer kept in CachedData (filled by
