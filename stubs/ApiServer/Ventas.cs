@@ -245,6 +245,16 @@ public static class Ventas
                 renglon["baja"] = false;
                 store.Add("renglon", renglon);
             }
+            // The VAT of its lines by rate, as the invoice's movimientos_impuestos rows.
+            foreach (var g in lineas.GroupBy(r => (long)Num(r, "idIva")).Where(g => g.Key != 0))
+            {
+                var neto = g.Sum(NetoDe);
+                store.Add("movimientos_impuestos", new JsonObject
+                {
+                    ["idMovimiento"] = Store.IdOf(mov), ["idImpuesto"] = g.Key, ["neto"] = Math.Round(neto, 2),
+                    ["importe"] = Math.Round(neto * Num(store.Get("impuestos", g.Key), "porcentaje") / 100, 2), ["baja"] = false
+                });
+            }
             var ids = lineas.Select(Store.IdOf).ToHashSet();
             store.DeleteWhere("renglones_pendientes", r => ids.Contains(Store.IdOf(r)));
             return Data(new JsonObject { ["id"] = Store.IdOf(mov), ["nombreReporte"] = Store.Text(Store.Prop(tipo, "nombreReporte")) });
@@ -335,17 +345,20 @@ public static class Ventas
         var articulo = store.Get("articulos", idArticulo);
         var lista = store.Get("listas_precios", idLista);
         if (articulo == null || lista == null) return null;
-        var precio = Num(articulo, "precio") * (1 + Num(lista, "porcentaje") / 100);
-        var desde = (long)Num(articulo, "idMoneda");
-        if (desde != idMoneda)
-        {
-            var cot = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == desde && Num(c, "idMonedaSecundaria") == idMoneda);
-            var inversa = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == idMoneda && Num(c, "idMonedaSecundaria") == desde);
-            if (cot != null) precio = Store.Text(Store.Prop(cot, "tipo")) == "D" ? precio / Num(cot, "cotizacion") : precio * Num(cot, "cotizacion");
-            else if (inversa != null && Num(inversa, "cotizacion") != 0) precio = Store.Text(Store.Prop(inversa, "tipo")) == "D" ? precio * Num(inversa, "cotizacion") : precio / Num(inversa, "cotizacion");
-            else return null;
-        }
-        return Math.Round(precio, 2);
+        var precio = Convertir(store, Num(articulo, "precio") * (1 + Num(lista, "porcentaje") / 100), (long)Num(articulo, "idMoneda"), idMoneda);
+        return precio == null ? null : Math.Round(precio.Value, 2);
+    }
+
+    /// <summary>An amount in one currency in another, with the first rate between the two (a rate
+    /// of type D divides); null when there is none.</summary>
+    internal static decimal? Convertir(Store store, decimal importe, long desde, long hacia)
+    {
+        if (desde == hacia) return importe;
+        var cot = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == desde && Num(c, "idMonedaSecundaria") == hacia);
+        var inversa = store.List("cotizaciones").FirstOrDefault(c => Num(c, "idMoneda") == hacia && Num(c, "idMonedaSecundaria") == desde);
+        if (cot != null) return Store.Text(Store.Prop(cot, "tipo")) == "D" ? importe / Num(cot, "cotizacion") : importe * Num(cot, "cotizacion");
+        if (inversa != null && Num(inversa, "cotizacion") != 0) return Store.Text(Store.Prop(inversa, "tipo")) == "D" ? importe * Num(inversa, "cotizacion") : importe / Num(inversa, "cotizacion");
+        return null;
     }
 
     private static IEnumerable<JsonObject> AtributosDeVariaciones(Store store, long idPadre)

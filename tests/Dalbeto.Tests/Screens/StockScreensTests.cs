@@ -80,27 +80,6 @@ public class StockScreensTests
     }
 
     [Fact]
-    public async Task The_VAT_book_exports_tell_when_the_back_end_gives_no_book_for_the_period()
-    {
-        await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.Scope();
-        await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
-        await using var screens = AppHost.Screens(scope);
-        var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
-
-        // The stand-in keeps no VAT book, so both requests come back unanswered.
-        var ventas = screens.Render<ExportLibroIvaDigital>();
-        ventas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("libroIvaDigital.generar"))).Click();
-        ventas.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("libroIvaDigital.errorGenerar")), TimeSpan.FromSeconds(10));
-
-        var compras = screens.Render<ExportLibroIvaDigitalCompras>();
-        compras.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("libroIvaDigitalCompras.generar"))).Click();
-        compras.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("libroIvaDigitalCompras.errorGenerar")), TimeSpan.FromSeconds(10));
-        Assert.DoesNotContain(notifications.Messages.ToArray(), m => m.Severity == NotificationSeverity.Success);
-    }
-
-    [Fact]
     public async Task AgregarRenglonAjuste_rejects_a_zero_quantity_and_sends_lines_of_a_new_adjustment_to_the_temporary_ones()
     {
         await using var api = await AppHost.StartApiAsync();
