@@ -147,10 +147,11 @@ internal static class ArticulosYCompras
             return Ok(new JsonObject { ["id"] = Store.IdOf(mov) });
         });
 
-        // The purchases list: the rows kept in compras, then the purchase movements, each with its
-        // supplier's code.
+        // The purchases list: the rows kept in compras, then the purchase movements that are not
+        // one of them (a voucher id names one voucher), each with its supplier's code.
         app.MapGet("/api/compras", () => Results.Json(new JsonArray(store.List("compras")
-            .Concat(store.List("movimientos").Where(m => Store.Text(Store.Prop(m, "tipoMov")) == "C" && Store.Text(Store.Prop(m, "baja")) != "true")
+            .Concat(store.List("movimientos").Where(m => Store.Text(Store.Prop(m, "tipoMov")) == "C" && Store.Text(Store.Prop(m, "baja")) != "true"
+                    && store.Get("compras", Store.IdOf(m) ?? 0) == null)
                 .Select(m =>
                 {
                     m["codigo"] = Store.Prop(store.Get("cli_prov", (long)Num(m, "idCliProv")), "codigo")?.DeepClone();
