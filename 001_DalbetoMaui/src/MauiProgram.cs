@@ -87,7 +87,7 @@ public static class MauiProgram
             // SyncManager is registered further down. That works because services are resolved on
             // request, not at registration.
             var syncMgr = sp.GetService<SyncManager>();
-            return new MauiAuthenticationService(httpClient, storage, conn, syncMgr);
+            return new MauiAuthenticationService(httpClient, storage, conn, syncMgr, sp.GetService<ElectricSyncService>());
         });
         // Both interfaces resolve to the one scoped instance, so they share sign-in state. The
         // same applies to the global state, theme and localization pairs below.

@@ -46,6 +46,7 @@ public static class AppHost
         var api = ApiServer.Program.Build([], "http://127.0.0.1:0");
         await api.StartAsync();
         AppSettings.ApiBaseUrl = api.Urls.First().TrimEnd('/') + "/";
+        AppSettings.ElectricUrl = api.Urls.First().TrimEnd('/'); // the stand-in serves the shapes too
         return api;
     }
 

@@ -64,6 +64,8 @@ public class ElectricSyncService
                 return;
 
             var count = 0;
+            // The local tables are written under the lock every writer of the context takes.
+            using var dbLock = await DbLock.AcquireAsync();
             foreach (var msg in messages)
             {
                 if (msg.Headers?.Operation == "insert" || msg.Headers?.Operation == "update")

@@ -11,8 +11,9 @@ namespace Dalbeto.Maui.Data
     /// </summary>
     public partial class SyncManager : IDisposable
     {
-        // Intervalo entre sincronizaciones automáticas (la primera corre a los 10 segundos).
-        private static readonly TimeSpan AutoSyncInterval = TimeSpan.FromMinutes(5);
+        // Intervalo entre sincronizaciones automáticas (la primera corre a los 10 segundos); el
+        // mismo que el de las shapes de Electric, así lo encolado sin servidor sube al poco de volver.
+        private static readonly TimeSpan AutoSyncInterval = TimeSpan.FromSeconds(30);
 
         private static readonly JsonSerializerOptions JsonOptions = new()
         {

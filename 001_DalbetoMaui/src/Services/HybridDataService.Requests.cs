@@ -51,8 +51,8 @@ public partial class HybridDataService : IDataService
                 {
                     try
                     {
-                        // Cached GETs of the same resource are dropped so the next read does not
-                        // show the state from before the POST.
+                        // Cached GETs are dropped so the next read does not show the state from
+                        // before the POST.
                         await InvalidateCacheAsync(normalizedPostEp);
                         await InvalidateRelatedCachesAsync(normalizedPostEp);
                     }
@@ -229,7 +229,6 @@ public partial class HybridDataService : IDataService
         if (_forceOffline || _connectivity?.IsConnected != true) return;
         if (DateTime.Now - _lastServerCheck < ServerCheckInterval) return;
 
-        _lastServerCheck = DateTime.Now;
         var estabaDisponible = _serverAvailable;
         try
         {
@@ -241,6 +240,9 @@ public partial class HybridDataService : IDataService
         {
             _serverAvailable = false;
         }
+        // Set once the probe has answered: reads that start meanwhile probe too instead of taking
+        // the server for down.
+        _lastServerCheck = DateTime.Now;
 
         if (estabaDisponible != _serverAvailable)
             OnConnectivityChanged?.Invoke(IsOnline);
@@ -314,20 +316,16 @@ public partial class HybridDataService : IDataService
     }
 
     /// <summary>
-    /// Drops the cached answers of the endpoint's resource, e.g. a write to api/cliprovs/5 drops
-    /// api/cliprovs, api/cliprovs?search=x and api/cliprovs/5/retenciones.
+    /// Drops every cached GET answer (keys api/...): the lists read the rows a write changes through
+    /// other endpoints (a PUT to api/cliprovs/1 changes api/clientes?..., a DELETE of api/ctas-ctes/3
+    /// the supplier's api/ordenes-pago/proveedor/5/ctasctes and its saldo-total), so the next read
+    /// takes them from the server again. The sync's own marks (sync_ts_...) stay.
     /// </summary>
     private async Task InvalidateRelatedCachesAsync(string endpoint)
     {
-        var segmentos = endpoint.Split('?')[0].Split('/', StringSplitOptions.RemoveEmptyEntries);
-        if (segmentos.Length < 2) return;
-        var recurso = $"{segmentos[0]}/{segmentos[1]}";
-        var conBarra = recurso + "/";
-        var conQuery = recurso + "?";
-
         using (await DbLock.AcquireAsync())
         {
-            await RemoveCachedAsync(c => c.Key == recurso || c.Key.StartsWith(conBarra) || c.Key.StartsWith(conQuery));
+            await RemoveCachedAsync(c => c.Key.StartsWith("api/"));
         }
     }
 

@@ -20,6 +20,9 @@ namespace Dalbeto.Maui.Services
         private readonly IConnectivityService _connectivity;
         private readonly AuthenticationState _anonymous;
         private readonly SyncManager? _syncManager;
+        private readonly ElectricSyncService? _electricSync;
+        // Cancelled at sign-out: ends the Electric shapes loop started at sign-in.
+        private CancellationTokenSource? _electricCts;
         private static readonly TimeSpan QuickTimeout = TimeSpan.FromSeconds(5);
 
         // Cache de credenciales para login offline
@@ -36,12 +39,13 @@ namespace Dalbeto.Maui.Services
         private const int PasswordSaltSize = 16;
         private const int PasswordHashSize = 32;
 
-        public MauiAuthenticationService(HttpClient httpClient, IStorageService storage, IConnectivityService connectivity, SyncManager? syncManager = null)
+        public MauiAuthenticationService(HttpClient httpClient, IStorageService storage, IConnectivityService connectivity, SyncManager? syncManager = null, ElectricSyncService? electricSync = null)
         {
             _httpClient = httpClient;
             _storage = storage;
             _connectivity = connectivity;
             _syncManager = syncManager;
+            _electricSync = electricSync;
             _anonymous = new AuthenticationState(new ClaimsPrincipal(new ClaimsIdentity()));
         }
 
@@ -440,6 +444,7 @@ namespace Dalbeto.Maui.Services
                         {
                             _ = _syncManager.FullSyncAsync();
                         }
+                        StartBackgroundSync();
                     }
 
                     return result ?? new SelectOperadorResponse { Success = false, Error = "Error de conexion" };
@@ -520,6 +525,7 @@ namespace Dalbeto.Maui.Services
                     // Invalidar AuthenticationState incluso en modo offline para que los
                     // componentes con <AuthorizeView> re-evalúen y muestren los botones CRUD.
                     NotifyAuthenticationStateChanged(GetAuthenticationStateAsync());
+                    StartBackgroundSync();
                     return new SelectOperadorResponse { Success = true, Token = saved.Token, Claims = saved.Claims };
                 }
 
@@ -531,8 +537,23 @@ namespace Dalbeto.Maui.Services
             }
         }
 
+        /// <summary>
+        /// While an operator is signed in, queued changes go up and fresh data comes down on the
+        /// auto-sync timer (also once the server is back after working offline), and the Electric
+        /// shapes keep the local tables; Logout stops both.
+        /// </summary>
+        private void StartBackgroundSync()
+        {
+            _syncManager?.StartAutoSync();
+            _electricCts?.Cancel();
+            _electricCts = new CancellationTokenSource();
+            _ = _electricSync?.StartContinuousSyncAsync(_electricCts.Token);
+        }
+
         public async Task Logout()
         {
+            _syncManager?.StopAutoSync();
+            _electricCts?.Cancel();
             // Notificar al servidor que cerramos la sesión (libera el slot)
             await DeleteServerSessionAsync();
 

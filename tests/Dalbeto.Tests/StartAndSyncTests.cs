@@ -1,0 +1,134 @@
+using System.Text.Json.Nodes;
+using Bunit;
+using Dalbeto.Maui;
+using Dalbeto.Maui.Data;
+using Dalbeto.UI.Pages;
+using Dalbeto.UI.Services;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Components;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Dalbeto.Tests;
+
+/// <summary>The start and the data service as the app joins them: the sign-in gate of the
+/// layout, the first reads after sign-in, the background syncs a sign-in starts, and the cached
+/// lists after a save.</summary>
+[Collection("App")]
+public class StartAndSyncTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private static async Task Until(Func<Task<bool>> done, int seconds)
+    {
+        for (var i = 0; i < seconds * 10 && !await done(); i++) await Task.Delay(100);
+    }
+
+    [Fact]
+    public async Task The_layout_shows_its_screens_only_to_a_signed_in_user_and_Salir_leads_to_login()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+        // The layout reads the sign-in from the app's own provider, as in the web view.
+        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Components.Authorization.AuthenticationStateProvider>());
+        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Authorization.IAuthorizationService>());
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+        RenderFragment pantalla = b => b.AddMarkupContent(0, "<p>pantalla</p>");
+
+        var layout = screens.Render<Dalbeto.Maui.Shared.MainLayout>(p => p.Add(x => x.Body, pantalla));
+        layout.WaitForAssertion(() => Assert.Contains("pantalla", layout.Markup), Wait);
+        await layout.FindAll("button").First(b => b.TextContent.Contains("Salir")).ClickAsync(new());
+        layout.WaitForAssertion(() => Assert.DoesNotContain("pantalla", layout.Markup), Wait);
+
+        nav.NavigateTo("/");
+        var again = screens.Render<Dalbeto.Maui.Shared.MainLayout>(p => p.Add(x => x.Body, pantalla));
+        again.WaitForAssertion(() => Assert.EndsWith("/login", nav.Uri), Wait);
+        Assert.DoesNotContain("pantalla", again.Markup);
+    }
+
+    [Fact]
+    public async Task The_dashboard_shows_the_point_of_sale_on_its_first_load()
+    {
+        // A server whose reachability probe (GET /) takes a moment to answer, as over a network.
+        await using var api = ApiServer.Program.Build([], "http://127.0.0.1:0");
+        api.Use(async (ctx, next) => { if (ctx.Request.Path == "/") await Task.Delay(500); await next(); });
+        await api.StartAsync();
+        AppSettings.ApiBaseUrl = api.Urls.First().TrimEnd('/') + "/";
+        AppSettings.ElectricUrl = api.Urls.First().TrimEnd('/');
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await Screens.StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await using var screens = AppHost.Screens(scope);
+
+        var index = screens.Render<Dalbeto.UI.Pages.Index>();
+
+        index.WaitForAssertion(() => Assert.Contains("0001", index.Markup), Wait);
+        await Task.Delay(1000); // background refreshes of the local copy end before the scope does
+    }
+
+    [Fact]
+    public async Task A_note_queued_while_the_server_was_down_reaches_it_once_back_without_a_new_sign_in()
+    {
+        var api = await AppHost.StartApiAsync();
+        var url = AppSettings.ApiBaseUrl;
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await api.StopAsync();
+        await api.DisposeAsync();
+
+        await scope.ServiceProvider.GetRequiredService<IDataService>().PostAsync<object>("api/notas", new { nota = "anotada sin servidor" });
+        await using var again = ApiServer.Program.Build([], url.TrimEnd('/'));
+        await again.StartAsync();
+
+        var store = again.Services.GetRequiredService<ApiServer.Store>();
+        bool Llego() => store.List("notas").Any(n => (string?)n["nota"] == "anotada sin servidor");
+        await Until(() => Task.FromResult(Llego()), 60);
+        Assert.True(Llego());
+    }
+
+    [Fact]
+    public async Task A_customer_renamed_on_the_server_reaches_the_local_table_through_the_Electric_shapes()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        scope.ServiceProvider.GetRequiredService<SyncManager>().StopAutoSync(); // only the shapes bring it
+
+        api.Services.GetRequiredService<ApiServer.Store>().Update("clientes", 1, new JsonObject { ["nombre"] = "Juan Pérez Renombrado" });
+
+        async Task<string?> Local()
+        {
+            using var other = AppHost.App.Services.CreateScope();
+            var db = other.ServiceProvider.GetRequiredService<LocalDbContext>();
+            return await db.CliProv.AsNoTracking().Where(c => c.Id == 1).Select(c => c.Nombre).FirstOrDefaultAsync();
+        }
+        await Until(async () => await Local() == "Juan Pérez Renombrado", 60);
+        Assert.Equal("Juan Pérez Renombrado", await Local());
+    }
+
+    [Fact]
+    public async Task A_customer_saved_in_EditCli_shows_changed_in_Clientes_on_the_next_visit()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await Screens.StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await using var screens = AppHost.Screens(scope);
+        var lista = screens.Render<Clientes>();
+        lista.WaitForAssertion(() => Assert.Contains("341-5550001", lista.Markup), Wait);
+
+        var edit = screens.Render<EditCli>(p => p.Add(x => x.Id, 1L));
+        edit.WaitForAssertion(() => Assert.NotEmpty(edit.FindAll("input[name=Telefono]")), Wait);
+        edit.Find("input[name=Telefono]").Change("341-5559999");
+        edit.Find("form").Submit();
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        edit.WaitForAssertion(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), Wait);
+
+        var otraVez = screens.Render<Clientes>();
+        otraVez.WaitForAssertion(() => Assert.Contains("341-5559999", otraVez.Markup), Wait);
+        await Task.Delay(1000);
+    }
+}
