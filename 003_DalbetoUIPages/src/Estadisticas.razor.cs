@@ -90,9 +90,12 @@ public class Estadisticas : ComponentBase
     /// </summary>
     private int CurrentTop { get => selectedTab == 0 ? topVentas : topCompras; set { if (selectedTab == 0) topVentas = value; else topCompras = value; } }
 
-    private List<object> ventasTipoOptions = [];
-    private List<object> comprasTipoOptions = [];
-    private List<object> utilidadAgrupacionOptions = [];
+    /// <summary>An option of the grouping dropdowns: Radzen reads ValueProperty/TextProperty from
+    /// the list's declared item type, so the lists are typed, not of object.</summary>
+    private sealed class Opcion { public string Value { get; init; } = ""; public string Text { get; init; } = ""; }
+    private List<Opcion> ventasTipoOptions = [];
+    private List<Opcion> comprasTipoOptions = [];
+    private List<Opcion> utilidadAgrupacionOptions = [];
     /// <summary>
     /// The Top defaults of 20 are in this list, so the selector starts on a listed value.
     /// </summary>
@@ -579,42 +582,42 @@ public class Estadisticas : ComponentBase
         // AutoSelectChartType and IsTimeBased, so a renamed key must change in all three places.
         ventasTipoOptions =
         [
-            new { Value = "operador", Text = L.T("estadisticas.porOperador") },
-            new { Value = "articulo", Text = L.T("estadisticas.porArticulo") },
-            new { Value = "hora", Text = L.T("estadisticas.porHora") },
-            new { Value = "dia", Text = L.T("estadisticas.porDia") },
-            new { Value = "semana", Text = L.T("estadisticas.porSemana") },
-            new { Value = "mes", Text = L.T("estadisticas.porMes") },
-            new { Value = "cliente", Text = L.T("estadisticas.porCliente") },
-            new { Value = "mesa", Text = L.T("estadisticas.porMesa") },
-            new { Value = "comprobante", Text = L.T("estadisticas.porComprobante") },
-            new { Value = "tipopago", Text = L.T("estadisticas.porTipoPago") },
-            new { Value = "vendedor", Text = L.T("estadisticas.porVendedor") },
-            new { Value = "grupo", Text = L.T("estadisticas.porGrupo") },
-            new { Value = "grupo-rubro", Text = L.T("estadisticas.porGrupoRubro") },
+            new() { Value = "operador", Text = L.T("estadisticas.porOperador") },
+            new() { Value = "articulo", Text = L.T("estadisticas.porArticulo") },
+            new() { Value = "hora", Text = L.T("estadisticas.porHora") },
+            new() { Value = "dia", Text = L.T("estadisticas.porDia") },
+            new() { Value = "semana", Text = L.T("estadisticas.porSemana") },
+            new() { Value = "mes", Text = L.T("estadisticas.porMes") },
+            new() { Value = "cliente", Text = L.T("estadisticas.porCliente") },
+            new() { Value = "mesa", Text = L.T("estadisticas.porMesa") },
+            new() { Value = "comprobante", Text = L.T("estadisticas.porComprobante") },
+            new() { Value = "tipopago", Text = L.T("estadisticas.porTipoPago") },
+            new() { Value = "vendedor", Text = L.T("estadisticas.porVendedor") },
+            new() { Value = "grupo", Text = L.T("estadisticas.porGrupo") },
+            new() { Value = "grupo-rubro", Text = L.T("estadisticas.porGrupoRubro") },
         ];
 
         comprasTipoOptions =
         [
-            new { Value = "proveedor", Text = L.T("estadisticas.porProveedor") },
-            new { Value = "articulo", Text = L.T("estadisticas.porArticulo") },
-            new { Value = "comprobante", Text = L.T("estadisticas.porComprobante") },
-            new { Value = "grupo", Text = L.T("estadisticas.porGrupo") },
-            new { Value = "grupo-rubro", Text = L.T("estadisticas.porGrupoRubro") },
-            new { Value = "dia", Text = L.T("estadisticas.porDia") },
-            new { Value = "semana", Text = L.T("estadisticas.porSemana") },
-            new { Value = "mes", Text = L.T("estadisticas.porMes") },
+            new() { Value = "proveedor", Text = L.T("estadisticas.porProveedor") },
+            new() { Value = "articulo", Text = L.T("estadisticas.porArticulo") },
+            new() { Value = "comprobante", Text = L.T("estadisticas.porComprobante") },
+            new() { Value = "grupo", Text = L.T("estadisticas.porGrupo") },
+            new() { Value = "grupo-rubro", Text = L.T("estadisticas.porGrupoRubro") },
+            new() { Value = "dia", Text = L.T("estadisticas.porDia") },
+            new() { Value = "semana", Text = L.T("estadisticas.porSemana") },
+            new() { Value = "mes", Text = L.T("estadisticas.porMes") },
         ];
 
         // Profit groupings are sent as "agrupacion" and never go through AutoSelectChartType. The
         // profit tab keeps its own chart type, which starts as "area".
         utilidadAgrupacionOptions =
         [
-            new { Value = "hora", Text = "Por Hora" },
-            new { Value = "dia", Text = "Por Día" },
-            new { Value = "semana", Text = "Por Semana" },
-            new { Value = "mes", Text = "Por Mes" },
-            new { Value = "anio", Text = "Por Año" },
+            new() { Value = "hora", Text = "Por Hora" },
+            new() { Value = "dia", Text = "Por Día" },
+            new() { Value = "semana", Text = "Por Semana" },
+            new() { Value = "mes", Text = "Por Mes" },
+            new() { Value = "anio", Text = "Por Año" },
         ];
 
         await LoadAll();

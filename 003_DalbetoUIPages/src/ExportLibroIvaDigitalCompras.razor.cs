@@ -321,8 +321,7 @@ public class ExportLibroIvaDigitalCompras : ComponentBase
             ? $"LIBRO_IVA_DIGITAL_COMPRAS_CBTE_{fechaDesde:yyyyMM}.txt"
             : $"LIBRO_IVA_DIGITAL_COMPRAS_ALICUOTAS_{fechaDesde:yyyyMM}.txt";
 
-        // Needs a JavaScript function named downloadTextFile on the page. Without it the call
-        // throws a JSException.
+        // downloadTextFile is the page's script js/descargas.js, which the app's index.html loads.
         await JSRuntime.InvokeVoidAsync("downloadTextFile", nombreArchivo, contenido);
     }
 

@@ -25,6 +25,15 @@ public class StartAndSyncTests
         for (var i = 0; i < seconds * 10 && !await done(); i++) await Task.Delay(100);
     }
 
+    /// <summary>The app's layout around a screen; it reads the sign-in from the app's own provider,
+    /// as in the web view.</summary>
+    private static Func<RenderFragment, IRenderedComponent<Dalbeto.Maui.Shared.MainLayout>> Layout(BunitContext screens, IServiceScope scope)
+    {
+        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Components.Authorization.AuthenticationStateProvider>());
+        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Authorization.IAuthorizationService>());
+        return body => screens.Render<Dalbeto.Maui.Shared.MainLayout>(p => p.Add(x => x.Body, body));
+    }
+
     [Fact]
     public async Task The_layout_shows_its_screens_only_to_a_signed_in_user_and_Salir_leads_to_login()
     {
@@ -32,19 +41,17 @@ public class StartAndSyncTests
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
-        // The layout reads the sign-in from the app's own provider, as in the web view.
-        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Components.Authorization.AuthenticationStateProvider>());
-        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Authorization.IAuthorizationService>());
+        var layoutWith = Layout(screens, scope);
         var nav = screens.Services.GetRequiredService<NavigationManager>();
         RenderFragment pantalla = b => b.AddMarkupContent(0, "<p>pantalla</p>");
 
-        var layout = screens.Render<Dalbeto.Maui.Shared.MainLayout>(p => p.Add(x => x.Body, pantalla));
+        var layout = layoutWith(pantalla);
         layout.WaitForAssertion(() => Assert.Contains("pantalla", layout.Markup), Wait);
         await layout.FindAll("button").First(b => b.TextContent.Contains("Salir")).ClickAsync(new());
         layout.WaitForAssertion(() => Assert.DoesNotContain("pantalla", layout.Markup), Wait);
 
         nav.NavigateTo("/");
-        var again = screens.Render<Dalbeto.Maui.Shared.MainLayout>(p => p.Add(x => x.Body, pantalla));
+        var again = layoutWith(pantalla);
         again.WaitForAssertion(() => Assert.EndsWith("/login", nav.Uri), Wait);
         Assert.DoesNotContain("pantalla", again.Markup);
     }
@@ -53,6 +60,7 @@ public class StartAndSyncTests
     public async Task The_dashboard_shows_the_point_of_sale_on_its_first_load()
     {
         // A server whose reachability probe (GET /) takes a moment to answer, as over a network.
+        _ = AppHost.App; // it reads appsettings.json; the addresses are set afterwards
         await using var api = ApiServer.Program.Build([], "http://127.0.0.1:0");
         api.Use(async (ctx, next) => { if (ctx.Request.Path == "/") await Task.Delay(500); await next(); });
         await api.StartAsync();
@@ -130,5 +138,43 @@ public class StartAndSyncTests
         var otraVez = screens.Render<Clientes>();
         otraVez.WaitForAssertion(() => Assert.Contains("341-5559999", otraVez.Markup), Wait);
         await Task.Delay(1000);
+    }
+
+    // Issue 23: screens the menu reaches.
+
+    [Fact]
+    public async Task The_menu_leads_to_pages_only_and_Comprar_licencia_to_the_trial()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await using var screens = AppHost.Screens(scope);
+
+        var layout = Layout(screens, scope)(b => { });
+        layout.WaitForAssertion(() => Assert.Contains("href=\"facturacion\"", layout.Markup), Wait);
+
+        // Dialogs that take their data from the screen opening them, and the payment provider's return pages.
+        foreach (var path in new[] { "add-cotizacione", "add-pagos-movimiento", "edit-renglon-ajuste-movimiento", "agregar-renglon-ajuste-edit-movimiento",
+            "seleccionar-variacion-ajuste-edit-movimiento", "compra-licencia", "compra-licencia-pending", "compra-licencia-failure", "compra-licencia-success", "mp-pendiente" })
+            Assert.DoesNotContain($"href=\"{path}\"", layout.Markup);
+        Assert.Contains("href=\"trial\"", layout.Markup);
+    }
+
+    [Fact]
+    public async Task Estadisticas_draws_its_empty_option_lists_and_sends_an_operator_without_the_permission_away()
+    {
+        await using var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        // Operator 5678's category is denied "Estadisticas": the page stops before it builds its
+        // option lists, as on a direct load before the texts are ready, and still renders.
+        Assert.True((await scope.ServiceProvider.GetRequiredService<IAuthService>().ValidateOperador("5678")).Success);
+        await scope.ServiceProvider.GetRequiredService<IGlobalStateService>().LoadFromStorage();
+        await using var screens = AppHost.Screens(scope);
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+
+        screens.Render<Estadisticas>();
+
+        Assert.EndsWith("/no-autorizado", nav.Uri);
     }
 }
