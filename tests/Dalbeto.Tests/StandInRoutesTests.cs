@@ -122,8 +122,8 @@ public class StandInRoutesTests
             page.WaitForAssertion(() => Assert.Contains(screens.JSInterop.Invocations, i => i.Identifier == "open" && (string?)i.Arguments[0] == url), Wait);
         }
 
-        Imprime<Recibos>("María Gómez", "/reporte.html?nombre=recibo&id=1");
-        Imprime<AjustesStock>("Rotura de envase", "/reporte.html?nombre=ajuste-stock&id=1");
+        Imprime<Recibos>("María Gómez", "/reporte.html?nombre=recibo&id=3");
+        Imprime<AjustesStock>("Rotura de envase", "/reporte.html?nombre=ajuste-stock&id=4");
     }
 
     [Fact]

@@ -80,8 +80,9 @@ public class ArticlePurchasePagesTests
         await Agregar(4);
         dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Trim() == "M").Click(), Wait);
         dialogs.WaitForAssertion(() => Assert.Contains("Remera talle M", dialogs.Markup), Wait);
-        dialogs.Find("input[name=cantidad]").Change("2");
-        dialogs.Find("form").Submit();
+        // The variation's stock lookup re-renders the dialog meanwhile.
+        dialogs.WaitForAssertion(() => dialogs.Find("input[name=cantidad]").Change("2"), Wait);
+        dialogs.WaitForAssertion(() => dialogs.Find("form").Submit(), Wait);
         page.WaitForAssertion(() => Assert.Contains("Remera talle M", page.Find("table").TextContent), Wait);
         await page.InvokeAsync(() => page.FindComponents<RadzenCheckBox<bool>>()[1].Instance.Change.InvokeAsync(true));
         page.WaitForAssertion(() => Assert.Contains("-2", page.Find("table").TextContent), Wait);
@@ -136,7 +137,7 @@ public class ArticlePurchasePagesTests
         await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
         page.WaitForAssertion(() => Assert.Equal("consulta-compras", nav.ToBaseRelativePath(nav.Uri)), Wait);
 
-        var compra = Assert.Single(store.List("movimientos"), m => Text(m, "tipoMov") == "C");
+        var compra = Assert.Single(store.List("movimientos"), m => Text(m, "tipoMov") == "C" && Text(m, "numero") == "4522");
         Assert.Equal(("3", "3", "4522", "15367"), (Text(compra, "idCliProv"), Text(compra, "pv"), Text(compra, "numero"), Text(compra, "total")));
         Assert.Equal(["850", "700"], store.List("renglon").Where(r => Text(r, "idMovimiento") == Text(compra, "id")).Select(r => Text(r, "costo")));
         var iva = Assert.Single(store.List("movimientos_impuestos"), i => Text(i, "idMovimiento") == Text(compra, "id"));

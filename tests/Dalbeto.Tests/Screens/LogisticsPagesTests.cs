@@ -160,8 +160,9 @@ public class LogisticsPagesTests
         var auto = Assert.Single(store.List("estacionamiento"));
         Assert.Equal("Auto", (string?)auto["tipoVehiculo"]);
         store.Update("estacionamiento", (long)auto["id"]!, new JsonObject { ["fecha"] = DateTime.Now.AddMinutes(-90).ToString("s") });
-        lote.Find("input[name=patente]").Change("AC456EF");
-        lote.Find("form").Submit();
+        // The entry's list reload re-renders the form meanwhile.
+        lote.WaitForAssertion(() => lote.Find("input[name=patente]").Change("AC456EF"), Wait);
+        lote.WaitForAssertion(() => lote.Find("form").Submit(), Wait);
         lote.WaitForAssertion(() => Assert.Contains("AC456EF", lote.Find("table").TextContent), Wait);
 
         foreach (var (patente, importe) in new[] { ("AB123CD", 1750m), ("AC456EF", 400m) })
