@@ -9,7 +9,7 @@ namespace Dalbeto.UI.Pages;
 /// <summary>
 /// A bank deposit, in two passes: Siguiente keeps the account and note in local storage, empties
 /// the pending payments and opens /pagos-deposito; back from it with deposito_ready = "1", the
-/// first render posts the deposit of the pending payments with the coupons CuponesDeposito kept
+/// page, once loaded, posts the deposit of the pending payments with the coupons CuponesDeposito kept
 /// (deposito_cupones_ids).
 /// </summary>
 public partial class DepositoBancario
@@ -32,11 +32,8 @@ public partial class DepositoBancario
         cuentas = await DataService.GetAsync<List<CuentaBancariaDto>>("api/cuentasbancarias") ?? new();
         idCuenta = await LocalStorage.GetItemAsync<long?>("deposito_bancario_cuenta");
         observacion = await LocalStorage.GetItemAsync<string>("deposito_bancario_observacion") ?? "";
-    }
-
-    protected override async Task OnAfterRenderAsync(bool firstRender)
-    {
-        if (firstRender && await LocalStorage.GetItemAsStringAsync("deposito_ready") == "1")
+        // Back from the payments with the account and note read above.
+        if (await LocalStorage.GetItemAsStringAsync("deposito_ready") == "1")
         {
             await LocalStorage.RemoveItemAsync("deposito_ready");
             await ConfirmarDeposito();
