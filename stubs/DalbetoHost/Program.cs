@@ -3,9 +3,10 @@
 // (stubs/Maui.Standins), builds the app through MauiProgram.CreateMauiApp(), creates the app's App and
 // the page of its window, and takes the page's BlazorWebView. Instead of a native web view, a browser
 // shows that BlazorWebView: Kestrel on 127.0.0.1 serves the host page (with a few lines that carry
-// window.external's messages over a WebSocket), _framework/blazor.webview.js and the static web assets
-// (_content/...), and BrowserWebViewManager, a WebViewManager like the one MAUI's BlazorWebView runs,
-// renders the root components into the page through that socket.
+// window.external's messages over a WebSocket), _framework/blazor.webview.js, the static web assets
+// (_content/...) and a stand-in page at the report renderer's address (/reporte.html), and
+// BrowserWebViewManager, a WebViewManager like the one MAUI's BlazorWebView runs, renders the root
+// components into the page through that socket.
 //
 // Start: dotnet run --project stubs/DalbetoHost [--port N]   (port from appsettings.json Port, else
 // 5200), then open the printed address. One browser tab at a time; a reload attaches the page again.
@@ -105,6 +106,17 @@ public static class Program
         // The host page, also for the app's own addresses (a reload on /ingresar), as the web view falls back to it.
         RequestDelegate serveHostPage = context => ServeHostPageAsync(context, manager.FileProvider, hostPageRelativePath);
         app.MapGet("/" + hostPageRelativePath, serveHostPage);
+        // The screens print by opening the report renderer's page, which is not here: a plain page says so
+        // and names the report and the record asked for.
+        app.MapGet("/reporte.html", (string? nombre, string? id) => Results.Content($"""
+            <!DOCTYPE html>
+            <html lang="es"><head><meta charset="utf-8"><title>Reporte {Html(nombre)}</title></head>
+            <body>
+            <p><b>Página sustituta del generador de reportes</b> (no es el generador real, que no está en este equipo): el reporte no se dibuja.</p>
+            <p>Reporte pedido: <b id="nombre">{Html(nombre)}</b></p>
+            <p>Registro: <b id="id">{Html(id)}</b></p>
+            </body></html>
+            """, "text/html; charset=utf-8"));
         app.MapFallback(serveHostPage);
         app.UseStaticFiles();
         return app;
@@ -128,6 +140,8 @@ public static class Program
         context.Response.Headers.CacheControl = "no-cache";
         await context.Response.WriteAsync(html);
     }
+
+    static string Html(string? text) => System.Net.WebUtility.HtmlEncode(text ?? "");
 
     // The app's files sit in its project folder, found above the build output (as the Essentials stand-in finds them).
     static string FindAppFiles()
