@@ -86,7 +86,8 @@ public sealed class Store
         }
     }
 
-    /// <summary>Copies the given fields onto the record (its id stays); null when there is none.</summary>
+    /// <summary>Copies the given fields onto the record (its id stays); a field given as null stays
+    /// as it was, since the screens send partial updates. Null when there is no record.</summary>
     public JsonObject? Update(string name, long? id, JsonObject changes)
     {
         lock (_colls)
@@ -186,6 +187,6 @@ public sealed class Store
     private static void Merge(JsonObject target, JsonObject changes)
     {
         foreach (var (key, value) in changes)
-            Set(target, key, value?.DeepClone());
+            if (value != null) Set(target, key, value.DeepClone());
     }
 }

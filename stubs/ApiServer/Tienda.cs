@@ -177,7 +177,7 @@ public static class Tienda
     private static bool EstadoEs(JsonObject row, string estado) =>
         string.Equals(Store.Text(Store.Prop(row, "estado")), estado, StringComparison.OrdinalIgnoreCase);
 
-    private static JsonObject Reintento() => new() { ["estado"] = "PENDIENTE", ["mensajeError"] = null };
+    private static JsonObject Reintento() => new() { ["estado"] = "PENDIENTE", ["mensajeError"] = "" };
 
     private static async Task<string?> DataUrl(HttpContext ctx)
     {
