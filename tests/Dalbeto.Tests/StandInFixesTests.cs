@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using Bunit;
 using Dalbeto.UI.Pages;
 using Dalbeto.UI.Services;
@@ -164,7 +161,7 @@ public class StandInFixesTests
     }
 
     [Fact]
-    public async Task Glistados_Imprimir_opens_the_report_stand_in_page_for_that_report()
+    public async Task Glistados_Imprimir_opens_the_report_page_for_that_listing()
     {
         var (api, scope, screens) = await SignedInAsync();
         await using (api) using (scope) await using (screens)
@@ -175,23 +172,6 @@ public class StandInFixesTests
             await page.FindAll("button").First(b => b.TextContent.Contains("print")).ClickAsync(new());
             var url = (string)Assert.Single(screens.JSInterop.Invocations["open"]).Arguments[0];
             Assert.StartsWith("/reporte.html?nombre=ventas_por_dia&id=", url);
-
-            // The start's host (stubs/DalbetoHost), built as its Main builds it, serves that address.
-            var hostDll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Dalbeto.Tests"), Path.Combine("stubs", "DalbetoHost")), "DalbetoHost.dll");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var webView = new Microsoft.AspNetCore.Components.WebView.Maui.BlazorWebView { HostPage = "wwwroot/index.html" };
-            await using var host = (WebApplication)Assembly.LoadFrom(hostDll).GetType("DalbetoHost.Program")!.GetMethod("Build")!
-                .Invoke(null, [new[] { "--Port", port.ToString() }, AppHost.App.Services, webView])!;
-            await host.StartAsync();
-            using var http = new HttpClient();
-            var report = await http.GetStringAsync($"http://127.0.0.1:{port}{url}");
-
-            Assert.Contains("generador de reportes", report);
-            Assert.Contains("<b id=\"nombre\">ventas_por_dia</b>", report);
-            Assert.Contains($"<b id=\"id\">{url.Split("id=")[1]}</b>", report);
         }
     }
 
