@@ -12,7 +12,7 @@ namespace ApiServer;
 
 internal static class Movimientos
 {
-    private static readonly string[] Comprobantes = ["movimientos", "caja-movimientos", "recibos", "ajustesstock", "depositosbancarios", "compras"];
+    private static readonly string[] Comprobantes = ["movimientos", "caja-movimientos", "recibos", "ajustesstock", "depositosbancarios", "compras", "ordenes-pago"];
 
     public static void Map(WebApplication app, Store store)
     {
@@ -22,7 +22,8 @@ internal static class Movimientos
         app.MapPost("/api/caja-movimientos/egreso", async (HttpContext ctx) => { return await CajaMovimiento(ctx, store, "E"); });
 
         // {idCuentaBancaria, observacion, cuponIds}: a deposit of the pending payments into a bank
-        // account; the coupons named are marked deposited.
+        // account; the coupons named are marked deposited, the third-party cheques its payments
+        // hand over used (OrdenesYRecibos.Cerrar).
         app.MapPost("/api/depositosbancarios", async (HttpContext ctx) =>
         {
             var body = await ReadBody(ctx);
@@ -31,6 +32,7 @@ internal static class Movimientos
             var puesto = Puesto(store, ctx, body);
             var pv = (long)Num(puesto, "pv");
             var id = NextId(store);
+            var pagos = store.List("pagos");
             var total = Cobrar(store, id);
             var deposito = store.Add("depositosbancarios", new JsonObject
             {
@@ -43,6 +45,7 @@ internal static class Movimientos
             }, id);
             foreach (var cupon in (Store.Prop(body, "cuponIds") as JsonArray ?? new JsonArray()).Select(c => long.Parse(Store.Text(c)!, CultureInfo.InvariantCulture)))
                 store.Update("cupones_tarjetas", cupon, new JsonObject { ["estado"] = true, ["idDeposito"] = id });
+            OrdenesYRecibos.Cerrar(store, deposito, pagos);
             return Ok(new JsonObject { ["id"] = id, ["numero"] = Store.Prop(deposito, "numero")?.DeepClone() });
         });
 
@@ -116,7 +119,7 @@ internal static class Movimientos
     }
 
     /// <summary>Moves the pending payments to the voucher's payments; answers their total.</summary>
-    private static decimal Cobrar(Store store, long idMovimiento)
+    internal static decimal Cobrar(Store store, long idMovimiento)
     {
         var pagos = store.List("pagos");
         foreach (var p in pagos)
@@ -130,11 +133,11 @@ internal static class Movimientos
     }
 
     /// <summary>The next voucher id: above every voucher's and every payment's voucher id.</summary>
-    private static long NextId(Store store) =>
+    internal static long NextId(Store store) =>
         (long)Comprobantes.SelectMany(c => store.List(c).Select(r => (decimal)(Store.IdOf(r) ?? 0)))
             .Concat(store.List("pagos_movimientos").Select(p => Num(p, "idMovimiento"))).DefaultIfEmpty(0).Max() + 1;
 
-    private static JsonObject? Puesto(Store store, HttpContext ctx, JsonObject? body) =>
+    internal static JsonObject? Puesto(Store store, HttpContext ctx, JsonObject? body) =>
         store.Get("puestos", (long)(Store.Prop(body, "idPuesto") != null ? Num(body, "idPuesto") : Num(Claims(ctx), "puestoVentaId")));
 
     private static long? CajaAbierta(Store store) =>
@@ -142,9 +145,9 @@ internal static class Movimientos
 
     private static JsonObject Claims(HttpContext ctx) => (JsonObject)ctx.Items["claims"]!;
 
-    private static IResult Hecho(JsonObject? updated) =>
+    internal static IResult Hecho(JsonObject? updated) =>
         updated != null ? Results.Json(new JsonObject { ["success"] = true }) : Results.Json(Fail("No encontrado"), statusCode: 404);
 
-    private static decimal Num(JsonObject? row, string key) =>
+    internal static decimal Num(JsonObject? row, string key) =>
         decimal.TryParse(Store.Text(Store.Prop(row, key)), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out var v) ? v : 0m;
 }
