@@ -46,8 +46,7 @@ internal static class OrdenesYRecibos
         });
 
         // The payment orders, newest first.
-        app.MapGet("/api/ordenes-pago", () => Results.Json(new JsonArray(store.List("movimientos")
-            .Where(m => Store.Text(Store.Prop(m, "tipoMov")) == "OP" && Store.Text(Store.Prop(m, "baja")) != "true").Concat(store.List("ordenes-pago"))
+        app.MapGet("/api/ordenes-pago", () => Results.Json(new JsonArray(Ordenes(store)
             .OrderByDescending(o => Store.Text(Store.Prop(o, "fecha")), StringComparer.Ordinal).ToArray<JsonNode?>())));
 
         // {idCliente, observacion, ctaCteIds}: a receipt of the pending payments, numbered per point
@@ -79,6 +78,11 @@ internal static class OrdenesYRecibos
             return Ok(new JsonObject { ["id"] = Store.IdOf(recibo), ["numero"] = Store.Prop(recibo, "numero")?.DeepClone() });
         });
     }
+
+    /// <summary>The payment orders: the seed's (in `movimientos`) and the new ones; the next
+    /// order's number follows theirs.</summary>
+    internal static IEnumerable<JsonObject> Ordenes(Store store) => store.List("movimientos")
+        .Where(m => Store.Text(Store.Prop(m, "tipoMov")) == "OP" && Store.Text(Store.Prop(m, "baja")) != "true").Concat(store.List("ordenes-pago"));
 
     /// <summary>A new payment order to the supplier: its total, net and reason as a voucher's; its
     /// third-party cheques are those it names and those its payments hand over; it settles the
