@@ -151,12 +151,12 @@ public class PaymentOrderPagesTests
     [Fact]
     public Task A_third_party_cheque_picked_in_cheques_terceros_pays_the_order_and_shows_as_used() => WithApp(async app =>
     {
-        var creada = await OrderPaidWith(app, "Cheque de terceros", 15000, "/cheques-terceros", async () =>
+        var creada = await OrderPaidWith(app, "Cheque de terceros", 15000, "/cheques-terceros", () =>
         {
             var terceros = app.Screens.Render<ChequesTerceros>();
             terceros.WaitForAssertion(() => terceros.FindAll("td").First(td => td.TextContent.Contains("00012345")).Click(), Wait);
             Back(app, terceros);
-            await Task.CompletedTask;
+            return Task.CompletedTask;
         });
 
         Assert.Equal("[1]", creada["chequesTercerosIds"]!.ToJsonString());
