@@ -29,6 +29,14 @@ internal static class OrdenesYRecibos
         app.MapPost("/api/cheques", async (HttpContext ctx) => await AlPago(ctx, store, "cheques", "idCuentaBancaria", null));
         app.MapPost("/api/transferencias", async (HttpContext ctx, long idPago) => await AlPago(ctx, store, "transferencias", "idCuenta", idPago));
 
+        // The payment types, each with its action's name as `accion`: the payments steps post a
+        // card or third-party cheque payment at once, with no amount, by that name.
+        app.MapGet("/api/pagos/tipos-pago", () => Results.Json(new JsonArray(store.List("tipos_pagos").Select(t =>
+        {
+            t["accion"] = Store.Text(Store.Prop(t, "accionNombre"));
+            return (JsonNode?)t;
+        }).ToArray())));
+
         // {idPago, chequeIds}: the third-party cheques in hand that a pending payment hands over.
         app.MapPost("/api/cheques/terceros/asignar", async (HttpContext ctx) =>
         {
