@@ -23,6 +23,14 @@ public class PaymentOrderPagesTests
     private static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click(), Wait);
 
+    /// <summary>Waits until the page's loading has filled its (nth) amount field with that value.</summary>
+    private static void Loaded<T>(IRenderedComponent<T> page, string value, int n = 0) where T : IComponent =>
+        page.WaitForAssertion(() => Assert.EndsWith(value, page.FindAll("input.rz-numeric-input")[n].GetAttribute("value")), Wait);
+
+    /// <summary>Types a value into the page's nth amount field, again if a render replaced it meanwhile.</summary>
+    private static void Type<T>(IRenderedComponent<T> page, string value, int n = 0) where T : IComponent =>
+        page.WaitForAssertion(() => page.FindAll("input.rz-numeric-input")[n].Change(value), Wait);
+
     private sealed record App(ApiServer.Store Store, BunitContext Screens, NavigationManager Nav, ILocalStorageService Storage);
 
     /// <summary>Signs in against a fresh stand-in and runs the test over the app's screens.</summary>
@@ -115,7 +123,7 @@ public class PaymentOrderPagesTests
         var creada = await OrderPaidWith(app, "Cheque propio", 2500, "/cheques", async () =>
         {
             var cheques = app.Screens.Render<Cheques>();
-            cheques.WaitForAssertion(() => Assert.Contains("2.500,00", cheques.Markup), Wait);
+            Loaded(cheques, "2.500,00");
             await cheques.InvokeAsync(() => cheques.FindComponent<RadzenDropDown<long>>().Instance.ValueChanged.InvokeAsync(1L));
             cheques.Find("input.rz-textbox").Change("00700002");
             Click(cheques, AppHost.T("botones.agregar"));
@@ -135,7 +143,7 @@ public class PaymentOrderPagesTests
         var creada = await OrderPaidWith(app, "Transferencia bancaria", 2500, "/transferencias", async () =>
         {
             var transferencias = app.Screens.Render<Transferencias>();
-            transferencias.WaitForAssertion(() => Assert.Contains("2.500,00", transferencias.Markup), Wait);
+            Loaded(transferencias, "2.500,00");
             await transferencias.InvokeAsync(() => transferencias.FindComponent<RadzenDropDown<long>>().Instance.ValueChanged.InvokeAsync(2L));
             transferencias.Find("input.rz-textbox").Change("TRF-778");
             Click(transferencias, AppHost.T("botones.agregar"));
@@ -179,12 +187,13 @@ public class PaymentOrderPagesTests
         recibo.WaitForAssertion(() => Assert.NotEmpty(recibo.FindComponent<RadzenDropDown<long?>>().Instance.Data!.Cast<object>()), Wait);
         await recibo.InvokeAsync(() => recibo.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(2L));
         recibo.WaitForAssertion(() => Assert.Contains("1.500,00", recibo.Markup), Wait);
-        recibo.Find("input.rz-numeric-input").Change("500");
+        Type(recibo, "500");
         Click(recibo, AppHost.T("common.siguiente"));
         recibo.WaitForAssertion(() => Assert.EndsWith("/pagos-movimientos?total=500&clear=true&origen=recibo", app.Nav.Uri), Wait);
 
         var pagos = app.Screens.Render<PagosMovimientos>();
-        pagos.WaitForAssertion(() => pagos.Find("input.rz-numeric-input").Change("400"), Wait);
+        Loaded(pagos, "500,00");
+        Type(pagos, "400");
         Click(pagos, "Efectivo");
         pagos.WaitForAssertion(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ -100,00", pagos.Markup), Wait);
         Click(pagos, "Retenciones");
@@ -193,9 +202,10 @@ public class PaymentOrderPagesTests
         pagos.WaitForAssertion(() => Assert.EndsWith("/cargar-retenciones", app.Nav.Uri), Wait);
 
         var retenciones = app.Screens.Render<CargarRetenciones>();
+        Loaded(retenciones, "100,00", 2);
         retenciones.WaitForAssertion(() => retenciones.FindAll("td").First(td => td.TextContent.Contains("Retención Ganancias")).Click(), Wait);
-        retenciones.FindAll("input.rz-numeric-input")[0].Change("1");
-        retenciones.FindAll("input.rz-numeric-input")[1].Change("123");
+        Type(retenciones, "1");
+        Type(retenciones, "123", 1);
         Click(retenciones, AppHost.T("cargarRetenciones.agregarRetencion"));
         Click(retenciones, AppHost.T("comun.siguiente"));
         retenciones.WaitForAssertion(() => Assert.EndsWith("/recibo", app.Nav.Uri), Wait);
