@@ -178,8 +178,9 @@ public class MovementPagesTests
         // Each line is added once the screen shows the total with the line before.
         Pagar("Efectivo");
         pagos.WaitForAssertion(() => Assert.Contains("$ 1.000,00", pagos.Markup), Wait);
+        // A card line goes in at 0 whatever is typed: its amount comes from the coupons chosen next.
         Pagar("Visa");
-        pagos.WaitForAssertion(() => Assert.Contains("$ 2.000,00", pagos.Markup), Wait);
+        pagos.WaitForAssertion(() => Assert.Equal(2, store.List("pagos").Count), Wait);
         Click(pagos, AppHost.T("botones.finalizar"));
         pagos.WaitForAssertion(() => Assert.EndsWith("/cupones-deposito", nav.Uri), Wait);
 
