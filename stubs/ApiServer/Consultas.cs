@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Text;
 using System.Text.Json.Nodes;
 using static ApiServer.Program;
+using static ApiServer.Ventas;
 
 namespace ApiServer;
 
@@ -332,8 +333,6 @@ internal static class Consultas
 
     private static string? Txt(JsonObject? row, string campo) => Store.Text(Store.Prop(row, campo));
 
-    private static decimal Num(JsonObject? row, string campo) =>
-        decimal.TryParse(Txt(row, campo), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out var v) ? v : 0m;
 
     private static DateTime Fecha(JsonObject? row) => Fecha(row, "fecha");
 

@@ -7,6 +7,7 @@
 using System.Globalization;
 using System.Text.Json.Nodes;
 using static ApiServer.Program;
+using static ApiServer.Ventas;
 
 namespace ApiServer;
 
@@ -147,7 +148,4 @@ internal static class Movimientos
 
     internal static IResult Hecho(JsonObject? updated) =>
         updated != null ? Results.Json(new JsonObject { ["success"] = true }) : Results.Json(Fail("No encontrado"), statusCode: 404);
-
-    internal static decimal Num(JsonObject? row, string key) =>
-        decimal.TryParse(Store.Text(Store.Prop(row, key)), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out var v) ? v : 0m;
 }

@@ -11,6 +11,7 @@
 using System.Globalization;
 using System.Text.Json.Nodes;
 using static ApiServer.Program;
+using static ApiServer.Ventas;
 
 namespace ApiServer;
 
@@ -41,7 +42,7 @@ internal static class OrdenesYRecibos
         app.MapPost("/api/cheques/terceros/asignar", async (HttpContext ctx) =>
         {
             var body = await ReadBody(ctx);
-            return Movimientos.Hecho(store.Update("pagos", (long)Movimientos.Num(body, "idPago"), new JsonObject { ["chequeIds"] = Store.Prop(body, "chequeIds")?.DeepClone() }));
+            return Movimientos.Hecho(store.Update("pagos", (long)Num(body, "idPago"), new JsonObject { ["chequeIds"] = Store.Prop(body, "chequeIds")?.DeepClone() }));
         });
 
         // {ids}: the supplier's entries the payment order being drafted settles.
@@ -62,16 +63,16 @@ internal static class OrdenesYRecibos
         app.MapPost("/api/recibos", async (HttpContext ctx) =>
         {
             var body = await ReadBody(ctx);
-            var cliente = store.Get("clientes", (long)Movimientos.Num(body, "idCliente"));
+            var cliente = store.Get("clientes", (long)Num(body, "idCliente"));
             if (cliente == null) return Results.Json(Fail("Cliente inexistente"), statusCode: 400);
             var retenciones = store.List("ordenes-pago/movimientos-impuestos");
-            var total = store.List("pagos").Sum(p => Movimientos.Num(p, "importe"));
-            var impuestos = retenciones.Sum(r => Movimientos.Num(r, "importe"));
-            var pv = Movimientos.Num(Movimientos.Puesto(store, ctx, null), "pv");
+            var total = store.List("pagos").Sum(p => Num(p, "importe"));
+            var impuestos = retenciones.Sum(r => Num(r, "importe"));
+            var pv = Num(Movimientos.Puesto(store, ctx, null), "pv");
             var recibo = Emitir(store, ctx, "recibos", new JsonObject
             {
                 ["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture), ["pv"] = pv,
-                ["numero"] = store.List("recibos").Where(r => Movimientos.Num(r, "pv") == pv).Select(r => Movimientos.Num(r, "numero")).DefaultIfEmpty(0).Max() + 1,
+                ["numero"] = store.List("recibos").Where(r => Num(r, "pv") == pv).Select(r => Num(r, "numero")).DefaultIfEmpty(0).Max() + 1,
                 ["neto"] = total - impuestos, ["impuestos"] = impuestos, ["total"] = total, ["observacion"] = Store.Text(Store.Prop(body, "observacion"))
             }, cliente, "RC");
             foreach (var retencion in retenciones)
@@ -101,7 +102,7 @@ internal static class OrdenesYRecibos
         Store.Set(orden, "neto", Store.Prop(orden, "importeNeto")?.DeepClone());
         Store.Set(orden, "observacion", Store.Text(Store.Prop(orden, "motivo")));
         var added = Emitir(store, ctx, "ordenes-pago", orden, proveedor, "OP", Ids(Store.Prop(orden, "chequesTercerosIds")));
-        Imputar(store, added, store.List("ordenes-pago/ctactes").Select(c => (long)Movimientos.Num(c, "idCtacte")), Movimientos.Num(orden, "importeTotal"));
+        Imputar(store, added, store.List("ordenes-pago/ctactes").Select(c => (long)Num(c, "idCtacte")), Num(orden, "importeTotal"));
         store.DeleteWhere("ordenes-pago/ctactes", _ => true);
         return added;
     }
@@ -130,11 +131,11 @@ internal static class OrdenesYRecibos
     internal static void Cerrar(Store store, JsonObject comprobante, List<JsonObject> pagos, IEnumerable<long>? chequesTerceros = null)
     {
         var idsPagos = pagos.Select(p => Store.IdOf(p) ?? 0).ToHashSet();
-        bool DeSusPagos(JsonObject fila) => idsPagos.Contains((long)Movimientos.Num(fila, "idPago"));
+        bool DeSusPagos(JsonObject fila) => idsPagos.Contains((long)Num(fila, "idPago"));
         var datos = new JsonObject
         {
             ["tipo"] = Store.Text(Store.Prop(comprobante, "tipo")), ["letra"] = Store.Text(Store.Prop(comprobante, "letra")),
-            ["pv"] = Movimientos.Num(comprobante, "pv"), ["numero"] = Movimientos.Num(comprobante, "numero"),
+            ["pv"] = Num(comprobante, "pv"), ["numero"] = Num(comprobante, "numero"),
             ["cliprov"] = Store.Text(Store.Prop(comprobante, "nombre")), ["nombreCliente"] = Store.Text(Store.Prop(comprobante, "nombre")),
             ["idMovimiento"] = Store.IdOf(comprobante)
         };
@@ -164,13 +165,13 @@ internal static class OrdenesYRecibos
     private static void Imputar(Store store, JsonObject comprobante, IEnumerable<long> elegidas, decimal importe)
     {
         var id = Store.IdOf(comprobante);
-        var idCliprov = Movimientos.Num(comprobante, "idCliProv");
+        var idCliprov = Num(comprobante, "idCliProv");
         var ids = elegidas.ToHashSet();
-        var saldadas = store.List("ctas-ctes").Where(c => ids.Contains(Store.IdOf(c) ?? 0) && Movimientos.Num(c, "idCliprov") == idCliprov
+        var saldadas = store.List("ctas-ctes").Where(c => ids.Contains(Store.IdOf(c) ?? 0) && Num(c, "idCliprov") == idCliprov
             && Store.Text(Store.Prop(c, "estado")) != "true").ToList();
         foreach (var entrada in saldadas)
             store.Update("ctas-ctes", Store.IdOf(entrada), new JsonObject { ["estado"] = true, ["idRecibo"] = id });
-        var diferencia = saldadas.Sum(c => Movimientos.Num(c, "importe")) - importe;
+        var diferencia = saldadas.Sum(c => Num(c, "importe")) - importe;
         if (diferencia != 0)
             store.Add("ctas-ctes", new JsonObject
             {
@@ -181,14 +182,14 @@ internal static class OrdenesYRecibos
 
     private static IResult PaginaPago(Store store, string coleccion, long idPago, string total, string cuentas)
     {
-        var filas = store.List(coleccion).Where(f => Movimientos.Num(f, "idPago") == idPago).ToList();
+        var filas = store.List(coleccion).Where(f => Num(f, "idPago") == idPago).ToList();
         return Ok(new JsonObject
         {
             [coleccion] = new JsonArray(filas.ToArray<JsonNode?>()),
             [cuentas] = new JsonArray(store.List("cuentasbancarias").ToArray<JsonNode?>()),
             ["bancos"] = new JsonArray(store.List("bancos").ToArray<JsonNode?>()),
-            ["totalAPagar"] = Movimientos.Num(store.Get("pagos", idPago), "importe"),
-            [total] = filas.Sum(f => Movimientos.Num(f, "importe"))
+            ["totalAPagar"] = Num(store.Get("pagos", idPago), "importe"),
+            [total] = filas.Sum(f => Num(f, "importe"))
         });
     }
 
@@ -196,8 +197,8 @@ internal static class OrdenesYRecibos
     {
         if (await ReadBody(ctx) is not { } fila) return Results.Json(Fail("Se esperaba un objeto JSON"), statusCode: 400);
         if (idPago != null) Store.Set(fila, "idPago", idPago);
-        var cuenta = store.Get("cuentasbancarias", (long)Movimientos.Num(fila, campoCuenta));
-        if (cuenta == null || store.Get("pagos", (long)Movimientos.Num(fila, "idPago")) == null)
+        var cuenta = store.Get("cuentasbancarias", (long)Num(fila, campoCuenta));
+        if (cuenta == null || store.Get("pagos", (long)Num(fila, "idPago")) == null)
             return Results.Json(Fail("Cuenta bancaria o pago inexistente"), statusCode: 400);
         if (Store.Prop(fila, "fecha") == null) fila["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture);
         foreach (var (campo, deCuenta) in new[] { ("nombreBanco", "bancoNombre"), ("nombre", "bancoNombre"), ("nombreCuentaBancaria", "descripcion"), ("descripcion", "descripcion"), ("nroCuenta", "nroCuenta") })

@@ -5,6 +5,7 @@
 using System.Globalization;
 using System.Text.Json.Nodes;
 using static ApiServer.Program;
+using static ApiServer.Ventas;
 
 namespace ApiServer;
 
@@ -12,8 +13,6 @@ internal static class UtilidadesStock
 {
     public static void Map(WebApplication app, Store store)
     {
-        static decimal Num(JsonObject? row, string key) =>
-            decimal.TryParse(Store.Text(Store.Prop(row, key)), NumberStyles.Number, CultureInfo.InvariantCulture, out var v) ? v : 0;
         static HashSet<long?> Ids(JsonObject? body) =>
             (Store.Prop(body, "idsArticulos") as JsonArray ?? new JsonArray()).Select(n => long.TryParse(Store.Text(n), out var id) ? id : (long?)null).ToHashSet();
         static bool Relativo(JsonObject precio) => Store.Text(Store.Prop(precio, "relativo")) == "true";

@@ -37,7 +37,7 @@ public class AccountPagesTests
 
         var empresas = screens.Render<SelectEmpresa>();
         empresas.WaitForAssertion(() => Assert.Contains(AppHost.T("auth.noHayEmpresas"), empresas.Markup), Wait);
-        empresas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("auth.agregarEmpresa"))).Click();
+        await empresas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("auth.agregarEmpresa"))).ClickAsync(new());
         Assert.Equal("add-datos-comercio", Here(nav));
 
         var alta = screens.Render<AddDatosComercio>();

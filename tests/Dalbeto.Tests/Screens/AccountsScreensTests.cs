@@ -156,7 +156,7 @@ public class AccountsScreensTests
 
             agregar.FindAll("button").First(b => b.TextContent.Contains("Guardar")).Click();
 
-            Assert.Contains(notices.Messages.ToArray(), m => m.Detail == "Debe seleccionar un cliente y un plan");
+            agregar.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == "Debe seleccionar un cliente y un plan"), Wait);
 
             var editar = Open(screens, typeof(EditarSuscripcionDialog), ("IdPlanActual", 2L));
             editar.WaitForAssertion(() => Assert.Contains("Plan mensual", editar.Markup), Wait);

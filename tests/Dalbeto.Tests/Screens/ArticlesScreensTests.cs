@@ -148,7 +148,7 @@ public class ArticlesScreensTests
             Assert.DoesNotContain("Hormigonera", page.Markup);
         }, Wait);
 
-        page.FindAll("button").First(b => b.TextContent.Contains("Seleccionar")).Click();
+        await page.FindAll("button").First(b => b.TextContent.Contains("Seleccionar")).ClickAsync(new());
         var storage = scope.ServiceProvider.GetRequiredService<Blazored.LocalStorage.ILocalStorageService>();
         Assert.Equal("1", await storage.GetItemAsStringAsync("alquiler_art_ready"));
         Assert.Equal(101L, await storage.GetItemAsync<long>("alquiler_art_id"));

@@ -30,7 +30,7 @@ public class LogisticsPagesTests
 
         var lista = screens.Render<HojasRuta>();
         lista.WaitForAssertion(() => Assert.Contains("Reparto zona norte", lista.Markup), Wait);
-        lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click();
+        await lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).ClickAsync(new());
         Assert.Equal("add-hoja-ruta", nav.ToBaseRelativePath(nav.Uri));
 
         var alta = screens.Render<AddHojaRuta>();
@@ -69,7 +69,7 @@ public class LogisticsPagesTests
 
         var lista = screens.Render<RemitosCarnicos>();
         lista.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", lista.Markup), Wait);
-        lista.FindAll("button").First(b => b.TextContent.Contains("Nuevo Remito")).Click();
+        await lista.FindAll("button").First(b => b.TextContent.Contains("Nuevo Remito")).ClickAsync(new());
         Assert.Equal("remito-carnico", nav.ToBaseRelativePath(nav.Uri));
 
         var alta = screens.Render<RemitoCarnico>();
@@ -109,7 +109,7 @@ public class LogisticsPagesTests
 
         var lista = screens.Render<RemitosHarineros>();
         lista.WaitForAssertion(() => Assert.Contains("Panadería La Espiga", lista.Markup), Wait);
-        lista.FindAll("button").First(b => b.TextContent.Contains("Nuevo Remito")).Click();
+        await lista.FindAll("button").First(b => b.TextContent.Contains("Nuevo Remito")).ClickAsync(new());
         Assert.Equal("remito-harinero", nav.ToBaseRelativePath(nav.Uri));
 
         var alta = screens.Render<RemitoHarinero>();
