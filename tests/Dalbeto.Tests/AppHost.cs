@@ -79,6 +79,11 @@ public static class AppHost
         typeof(NavigationManager).GetMethod("Initialize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
             .Invoke(services.GetRequiredService<NavigationManager>(), ["http://0.0.0.1/", "http://0.0.0.1/"]);
 
+    /// <summary>Finds an element and acts on it, again after the page's next render when a render in
+    /// between (a load finishing) left the element's handler stale or the element not there yet.</summary>
+    public static void Act<T>(this IRenderedComponent<T> page, Action act) where T : IComponent =>
+        page.WaitForAssertion(act, TimeSpan.FromSeconds(10));
+
     /// <summary>A bUnit context whose services come from the app's container (scope), as the web view
     /// hands them to the screens; bUnit adds only the renderer's own (JS runtime, navigation).</summary>
     public static BunitContext Screens(IServiceScope scope)

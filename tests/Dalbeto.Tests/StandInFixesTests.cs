@@ -64,10 +64,10 @@ public class StandInFixesTests
             var page = screens.Render<ImpClientesExcel>();
             page.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromBinary(xlsx.ToArray(), "proveedores.xlsx"));
             page.WaitForAssertion(() => page.FindAll("input.rz-numeric-input")[3].Change("1"), Wait); // Nombre
-            page.FindAll("li.rz-dropdown-item").First(li => li.TextContent.Trim() == "Proveedor").Click();
-            page.FindAll("button").First(b => b.TextContent.Contains("Procesar")).Click();
+            page.Act(() => page.FindAll("li.rz-dropdown-item").First(li => li.TextContent.Trim() == "Proveedor").Click());
+            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Procesar")).Click());
             page.WaitForAssertion(() => Assert.False(page.FindAll("button").First(b => b.TextContent.Contains("Importar")).HasAttribute("disabled")), Wait);
-            page.FindAll("button").First(b => b.TextContent.Contains("Importar")).Click();
+            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Importar")).Click());
 
             page.WaitForAssertion(() => Assert.Equal("2",
                 Text(Assert.Single(StoreOf(api).List("clientes"), c => Text(c["nombre"]) == "Molino del Sur")["tipoCliente"])), Wait);
@@ -82,7 +82,7 @@ public class StandInFixesTests
         {
             var page = screens.Render<EditarUsuario>();
             page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Usuaria Demo"), Wait);
-            page.Find("form").Submit();
+            page.Act(() => page.Find("form").Submit());
             page.WaitForAssertion(() => Assert.Equal("Usuaria Demo", Text(StoreOf(api).Get("usuarios", 1)!["nombre"])), Wait);
 
             Assert.True((await scope.ServiceProvider.GetRequiredService<IAuthService>().Login("demo@dalbeto.test", "demo1234")).Success);
@@ -97,7 +97,7 @@ public class StandInFixesTests
         {
             var page = screens.Render<EditHojaRuta>(p => p.Add(x => x.HojaRutaId, 2));
             page.WaitForAssertion(() => Assert.Contains("María Gómez", page.Markup), Wait);
-            page.Find("form").Submit();
+            page.Act(() => page.Find("form").Submit());
 
             page.WaitForAssertion(() => Assert.Equal("/hojas-ruta", new Uri(screens.Services.GetRequiredService<NavigationManager>().Uri).AbsolutePath), Wait);
             Assert.Equal("2", Text(StoreOf(api).Get("hojasruta", 2)!["idOperador"]));
@@ -131,7 +131,7 @@ public class StandInFixesTests
             var dialogs = screens.Render<RadzenDialog>();
             var page = screens.Render<Notas>();
             page.WaitForAssertion(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), Wait);
-            page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("notas.nuevaNota"))).Click();
+            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("notas.nuevaNota"))).Click());
             dialogs.WaitForAssertion(() => dialogs.Find("textarea").Change("Llamar al técnico"), Wait);
             await dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
 

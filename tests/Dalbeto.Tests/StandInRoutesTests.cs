@@ -37,7 +37,7 @@ public class StandInRoutesTests
         dialogs.InvokeAsync(() => dialogs.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(1L)).GetAwaiter().GetResult();
         Boton(dialogs, L("facturacion.confirmar")).Click();
         dialogs.WaitForAssertion(() => Assert.Contains(string.Format(L("facturacion.confirmaComprobante"), "Factura B", numero), dialogs.Markup), Wait);
-        dialogs.FindAll("button").Last(b => b.TextContent.Contains(L("facturacion.confirmar"))).Click();
+        dialogs.Act(() => dialogs.FindAll("button").Last(b => b.TextContent.Contains(L("facturacion.confirmar"))).Click());
         page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), Wait);
         return ApiServer.Store.IdOf(store.List("movimientos").Last())!.Value;
     }
@@ -97,7 +97,7 @@ public class StandInRoutesTests
         page.FindAll("tr").First(r => r.TextContent.Contains("Percepción IIBB Santa Fe")).QuerySelector("button")!.Click();
         page.WaitForAssertion(() => Assert.Equal("N", Field(store.Get("cliprov_ret", 1), "seCobra")), Wait);
 
-        page.FindAll("[role=tab]").First(t => t.TextContent.Contains(AppHost.T("vendedores.titulo"))).Click();
+        page.Act(() => page.FindAll("[role=tab]").First(t => t.TextContent.Contains(AppHost.T("vendedores.titulo"))).Click());
         page.WaitForAssertion(() => Assert.Equal("SI", page.FindAll("tr").First(r => r.TextContent.Contains("Ana Díaz")).QuerySelector(".rz-button-text")!.TextContent), Wait);
         page.FindAll("tr").First(r => r.TextContent.Contains("Carlos Ruiz")).QuerySelector("button")!.Click();
         page.WaitForAssertion(() => Assert.Contains(store.List("cliprov_ven"), v => Field(v, "idCliprov") == "2" && Field(v, "idVendedor") == "1"), Wait);

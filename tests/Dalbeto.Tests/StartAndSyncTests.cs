@@ -130,8 +130,8 @@ public class StartAndSyncTests
 
         var edit = screens.Render<EditCli>(p => p.Add(x => x.Id, 1L));
         edit.WaitForAssertion(() => Assert.NotEmpty(edit.FindAll("input[name=Telefono]")), Wait);
-        edit.Find("input[name=Telefono]").Change("341-5559999");
-        edit.Find("form").Submit();
+        edit.Act(() => edit.Find("input[name=Telefono]").Change("341-5559999"));
+        edit.Act(() => edit.Find("form").Submit());
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         edit.WaitForAssertion(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), Wait);
 

@@ -29,7 +29,7 @@ public class AccountPagesTests
 
         var registro = screens.Render<Registro>();
         registro.WaitForAssertion(() => registro.Find("input[type=email]").Change("nueva@dalbeto.test"), Wait);
-        registro.Find("button.btn-primary").Click();
+        registro.Act(() => registro.Find("button.btn-primary").Click());
         registro.WaitForAssertion(() => Assert.Contains(AppHost.T("auth.enviamosContrasena"), registro.Markup), Wait);
         var usuario = store.FindWhere("usuarios", u => ApiServer.Store.Text(u["email"]) == "nueva@dalbeto.test")!;
         var auth = scope.ServiceProvider.GetRequiredService<IAuthService>();
@@ -42,8 +42,8 @@ public class AccountPagesTests
 
         var alta = screens.Render<AddDatosComercio>();
         alta.WaitForAssertion(() => alta.Find("input[name=nombre]").Change("Almacén Nuevo"), Wait);
-        alta.Find("input[name=cuit]").Change("20111111112");
-        alta.Find("form").Submit();
+        alta.Act(() => alta.Find("input[name=cuit]").Change("20111111112"));
+        alta.Act(() => alta.Find("form").Submit());
         alta.WaitForAssertion(() => Assert.Equal("select-empresa", Here(nav)), Wait);
         var empresa = store.FindWhere("empresas", e => ApiServer.Store.Text(e["nombre"]) == "Almacén Nuevo")!;
         Assert.Equal(ApiServer.Store.Text(usuario["id"]), ApiServer.Store.Text(empresa["usuario"]));
@@ -56,7 +56,7 @@ public class AccountPagesTests
 
         var ingresar = screens.Render<Ingresar>();
         ingresar.WaitForAssertion(() => ingresar.Find("input[type=password]").Change(ApiServer.Store.Text(operador["clave"])), Wait);
-        ingresar.Find("button.rz-primary").Click();
+        ingresar.Act(() => ingresar.Find("button.rz-primary").Click());
         ingresar.WaitForAssertion(() => Assert.Equal("", Here(nav)), Wait);
         var global = scope.ServiceProvider.GetRequiredService<IGlobalStateService>();
         await global.LoadFromStorage();
@@ -125,7 +125,9 @@ public class AccountPagesTests
         var trial = screens.Render<Trial>();
         trial.WaitForAssertion(() => Assert.Contains(AppHost.T("trial.licenciaNoPaga"), trial.Markup), Wait);
         trial.WaitForAssertion(() => trial.Find("input[name=cantidad]").Change("2"), Wait);
-        trial.Find("input[name=meses]").Change("3");
+        trial.Act(() => trial.Find("input[name=meses]").Change("3"));
+        // The total shows once the plans' prices have loaded.
+        trial.WaitForAssertion(() => Assert.Contains("58.500", trial.Markup), Wait);
         trial.WaitForAssertion(() => trial.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("trial.comprar"))).Click(), Wait);
 
         trial.WaitForAssertion(() => Assert.Equal("compra-licencia", Here(nav)), Wait);

@@ -60,7 +60,7 @@ public class AccountsScreensTests
             page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click(), Wait);
 
             page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Supervisor"), Wait);
-            page.Find("form").Submit();
+            page.Act(() => page.Find("form").Submit());
 
             page.WaitForAssertion(() => Assert.Contains(StoreOf(api).List("categorias_usuarios"), c => ApiServer.Store.Text(c["nombre"]) == "Supervisor"), Wait);
         }
@@ -76,7 +76,7 @@ public class AccountsScreensTests
             page.WaitForAssertion(() => Assert.Contains("Usuario Demo", page.Markup), Wait);
 
             page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Usuaria Demo"), Wait);
-            page.Find("form").Submit();
+            page.Act(() => page.Find("form").Submit());
 
             page.WaitForAssertion(() => Assert.Equal("Usuaria Demo", ApiServer.Store.Text(StoreOf(api).Get("usuarios", 1)!["nombre"])), Wait);
             Assert.Equal("demo1234", ApiServer.Store.Text(StoreOf(api).Get("usuarios", 1)!["password"]));
@@ -100,7 +100,7 @@ public class AccountsScreensTests
         var page = Open(screens, screen);
 
         page.WaitForAssertion(() => page.Find("input[type=email]").Change(email), Wait);
-        page.Find("button.btn-primary").Click();
+        page.Act(() => page.Find("button.btn-primary").Click());
 
         page.WaitForAssertion(() => Assert.Contains(AppHost.T(message), page.Markup), Wait);
         if (screen == typeof(Registro) && message == "auth.enviamosContrasena")
@@ -154,7 +154,7 @@ public class AccountsScreensTests
             var agregar = Open(screens, typeof(AgregarSuscripcionDialog));
             agregar.WaitForAssertion(() => Assert.Contains("Plan anual", agregar.Markup), Wait);
 
-            agregar.FindAll("button").First(b => b.TextContent.Contains("Guardar")).Click();
+            agregar.Act(() => agregar.FindAll("button").First(b => b.TextContent.Contains("Guardar")).Click());
 
             agregar.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == "Debe seleccionar un cliente y un plan"), Wait);
 
@@ -172,7 +172,7 @@ public class AccountsScreensTests
             var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
             var empresa = Open(screens, typeof(AdminEmpresaDialog), ("UsuarioId", 1L), ("IsNew", true), ("Empresa", new EmpresaUsuarioAdminDto()));
             empresa.WaitForAssertion(() => empresa.Find("input[name=nombre]").Change("Sucursal Norte"), Wait);
-            empresa.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
+            empresa.Act(() => empresa.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
             empresa.WaitForAssertion(() => Assert.Contains(StoreOf(api).List("empresas"),
                 e => ApiServer.Store.Text(e["nombre"]) == "Sucursal Norte" && ApiServer.Store.Text(e["usuario"]) == "1"), Wait);
 

@@ -32,8 +32,8 @@ public class ArticlePurchasePagesTests
         var alta = screens.Render<EditArticulo>();
         alta.WaitForAssertion(() => alta.Find("input[name=nombre]").Change("Café 500 g"), Wait);
         Assert.Contains(AppHost.T("articulos.nuevoArticulo"), alta.Markup);
-        alta.Find("input[name=codigo]").Change("CAF500");
-        alta.Find("form").Submit();
+        alta.Act(() => alta.Find("input[name=codigo]").Change("CAF500"));
+        alta.Act(() => alta.Find("form").Submit());
 
         alta.WaitForAssertion(() => Assert.StartsWith("articulos?", nav.ToBaseRelativePath(nav.Uri)), Wait);
         var cafe = Assert.Single(store.List("articulos"), a => Text(a, "nombre") == "Café 500 g");
@@ -73,7 +73,7 @@ public class ArticlePurchasePagesTests
         // +5 of Yerba: a plain article's line dialog.
         await Agregar(1);
         dialogs.WaitForAssertion(() => dialogs.Find("input[name=cantidad]").Change("5"), Wait);
-        dialogs.Find("form").Submit();
+        dialogs.Act(() => dialogs.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", page.Find("table").TextContent), Wait);
 
         // 2 of the Remera in size M: the variation dialog, then the line is marked to subtract.
@@ -87,7 +87,7 @@ public class ArticlePurchasePagesTests
         await page.InvokeAsync(() => page.FindComponents<RadzenCheckBox<bool>>()[1].Instance.Change.InvokeAsync(true));
         page.WaitForAssertion(() => Assert.Contains("-2", page.Find("table").TextContent), Wait);
 
-        page.Find("input[name=observacion]").Change("Recuento de enero");
+        page.Act(() => page.Find("input[name=observacion]").Change("Recuento de enero"));
         await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
         page.WaitForAssertion(() => Assert.Equal("ajustes-stock", nav.ToBaseRelativePath(nav.Uri)), Wait);
 
@@ -122,12 +122,12 @@ public class ArticlePurchasePagesTests
         page.WaitForAssertion(() => Assert.Contains("Distribuidora Norte SA", page.Markup), Wait);
         var listas = page.FindComponents<RadzenDropDown<long?>>(); // supplier, type, deposit, article
         await page.InvokeAsync(() => listas[0].Instance.ValueChanged.InvokeAsync(3L));
-        page.Find("input[name=pv]").Change("3");
-        page.Find("input[name=numero]").Change("4522");
+        page.Act(() => page.Find("input[name=pv]").Change("3"));
+        page.Act(() => page.Find("input[name=numero]").Change("4522"));
         foreach (var (idArticulo, cantidad) in new[] { (1L, "10"), (3L, "6") })
         {
             await page.InvokeAsync(() => listas[3].Instance.ValueChanged.InvokeAsync(idArticulo));
-            page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("facturacion.agregarItem"))).Click();
+            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("facturacion.agregarItem"))).Click());
             dialogs.WaitForAssertion(() => dialogs.Find("input[name=cantidad]").Change(cantidad), Wait);
             await dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("agregarRenglon.guardar"))).ClickAsync(new());
             dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll("input[name=cantidad]")), Wait);

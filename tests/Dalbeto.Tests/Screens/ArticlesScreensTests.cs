@@ -43,13 +43,13 @@ public class ArticlesScreensTests
         var page = screens.Render<EditArticulo>(p => p.Add(x => x.Id, 3L));
         page.WaitForAssertion(() => Assert.Equal("Agua mineral 2 l", page.Find("input[name=nombre]").GetAttribute("value")), Wait);
 
-        page.Find("input[name=nombre]").Change("");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=nombre]").Change(""));
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("formularios.campoRequerido"), page.Markup), Wait);
         Assert.Equal("Agua mineral 2 l", store.Get("articulos", 3)!["nombre"]!.GetValue<string>());
 
-        page.Find("input[name=nombre]").Change("Agua mineral 2,25 l");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=nombre]").Change("Agua mineral 2,25 l"));
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Equal("Agua mineral 2,25 l", store.Get("articulos", 3)!["nombre"]!.GetValue<string>()), Wait);
         Assert.Equal("B001", store.Get("articulos", 3)!["codigo"]!.GetValue<string>());
     }
@@ -68,26 +68,26 @@ public class ArticlesScreensTests
         add.WaitForAssertion(() => add.Find("form").Submit(), Wait);
         add.WaitForAssertion(() => Assert.Contains(AppHost.T("formularios.campoRequerido"), add.Markup), Wait);
         Assert.Equal(2, store.List("atributos").Count);
-        add.Find("input[name=nombre]").Change("Material");
-        add.Find("form").Submit();
+        add.Act(() => add.Find("input[name=nombre]").Change("Material"));
+        add.Act(() => add.Find("form").Submit());
         add.WaitForAssertion(() => Assert.Contains(store.List("atributos"), r => r["nombre"]?.GetValue<string>() == "Material"), Wait);
 
         var edit = screens.Render<EditAtributo>(p => p.Add(x => x.id, 2L));
         edit.WaitForAssertion(() => Assert.Equal("Talle", edit.Find("input[name=nombre]").GetAttribute("value")), Wait);
-        edit.Find("input[name=nombre]").Change("Talle de ropa");
-        edit.Find("form").Submit();
+        edit.Act(() => edit.Find("input[name=nombre]").Change("Talle de ropa"));
+        edit.Act(() => edit.Find("form").Submit());
         edit.WaitForAssertion(() => Assert.Equal("Talle de ropa", store.Get("atributos", 2)!["nombre"]!.GetValue<string>()), Wait);
 
         var addDetalle = screens.Render<AddAtributosDetalle>(p => p.Add(x => x.id_atributo, 2L));
         addDetalle.WaitForAssertion(() => addDetalle.Find("input[name=nombre]").Change("XL"), Wait);
-        addDetalle.Find("form").Submit();
+        addDetalle.Act(() => addDetalle.Find("form").Submit());
         addDetalle.WaitForAssertion(() => Assert.Contains(store.List("atributos/detalles"),
             r => r["nombre"]?.GetValue<string>() == "XL" && r["idAtributo"]?.GetValue<long>() == 2), Wait);
 
         var editDetalle = screens.Render<EditAtributosDetalle>(p => p.Add(x => x.id, 2L));
         editDetalle.WaitForAssertion(() => Assert.Equal("Azul", editDetalle.Find("input[name=nombre]").GetAttribute("value")), Wait);
-        editDetalle.Find("input[name=nombre]").Change("Azul marino");
-        editDetalle.Find("form").Submit();
+        editDetalle.Act(() => editDetalle.Find("input[name=nombre]").Change("Azul marino"));
+        editDetalle.Act(() => editDetalle.Find("form").Submit());
         editDetalle.WaitForAssertion(() =>
         {
             var row = store.Get("atributos/detalles", 2)!;
@@ -115,20 +115,20 @@ public class ArticlesScreensTests
         var add = screens.Render<AddRubrosArticulo>(p => p.Add(x => x.IdGrupo, 2L));
         // The dialog renders again when its groups arrive; the change goes to the input then on screen.
         add.WaitForAssertion(() => add.Find("input[name=nombre]").Change("Aguas"), Wait);
-        add.Find("form").Submit();
+        add.Act(() => add.Find("form").Submit());
         add.WaitForAssertion(() => Assert.Contains(store.List("rubros_articulos"),
             r => r["nombre"]?.GetValue<string>() == "Aguas" && r["idGrupo"]?.GetValue<long>() == 2), Wait);
 
         var editRubro = screens.Render<EditRubrosArticulo>(p => p.Add(x => x.id, 1L));
         editRubro.WaitForAssertion(() => Assert.Equal("Infusiones", editRubro.Find("input[name=nombre]").GetAttribute("value")), Wait);
-        editRubro.Find("input[name=nombre]").Change("Yerbas e infusiones");
-        editRubro.Find("form").Submit();
+        editRubro.Act(() => editRubro.Find("input[name=nombre]").Change("Yerbas e infusiones"));
+        editRubro.Act(() => editRubro.Find("form").Submit());
         editRubro.WaitForAssertion(() => Assert.Equal("Yerbas e infusiones", store.Get("rubros_articulos", 1)!["nombre"]!.GetValue<string>()), Wait);
 
         var editGrupo = screens.Render<EditGruposArticulo>(p => p.Add(x => x.id, 2L));
         editGrupo.WaitForAssertion(() => Assert.Equal("Bebidas", editGrupo.Find("input[name=nombre]").GetAttribute("value")), Wait);
-        editGrupo.Find("input[name=nombre]").Change("Bebidas sin alcohol");
-        editGrupo.Find("form").Submit();
+        editGrupo.Act(() => editGrupo.Find("input[name=nombre]").Change("Bebidas sin alcohol"));
+        editGrupo.Act(() => editGrupo.Find("form").Submit());
         editGrupo.WaitForAssertion(() => Assert.Equal("Bebidas sin alcohol", store.Get("grupos_articulos", 2)!["nombre"]!.GetValue<string>()), Wait);
     }
 
@@ -198,12 +198,12 @@ public class ArticlesScreensTests
         // Columns A (code), B (name), C (cost); the code column is mapped in lower case.
         page.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromBinary(
             Sheet(["A001", "Yerba mate 1 kg", "1950.5"], ["ZZ99", "No existe", "10"], ["B001", "Agua mineral 2 l", "sin dato"]), "costos.xlsx"));
-        page.Find("input[placeholder=A]").Change("a");
-        page.Find("input[placeholder=C]").Change("C");
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.procesar"))).Click();
+        page.Act(() => page.Find("input[placeholder=A]").Change("a"));
+        page.Act(() => page.Find("input[placeholder=C]").Change("C"));
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.procesar"))).Click());
         page.WaitForAssertion(() => Assert.Contains("ZZ99", page.Markup), Wait);
 
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.importar"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.importar"))).Click());
         page.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("impArtExcel.importacionExitosa")), Wait);
         Assert.Equal(1950.5m, store.Get("articulos", 1)!["costo"]!.GetValue<decimal>());
         Assert.Equal(700m, store.Get("articulos", 3)!["costo"]!.GetValue<decimal>());
@@ -247,7 +247,7 @@ public class ArticlesScreensTests
         Assert.Empty(store.List("especificar_percepciones"));
 
         await page.InvokeAsync(() => Selector(1).ValueChanged.InvokeAsync(1L));
-        page.Find("button").Click();
+        page.Act(() => page.Find("button").Click());
         page.WaitForAssertion(() =>
         {
             var sent = Assert.Single(store.List("especificar_percepciones"));

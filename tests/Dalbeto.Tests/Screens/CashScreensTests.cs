@@ -23,12 +23,12 @@ public class CashScreensTests
         var page = screens.Render<Bancos>();
         page.WaitForAssertion(() => Assert.Contains("Banco Nación", page.Markup), TimeSpan.FromSeconds(10));
 
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click();
-        page.Find("form").Submit();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click());
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("formularios.requerido"), page.Markup), TimeSpan.FromSeconds(5));
 
-        page.Find("input[name=nombre]").Change("Banco Galicia");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=nombre]").Change("Banco Galicia"));
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains(store.List("bancos"), b => ApiServer.Store.Text(ApiServer.Store.Prop(b, "nombre")) == "Banco Galicia"), TimeSpan.FromSeconds(10));
         page.WaitForAssertion(() => Assert.Contains("Banco Galicia", page.Markup), TimeSpan.FromSeconds(10));
     }
@@ -46,7 +46,7 @@ public class CashScreensTests
         terceros.WaitForAssertion(() => Assert.Contains("00012345", terceros.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("00054321", terceros.Markup);
 
-        terceros.FindAll("button[role=tab]").First(b => b.TextContent.Contains(AppHost.T("vistaCheques.usados"))).Click();
+        terceros.Act(() => terceros.FindAll("button[role=tab]").First(b => b.TextContent.Contains(AppHost.T("vistaCheques.usados"))).Click());
         // The used cheque names the payment order it went into.
         terceros.WaitForAssertion(() => Assert.Contains("OP X 0001-00000008", terceros.Markup), TimeSpan.FromSeconds(10));
 
@@ -66,11 +66,11 @@ public class CashScreensTests
 
         var page = screens.Render<IngresoCaja>();
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("common.siguiente"), page.Markup), TimeSpan.FromSeconds(10));
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("caja.errorMotivoRequerido"), page.Markup), TimeSpan.FromSeconds(5));
 
-        page.Find("textarea").Change("Cambio para la caja");
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click();
+        page.Act(() => page.Find("textarea").Change("Cambio para la caja"));
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("caja.errorImporteMayorCero"), page.Markup), TimeSpan.FromSeconds(5));
     }
 
@@ -94,7 +94,7 @@ public class CashScreensTests
         var dialog = screens.Render<RadzenDialog>();
         var ing = screens.Render<IngresoCaja>();
         dialog.WaitForAssertion(() => Assert.Contains(AppHost.T("common.confirmar"), dialog.Markup), TimeSpan.FromSeconds(10));
-        dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.confirmar"))).Click();
+        dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.confirmar"))).Click());
 
         ing.WaitForAssertion(() => Assert.Contains(store.List("caja-movimientos"), m =>
             ApiServer.Store.Text(ApiServer.Store.Prop(m, "motivo")) == "Aporte del dueño" &&
@@ -143,9 +143,9 @@ public class CashScreensTests
 
         var page = screens.Render<CajaMovimientos>();
         page.WaitForAssertion(() => Assert.Contains("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("caja.egresos"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("caja.egresos"))).Click());
         page.WaitForAssertion(() => Assert.DoesNotContain("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("caja.ingresos"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("caja.ingresos"))).Click());
         page.WaitForAssertion(() => Assert.Contains("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
     }
 
@@ -167,11 +167,11 @@ public class CashScreensTests
 
         var cuentas = screens.Render<CuentasBancaria>();
         cuentas.WaitForAssertion(() => Assert.Contains("123-456/7", cuentas.Markup), TimeSpan.FromSeconds(10));
-        cuentas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click();
-        cuentas.Find("input[name=descripcion]").Change("Caja de ahorro");
-        cuentas.Find("input[name=nro_cuenta]").Change("555-1/2");
-        cuentas.FindAll("li").First(li => li.TextContent.Contains("Banco Santa Fe")).Click();
-        cuentas.Find("form").Submit();
+        cuentas.Act(() => cuentas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click());
+        cuentas.Act(() => cuentas.Find("input[name=descripcion]").Change("Caja de ahorro"));
+        cuentas.Act(() => cuentas.Find("input[name=nro_cuenta]").Change("555-1/2"));
+        cuentas.Act(() => cuentas.FindAll("li").First(li => li.TextContent.Contains("Banco Santa Fe")).Click());
+        cuentas.Act(() => cuentas.Find("form").Submit());
         cuentas.WaitForAssertion(() => Assert.Contains(store.List("cuentasbancarias"), r =>
             ApiServer.Store.Text(ApiServer.Store.Prop(r, "nroCuenta")) == "555-1/2" && ApiServer.Store.Text(ApiServer.Store.Prop(r, "idBanco")) == "2"), TimeSpan.FromSeconds(10));
         cuentas.WaitForAssertion(() => Assert.Contains("555-1/2", cuentas.Markup), TimeSpan.FromSeconds(10));
@@ -180,9 +180,9 @@ public class CashScreensTests
         // to leave the local cache failing every later read).
         var tarjetas = screens.Render<TarjetasCredito>();
         tarjetas.WaitForAssertion(() => Assert.Contains("Visa", tarjetas.Markup), TimeSpan.FromSeconds(10));
-        tarjetas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click();
-        tarjetas.Find("input[name=nombre]").Change("Cabal");
-        tarjetas.Find("form").Submit();
+        tarjetas.Act(() => tarjetas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click());
+        tarjetas.Act(() => tarjetas.Find("input[name=nombre]").Change("Cabal"));
+        tarjetas.Act(() => tarjetas.Find("form").Submit());
         tarjetas.WaitForAssertion(() => Assert.Contains(store.List("tarjetas"), r => ApiServer.Store.Text(ApiServer.Store.Prop(r, "nombre")) == "Cabal"), TimeSpan.FromSeconds(10));
     }
 
@@ -200,19 +200,19 @@ public class CashScreensTests
         void ConfirmWith(string okText)
         {
             dialog.WaitForAssertion(() => Assert.Contains(okText, dialog.Markup), TimeSpan.FromSeconds(5));
-            dialog.FindAll("button").First(b => b.TextContent.Contains(okText)).Click();
+            dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(okText)).Click());
         }
 
         var depositos = screens.Render<DepositosBancarios>();
         depositos.WaitForAssertion(() => Assert.Contains("Depósito del día", depositos.Markup), TimeSpan.FromSeconds(10));
-        depositos.Find($"button[title='{AppHost.T("botones.eliminar")}']").Click();
+        depositos.Act(() => depositos.Find($"button[title='{AppHost.T("botones.eliminar")}']").Click());
         ConfirmWith(AppHost.T("depositosBancarios.siAnular"));
         depositos.WaitForAssertion(() => Assert.DoesNotContain("Depósito del día", depositos.Markup), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("depositosbancarios"));
 
         var cupones = screens.Render<VistaCuponesTarjeta>();
         cupones.WaitForAssertion(() => Assert.Contains("Juan Pérez", cupones.Markup), TimeSpan.FromSeconds(10));
-        cupones.FindAll("button").First(b => b.InnerHtml.Contains(">delete<")).Click();
+        cupones.Act(() => cupones.FindAll("button").First(b => b.InnerHtml.Contains(">delete<")).Click());
         ConfirmWith(AppHost.T("common.ok"));
         cupones.WaitForAssertion(() => Assert.DoesNotContain("Juan Pérez", cupones.Markup), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("cupones_tarjetas"));
@@ -234,9 +234,9 @@ public class CashScreensTests
         // Siguiente shows only once a coupon is chosen.
         Assert.DoesNotContain(AppHost.T("botones.siguiente"), page.Markup);
 
-        page.FindAll("button").First(b => b.InnerHtml.Contains(">add<")).Click();
+        page.Act(() => page.FindAll("button").First(b => b.InnerHtml.Contains(">add<")).Click());
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("cuponesDeposito.totalSeleccionado") + ": $ 2.500,00", page.Markup), TimeSpan.FromSeconds(5));
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.siguiente"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.siguiente"))).Click());
 
         page.WaitForAssertion(() => Assert.EndsWith("/pagos-deposito", nav.Uri), TimeSpan.FromSeconds(5));
         Assert.Equal(new List<long> { 1 }, await storage.GetItemAsync<List<long>>("deposito_cupones_ids"));

@@ -33,9 +33,9 @@ public class CustomersScreensTests
 
         var page = screens.Render<AddCliente>();
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
-        page.Find("input[name=nombre]").Change("Ferretería Sur");
-        page.Find("input[name=localidad]").Change("Rosario");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=nombre]").Change("Ferretería Sur"));
+        page.Act(() => page.Find("input[name=localidad]").Change("Rosario"));
+        page.Act(() => page.Find("form").Submit());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         page.WaitForAssertion(() => Assert.Contains(store.List("clientes"), c =>
@@ -55,8 +55,8 @@ public class CustomersScreensTests
 
         var page = screens.Render<AddCliente>();
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
-        page.Find("input[name=localidad]").Change("Rosario");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=localidad]").Change("Rosario"));
+        page.Act(() => page.Find("form").Submit());
 
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("clientes.nombreRequerido"), page.Markup), TimeSpan.FromSeconds(10));
         Assert.Equal(before, store.List("clientes").Count);
@@ -72,8 +72,8 @@ public class CustomersScreensTests
 
         var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 1L));
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=Telefono]")), TimeSpan.FromSeconds(10));
-        page.Find("input[name=Telefono]").Change("341-5559999");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=Telefono]").Change("341-5559999"));
+        page.Act(() => page.Find("form").Submit());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         page.WaitForAssertion(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
@@ -91,8 +91,8 @@ public class CustomersScreensTests
         // Customer 2 is held with CUIT 27222333444, whose check digit should be 6.
         var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 2L));
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=Telefono]")), TimeSpan.FromSeconds(10));
-        page.Find("input[name=Telefono]").Change("341-5558888");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=Telefono]").Change("341-5558888"));
+        page.Act(() => page.Find("form").Submit());
 
         notifications.WaitForAssertion(() => Assert.Contains(AppHost.T("clientes.cuitInvalido"), notifications.Markup), TimeSpan.FromSeconds(10));
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -112,10 +112,10 @@ public class CustomersScreensTests
         page.WaitForAssertion(() => Assert.Contains("Distribuidora Norte SA", page.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("Juan Pérez", page.Markup);
 
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click());
         dialogs.WaitForAssertion(() => Assert.NotEmpty(dialogs.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
-        dialogs.Find("input[name=nombre]").Change("Molino del Sur");
-        dialogs.Find("form").Submit();
+        dialogs.Act(() => dialogs.Find("input[name=nombre]").Change("Molino del Sur"));
+        dialogs.Act(() => dialogs.Find("form").Submit());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         page.WaitForAssertion(() => Assert.Contains("Molino del Sur", page.Markup), TimeSpan.FromSeconds(10));
@@ -171,7 +171,7 @@ public class CustomersScreensTests
 
         var page = screens.Render<Recibos>();
         page.WaitForAssertion(() => Assert.Contains("Pago a cuenta", page.Markup), TimeSpan.FromSeconds(10));
-        page.FindAll("button").First(b => b.TextContent.Contains("delete")).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("delete")).Click());
         dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("recibos.siEliminar"))).Click(), TimeSpan.FromSeconds(10));
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -209,11 +209,11 @@ public class CustomersScreensTests
 
         var pagos = screens.Render<PagosOrdenPago>();
         pagos.WaitForAssertion(() => Assert.NotEmpty(pagos.FindAll("input.rz-numeric-input")), TimeSpan.FromSeconds(10));
-        pagos.Find("input.rz-numeric-input").Change("1200");
-        pagos.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.seleccionar"))).Click();
+        pagos.Act(() => pagos.Find("input.rz-numeric-input").Change("1200"));
+        pagos.Act(() => pagos.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.seleccionar"))).Click());
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         pagos.WaitForAssertion(() => Assert.Single(store.List("pagos")), TimeSpan.FromSeconds(10));
-        pagos.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.finalizar"))).Click();
+        pagos.Act(() => pagos.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.finalizar"))).Click());
         dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Vuelto en efectivo")).Click(), TimeSpan.FromSeconds(10));
         pagos.WaitForAssertion(() => Assert.Equal("1", storage.GetItemAsStringAsync("ordenpago_ready").AsTask().Result), TimeSpan.FromSeconds(10));
 
@@ -242,7 +242,7 @@ public class CustomersScreensTests
         var page = screens.Render<VerProveedores>();
         page.WaitForAssertion(() => Assert.Contains("Distribuidora Norte SA", page.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("María Gómez", page.Markup);
-        page.FindAll("button").First(b => b.TextContent.Contains("edit")).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("edit")).Click());
 
         Assert.EndsWith("/edit-cli/3", screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
     }
@@ -260,13 +260,13 @@ public class CustomersScreensTests
 
         var page = screens.Render<AddCliProv>();
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=Nombre]")), TimeSpan.FromSeconds(10));
-        page.Find("input[name=Nombre]").Change("Aserradero Oeste");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=Nombre]").Change("Aserradero Oeste"));
+        page.Act(() => page.Find("form").Submit());
         notifications.WaitForAssertion(() => Assert.Contains(AppHost.T("cliProv.tipoClienteInvalido"), notifications.Markup), TimeSpan.FromSeconds(10));
         Assert.Equal(before, store.List("clientes").Count);
 
-        page.FindAll("li.rz-dropdown-item").First(li => li.TextContent.Trim() == "Proveedor").Click();
-        page.Find("form").Submit();
+        page.Act(() => page.FindAll("li.rz-dropdown-item").First(li => li.TextContent.Trim() == "Proveedor").Click());
+        page.Act(() => page.Find("form").Submit());
 
         page.WaitForAssertion(() => Assert.Contains(store.List("clientes"), c =>
             c["nombre"]?.GetValue<string>() == "Aserradero Oeste" && c["tipoCliente"]?.GetValue<decimal>() == 2), TimeSpan.FromSeconds(10));
@@ -292,9 +292,9 @@ public class CustomersScreensTests
         page.WaitForAssertion(() => page.FindAll("input.rz-numeric-input")[0].Change("1"), TimeSpan.FromSeconds(10)); // Código
         page.FindAll("input.rz-numeric-input")[3].Change("2"); // Nombre
         page.FindAll("input.rz-numeric-input")[6].Change("3"); // Provincia
-        page.FindAll("button").First(b => b.TextContent.Contains("Procesar")).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Procesar")).Click());
         page.WaitForAssertion(() => Assert.False(page.FindAll("button").First(b => b.TextContent.Contains("Importar")).HasAttribute("disabled")), TimeSpan.FromSeconds(10));
-        page.FindAll("button").First(b => b.TextContent.Contains("Importar")).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Importar")).Click());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         page.WaitForAssertion(() =>
@@ -321,13 +321,13 @@ public class CustomersScreensTests
 
         var page = screens.Render<EditMastersProveedore>(p => p.Add(x => x.Id, 1m));
         page.WaitForAssertion(() => Assert.Equal("DN-001", page.Find("input[name=codigo]").GetAttribute("value")), TimeSpan.FromSeconds(10));
-        page.Find("input[name=codigo]").Change("");
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
+        page.Act(() => page.Find("input[name=codigo]").Change(""));
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
         notifications.WaitForAssertion(() => Assert.Contains(AppHost.T("mastersProveedores.debeIngresarCodigo"), notifications.Markup), TimeSpan.FromSeconds(10));
         Assert.Equal("DN-001", store.Get("proveedores/master", 1)?["codigo"]?.GetValue<string>());
 
-        page.Find("input[name=codigo]").Change("DN-002");
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
+        page.Act(() => page.Find("input[name=codigo]").Change("DN-002"));
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
 
         page.WaitForAssertion(() => Assert.Equal("DN-002", store.Get("proveedores/master", 1)?["codigo"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
     }
@@ -345,10 +345,10 @@ public class CustomersScreensTests
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("location_on")).Click(), TimeSpan.FromSeconds(10));
         dialogs.WaitForAssertion(() => Assert.Contains("San Martín 100, Rosario, Santa Fe", dialogs.Markup), TimeSpan.FromSeconds(10));
         // Typed as the user's culture writes numbers, as the numeric boxes read them.
-        dialogs.Find("input[name=latitud]").Change((-32.9468m).ToString(System.Globalization.CultureInfo.CurrentCulture));
-        dialogs.Find("input[name=longitud]").Change((-60.6393m).ToString(System.Globalization.CultureInfo.CurrentCulture));
-        dialogs.FindAll("button").First(b => b.TextContent.Contains("Aceptar")).Click();
-        page.Find("form").Submit();
+        dialogs.Act(() => dialogs.Find("input[name=latitud]").Change((-32.9468m).ToString(System.Globalization.CultureInfo.CurrentCulture)));
+        dialogs.Act(() => dialogs.Find("input[name=longitud]").Change((-60.6393m).ToString(System.Globalization.CultureInfo.CurrentCulture)));
+        dialogs.Act(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Aceptar")).Click());
+        page.Act(() => page.Find("form").Submit());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         page.WaitForAssertion(() =>

@@ -38,8 +38,8 @@ public class LogisticsPagesTests
         var (chofer, vehiculo) = (alta.FindComponents<RadzenDropDown<long?>>()[0], alta.FindComponents<RadzenDropDown<long?>>()[1]);
         await alta.InvokeAsync(() => chofer.Instance.ValueChanged.InvokeAsync(2L));
         await alta.InvokeAsync(() => vehiculo.Instance.ValueChanged.InvokeAsync(2L));
-        alta.Find("textarea[name=observacion]").Change("Reparto zona sur");
-        alta.Find("form").Submit();
+        alta.Act(() => alta.Find("textarea[name=observacion]").Change("Reparto zona sur"));
+        alta.Act(() => alta.Find("form").Submit());
 
         alta.WaitForAssertion(() => Assert.StartsWith("edit-hoja-ruta/", nav.ToBaseRelativePath(nav.Uri)), Wait);
         var hoja = Assert.Single(store.List("hojasruta"), h => (string?)h["observacion"] == "Reparto zona sur");
@@ -51,7 +51,7 @@ public class LogisticsPagesTests
         listada.WaitForAssertion(() => Assert.Contains("Reparto zona sur", listada.Markup), Wait);
         var edicion = screens.Render<EditHojaRuta>(p => p.Add(x => x.HojaRutaId, (long)hoja["id"]!));
         edicion.WaitForAssertion(() => edicion.Find("textarea[name=observacion]").Change("Reparto zona sur y oeste"), Wait);
-        edicion.Find("form").Submit();
+        edicion.Act(() => edicion.Find("form").Submit());
         edicion.WaitForAssertion(() => Assert.Equal("Reparto zona sur y oeste", (string?)store.Get("hojasruta", (long)hoja["id"]!)!["observacion"]), Wait);
     }
 
@@ -74,13 +74,13 @@ public class LogisticsPagesTests
 
         var alta = screens.Render<RemitoCarnico>();
         alta.WaitForAssertion(() => Assert.Equal("Comercio Demo SRL", alta.Find("input[name=razonSocialTitular]").GetAttribute("value")), Wait);
-        alta.Find("input[name=puntoVenta]").Change("1");
-        alta.Find("input[name=patente]").Change("AD789GH");
-        alta.Find("input[name=cuitReceptor]").Change("30712345674");
-        alta.Find("input[name=razonSocialReceptor]").Change("Frigorífico del Sur");
-        alta.Find("input[name=descripcion]").Change("Media res");
-        alta.Find("input[name=peso]").Change("180");
-        alta.Find("form").Submit();
+        alta.Act(() => alta.Find("input[name=puntoVenta]").Change("1"));
+        alta.Act(() => alta.Find("input[name=patente]").Change("AD789GH"));
+        alta.Act(() => alta.Find("input[name=cuitReceptor]").Change("30712345674"));
+        alta.Act(() => alta.Find("input[name=razonSocialReceptor]").Change("Frigorífico del Sur"));
+        alta.Act(() => alta.Find("input[name=descripcion]").Change("Media res"));
+        alta.Act(() => alta.Find("input[name=peso]").Change("180"));
+        alta.Act(() => alta.Find("form").Submit());
 
         alta.WaitForAssertion(() => Assert.Equal("remitos-carnicos", nav.ToBaseRelativePath(nav.Uri)), Wait);
         var remito = Assert.Single(store.List("remitos-carnicos"), r => (string?)r["razonSocialReceptor"] == "Frigorífico del Sur");
@@ -114,11 +114,11 @@ public class LogisticsPagesTests
 
         var alta = screens.Render<RemitoHarinero>();
         alta.WaitForAssertion(() => Assert.Equal("Comercio Demo SRL", alta.Find("input[name=razonSocialRemitente]").GetAttribute("value")), Wait);
-        alta.Find("input[name=puntoVenta]").Change("1");
-        alta.Find("input[name=cuitDestinatario]").Change("30712345674");
-        alta.Find("input[name=razonSocialDestinatario]").Change("Molino San José");
-        alta.Find("input[name=pesoNeto]").Change("25000");
-        alta.Find("form").Submit();
+        alta.Act(() => alta.Find("input[name=puntoVenta]").Change("1"));
+        alta.Act(() => alta.Find("input[name=cuitDestinatario]").Change("30712345674"));
+        alta.Act(() => alta.Find("input[name=razonSocialDestinatario]").Change("Molino San José"));
+        alta.Act(() => alta.Find("input[name=pesoNeto]").Change("25000"));
+        alta.Act(() => alta.Find("form").Submit());
 
         alta.WaitForAssertion(() => Assert.Equal("remitos-harineros", nav.ToBaseRelativePath(nav.Uri)), Wait);
         var remito = Assert.Single(store.List("remitos-harineros"), r => (string?)r["razonSocialDestinatario"] == "Molino San José");
@@ -155,7 +155,7 @@ public class LogisticsPagesTests
         var lote = screens.Render<Estacionamiento>();
         lote.WaitForAssertion(() => lote.Find("input[name=patente]").Change("ab123cd"), Wait);
         await lote.InvokeAsync(() => lote.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(8L));
-        lote.Find("form").Submit();
+        lote.Act(() => lote.Find("form").Submit());
         lote.WaitForAssertion(() => Assert.Contains("AB123CD", lote.Find("table").TextContent), Wait);
         var auto = Assert.Single(store.List("estacionamiento"));
         Assert.Equal("Auto", (string?)auto["tipoVehiculo"]);

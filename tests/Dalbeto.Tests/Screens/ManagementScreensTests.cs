@@ -22,12 +22,12 @@ public class ManagementScreensTests
         page.WaitForAssertion(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), TimeSpan.FromSeconds(10));
 
         var dialog = screens.Render<NotaDialog>();
-        dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
+        dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
         dialog.WaitForAssertion(() => Assert.Contains(AppHost.T("notas.debeIngresarTexto"), dialog.Markup));
         Assert.Equal(2, store.List("notas").Count);
 
-        dialog.Find("textarea").Change("Llamar al técnico");
-        dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
+        dialog.Act(() => dialog.Find("textarea").Change("Llamar al técnico"));
+        dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
         dialog.WaitForAssertion(() => Assert.Contains(store.List("notas"), n => n["nota"]?.ToString() == "Llamar al técnico"), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
@@ -43,16 +43,16 @@ public class ManagementScreensTests
 
         var page = screens.Render<Notas>();
         page.WaitForAssertion(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), TimeSpan.FromSeconds(10));
-        page.FindAll("button").First(b => b.TextContent.Contains("edit")).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("edit")).Click());
         page.WaitForAssertion(() => page.Find(".rz-dialog textarea").Change("Pedir yerba y azúcar"), TimeSpan.FromSeconds(10));
-        page.FindAll(".rz-dialog button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
+        page.Act(() => page.FindAll(".rz-dialog button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
         page.WaitForAssertion(() => Assert.Contains("Pedir yerba y azúcar", page.Find(".rz-data-grid").TextContent), TimeSpan.FromSeconds(10));
         Assert.Equal("Pedir yerba y azúcar", store.Get("notas", 1)!["nota"]?.ToString());
 
         var tarea = screens.Render<EditTarea>(p => p.Add(x => x.Id, 1));
         tarea.WaitForAssertion(() => Assert.Contains("Contar la caja chica", tarea.Markup), TimeSpan.FromSeconds(10));
-        tarea.Find("textarea").Change("Contar la caja chica y la grande");
-        tarea.Find("form").Submit();
+        tarea.Act(() => tarea.Find("textarea").Change("Contar la caja chica y la grande"));
+        tarea.Act(() => tarea.Find("form").Submit());
         tarea.WaitForAssertion(() => Assert.Equal("Contar la caja chica y la grande", store.Get("tareas", 1)!["nota"]?.ToString()), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
@@ -68,8 +68,8 @@ public class ManagementScreensTests
 
         var dialog = screens.Render<AddTarea>();
         dialog.WaitForAssertion(() => Assert.Contains("Pendiente", dialog.Markup), TimeSpan.FromSeconds(10));
-        dialog.Find("textarea").Change("Reponer bolsas");
-        dialog.Find("form").Submit();
+        dialog.Act(() => dialog.Find("textarea").Change("Reponer bolsas"));
+        dialog.Act(() => dialog.Find("form").Submit());
 
         dialog.WaitForAssertion(() =>
         {
@@ -107,8 +107,8 @@ public class ManagementScreensTests
         edit.WaitForAssertion(() => Assert.Contains("María Gómez", edit.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("Juan Pérez", edit.Markup);
         edit.FindAll(".rz-data-grid")[0].QuerySelectorAll("tbody .rz-chkbox-box")[0].Click();
-        edit.FindAll("button").First(b => b.TextContent.Contains("chevron_right")).Click();
-        edit.Find("form").Submit();
+        edit.Act(() => edit.FindAll("button").First(b => b.TextContent.Contains("chevron_right")).Click());
+        edit.Act(() => edit.Find("form").Submit());
         edit.WaitForAssertion(() => Assert.Contains(store.List("hojasruta_paradas"),
             p => p["idHojaRuta"]?.ToString() == "2" && p["idMovimiento"]?.ToString() == "2"), TimeSpan.FromSeconds(10));
         Assert.Equal(1, (int)store.Get("hojasruta", 2)!["cantParadas"]!);
@@ -132,13 +132,13 @@ public class ManagementScreensTests
 
         var sinMesa = screens.Render<EditReserva>();
         sinMesa.WaitForAssertion(() => sinMesa.Find("form"), TimeSpan.FromSeconds(10));
-        sinMesa.Find("form").Submit();
+        sinMesa.Act(() => sinMesa.Find("form").Submit());
         sinMesa.WaitForAssertion(() => Assert.Contains(AppHost.T("reservas.debeSeleccionarMesa"), sinMesa.Markup));
 
         var inicio = DateTime.Today.AddDays(1).AddHours(21);
         var conMesa = screens.Render<EditReserva>(p => p.Add(x => x.id_mesa, 2).Add(x => x.fecha_inicial, inicio));
         conMesa.WaitForAssertion(() => conMesa.Find("form"), TimeSpan.FromSeconds(10));
-        conMesa.Find("form").Submit();
+        conMesa.Act(() => conMesa.Find("form").Submit());
         conMesa.WaitForAssertion(() =>
         {
             var reserva = Assert.Single(store.List("reservas"));
@@ -158,7 +158,7 @@ public class ManagementScreensTests
 
         var page = screens.Render<Glistados>();
         page.WaitForAssertion(() => Assert.Contains("Ventas", page.Markup), TimeSpan.FromSeconds(10));
-        page.Find(".rz-row-toggler").Click();
+        page.Act(() => page.Find(".rz-row-toggler").Click());
         page.WaitForAssertion(() => Assert.Contains("Ventas por día", page.Markup), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
@@ -176,7 +176,7 @@ public class ManagementScreensTests
         var page = screens.Render<Estadisticas>();
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("estadisticas.totalPeriodo"), page.Markup), TimeSpan.FromSeconds(10));
         page.FindAll(".rz-datepicker input")[0].Change("01/01/2025");
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("estadisticas.buscar"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("estadisticas.buscar"))).Click());
 
         // The seed's two sales of 10/01/2025: 3400 and 1100.
         page.WaitForAssertion(() =>
@@ -200,7 +200,7 @@ public class ManagementScreensTests
 
         var page = screens.Render<RemitosHarineros>();
         page.WaitForAssertion(() => Assert.Contains("Panadería La Espiga", page.Markup), TimeSpan.FromSeconds(10));
-        page.Find("button[title=Emitir]").Click();
+        page.Act(() => page.Find("button[title=Emitir]").Click());
         dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Emitir")).Click());
 
         page.WaitForAssertion(() =>
@@ -221,9 +221,9 @@ public class ManagementScreensTests
 
         var page = screens.Render<RemitosCarnicos>();
         page.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
-        page.FindAll("button").First(b => b.TextContent.Trim() == "EMI").Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == "EMI").Click());
         page.WaitForAssertion(() => Assert.DoesNotContain("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
-        page.FindAll("button").First(b => b.TextContent.Trim() == "PEM").Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == "PEM").Click());
         page.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
@@ -241,17 +241,17 @@ public class ManagementScreensTests
 
         var page = screens.Render<DisenadorMesas>();
         page.WaitForAssertion(() => Assert.Contains("Planta baja", page.Find(".piso-tab").TextContent), TimeSpan.FromSeconds(10));
-        page.Find(".rz-numeric input").Change("1000");
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesas.guardarTodo"))).Click();
+        page.Act(() => page.Find(".rz-numeric input").Change("1000"));
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesas.guardarTodo"))).Click());
         page.WaitForAssertion(() =>
         {
             Assert.Equal("1000", store.Get("mesas_pisos", 1)!["ancho"]?.ToString());
             Assert.Contains(AppHost.T("disenadorMesas.todoGuardado"), notifications.Markup);
         }, TimeSpan.FromSeconds(10));
 
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesas.nuevoPiso"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesas.nuevoPiso"))).Click());
         dialogs.WaitForAssertion(() => dialogs.Find("input").Change("Terraza"));
-        dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesasDialogPiso.guardar"))).Click();
+        dialogs.Act(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesasDialogPiso.guardar"))).Click());
 
         page.WaitForAssertion(() => Assert.Contains(store.List("mesas_pisos"), p => p["nombre"]?.ToString() == "Terraza"), TimeSpan.FromSeconds(10));
         page.WaitForAssertion(() => Assert.Contains("Terraza", page.Find(".piso-tab.active").TextContent), TimeSpan.FromSeconds(10));

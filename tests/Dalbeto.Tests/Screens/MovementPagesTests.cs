@@ -46,8 +46,8 @@ public class MovementPagesTests
 
         var ingreso = screens.Render<IngresoCaja>();
         ingreso.WaitForAssertion(() => ingreso.Find("textarea").Change("Aporte para cambio"), Wait);
-        ingreso.Find("input.rz-numeric-input").Change("1500");
-        ingreso.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click();
+        ingreso.Act(() => ingreso.Find("input.rz-numeric-input").Change("1500"));
+        ingreso.Act(() => ingreso.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
         ingreso.WaitForAssertion(() => Assert.EndsWith("/pagos-movimientos?total=1500&clear=true&origen=ingreso-caja", nav.Uri), Wait);
 
         var pagos = RenderPagos(screens);
@@ -116,8 +116,8 @@ public class MovementPagesTests
 
         var egreso = screens.Render<EgresoCaja>();
         egreso.WaitForAssertion(() => egreso.Find("textarea").Change("Pago al fletero"), Wait);
-        egreso.Find("input.rz-numeric-input").Change("300");
-        egreso.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click();
+        egreso.Act(() => egreso.Find("input.rz-numeric-input").Change("300"));
+        egreso.Act(() => egreso.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
         egreso.WaitForAssertion(() => Assert.EndsWith("/pagos-movimientos?total=300&clear=true&origen=egreso-caja", nav.Uri), Wait);
 
         var pagos = RenderPagos(screens);
@@ -137,7 +137,7 @@ public class MovementPagesTests
 
         caja = screens.Render<CajaMovimientos>();
         caja.WaitForAssertion(() => Assert.Contains("Pago al fletero", caja.Markup), Wait);
-        caja.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("caja.egresos"))).Click();
+        caja.Act(() => caja.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("caja.egresos"))).Click());
         caja.WaitForAssertion(() => Assert.DoesNotContain("Cambio inicial", caja.Markup), Wait);
         Assert.Contains("Pago al fletero", caja.Markup);
     }
@@ -165,8 +165,8 @@ public class MovementPagesTests
 
         var form = screens.Render<DepositoBancario>();
         form.WaitForAssertion(() => form.FindAll("li").First(li => li.TextContent.Contains("Cuenta corriente")).Click(), Wait);
-        form.Find("textarea").Change("Depósito de la tarde");
-        form.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click();
+        form.Act(() => form.Find("textarea").Change("Depósito de la tarde"));
+        form.Act(() => form.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
         form.WaitForAssertion(() => Assert.EndsWith("/pagos-deposito", nav.Uri), Wait);
 
         var pagos = screens.Render<PagosDeposito>();

@@ -91,7 +91,7 @@ public class PaymentOrderPagesTests
         var orden = app.Screens.Render<OrdenPago>();
         orden.WaitForAssertion(() => orden.Find("textarea"), Wait);
         await orden.InvokeAsync(() => orden.FindComponent<RadzenDropDownDataGrid<decimal?>>().Instance.ValueChanged.InvokeAsync(3m));
-        orden.Find("textarea").Change("Pago factura enero");
+        orden.Act(() => orden.Find("textarea").Change("Pago factura enero"));
         Click(orden, AppHost.T("botones.siguiente"));
         orden.WaitForAssertion(() => Assert.EndsWith("/ordenpago-ctacte", app.Nav.Uri), Wait);
 
@@ -125,7 +125,7 @@ public class PaymentOrderPagesTests
             var cheques = app.Screens.Render<Cheques>();
             Loaded(cheques, "2.500,00");
             await cheques.InvokeAsync(() => cheques.FindComponent<RadzenDropDown<long>>().Instance.ValueChanged.InvokeAsync(1L));
-            cheques.Find("input.rz-textbox").Change("00700002");
+            cheques.Act(() => cheques.Find("input.rz-textbox").Change("00700002"));
             Click(cheques, AppHost.T("botones.agregar"));
             cheques.WaitForAssertion(() => Assert.Equal("2500", Field(Assert.Single(app.Store.List("cheques")), "importe")), Wait);
             Back(app, cheques);
@@ -145,7 +145,7 @@ public class PaymentOrderPagesTests
             var transferencias = app.Screens.Render<Transferencias>();
             Loaded(transferencias, "2.500,00");
             await transferencias.InvokeAsync(() => transferencias.FindComponent<RadzenDropDown<long>>().Instance.ValueChanged.InvokeAsync(2L));
-            transferencias.Find("input.rz-textbox").Change("TRF-778");
+            transferencias.Act(() => transferencias.Find("input.rz-textbox").Change("TRF-778"));
             Click(transferencias, AppHost.T("botones.agregar"));
             transferencias.WaitForAssertion(() => Assert.Contains("TRF-778", transferencias.Markup), Wait);
             Back(app, transferencias);

@@ -59,7 +59,7 @@ public class PaymentSetupScreensTests
         var page = Open(screens, screen);
         page.WaitForAssertion(() => Assert.Contains(firstTabRow, page.Markup), Wait);
 
-        page.FindAll("[role=tab]").Single(t => t.TextContent.Contains(AppHost.T(tab))).Click();
+        page.Act(() => page.FindAll("[role=tab]").Single(t => t.TextContent.Contains(AppHost.T(tab))).Click());
 
         page.WaitForAssertion(() => Assert.Contains(row, page.Markup), Wait);
         Assert.DoesNotContain(otherType, page.Markup);
@@ -80,7 +80,7 @@ public class PaymentSetupScreensTests
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T(addButton))).Click(), Wait);
 
         page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Nuevo registro"), Wait);
-        page.Find("form").Submit();
+        page.Act(() => page.Find("form").Submit());
 
         page.WaitForAssertion(() => Assert.True(Holds(store, collection, "nombre", "Nuevo registro")), Wait);
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("td"), td => td.TextContent.Contains("Nuevo registro")), Wait);
@@ -115,7 +115,7 @@ public class PaymentSetupScreensTests
         var page = Open(screens, typeof(AdminImpuestos));
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click(), Wait);
 
-        page.Find("form").Submit();
+        page.Act(() => page.Find("form").Submit());
 
         page.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("adminImpuestos.nombre") + " es requerido"), Wait);
         Assert.Contains(AppHost.T("adminImpuestos.errorGuardar"), page.Markup);
@@ -137,13 +137,13 @@ public class PaymentSetupScreensTests
         page.WaitForAssertion(() => Assert.Contains("Retención Ganancias", page.Markup), Wait);
         Assert.DoesNotContain("IVA 21%", page.Markup);
 
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("cargarRetenciones.agregarRetencion"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("cargarRetenciones.agregarRetencion"))).Click());
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("cargarRetenciones.reviseDatos"), page.Markup), Wait);
 
-        page.FindAll("td").First(td => td.TextContent.Contains("Retención Ganancias")).Click();
+        page.Act(() => page.FindAll("td").First(td => td.TextContent.Contains("Retención Ganancias")).Click());
         page.FindAll("input.rz-numeric-input")[0].Change("1");
         page.FindAll("input.rz-numeric-input")[1].Change("123");
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("cargarRetenciones.agregarRetencion"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("cargarRetenciones.agregarRetencion"))).Click());
 
         page.WaitForAssertion(() => Assert.Single(store.List("ordenes-pago/movimientos-impuestos")), Wait);
         var cargada = store.List("ordenes-pago/movimientos-impuestos")[0];
@@ -167,30 +167,30 @@ public class PaymentSetupScreensTests
         medio.WaitForAssertion(() => medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click(), Wait);
         medio.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("mediosPago.debeIngresarNombre")), Wait);
         medio.WaitForAssertion(() => medio.Find("input[name=nombre]").Change("Mercado Pago"), Wait);
-        medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
+        medio.Act(() => medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
         medio.WaitForAssertion(() => Assert.True(Holds(store, "medios_pagos", "nombre", "Mercado Pago")), Wait);
 
         var edicion = Open(screens, typeof(EditMediosPago), ("Id", 1m));
         edicion.WaitForAssertion(() => Assert.Equal("Efectivo", edicion.Find("input[name=nombre]").GetAttribute("value")), Wait);
         edicion.WaitForAssertion(() => edicion.Find("input[name=nombre]").Change("Efectivo en caja"), Wait);
-        edicion.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
+        edicion.Act(() => edicion.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
         edicion.WaitForAssertion(() => Assert.Equal("Efectivo en caja", ApiServer.Store.Text(store.Get("medios_pagos", 1)!["nombre"])), Wait);
 
         var nueva = Open(screens, typeof(AddMediosPagosCategoria));
         nueva.WaitForAssertion(() => nueva.Find("input[name=nombre]").Change("Billeteras"), Wait);
-        nueva.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click();
+        nueva.Act(() => nueva.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
         nueva.WaitForAssertion(() => Assert.True(Holds(store, "mediospagoscategorias", "nombre", "Billeteras")), Wait);
 
         var categoria = Open(screens, typeof(EditMediosPagosCategoria), ("Id", 2m));
         categoria.WaitForAssertion(() => Assert.Equal("Tarjetas", categoria.Find("input[name=nombre]").GetAttribute("value")), Wait);
         categoria.WaitForAssertion(() => categoria.Find("input[name=nombre]").Change("Tarjetas y billeteras"), Wait);
-        categoria.FindAll("button").First(b => b.TextContent.Contains("guardar", StringComparison.OrdinalIgnoreCase)).Click();
+        categoria.Act(() => categoria.FindAll("button").First(b => b.TextContent.Contains("guardar", StringComparison.OrdinalIgnoreCase)).Click());
         categoria.WaitForAssertion(() => Assert.Equal("Tarjetas y billeteras", ApiServer.Store.Text(store.Get("mediospagoscategorias", 2)!["nombre"])), Wait);
 
         var cotizacion = Open(screens, typeof(EditCotizacion), ("Id", 1L));
         cotizacion.WaitForAssertion(() => Assert.NotNull(cotizacion.Find("input[name=cotizacion]")), Wait);
         cotizacion.WaitForAssertion(() => cotizacion.Find("input[name=cotizacion]").Change("1300"), Wait);
-        cotizacion.Find("form").Submit();
+        cotizacion.Act(() => cotizacion.Find("form").Submit());
         cotizacion.WaitForAssertion(() => Assert.Equal("1300", ApiServer.Store.Text(store.Get("cotizaciones", 1)!["cotizacion"])), Wait);
     }
 }

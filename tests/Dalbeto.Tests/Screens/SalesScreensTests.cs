@@ -124,14 +124,14 @@ public class SalesScreensTests
         var page = screens.Render<AddCotizacione>(p => p.Add(x => x.IdMoneda, 1m));
         page.WaitForAssertion(() => Assert.Contains("Dólar", page.Markup), TimeSpan.FromSeconds(10));
 
-        page.Find("form").Submit();
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains("rz-alert", page.Markup));
         Assert.Equal(antes, store.List("cotizaciones").Count);
 
         var moneda = page.FindComponent<RadzenDropDown<decimal?>>();
         await page.InvokeAsync(() => moneda.Instance.ValueChanged.InvokeAsync(2m));
-        page.Find("input[name=cotizacion]").Change("1250");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=cotizacion]").Change("1250"));
+        page.Act(() => page.Find("form").Submit());
 
         page.WaitForAssertion(() => Assert.Equal(antes + 1, store.List("cotizaciones").Count), TimeSpan.FromSeconds(10));
         var nueva = store.List("cotizaciones").Last();
@@ -151,8 +151,8 @@ public class SalesScreensTests
 
         var page = screens.Render<AddPagosMovimiento>(p => p.Add(x => x.IdMovimiento, 2m).Add(x => x.IdTipoPago, 2m));
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=importe]")), TimeSpan.FromSeconds(10));
-        page.Find("input[name=importe]").Change("1100");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=importe]").Change("1100"));
+        page.Act(() => page.Find("form").Submit());
 
         page.WaitForAssertion(() => Assert.Contains(store.List("pagos_movimientos"), r => (decimal?)r["idMovimiento"] == 2 && (decimal?)r["importe"] == 1100), TimeSpan.FromSeconds(10));
         var movimientos = screens.Render<Movimientos>();
@@ -255,13 +255,13 @@ public class SalesScreensTests
 
         var page = screens.Render<AgregarRenglon>(p => p.Add(x => x.Id, 2L));
         page.WaitForAssertion(() => Assert.Contains("Té en saquitos x25", page.Markup), TimeSpan.FromSeconds(10));
-        page.Find("input[name=cantidad]").Change("0");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=cantidad]").Change("0"));
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains("rz-alert", page.Markup));
         Assert.Empty(store.List("renglones"));
 
-        page.Find("input[name=cantidad]").Change("3");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input[name=cantidad]").Change("3"));
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Single(store.List("renglones")), TimeSpan.FromSeconds(10));
         var renglon = store.List("renglones")[0];
         Assert.Equal(3m, (decimal)renglon["cantidad"]!);
@@ -285,7 +285,7 @@ public class SalesScreensTests
         page.WaitForAssertion(() => Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == "Debe seleccionar un vendedor"));
 
         await page.InvokeAsync(() => page.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(2L));
-        page.Find("input[name=porcComision]").Change("5");
+        page.Act(() => page.Find("input[name=porcComision]").Change("5"));
         Boton(page, L.T("botones.guardar")).Click();
 
         page.WaitForAssertion(() => Assert.Single(store.List("articulos_vendedores")), TimeSpan.FromSeconds(10));
@@ -305,19 +305,19 @@ public class SalesScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var nuevo = screens.Render<AddClienteRapido>();
-        nuevo.Find("form").Submit();
+        nuevo.Act(() => nuevo.Find("form").Submit());
         nuevo.WaitForAssertion(() => Assert.Contains(scope.ServiceProvider.GetRequiredService<ILocalizationService>().T("validacion.requerido"), nuevo.Markup));
         Assert.Single(store.List("reservas/clientes"));
 
-        nuevo.Find("input[name=nombre]").Change("Pedro Gil");
+        nuevo.Act(() => nuevo.Find("input[name=nombre]").Change("Pedro Gil"));
         nuevo.FindComponents<RadzenTextBox>()[1].Find("input").Change("341-5550002");
-        nuevo.Find("form").Submit();
+        nuevo.Act(() => nuevo.Find("form").Submit());
         nuevo.WaitForAssertion(() => Assert.Contains(store.List("reservas/clientes"), c => (string?)c["nombre"] == "Pedro Gil" && (string?)c["telefono"] == "341-5550002"), TimeSpan.FromSeconds(10));
 
         var edicion = screens.Render<AddClienteRapido>(p => p.Add(x => x.id, 1L));
         edicion.WaitForAssertion(() => Assert.Equal("Lucía Fernández", edicion.Find("input[name=nombre]").GetAttribute("value")), TimeSpan.FromSeconds(10));
-        edicion.Find("input[name=nombre]").Change("Lucía Fernández Paz");
-        edicion.Find("form").Submit();
+        edicion.Act(() => edicion.Find("input[name=nombre]").Change("Lucía Fernández Paz"));
+        edicion.Act(() => edicion.Find("form").Submit());
         edicion.WaitForAssertion(() => Assert.Equal("Lucía Fernández Paz", (string?)store.Get("reservas/clientes", 1)!["nombre"]), TimeSpan.FromSeconds(10));
     }
 
@@ -351,7 +351,7 @@ public class SalesScreensTests
         var page = screens.Render<SeleccionarVariacionFacturacion>(p => p.Add(x => x.IdArticulo, 4L).Add(x => x.Cantidad, 2m));
         page.WaitForAssertion(() => Assert.Contains("Talle", page.Markup), TimeSpan.FromSeconds(10));
 
-        page.FindAll("button").First(b => b.TextContent.Trim() == "L").Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == "L").Click());
         page.WaitForAssertion(() => Assert.Contains("Remera talle L", page.Markup), TimeSpan.FromSeconds(10));
         Boton(page, L.T("seleccionarVariacion.guardar")).Click();
 
@@ -391,7 +391,7 @@ public class SalesScreensTests
         Boton(dialogs, L.T("facturacion.confirmar")).Click();
         var pregunta = string.Format(L.T("facturacion.confirmaComprobante"), "Factura B", numero);
         dialogs.WaitForAssertion(() => Assert.Contains(pregunta, dialogs.Markup), TimeSpan.FromSeconds(10));
-        dialogs.FindAll("button").Last(b => b.TextContent.Contains(L.T("facturacion.confirmar"))).Click();
+        dialogs.Act(() => dialogs.FindAll("button").Last(b => b.TextContent.Contains(L.T("facturacion.confirmar"))).Click());
 
         page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
         var mov = Assert.Single(store.List("movimientos"), m => (long?)m["numero"] == numero && (long?)m["idTipoMov"] == 1);
@@ -451,13 +451,13 @@ public class SalesScreensTests
         // Choosing a table reloads its lines and totals; the code is read once that is done.
         await mesa1().ClickAsync(new());
         page.WaitForAssertion(() => Assert.Contains("Mesa 1", page.Markup), TimeSpan.FromSeconds(10));
-        page.FindAll("button").First(b => b.GetAttribute("title") == L.T("facturacion.mostrarBusqueda")).Click();
-        page.Find("input[name=inputCode]").Change("A001");
+        page.Act(() => page.FindAll("button").First(b => b.GetAttribute("title") == L.T("facturacion.mostrarBusqueda")).Click());
+        page.Act(() => page.Find("input[name=inputCode]").Change("A001"));
 
         page.WaitForAssertion(() => Assert.Equal(1m, (decimal)Assert.Single(store.List("renglones_pendientes"))["idMesa"]!), TimeSpan.FromSeconds(10));
         page.WaitForAssertion(() => Assert.Contains(total(2500m), page.Markup), TimeSpan.FromSeconds(10));
 
-        page.FindAll("button").First(b => b.TextContent.Contains("Mesa")).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Mesa")).Click());
         page.WaitForAssertion(() => mesa1(), TimeSpan.FromSeconds(10));
         await mesa1().ClickAsync(new());
         page.WaitForAssertion(() => Assert.Contains(total(0m), page.Markup), TimeSpan.FromSeconds(10));
@@ -510,7 +510,7 @@ public class SalesScreensTests
         page.WaitForAssertion(() => Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == string.Format(L.T("facturacion.codigoNoEncontrado"), "NO-EXISTE")), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("renglones_pendientes"));
 
-        page.Find("input[name=inputCode]").Change("A001");
+        page.Act(() => page.Find("input[name=inputCode]").Change("A001"));
         page.WaitForAssertion(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.GetAttribute("title") == L.T("facturacion.guardarEnEspera")).Click(), TimeSpan.FromSeconds(10));
         dialogs.WaitForAssertion(() => dialogs.Find("input[name=nombre]").Change("Mesa del fondo"), TimeSpan.FromSeconds(10));

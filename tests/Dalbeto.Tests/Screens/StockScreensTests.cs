@@ -41,7 +41,7 @@ public class StockScreensTests
 
         var ajustes = screens.Render<AjustesStock>();
         ajustes.WaitForAssertion(() => Assert.Contains("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
-        ajustes.Find($"button[title='{AppHost.T("botones.eliminar")}']").Click();
+        ajustes.Act(() => ajustes.Find($"button[title='{AppHost.T("botones.eliminar")}']").Click());
         dialog.WaitForAssertion(() => Assert.Contains(AppHost.T("ajustesStock.confirmarEliminar"), dialog.Markup), TimeSpan.FromSeconds(5));
         Assert.Single(store.List("ajustesstock"));
         Confirm(dialog, AppHost.T("botones.eliminar"));
@@ -50,7 +50,7 @@ public class StockScreensTests
 
         var compras = screens.Render<ConsultaCompras>();
         compras.WaitForAssertion(() => Assert.Contains("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
-        compras.Find($"button[title='{AppHost.T("consultaCompras.eliminar")}']").Click();
+        compras.Act(() => compras.Find($"button[title='{AppHost.T("consultaCompras.eliminar")}']").Click());
         Confirm(dialog, AppHost.T("consultaCompras.eliminar"));
         compras.WaitForAssertion(() => Assert.DoesNotContain("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("compras"));
@@ -89,16 +89,16 @@ public class StockScreensTests
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         void Guardar(IRenderedComponent<AgregarRenglonAjuste> dialogo) =>
-            dialogo.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("agregarRenglon.guardar"))).Click();
+            dialogo.Act(() => dialogo.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("agregarRenglon.guardar"))).Click());
 
         // No adjustment yet (and ids up to 1): the line goes to the temporary lines.
         var nueva = screens.Render<AgregarRenglonAjuste>(p => p.Add(x => x.IdArticulo, 1m).Add(x => x.IdDeposito, 1m));
         nueva.WaitForAssertion(() => Assert.Contains(AppHost.T("agregarRenglon.guardar"), nueva.Markup), TimeSpan.FromSeconds(10));
-        nueva.Find("input.rz-numeric-input").Change("0");
+        nueva.Act(() => nueva.Find("input.rz-numeric-input").Change("0"));
         Guardar(nueva);
         nueva.WaitForAssertion(() => Assert.Contains(AppHost.T("agregarRenglon.errorCantidad"), nueva.Markup), TimeSpan.FromSeconds(5));
         Assert.Empty(store.List("ajustesstock/renglones-temp"));
-        nueva.Find("input.rz-numeric-input").Change("3");
+        nueva.Act(() => nueva.Find("input.rz-numeric-input").Change("3"));
         Guardar(nueva);
         nueva.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/renglones-temp"), r =>
             Field(r, "idArticulo") == "1" && Field(r, "cantidad") == "3" && Field(r, "descripcion") == "Yerba mate 1 kg"), TimeSpan.FromSeconds(10));
@@ -106,7 +106,7 @@ public class StockScreensTests
         // An existing adjustment (id 2): the line goes to its lines.
         var existente = screens.Render<AgregarRenglonAjuste>(p => p.Add(x => x.IdArticulo, 2m).Add(x => x.IdDeposito, 1m).Add(x => x.IdMovimiento, 2m));
         existente.WaitForAssertion(() => Assert.Contains(AppHost.T("agregarRenglon.guardar"), existente.Markup), TimeSpan.FromSeconds(10));
-        existente.Find("input.rz-numeric-input").Change("2");
+        existente.Act(() => existente.Find("input.rz-numeric-input").Change("2"));
         Guardar(existente);
         existente.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/2/renglones"), r => Field(r, "idArticulo") == "2"), TimeSpan.FromSeconds(10));
         Assert.Single(store.List("ajustesstock/renglones-temp"));
@@ -125,7 +125,7 @@ public class StockScreensTests
         var dialog = screens.Render<RadzenDialog>();
         var page = screens.Render<ReacomodarStock>();
         ChooseDeposit(page, "Depósito central");
-        page.FindAll("button").First(b => b.TextContent.Contains("Reacomodar Stock")).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Reacomodar Stock")).Click());
         Confirm(dialog, "Sí, reacomodar");
 
         // The seed's sale (type 1: moves stock, subtracts) sold one of articles 1 and 2; the quote
@@ -150,7 +150,7 @@ public class StockScreensTests
         var dialog = screens.Render<RadzenDialog>();
         var page = screens.Render<PuestaCeroStock>();
         ChooseDeposit(page, "Depósito central");
-        page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("puestaCeroStock.ponerCeroStock"))).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("puestaCeroStock.ponerCeroStock"))).Click());
         dialog.WaitForAssertion(() => Assert.Contains(AppHost.T("puestaCeroStock.siPonerCero"), dialog.Markup), TimeSpan.FromSeconds(5));
         Assert.Equal("40", Stock(store, 1)); // nothing posted before the confirmation
         Confirm(dialog, AppHost.T("puestaCeroStock.siPonerCero"));
@@ -172,13 +172,13 @@ public class StockScreensTests
         var page = screens.Render<EditRenglonAjusteMovimiento>(p => p.Add(x => x.IdMovimiento, 1m).Add(x => x.IdRenglon, 1m));
         page.WaitForAssertion(() => Assert.Contains("Té en saquitos x25", page.Markup), TimeSpan.FromSeconds(10));
 
-        page.Find("input.rz-numeric-input").Change("0");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input.rz-numeric-input").Change("0"));
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("ajustesStock.cantidadMayorCero"), page.Markup), TimeSpan.FromSeconds(5));
         Assert.Equal("2", Field(store.List("ajustesstock/1/renglones").Single(), "cantidad"));
 
-        page.Find("input.rz-numeric-input").Change("5");
-        page.Find("form").Submit();
+        page.Act(() => page.Find("input.rz-numeric-input").Change("5"));
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Equal("5", Field(store.List("ajustesstock/1/renglones").Single(), "cantidad")), TimeSpan.FromSeconds(10));
     }
 
@@ -198,7 +198,7 @@ public class StockScreensTests
         page.WaitForAssertion(() => Assert.Contains(AppHost.T("agregarRenglon.existencia").Split('{')[0], page.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain(AppHost.T("agregarRenglon.sinExistencias"), page.Markup);
 
-        page.Find("form").Submit();
+        page.Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/1/renglones"), r =>
             Field(r, "idArticulo") == "3" && Field(r, "cantidad") == "4" && Field(r, "observacion") == "Agua mineral 2 l"), TimeSpan.FromSeconds(10));
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
@@ -219,13 +219,13 @@ public class StockScreensTests
     private static void ChooseDeposit<T>(IRenderedComponent<T> page, string nombre) where T : Microsoft.AspNetCore.Components.IComponent
     {
         page.WaitForAssertion(() => Assert.Contains(nombre, page.Markup), TimeSpan.FromSeconds(10));
-        page.FindAll("li").First(li => li.TextContent.Contains(nombre)).Click();
+        page.Act(() => page.FindAll("li").First(li => li.TextContent.Contains(nombre)).Click());
     }
 
     private static void Confirm(IRenderedComponent<RadzenDialog> dialog, string okText)
     {
         dialog.WaitForAssertion(() => Assert.Contains(okText, dialog.Markup), TimeSpan.FromSeconds(5));
-        dialog.FindAll("button").First(b => b.TextContent.Contains(okText)).Click();
+        dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(okText)).Click());
     }
 
     private static string Stock(ApiServer.Store store, int idArticulo) =>

@@ -175,7 +175,7 @@ public class StockUtilitiesTests
     private static void Choose(IRenderedComponent<RadzenDropDown<IEnumerable<long>>> articulos, params string[] nombres)
     {
         foreach (var nombre in nombres)
-            articulos.FindAll("li").First(li => li.TextContent.Trim() == nombre).Click();
+            articulos.Act(() => articulos.FindAll("li").First(li => li.TextContent.Trim() == nombre).Click());
         articulos.WaitForAssertion(() => Assert.Equal(nombres.Length, articulos.Instance.Value?.Count()), Wait);
     }
 

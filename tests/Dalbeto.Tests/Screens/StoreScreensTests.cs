@@ -28,9 +28,9 @@ public class StoreScreensTests
             Assert.Contains("Tarjeta de débito", page.Markup);
         }, Wait);
 
-        page.Find("input[placeholder='Ej: micomercio']").Change("mitienda");
+        page.Act(() => page.Find("input[placeholder='Ej: micomercio']").Change("mitienda"));
         page.FindAll("input.rz-textbox")[0].Change("ab");
-        page.FindAll("button").Single(b => b.TextContent.Trim() is "Guardar" or "comun.guardar").Click();
+        page.Act(() => page.FindAll("button").Single(b => b.TextContent.Trim() is "Guardar" or "comun.guardar").Click());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         page.WaitForAssertion(() => Assert.Equal("mitienda", Text(store.Single("datos-comercio"), "aliasWeb")), Wait);
@@ -50,15 +50,15 @@ public class StoreScreensTests
 
         var page = screens.Render<ConfigurarCarrito>();
         page.WaitForAssertion(() => Assert.Contains("Agregar sección", page.Markup), Wait);
-        page.FindAll("button").Single(b => b.TextContent.Contains("Agregar sección")).Click();
+        page.Act(() => page.FindAll("button").Single(b => b.TextContent.Contains("Agregar sección")).Click());
 
         // Left empty: the page's own warning, nothing sent.
         await page.FindAll("button").Single(b => b.TextContent.Trim() == "check").ClickAsync(new());
         Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == "Ingrese el nombre de la sección");
         Assert.Equal(2, store.List("datos-comercio/carrito/secciones").Count);
 
-        page.Find("input[placeholder='Nombre de la sección']").Change("Novedades");
-        page.FindAll("button").Single(b => b.TextContent.Trim() == "check").Click();
+        page.Act(() => page.Find("input[placeholder='Nombre de la sección']").Change("Novedades"));
+        page.Act(() => page.FindAll("button").Single(b => b.TextContent.Trim() == "check").Click());
         page.WaitForAssertion(() => Assert.Contains(store.List("datos-comercio/carrito/secciones"), s => Text(s, "nombre") == "Novedades"), Wait);
         page.WaitForAssertion(() => Assert.Contains("Novedades", page.Markup), Wait);
         await Settle();
@@ -81,8 +81,8 @@ public class StoreScreensTests
 
         await Settle();
 
-        page.Find("input.rz-textbox").Change("agua");
-        page.FindAll("button").First(b => b.TextContent.Contains("buscar", StringComparison.OrdinalIgnoreCase)).Click();
+        page.Act(() => page.Find("input.rz-textbox").Change("agua"));
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("buscar", StringComparison.OrdinalIgnoreCase)).Click());
         page.WaitForAssertion(() =>
         {
             Assert.Contains("Agua mineral 2 l", page.Markup);
@@ -118,8 +118,8 @@ public class StoreScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<BuscarImagenML>();
-        page.Find("input.rz-textbox").Change("yerba");
-        page.FindAll("button").First(b => b.TextContent.Contains("Buscar")).Click();
+        page.Act(() => page.Find("input.rz-textbox").Change("yerba"));
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Buscar")).Click());
 
         page.WaitForAssertion(() =>
         {
@@ -191,7 +191,7 @@ public class StoreScreensTests
 
         page.FindAll(".rz-tabview-nav button[role=tab]")[1].Click();
         page.WaitForAssertion(() => Assert.Contains("Producto no encontrado en el canal", page.Markup), Wait);
-        page.FindAll("button").First(b => b.TextContent.Trim() == "replay" && b.Closest("tr") != null).Click();
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == "replay" && b.Closest("tr") != null).Click());
 
         page.WaitForAssertion(() => Assert.Equal("PENDIENTE", Text(store.Get("cola-sincronizacion-py", 2), "estado")), Wait);
         await Settle();
