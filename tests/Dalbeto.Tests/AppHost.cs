@@ -79,10 +79,22 @@ public static class AppHost
         typeof(NavigationManager).GetMethod("Initialize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
             .Invoke(services.GetRequiredService<NavigationManager>(), ["http://0.0.0.1/", "http://0.0.0.1/"]);
 
-    /// <summary>Finds an element and acts on it, again after the page's next render when a render in
-    /// between (a load finishing) left the element's handler stale or the element not there yet.</summary>
-    public static void Act<T>(this IRenderedComponent<T> page, Action act) where T : IComponent =>
-        page.WaitForAssertion(act, TimeSpan.FromSeconds(10));
+    /// <summary>Waits until the assertion passes: checked after each render of the page, as bUnit's
+    /// WaitForAssertion does, and also every 200 ms, since what a test waits for (the back end's
+    /// records, the address, a notice) may change with no render of the page after it.</summary>
+    public static void Until<T>(this IRenderedComponent<T> page, Action assertion, TimeSpan? timeout = null) where T : IComponent
+    {
+        var end = DateTime.UtcNow + (timeout ?? TimeSpan.FromSeconds(10));
+        while (true)
+        {
+            try { page.WaitForAssertion(assertion, TimeSpan.FromMilliseconds(200)); return; }
+            catch (Bunit.Extensions.WaitForHelpers.WaitForFailedException) when (DateTime.UtcNow < end) { }
+        }
+    }
+
+    /// <summary>Finds an element and acts on it, again after a render in between (a load finishing)
+    /// left the element's handler stale or the element not there yet.</summary>
+    public static void Act<T>(this IRenderedComponent<T> page, Action act) where T : IComponent => page.Until(act);
 
     /// <summary>A bUnit context whose services come from the app's container (scope), as the web view
     /// hands them to the screens; bUnit adds only the renderer's own (JS runtime, navigation).</summary>

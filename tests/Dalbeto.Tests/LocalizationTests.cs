@@ -57,12 +57,12 @@ public class LocalizationTests
 
         // A fresh scope, as after a restart with the company already chosen: the sign-in is the first screen.
         var ingresar = screens.Render<Ingresar>();
-        ingresar.WaitForAssertion(() => Assert.Contains("Clave de operador", ingresar.Markup), TimeSpan.FromSeconds(10));
+        ingresar.Until(() => Assert.Contains("Clave de operador", ingresar.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain(keys, k => ingresar.Markup.Contains(k));
 
         await AppHost.SignInAsync(scope.ServiceProvider);
         var index = screens.Render<Dalbeto.UI.Pages.Index>();
-        index.WaitForAssertion(() => Assert.Contains("Ventas de hoy", index.Markup), TimeSpan.FromSeconds(10));
+        index.Until(() => Assert.Contains("Ventas de hoy", index.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain(keys, k => index.Markup.Contains(k));
     }
 }

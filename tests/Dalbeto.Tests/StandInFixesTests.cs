@@ -34,11 +34,11 @@ public class StandInFixesTests
         await using (api) using (scope) await using (screens)
         {
             var page = screens.Render<PagosDeposito>();
-            page.WaitForAssertion(() => page.Find(".rz-numeric input").Change("1000"), Wait);
+            page.Until(() => page.Find(".rz-numeric input").Change("1000"), Wait);
             // The first payment type is Efectivo; picking it with an amount typed adds the line.
             await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.seleccionar"))).ClickAsync(new());
 
-            page.WaitForAssertion(() =>
+            page.Until(() =>
             {
                 var pago = Assert.Single(StoreOf(api).List("pagos"));
                 Assert.Equal("Efectivo", Text(pago["nombre"]));
@@ -63,13 +63,13 @@ public class StandInFixesTests
 
             var page = screens.Render<ImpClientesExcel>();
             page.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromBinary(xlsx.ToArray(), "proveedores.xlsx"));
-            page.WaitForAssertion(() => page.FindAll("input.rz-numeric-input")[3].Change("1"), Wait); // Nombre
+            page.Until(() => page.FindAll("input.rz-numeric-input")[3].Change("1"), Wait); // Nombre
             page.Act(() => page.FindAll("li.rz-dropdown-item").First(li => li.TextContent.Trim() == "Proveedor").Click());
             page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Procesar")).Click());
-            page.WaitForAssertion(() => Assert.False(page.FindAll("button").First(b => b.TextContent.Contains("Importar")).HasAttribute("disabled")), Wait);
+            page.Until(() => Assert.False(page.FindAll("button").First(b => b.TextContent.Contains("Importar")).HasAttribute("disabled")), Wait);
             page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Importar")).Click());
 
-            page.WaitForAssertion(() => Assert.Equal("2",
+            page.Until(() => Assert.Equal("2",
                 Text(Assert.Single(StoreOf(api).List("clientes"), c => Text(c["nombre"]) == "Molino del Sur")["tipoCliente"])), Wait);
         }
     }
@@ -81,9 +81,9 @@ public class StandInFixesTests
         await using (api) using (scope) await using (screens)
         {
             var page = screens.Render<EditarUsuario>();
-            page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Usuaria Demo"), Wait);
+            page.Until(() => page.Find("input[name=nombre]").Change("Usuaria Demo"), Wait);
             page.Act(() => page.Find("form").Submit());
-            page.WaitForAssertion(() => Assert.Equal("Usuaria Demo", Text(StoreOf(api).Get("usuarios", 1)!["nombre"])), Wait);
+            page.Until(() => Assert.Equal("Usuaria Demo", Text(StoreOf(api).Get("usuarios", 1)!["nombre"])), Wait);
 
             Assert.True((await scope.ServiceProvider.GetRequiredService<IAuthService>().Login("demo@dalbeto.test", "demo1234")).Success);
         }
@@ -96,10 +96,10 @@ public class StandInFixesTests
         await using (api) using (scope) await using (screens)
         {
             var page = screens.Render<EditHojaRuta>(p => p.Add(x => x.HojaRutaId, 2));
-            page.WaitForAssertion(() => Assert.Contains("María Gómez", page.Markup), Wait);
+            page.Until(() => Assert.Contains("María Gómez", page.Markup), Wait);
             page.Act(() => page.Find("form").Submit());
 
-            page.WaitForAssertion(() => Assert.Equal("/hojas-ruta", new Uri(screens.Services.GetRequiredService<NavigationManager>().Uri).AbsolutePath), Wait);
+            page.Until(() => Assert.Equal("/hojas-ruta", new Uri(screens.Services.GetRequiredService<NavigationManager>().Uri).AbsolutePath), Wait);
             Assert.Equal("2", Text(StoreOf(api).Get("hojasruta", 2)!["idOperador"]));
         }
     }
@@ -112,13 +112,13 @@ public class StandInFixesTests
         {
             var notifications = screens.Render<RadzenNotification>();
             var page = screens.Render<DisenadorMesas>();
-            page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".mesa-item").Count), Wait);
+            page.Until(() => Assert.Equal(2, page.FindAll(".mesa-item").Count), Wait);
             await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesas.guardarTodo"))).ClickAsync(new());
-            notifications.WaitForAssertion(() => Assert.Contains(AppHost.T("disenadorMesas.todoGuardado"), notifications.Markup), Wait);
+            notifications.Until(() => Assert.Contains(AppHost.T("disenadorMesas.todoGuardado"), notifications.Markup), Wait);
 
             Assert.All(StoreOf(api).List("mesas"), m => Assert.Equal("1", Text(m["idPiso"])));
             var reloaded = screens.Render<DisenadorMesas>();
-            reloaded.WaitForAssertion(() => Assert.Equal(2, reloaded.FindAll(".mesa-item").Count), Wait);
+            reloaded.Until(() => Assert.Equal(2, reloaded.FindAll(".mesa-item").Count), Wait);
         }
     }
 
@@ -130,12 +130,12 @@ public class StandInFixesTests
         {
             var dialogs = screens.Render<RadzenDialog>();
             var page = screens.Render<Notas>();
-            page.WaitForAssertion(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), Wait);
+            page.Until(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), Wait);
             page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("notas.nuevaNota"))).Click());
-            dialogs.WaitForAssertion(() => dialogs.Find("textarea").Change("Llamar al técnico"), Wait);
+            dialogs.Until(() => dialogs.Find("textarea").Change("Llamar al técnico"), Wait);
             await dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
 
-            page.WaitForAssertion(() => Assert.Contains(DateTime.Today.ToString("dd/MM/yyyy"),
+            page.Until(() => Assert.Contains(DateTime.Today.ToString("dd/MM/yyyy"),
                 page.FindAll("tr").First(r => r.TextContent.Contains("Llamar al técnico")).TextContent), Wait);
         }
     }
@@ -148,15 +148,15 @@ public class StandInFixesTests
         {
             var dialogs = screens.Render<RadzenDialog>();
             var page = screens.Render<HojasRuta>();
-            page.WaitForAssertion(() => Assert.Contains("Reparto zona centro", page.Markup), Wait);
+            page.Until(() => Assert.Contains("Reparto zona centro", page.Markup), Wait);
             page.FindAll("tr").First(r => r.TextContent.Contains("Reparto zona centro"))
                 .QuerySelectorAll("button").First(b => b.TextContent.Contains("delete")).Click();
-            dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.ok"))).Click(), Wait);
-            page.WaitForAssertion(() => Assert.DoesNotContain("Reparto zona centro", page.Markup), Wait);
+            dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.ok"))).Click(), Wait);
+            page.Until(() => Assert.DoesNotContain("Reparto zona centro", page.Markup), Wait);
 
             // Sheet 1's only stop was the sale to Juan Pérez; sheet 2 can now take it.
             var edit = screens.Render<EditHojaRuta>(p => p.Add(x => x.HojaRutaId, 2));
-            edit.WaitForAssertion(() => Assert.Contains("Juan Pérez", edit.Markup), Wait);
+            edit.Until(() => Assert.Contains("Juan Pérez", edit.Markup), Wait);
         }
     }
 
@@ -167,8 +167,8 @@ public class StandInFixesTests
         await using (api) using (scope) await using (screens)
         {
             var page = screens.Render<Glistados>();
-            page.WaitForAssertion(() => page.Find(".rz-row-toggler").Click(), Wait);
-            page.WaitForAssertion(() => Assert.Contains("Ventas por día", page.Markup), Wait);
+            page.Until(() => page.Find(".rz-row-toggler").Click(), Wait);
+            page.Until(() => Assert.Contains("Ventas por día", page.Markup), Wait);
             await page.FindAll("button").First(b => b.TextContent.Contains("print")).ClickAsync(new());
             var url = (string)Assert.Single(screens.JSInterop.Invocations["open"]).Arguments[0];
             Assert.StartsWith("/reporte.html?nombre=ventas_por_dia&id=", url);
@@ -191,6 +191,6 @@ public class StandInFixesTests
             .Add(x => x.Layout, typeof(Dalbeto.UI.Shared.EmptyLayout))
             .Add(x => x.ChildContent, b => { b.OpenComponent<Precios>(0); b.CloseComponent(); }));
 
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("precios.heroTitulo"), page.Find("h1").TextContent), Wait);
+        page.Until(() => Assert.Contains(AppHost.T("precios.heroTitulo"), page.Find("h1").TextContent), Wait);
     }
 }

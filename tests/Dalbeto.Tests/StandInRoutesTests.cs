@@ -29,16 +29,16 @@ public class StandInRoutesTests
         var numero = store.List("movimientos").Where(m => Field(m, "idTipoMov") == "1" && Field(m, "pv") == "1").Max(m => long.Parse(Field(m, "numero")!)) + 1;
         var dialogs = screens.Render<RadzenDialog>();
         var page = screens.Render<Facturacion>();
-        page.WaitForAssertion(() => page.Find("input[name=inputCode]").Change("A001"), Wait);
-        page.WaitForAssertion(() => Assert.Single(store.List("renglones_pendientes")), Wait);
+        page.Until(() => page.Find("input[name=inputCode]").Change("A001"), Wait);
+        page.Until(() => Assert.Single(store.List("renglones_pendientes")), Wait);
         Boton(page, L("facturacion.finalizar")).Click();
-        dialogs.WaitForAssertion(() => Boton(dialogs, L("facturacion.confirmar")).Click(), Wait);
-        dialogs.WaitForAssertion(() => Assert.Contains(L("facturacion.seleccioneTipoComprobante"), dialogs.Markup), Wait);
+        dialogs.Until(() => Boton(dialogs, L("facturacion.confirmar")).Click(), Wait);
+        dialogs.Until(() => Assert.Contains(L("facturacion.seleccioneTipoComprobante"), dialogs.Markup), Wait);
         dialogs.InvokeAsync(() => dialogs.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(1L)).GetAwaiter().GetResult();
         Boton(dialogs, L("facturacion.confirmar")).Click();
-        dialogs.WaitForAssertion(() => Assert.Contains(string.Format(L("facturacion.confirmaComprobante"), "Factura B", numero), dialogs.Markup), Wait);
+        dialogs.Until(() => Assert.Contains(string.Format(L("facturacion.confirmaComprobante"), "Factura B", numero), dialogs.Markup), Wait);
         dialogs.Act(() => dialogs.FindAll("button").Last(b => b.TextContent.Contains(L("facturacion.confirmar"))).Click());
-        page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), Wait);
+        page.Until(() => Assert.Empty(store.List("renglones_pendientes")), Wait);
         return ApiServer.Store.IdOf(store.List("movimientos").Last())!.Value;
     }
 
@@ -53,7 +53,7 @@ public class StandInRoutesTests
         Facturar(screens, api.Services.GetRequiredService<ApiServer.Store>());
 
         var index = screens.Render<Dalbeto.UI.Pages.Index>();
-        index.WaitForAssertion(() =>
+        index.Until(() =>
         {
             var kpis = index.FindAll(".kpi-card").Select(c => c.TextContent).ToList();
             Assert.Contains(kpis, k => k.Contains(AppHost.T("index.ventasHoy")) && k.Contains("$" + 2500m.ToString("N0")));
@@ -73,12 +73,12 @@ public class StandInRoutesTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<Cajas>();
-        page.WaitForAssertion(() => page.FindAll("tr.rz-data-row td").First(td => td.TextContent.Trim() == "2").Click(), Wait);
+        page.Until(() => page.FindAll("tr.rz-data-row td").First(td => td.TextContent.Trim() == "2").Click(), Wait);
         Boton(page, AppHost.T("caja.cierreZ")).Click();
-        dialogs.WaitForAssertion(() => Boton(dialogs, AppHost.T("common.si")).Click(), Wait);
+        dialogs.Until(() => Boton(dialogs, AppHost.T("common.si")).Click(), Wait);
 
-        page.WaitForAssertion(() => Assert.NotNull(ApiServer.Store.Prop(store.Get("cajas", 2), "fechaCierre")), Wait);
-        page.WaitForAssertion(() => Assert.Contains(DateTime.Today.ToString("dd/MM/yyyy"), page.Markup), Wait);
+        page.Until(() => Assert.NotNull(ApiServer.Store.Prop(store.Get("cajas", 2), "fechaCierre")), Wait);
+        page.Until(() => Assert.Contains(DateTime.Today.ToString("dd/MM/yyyy"), page.Markup), Wait);
     }
 
     [Fact]
@@ -92,17 +92,17 @@ public class StandInRoutesTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 2L));
-        page.WaitForAssertion(() => page.FindAll("[role=tab]").First(t => t.TextContent.Contains(AppHost.T("percepciones.titulo"))).Click(), Wait);
-        page.WaitForAssertion(() => Assert.Equal("S", page.FindAll("tr").First(r => r.TextContent.Contains("Percepción IIBB Santa Fe")).QuerySelector(".rz-button-text")!.TextContent), Wait);
+        page.Until(() => page.FindAll("[role=tab]").First(t => t.TextContent.Contains(AppHost.T("percepciones.titulo"))).Click(), Wait);
+        page.Until(() => Assert.Equal("S", page.FindAll("tr").First(r => r.TextContent.Contains("Percepción IIBB Santa Fe")).QuerySelector(".rz-button-text")!.TextContent), Wait);
         page.FindAll("tr").First(r => r.TextContent.Contains("Percepción IIBB Santa Fe")).QuerySelector("button")!.Click();
-        page.WaitForAssertion(() => Assert.Equal("N", Field(store.Get("cliprov_ret", 1), "seCobra")), Wait);
+        page.Until(() => Assert.Equal("N", Field(store.Get("cliprov_ret", 1), "seCobra")), Wait);
 
         page.Act(() => page.FindAll("[role=tab]").First(t => t.TextContent.Contains(AppHost.T("vendedores.titulo"))).Click());
-        page.WaitForAssertion(() => Assert.Equal("SI", page.FindAll("tr").First(r => r.TextContent.Contains("Ana Díaz")).QuerySelector(".rz-button-text")!.TextContent), Wait);
+        page.Until(() => Assert.Equal("SI", page.FindAll("tr").First(r => r.TextContent.Contains("Ana Díaz")).QuerySelector(".rz-button-text")!.TextContent), Wait);
         page.FindAll("tr").First(r => r.TextContent.Contains("Carlos Ruiz")).QuerySelector("button")!.Click();
-        page.WaitForAssertion(() => Assert.Contains(store.List("cliprov_ven"), v => Field(v, "idCliprov") == "2" && Field(v, "idVendedor") == "1"), Wait);
+        page.Until(() => Assert.Contains(store.List("cliprov_ven"), v => Field(v, "idCliprov") == "2" && Field(v, "idVendedor") == "1"), Wait);
         page.FindAll("tr").First(r => r.TextContent.Contains("Ana Díaz")).QuerySelector("button")!.Click();
-        page.WaitForAssertion(() => Assert.DoesNotContain(store.List("cliprov_ven"), v => Field(v, "idCliprov") == "2" && Field(v, "idVendedor") == "2"), Wait);
+        page.Until(() => Assert.DoesNotContain(store.List("cliprov_ven"), v => Field(v, "idCliprov") == "2" && Field(v, "idVendedor") == "2"), Wait);
     }
 
     [Fact]
@@ -117,9 +117,9 @@ public class StandInRoutesTests
         void Imprime<T>(string fila, string url) where T : IComponent
         {
             var page = screens.Render<T>();
-            page.WaitForAssertion(() => page.FindAll("tr.rz-data-row td").First(td => td.TextContent.Contains(fila)).Click(), Wait);
+            page.Until(() => page.FindAll("tr.rz-data-row td").First(td => td.TextContent.Contains(fila)).Click(), Wait);
             Boton(page, AppHost.T("botones.imprimir")).Click();
-            page.WaitForAssertion(() => Assert.Contains(screens.JSInterop.Invocations, i => i.Identifier == "open" && (string?)i.Arguments[0] == url), Wait);
+            page.Until(() => Assert.Contains(screens.JSInterop.Invocations, i => i.Identifier == "open" && (string?)i.Arguments[0] == url), Wait);
         }
 
         Imprime<Recibos>("María Gómez", "/reporte.html?nombre=recibo&id=3");
@@ -137,11 +137,11 @@ public class StandInRoutesTests
 
         // The seed's 3x2 on Remera talle M: three units pay two.
         var page = screens.Render<SeleccionarVariacionFacturacion>(p => p.Add(x => x.IdArticulo, 4L).Add(x => x.Cantidad, 3m));
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Trim() == "M").Click(), Wait);
-        page.WaitForAssertion(() => Assert.Contains("Remera talle M", page.Markup), Wait);
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Trim() == "M").Click(), Wait);
+        page.Until(() => Assert.Contains("Remera talle M", page.Markup), Wait);
         Boton(page, AppHost.T("seleccionarVariacion.guardar")).Click();
 
-        page.WaitForAssertion(() => Assert.Equal("33.333333", Field(Assert.Single(store.List("renglones_pendientes")), "descuento")), Wait);
+        page.Until(() => Assert.Equal("33.333333", Field(Assert.Single(store.List("renglones_pendientes")), "descuento")), Wait);
     }
 
     [Fact]
@@ -153,14 +153,14 @@ public class StandInRoutesTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<Articulos>();
-        page.WaitForAssertion(() => page.FindAll("li").First(li => li.TextContent.Contains("Salón")).Click(), Wait);
-        page.WaitForAssertion(() =>
+        page.Until(() => page.FindAll("li").First(li => li.TextContent.Contains("Salón")).Click(), Wait);
+        page.Until(() =>
         {
             Assert.Contains("30", page.FindAll("tr").First(r => r.TextContent.Contains("Galletitas de agua")).TextContent);
             Assert.DoesNotContain("40", page.FindAll("tr").First(r => r.TextContent.Contains("Yerba mate 1 kg")).TextContent);
         }, Wait);
         Boton(page, AppHost.T("articulos.ofertas")).Click();
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.DoesNotContain("Yerba mate 1 kg", page.Markup);
             Assert.Contains("Té en saquitos x25", page.Markup);
@@ -179,11 +179,11 @@ public class StandInRoutesTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<UtilidadesStock>();
-        page.WaitForAssertion(() => Boton(page, "Recalcular").Click(), Wait);
-        dialogs.WaitForAssertion(() => dialogs.FindAll("button").Last(b => b.TextContent.Contains("Recalcular")).Click(), Wait);
+        page.Until(() => Boton(page, "Recalcular").Click(), Wait);
+        dialogs.Until(() => dialogs.FindAll("button").Last(b => b.TextContent.Contains("Recalcular")).Click(), Wait);
 
         // Agua mineral: its supplier's 0.60 US$ at 1200 is a cost of 720 (was 700); the price keeps its markup.
-        page.WaitForAssertion(() => Assert.Equal(720m, decimal.Parse(Field(store.Get("articulos", 3), "costo")!, System.Globalization.CultureInfo.InvariantCulture)), Wait);
+        page.Until(() => Assert.Equal(720m, decimal.Parse(Field(store.Get("articulos", 3), "costo")!, System.Globalization.CultureInfo.InvariantCulture)), Wait);
         Assert.Equal("1131.43", Field(store.Get("articulos", 3), "precio"));
         Assert.Equal("2500", Field(store.Get("articulos", 1), "precio"));
     }
@@ -199,11 +199,11 @@ public class StandInRoutesTests
         string Descarga<T>(string generar, string descargar) where T : IComponent
         {
             var page = screens.Render<T>();
-            page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".rz-datepicker input").Count), Wait);
+            page.Until(() => Assert.Equal(2, page.FindAll(".rz-datepicker input").Count), Wait);
             page.FindAll(".rz-datepicker input")[0].Change("01-01-2025");
             page.FindAll(".rz-datepicker input")[1].Change("31-01-2025");
             Boton(page, AppHost.T(generar)).Click();
-            page.WaitForAssertion(() => Boton(page, AppHost.T(descargar)).Click(), Wait);
+            page.Until(() => Boton(page, AppHost.T(descargar)).Click(), Wait);
             return (string)screens.JSInterop.Invocations.Last(i => i.Identifier == "downloadTextFile").Arguments[1]!;
         }
 
@@ -234,7 +234,7 @@ public class StandInRoutesTests
         nav.NavigateTo(nav.GetUriWithQueryParameter("idMovimiento", id));
         var page = screens.Render<VerImpuestoFactura>();
         // 2500 with VAT 21% included: net 2066.12, VAT 433.88.
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("IVA 21%", page.Markup);
             Assert.Contains($"{433.88m:C2}", page.Markup);

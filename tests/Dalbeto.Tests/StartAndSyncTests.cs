@@ -46,13 +46,13 @@ public class StartAndSyncTests
         RenderFragment pantalla = b => b.AddMarkupContent(0, "<p>pantalla</p>");
 
         var layout = layoutWith(pantalla);
-        layout.WaitForAssertion(() => Assert.Contains("pantalla", layout.Markup), Wait);
+        layout.Until(() => Assert.Contains("pantalla", layout.Markup), Wait);
         await layout.FindAll("button").First(b => b.TextContent.Contains("Salir")).ClickAsync(new());
-        layout.WaitForAssertion(() => Assert.DoesNotContain("pantalla", layout.Markup), Wait);
+        layout.Until(() => Assert.DoesNotContain("pantalla", layout.Markup), Wait);
 
         nav.NavigateTo("/");
         var again = layoutWith(pantalla);
-        again.WaitForAssertion(() => Assert.EndsWith("/login", nav.Uri), Wait);
+        again.Until(() => Assert.EndsWith("/login", nav.Uri), Wait);
         Assert.DoesNotContain("pantalla", again.Markup);
     }
 
@@ -73,7 +73,7 @@ public class StartAndSyncTests
 
         var index = screens.Render<Dalbeto.UI.Pages.Index>();
 
-        index.WaitForAssertion(() => Assert.Contains("0001", index.Markup), Wait);
+        index.Until(() => Assert.Contains("0001", index.Markup), Wait);
         await Task.Delay(1000); // background refreshes of the local copy end before the scope does
     }
 
@@ -126,17 +126,17 @@ public class StartAndSyncTests
         await Screens.StockScreensTests.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var lista = screens.Render<Clientes>();
-        lista.WaitForAssertion(() => Assert.Contains("341-5550001", lista.Markup), Wait);
+        lista.Until(() => Assert.Contains("341-5550001", lista.Markup), Wait);
 
         var edit = screens.Render<EditCli>(p => p.Add(x => x.Id, 1L));
-        edit.WaitForAssertion(() => Assert.NotEmpty(edit.FindAll("input[name=Telefono]")), Wait);
+        edit.Until(() => Assert.NotEmpty(edit.FindAll("input[name=Telefono]")), Wait);
         edit.Act(() => edit.Find("input[name=Telefono]").Change("341-5559999"));
         edit.Act(() => edit.Find("form").Submit());
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        edit.WaitForAssertion(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), Wait);
+        edit.Until(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), Wait);
 
         var otraVez = screens.Render<Clientes>();
-        otraVez.WaitForAssertion(() => Assert.Contains("341-5559999", otraVez.Markup), Wait);
+        otraVez.Until(() => Assert.Contains("341-5559999", otraVez.Markup), Wait);
         await Task.Delay(1000);
     }
 
@@ -151,7 +151,7 @@ public class StartAndSyncTests
         await using var screens = AppHost.Screens(scope);
 
         var layout = Layout(screens, scope)(b => { });
-        layout.WaitForAssertion(() => Assert.Contains("href=\"facturacion\"", layout.Markup), Wait);
+        layout.Until(() => Assert.Contains("href=\"facturacion\"", layout.Markup), Wait);
 
         // Dialogs that take their data from the screen opening them, and the payment provider's return pages.
         foreach (var path in new[] { "add-cotizacione", "add-pagos-movimiento", "edit-renglon-ajuste-movimiento", "agregar-renglon-ajuste-edit-movimiento",

@@ -28,36 +28,36 @@ public class AccountPagesTests
         var nav = screens.Services.GetRequiredService<NavigationManager>();
 
         var registro = screens.Render<Registro>();
-        registro.WaitForAssertion(() => registro.Find("input[type=email]").Change("nueva@dalbeto.test"), Wait);
+        registro.Until(() => registro.Find("input[type=email]").Change("nueva@dalbeto.test"), Wait);
         registro.Act(() => registro.Find("button.btn-primary").Click());
-        registro.WaitForAssertion(() => Assert.Contains(AppHost.T("auth.enviamosContrasena"), registro.Markup), Wait);
+        registro.Until(() => Assert.Contains(AppHost.T("auth.enviamosContrasena"), registro.Markup), Wait);
         var usuario = store.FindWhere("usuarios", u => ApiServer.Store.Text(u["email"]) == "nueva@dalbeto.test")!;
         var auth = scope.ServiceProvider.GetRequiredService<IAuthService>();
         Assert.True((await auth.Login("nueva@dalbeto.test", ApiServer.Store.Text(usuario["password"])!)).Success);
 
         var empresas = screens.Render<SelectEmpresa>();
-        empresas.WaitForAssertion(() => Assert.Contains(AppHost.T("auth.noHayEmpresas"), empresas.Markup), Wait);
+        empresas.Until(() => Assert.Contains(AppHost.T("auth.noHayEmpresas"), empresas.Markup), Wait);
         await empresas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("auth.agregarEmpresa"))).ClickAsync(new());
         Assert.Equal("add-datos-comercio", Here(nav));
 
         var alta = screens.Render<AddDatosComercio>();
-        alta.WaitForAssertion(() => alta.Find("input[name=nombre]").Change("Almacén Nuevo"), Wait);
+        alta.Until(() => alta.Find("input[name=nombre]").Change("Almacén Nuevo"), Wait);
         alta.Act(() => alta.Find("input[name=cuit]").Change("20111111112"));
         alta.Act(() => alta.Find("form").Submit());
-        alta.WaitForAssertion(() => Assert.Equal("select-empresa", Here(nav)), Wait);
+        alta.Until(() => Assert.Equal("select-empresa", Here(nav)), Wait);
         var empresa = store.FindWhere("empresas", e => ApiServer.Store.Text(e["nombre"]) == "Almacén Nuevo")!;
         Assert.Equal(ApiServer.Store.Text(usuario["id"]), ApiServer.Store.Text(empresa["usuario"]));
         var operador = store.FindWhere("operador", o => ApiServer.Store.Text(o["empresa"]) == ApiServer.Store.Text(empresa["id"]))!;
 
         empresas = screens.Render<SelectEmpresa>();
-        empresas.WaitForAssertion(() => empresas.FindAll(".empresa-item").First(e => e.TextContent.Contains("20111111112")).Click(), Wait);
+        empresas.Until(() => empresas.FindAll(".empresa-item").First(e => e.TextContent.Contains("20111111112")).Click(), Wait);
         await empresas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("auth.seleccionar"))).ClickAsync(new());
-        empresas.WaitForAssertion(() => Assert.Equal("login", Here(nav)), Wait);
+        empresas.Until(() => Assert.Equal("login", Here(nav)), Wait);
 
         var ingresar = screens.Render<Ingresar>();
-        ingresar.WaitForAssertion(() => ingresar.Find("input[type=password]").Change(ApiServer.Store.Text(operador["clave"])), Wait);
+        ingresar.Until(() => ingresar.Find("input[type=password]").Change(ApiServer.Store.Text(operador["clave"])), Wait);
         ingresar.Act(() => ingresar.Find("button.rz-primary").Click());
-        ingresar.WaitForAssertion(() => Assert.Equal("", Here(nav)), Wait);
+        ingresar.Until(() => Assert.Equal("", Here(nav)), Wait);
         var global = scope.ServiceProvider.GetRequiredService<IGlobalStateService>();
         await global.LoadFromStorage();
         Assert.Equal(("Almacén Nuevo", ApiServer.Store.IdOf(operador)), (global.EmpresaNombre, (long?)global.OperadorId));
@@ -81,8 +81,8 @@ public class AccountPagesTests
         var nav = screens.Services.GetRequiredService<NavigationManager>();
 
         var categorias = screens.Render<CategoriasUsuarios>();
-        categorias.WaitForAssertion(() => categorias.FindAll("td").First(td => td.TextContent.Contains("Administrador")).Click(), Wait);
-        categorias.WaitForAssertion(() => categorias.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("categoriasUsuarios.nivelesAcceso"))).Click(), Wait);
+        categorias.Until(() => categorias.FindAll("td").First(td => td.TextContent.Contains("Administrador")).Click(), Wait);
+        categorias.Until(() => categorias.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("categoriasUsuarios.nivelesAcceso"))).Click(), Wait);
         Assert.Equal("gpermisos/2", Here(nav));
 
         var niveles = screens.Render<Gpermisos>(p => p.Add(g => g.Id, 2L));
@@ -95,15 +95,15 @@ public class AccountPagesTests
             return screens.Render<Estadisticas>();
         }
 
-        niveles.WaitForAssertion(() => Assert.Contains("Estadisticas", niveles.Markup), Wait);
+        niveles.Until(() => Assert.Contains("Estadisticas", niveles.Markup), Wait);
         Cambiar();
-        niveles.WaitForAssertion(() => Assert.Equal(("N", false), (Estado(), global.TienePermiso("Estadisticas"))), Wait);
-        Estadisticas().WaitForAssertion(() => Assert.Equal("no-autorizado", Here(nav)), Wait);
+        niveles.Until(() => Assert.Equal(("N", false), (Estado(), global.TienePermiso("Estadisticas"))), Wait);
+        Estadisticas().Until(() => Assert.Equal("no-autorizado", Here(nav)), Wait);
 
         Cambiar();
-        niveles.WaitForAssertion(() => Assert.Equal(("S", true), (Estado(), global.TienePermiso("Estadisticas"))), Wait);
+        niveles.Until(() => Assert.Equal(("S", true), (Estado(), global.TienePermiso("Estadisticas"))), Wait);
         var estadisticas = Estadisticas();
-        estadisticas.WaitForAssertion(() => Assert.Contains(AppHost.T("estadisticas.totalPeriodo"), estadisticas.Markup), Wait);
+        estadisticas.Until(() => Assert.Contains(AppHost.T("estadisticas.totalPeriodo"), estadisticas.Markup), Wait);
         Assert.Equal("estadisticas", Here(nav));
     }
 
@@ -120,25 +120,25 @@ public class AccountPagesTests
         await storage.RemoveItemAsync("licencia_total");
 
         var sinDatos = screens.Render<CompraLicencia>();
-        sinDatos.WaitForAssertion(() => Assert.Equal("trial", Here(nav)), Wait);
+        sinDatos.Until(() => Assert.Equal("trial", Here(nav)), Wait);
 
         var trial = screens.Render<Trial>();
-        trial.WaitForAssertion(() => Assert.Contains(AppHost.T("trial.licenciaNoPaga"), trial.Markup), Wait);
-        trial.WaitForAssertion(() => trial.Find("input[name=cantidad]").Change("2"), Wait);
+        trial.Until(() => Assert.Contains(AppHost.T("trial.licenciaNoPaga"), trial.Markup), Wait);
+        trial.Until(() => trial.Find("input[name=cantidad]").Change("2"), Wait);
         trial.Act(() => trial.Find("input[name=meses]").Change("3"));
         // The total shows once the plans' prices have loaded.
-        trial.WaitForAssertion(() => Assert.Contains("58.500", trial.Markup), Wait);
-        trial.WaitForAssertion(() => trial.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("trial.comprar"))).Click(), Wait);
+        trial.Until(() => Assert.Contains("58.500", trial.Markup), Wait);
+        trial.Until(() => trial.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("trial.comprar"))).Click(), Wait);
 
-        trial.WaitForAssertion(() => Assert.Equal("compra-licencia", Here(nav)), Wait);
+        trial.Until(() => Assert.Equal("compra-licencia", Here(nav)), Wait);
         // The seed's plans: 15000 for the first licence and 4500 for each further one, a month.
         Assert.Equal((15000m + 4500m) * 3, await storage.GetItemAsync<decimal>("licencia_total"));
         Assert.Equal(2m, await storage.GetItemAsync<decimal>("licencia_cantidad"));
         Assert.Equal(3, await storage.GetItemAsync<int>("licencia_meses_pendientes"));
 
         var compra = screens.Render<CompraLicencia>();
-        compra.WaitForAssertion(() => compra.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("compraLicencia.pagarMercadoPago"))).Click(), Wait);
-        compra.WaitForAssertion(() => Assert.Contains("Pago pendiente: no hay licencia paga", compra.Markup), Wait);
+        compra.Until(() => compra.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("compraLicencia.pagarMercadoPago"))).Click(), Wait);
+        compra.Until(() => Assert.Contains("Pago pendiente: no hay licencia paga", compra.Markup), Wait);
         Assert.Equal("compra-licencia", Here(nav));
     }
 }

@@ -43,7 +43,7 @@ public class AccountsScreensTests
         {
             var page = Open(screens, screen);
 
-            page.WaitForAssertion(() => Assert.Contains(row, page.Markup), Wait);
+            page.Until(() => Assert.Contains(row, page.Markup), Wait);
             // A read answered from the local copy refreshes it in the background through the
             // scope's database; it has to end before the scope is disposed.
             await Task.Delay(1000);
@@ -57,12 +57,12 @@ public class AccountsScreensTests
         await using (api) using (scope) await using (screens)
         {
             var page = Open(screens, typeof(CategoriasUsuarios));
-            page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click(), Wait);
+            page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click(), Wait);
 
-            page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Supervisor"), Wait);
+            page.Until(() => page.Find("input[name=nombre]").Change("Supervisor"), Wait);
             page.Act(() => page.Find("form").Submit());
 
-            page.WaitForAssertion(() => Assert.Contains(StoreOf(api).List("categorias_usuarios"), c => ApiServer.Store.Text(c["nombre"]) == "Supervisor"), Wait);
+            page.Until(() => Assert.Contains(StoreOf(api).List("categorias_usuarios"), c => ApiServer.Store.Text(c["nombre"]) == "Supervisor"), Wait);
         }
     }
 
@@ -73,12 +73,12 @@ public class AccountsScreensTests
         await using (api) using (scope) await using (screens)
         {
             var page = Open(screens, typeof(EditarUsuario));
-            page.WaitForAssertion(() => Assert.Contains("Usuario Demo", page.Markup), Wait);
+            page.Until(() => Assert.Contains("Usuario Demo", page.Markup), Wait);
 
-            page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Usuaria Demo"), Wait);
+            page.Until(() => page.Find("input[name=nombre]").Change("Usuaria Demo"), Wait);
             page.Act(() => page.Find("form").Submit());
 
-            page.WaitForAssertion(() => Assert.Equal("Usuaria Demo", ApiServer.Store.Text(StoreOf(api).Get("usuarios", 1)!["nombre"])), Wait);
+            page.Until(() => Assert.Equal("Usuaria Demo", ApiServer.Store.Text(StoreOf(api).Get("usuarios", 1)!["nombre"])), Wait);
             Assert.Equal("demo1234", ApiServer.Store.Text(StoreOf(api).Get("usuarios", 1)!["password"]));
         }
     }
@@ -99,10 +99,10 @@ public class AccountsScreensTests
         await using var screens = AppHost.Screens(scope);
         var page = Open(screens, screen);
 
-        page.WaitForAssertion(() => page.Find("input[type=email]").Change(email), Wait);
+        page.Until(() => page.Find("input[type=email]").Change(email), Wait);
         page.Act(() => page.Find("button.btn-primary").Click());
 
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T(message), page.Markup), Wait);
+        page.Until(() => Assert.Contains(AppHost.T(message), page.Markup), Wait);
         if (screen == typeof(Registro) && message == "auth.enviamosContrasena")
             Assert.Contains(StoreOf(api).List("usuarios"), u => ApiServer.Store.Text(u["email"]) == email);
     }
@@ -119,9 +119,9 @@ public class AccountsScreensTests
             var nav = screens.Services.GetRequiredService<NavigationManager>();
             var page = Open(screens, typeof(CompraLicencia));
 
-            page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("compraLicencia.pagarMercadoPago"))).Click(), Wait);
+            page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("compraLicencia.pagarMercadoPago"))).Click(), Wait);
 
-            page.WaitForAssertion(() => Assert.Contains("Pago pendiente: no hay licencia paga", page.Markup), Wait);
+            page.Until(() => Assert.Contains("Pago pendiente: no hay licencia paga", page.Markup), Wait);
             Assert.DoesNotContain(AppHost.T("compraLicencia.licenciaActivada"), page.Markup);
             Assert.Equal("", nav.ToBaseRelativePath(nav.Uri));
         }
@@ -152,14 +152,14 @@ public class AccountsScreensTests
         {
             var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
             var agregar = Open(screens, typeof(AgregarSuscripcionDialog));
-            agregar.WaitForAssertion(() => Assert.Contains("Plan anual", agregar.Markup), Wait);
+            agregar.Until(() => Assert.Contains("Plan anual", agregar.Markup), Wait);
 
             agregar.Act(() => agregar.FindAll("button").First(b => b.TextContent.Contains("Guardar")).Click());
 
-            agregar.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == "Debe seleccionar un cliente y un plan"), Wait);
+            agregar.Until(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == "Debe seleccionar un cliente y un plan"), Wait);
 
             var editar = Open(screens, typeof(EditarSuscripcionDialog), ("IdPlanActual", 2L));
-            editar.WaitForAssertion(() => Assert.Contains("Plan mensual", editar.Markup), Wait);
+            editar.Until(() => Assert.Contains("Plan mensual", editar.Markup), Wait);
         }
     }
 
@@ -171,14 +171,14 @@ public class AccountsScreensTests
         {
             var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
             var empresa = Open(screens, typeof(AdminEmpresaDialog), ("UsuarioId", 1L), ("IsNew", true), ("Empresa", new EmpresaUsuarioAdminDto()));
-            empresa.WaitForAssertion(() => empresa.Find("input[name=nombre]").Change("Sucursal Norte"), Wait);
+            empresa.Until(() => empresa.Find("input[name=nombre]").Change("Sucursal Norte"), Wait);
             empresa.Act(() => empresa.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
-            empresa.WaitForAssertion(() => Assert.Contains(StoreOf(api).List("empresas"),
+            empresa.Until(() => Assert.Contains(StoreOf(api).List("empresas"),
                 e => ApiServer.Store.Text(e["nombre"]) == "Sucursal Norte" && ApiServer.Store.Text(e["usuario"]) == "1"), Wait);
 
             var sucursal = Open(screens, typeof(CrearSucursalDialog));
-            sucursal.WaitForAssertion(() => sucursal.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("crearSucursalDialog.crear"))).Click(), Wait);
-            sucursal.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("crearSucursalDialog.ingreseNombre")), Wait);
+            sucursal.Until(() => sucursal.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("crearSucursalDialog.crear"))).Click(), Wait);
+            sucursal.Until(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("crearSucursalDialog.ingreseNombre")), Wait);
         }
     }
 
@@ -197,7 +197,7 @@ public class AccountsScreensTests
         var nav = screens.Services.GetRequiredService<NavigationManager>();
         var page = Open(screens, screen);
 
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T(button))).Click(), Wait);
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T(button))).Click(), Wait);
 
         Assert.Equal(target, nav.ToBaseRelativePath(nav.Uri));
     }

@@ -30,17 +30,17 @@ public class ArticlePurchasePagesTests
         // address that button goes to: EditArticulo without an id.
         Assert.Contains(typeof(EditArticulo).GetCustomAttributes(typeof(RouteAttribute), false), r => ((RouteAttribute)r).Template == "/add-articulo");
         var alta = screens.Render<EditArticulo>();
-        alta.WaitForAssertion(() => alta.Find("input[name=nombre]").Change("Café 500 g"), Wait);
+        alta.Until(() => alta.Find("input[name=nombre]").Change("Café 500 g"), Wait);
         Assert.Contains(AppHost.T("articulos.nuevoArticulo"), alta.Markup);
         alta.Act(() => alta.Find("input[name=codigo]").Change("CAF500"));
         alta.Act(() => alta.Find("form").Submit());
 
-        alta.WaitForAssertion(() => Assert.StartsWith("articulos?", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        alta.Until(() => Assert.StartsWith("articulos?", nav.ToBaseRelativePath(nav.Uri)), Wait);
         var cafe = Assert.Single(store.List("articulos"), a => Text(a, "nombre") == "Café 500 g");
         Assert.Equal("CAF500", Text(cafe, "codigo"));
         Assert.EndsWith($"selectedId={cafe["id"]}", nav.Uri);
         var listada = screens.Render<Articulos>();
-        listada.WaitForAssertion(() => Assert.Contains("Café 500 g", listada.Markup), Wait);
+        listada.Until(() => Assert.Contains("Café 500 g", listada.Markup), Wait);
     }
 
     [Fact]
@@ -57,12 +57,12 @@ public class ArticlePurchasePagesTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var lista = screens.Render<AjustesStock>();
-        lista.WaitForAssertion(() => Assert.Contains("Rotura de envase", lista.Markup), Wait);
+        lista.Until(() => Assert.Contains("Rotura de envase", lista.Markup), Wait);
         await lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).ClickAsync(new());
         Assert.Equal("ajustes", nav.ToBaseRelativePath(nav.Uri));
 
         var page = screens.Render<Ajustes>();
-        page.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", page.Markup), Wait);
+        page.Until(() => Assert.Contains("Yerba mate 1 kg", page.Markup), Wait);
         Assert.Equal("Depósito central", page.Find(".rz-dropdown-label").TextContent.Trim()); // the operator's deposit
         async Task Agregar(long idArticulo)
         {
@@ -72,24 +72,24 @@ public class ArticlePurchasePagesTests
 
         // +5 of Yerba: a plain article's line dialog.
         await Agregar(1);
-        dialogs.WaitForAssertion(() => dialogs.Find("input[name=cantidad]").Change("5"), Wait);
+        dialogs.Until(() => dialogs.Find("input[name=cantidad]").Change("5"), Wait);
         dialogs.Act(() => dialogs.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", page.Find("table").TextContent), Wait);
+        page.Until(() => Assert.Contains("Yerba mate 1 kg", page.Find("table").TextContent), Wait);
 
         // 2 of the Remera in size M: the variation dialog, then the line is marked to subtract.
         await Agregar(4);
-        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Trim() == "M").Click(), Wait);
-        dialogs.WaitForAssertion(() => Assert.Contains("Remera talle M", dialogs.Markup), Wait);
+        dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Trim() == "M").Click(), Wait);
+        dialogs.Until(() => Assert.Contains("Remera talle M", dialogs.Markup), Wait);
         // The variation's stock lookup re-renders the dialog meanwhile.
-        dialogs.WaitForAssertion(() => dialogs.Find("input[name=cantidad]").Change("2"), Wait);
-        dialogs.WaitForAssertion(() => dialogs.Find("form").Submit(), Wait);
-        page.WaitForAssertion(() => Assert.Contains("Remera talle M", page.Find("table").TextContent), Wait);
+        dialogs.Until(() => dialogs.Find("input[name=cantidad]").Change("2"), Wait);
+        dialogs.Until(() => dialogs.Find("form").Submit(), Wait);
+        page.Until(() => Assert.Contains("Remera talle M", page.Find("table").TextContent), Wait);
         await page.InvokeAsync(() => page.FindComponents<RadzenCheckBox<bool>>()[1].Instance.Change.InvokeAsync(true));
-        page.WaitForAssertion(() => Assert.Contains("-2", page.Find("table").TextContent), Wait);
+        page.Until(() => Assert.Contains("-2", page.Find("table").TextContent), Wait);
 
         page.Act(() => page.Find("input[name=observacion]").Change("Recuento de enero"));
         await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
-        page.WaitForAssertion(() => Assert.Equal("ajustes-stock", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        page.Until(() => Assert.Equal("ajustes-stock", nav.ToBaseRelativePath(nav.Uri)), Wait);
 
         var ajuste = Assert.Single(store.List("ajustesstock"), a => Text(a, "observacion") == "Recuento de enero");
         Assert.Equal(("1", "8"), (Text(ajuste, "pv"), Text(ajuste, "numero")));
@@ -97,7 +97,7 @@ public class ArticlePurchasePagesTests
         Assert.Equal(45m, Stock(store, 1));
         Assert.Equal(10m, Stock(store, 5));
         var listado = screens.Render<AjustesStock>();
-        listado.WaitForAssertion(() => Assert.Contains("Recuento de enero", listado.Markup), Wait);
+        listado.Until(() => Assert.Contains("Recuento de enero", listado.Markup), Wait);
     }
 
     [Fact]
@@ -114,12 +114,12 @@ public class ArticlePurchasePagesTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var lista = screens.Render<ConsultaCompras>();
-        lista.WaitForAssertion(() => Assert.Contains("Distribuidora del Norte", lista.Markup), Wait);
+        lista.Until(() => Assert.Contains("Distribuidora del Norte", lista.Markup), Wait);
         await lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("consultaCompras.agregar"))).ClickAsync(new());
         Assert.Equal("compras", nav.ToBaseRelativePath(nav.Uri));
 
         var page = screens.Render<Compras>();
-        page.WaitForAssertion(() => Assert.Contains("Distribuidora Norte SA", page.Markup), Wait);
+        page.Until(() => Assert.Contains("Distribuidora Norte SA", page.Markup), Wait);
         var listas = page.FindComponents<RadzenDropDown<long?>>(); // supplier, type, deposit, article
         await page.InvokeAsync(() => listas[0].Instance.ValueChanged.InvokeAsync(3L));
         page.Act(() => page.Find("input[name=pv]").Change("3"));
@@ -128,14 +128,14 @@ public class ArticlePurchasePagesTests
         {
             await page.InvokeAsync(() => listas[3].Instance.ValueChanged.InvokeAsync(idArticulo));
             page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("facturacion.agregarItem"))).Click());
-            dialogs.WaitForAssertion(() => dialogs.Find("input[name=cantidad]").Change(cantidad), Wait);
+            dialogs.Until(() => dialogs.Find("input[name=cantidad]").Change(cantidad), Wait);
             await dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("agregarRenglon.guardar"))).ClickAsync(new());
-            dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll("input[name=cantidad]")), Wait);
+            dialogs.Until(() => Assert.Empty(dialogs.FindAll("input[name=cantidad]")), Wait);
         }
         // Yerba at the supplier's cost (850), water at its own (700), and their 21% VAT.
-        page.WaitForAssertion(() => Assert.Contains("$ 15.367,00", page.Markup), Wait);
+        page.Until(() => Assert.Contains("$ 15.367,00", page.Markup), Wait);
         await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
-        page.WaitForAssertion(() => Assert.Equal("consulta-compras", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        page.Until(() => Assert.Equal("consulta-compras", nav.ToBaseRelativePath(nav.Uri)), Wait);
 
         var compra = Assert.Single(store.List("movimientos"), m => Text(m, "tipoMov") == "C" && Text(m, "numero") == "4522");
         Assert.Equal(("3", "3", "4522", "15367"), (Text(compra, "idCliProv"), Text(compra, "pv"), Text(compra, "numero"), Text(compra, "total")));
@@ -143,7 +143,7 @@ public class ArticlePurchasePagesTests
         var iva = Assert.Single(store.List("movimientos_impuestos"), i => Text(i, "idMovimiento") == Text(compra, "id"));
         Assert.Equal(("1", "12700", "2667"), (Text(iva, "idImpuesto"), Text(iva, "neto"), Text(iva, "importe")));
         var listado = screens.Render<ConsultaCompras>();
-        listado.WaitForAssertion(() => Assert.Contains("00004522", listado.Markup), Wait);
+        listado.Until(() => Assert.Contains("00004522", listado.Markup), Wait);
         Assert.Contains("Distribuidora Norte SA", listado.Markup);
     }
 
@@ -159,14 +159,14 @@ public class ArticlePurchasePagesTests
 
         var lista = screens.Render<Proveedores>();
         // "Ver lista" opens the list of the supplier last opened from its row.
-        lista.WaitForAssertion(() => lista.FindAll("tr").First(tr => tr.TextContent.Contains("Distribuidora Norte SA")).Click(), Wait);
-        dialogs.WaitForAssertion(() => Assert.Contains(AppHost.T("proveedores.editando"), dialogs.Markup), Wait);
+        lista.Until(() => lista.FindAll("tr").First(tr => tr.TextContent.Contains("Distribuidora Norte SA")).Click(), Wait);
+        dialogs.Until(() => Assert.Contains(AppHost.T("proveedores.editando"), dialogs.Markup), Wait);
         await dialogs.InvokeAsync(() => scope.ServiceProvider.GetRequiredService<DialogService>().Close());
         await lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("proveedores.listaPreciosProveedor"))).ClickAsync(new());
         Assert.Equal("vista-master-proveedores/3", nav.ToBaseRelativePath(nav.Uri));
 
         var page = screens.Render<VistaMasterProveedores>(p => p.Add(x => x.Id, 3L));
-        page.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", page.Find("table").TextContent), Wait);
+        page.Until(() => Assert.Contains("Yerba mate 1 kg", page.Find("table").TextContent), Wait);
         Assert.Contains("Distribuidora Norte SA", page.Markup);
         Assert.Contains("DN-001", page.Markup);
         Assert.Contains("$ 850,00", page.Markup);
@@ -182,7 +182,7 @@ public class ArticlePurchasePagesTests
         var nav = screens.Services.GetRequiredService<NavigationManager>();
 
         var index = screens.Render<Dalbeto.UI.Pages.Index>();
-        index.WaitForAssertion(() => index.FindAll("span.kpi-change").First(s => s.TextContent.Contains(AppHost.T("index.clientes"))).Click(), Wait);
+        index.Until(() => index.FindAll("span.kpi-change").First(s => s.TextContent.Contains(AppHost.T("index.clientes"))).Click(), Wait);
         Assert.Equal("clientes", nav.ToBaseRelativePath(nav.Uri));
 
         async Task Volver<T>() where T : IComponent

@@ -22,7 +22,7 @@ public class ArticlesScreensTests
 
         var page = screens.Render<Articulos>();
 
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Yerba mate 1 kg", page.Markup);
             Assert.Contains("Agua mineral 2 l", page.Markup);
@@ -41,16 +41,16 @@ public class ArticlesScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<EditArticulo>(p => p.Add(x => x.Id, 3L));
-        page.WaitForAssertion(() => Assert.Equal("Agua mineral 2 l", page.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        page.Until(() => Assert.Equal("Agua mineral 2 l", page.Find("input[name=nombre]").GetAttribute("value")), Wait);
 
         page.Act(() => page.Find("input[name=nombre]").Change(""));
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("formularios.campoRequerido"), page.Markup), Wait);
+        page.Until(() => Assert.Contains(AppHost.T("formularios.campoRequerido"), page.Markup), Wait);
         Assert.Equal("Agua mineral 2 l", store.Get("articulos", 3)!["nombre"]!.GetValue<string>());
 
         page.Act(() => page.Find("input[name=nombre]").Change("Agua mineral 2,25 l"));
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Equal("Agua mineral 2,25 l", store.Get("articulos", 3)!["nombre"]!.GetValue<string>()), Wait);
+        page.Until(() => Assert.Equal("Agua mineral 2,25 l", store.Get("articulos", 3)!["nombre"]!.GetValue<string>()), Wait);
         Assert.Equal("B001", store.Get("articulos", 3)!["codigo"]!.GetValue<string>());
     }
 
@@ -65,30 +65,30 @@ public class ArticlesScreensTests
 
         var add = screens.Render<AddAtributo>();
         // A dialog renders again once its texts load; the first event goes to the element then on screen.
-        add.WaitForAssertion(() => add.Find("form").Submit(), Wait);
-        add.WaitForAssertion(() => Assert.Contains(AppHost.T("formularios.campoRequerido"), add.Markup), Wait);
+        add.Until(() => add.Find("form").Submit(), Wait);
+        add.Until(() => Assert.Contains(AppHost.T("formularios.campoRequerido"), add.Markup), Wait);
         Assert.Equal(2, store.List("atributos").Count);
         add.Act(() => add.Find("input[name=nombre]").Change("Material"));
         add.Act(() => add.Find("form").Submit());
-        add.WaitForAssertion(() => Assert.Contains(store.List("atributos"), r => r["nombre"]?.GetValue<string>() == "Material"), Wait);
+        add.Until(() => Assert.Contains(store.List("atributos"), r => r["nombre"]?.GetValue<string>() == "Material"), Wait);
 
         var edit = screens.Render<EditAtributo>(p => p.Add(x => x.id, 2L));
-        edit.WaitForAssertion(() => Assert.Equal("Talle", edit.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        edit.Until(() => Assert.Equal("Talle", edit.Find("input[name=nombre]").GetAttribute("value")), Wait);
         edit.Act(() => edit.Find("input[name=nombre]").Change("Talle de ropa"));
         edit.Act(() => edit.Find("form").Submit());
-        edit.WaitForAssertion(() => Assert.Equal("Talle de ropa", store.Get("atributos", 2)!["nombre"]!.GetValue<string>()), Wait);
+        edit.Until(() => Assert.Equal("Talle de ropa", store.Get("atributos", 2)!["nombre"]!.GetValue<string>()), Wait);
 
         var addDetalle = screens.Render<AddAtributosDetalle>(p => p.Add(x => x.id_atributo, 2L));
-        addDetalle.WaitForAssertion(() => addDetalle.Find("input[name=nombre]").Change("XL"), Wait);
+        addDetalle.Until(() => addDetalle.Find("input[name=nombre]").Change("XL"), Wait);
         addDetalle.Act(() => addDetalle.Find("form").Submit());
-        addDetalle.WaitForAssertion(() => Assert.Contains(store.List("atributos/detalles"),
+        addDetalle.Until(() => Assert.Contains(store.List("atributos/detalles"),
             r => r["nombre"]?.GetValue<string>() == "XL" && r["idAtributo"]?.GetValue<long>() == 2), Wait);
 
         var editDetalle = screens.Render<EditAtributosDetalle>(p => p.Add(x => x.id, 2L));
-        editDetalle.WaitForAssertion(() => Assert.Equal("Azul", editDetalle.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        editDetalle.Until(() => Assert.Equal("Azul", editDetalle.Find("input[name=nombre]").GetAttribute("value")), Wait);
         editDetalle.Act(() => editDetalle.Find("input[name=nombre]").Change("Azul marino"));
         editDetalle.Act(() => editDetalle.Find("form").Submit());
-        editDetalle.WaitForAssertion(() =>
+        editDetalle.Until(() =>
         {
             var row = store.Get("atributos/detalles", 2)!;
             Assert.Equal("Azul marino", row["nombre"]!.GetValue<string>());
@@ -106,7 +106,7 @@ public class ArticlesScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var rubros = screens.Render<RubrosArticulos>(p => p.Add(x => x.GrupoId, 2L));
-        rubros.WaitForAssertion(() =>
+        rubros.Until(() =>
         {
             Assert.Contains("Gaseosas", rubros.Markup);
             Assert.DoesNotContain("Infusiones", rubros.Markup);
@@ -114,22 +114,22 @@ public class ArticlesScreensTests
 
         var add = screens.Render<AddRubrosArticulo>(p => p.Add(x => x.IdGrupo, 2L));
         // The dialog renders again when its groups arrive; the change goes to the input then on screen.
-        add.WaitForAssertion(() => add.Find("input[name=nombre]").Change("Aguas"), Wait);
+        add.Until(() => add.Find("input[name=nombre]").Change("Aguas"), Wait);
         add.Act(() => add.Find("form").Submit());
-        add.WaitForAssertion(() => Assert.Contains(store.List("rubros_articulos"),
+        add.Until(() => Assert.Contains(store.List("rubros_articulos"),
             r => r["nombre"]?.GetValue<string>() == "Aguas" && r["idGrupo"]?.GetValue<long>() == 2), Wait);
 
         var editRubro = screens.Render<EditRubrosArticulo>(p => p.Add(x => x.id, 1L));
-        editRubro.WaitForAssertion(() => Assert.Equal("Infusiones", editRubro.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        editRubro.Until(() => Assert.Equal("Infusiones", editRubro.Find("input[name=nombre]").GetAttribute("value")), Wait);
         editRubro.Act(() => editRubro.Find("input[name=nombre]").Change("Yerbas e infusiones"));
         editRubro.Act(() => editRubro.Find("form").Submit());
-        editRubro.WaitForAssertion(() => Assert.Equal("Yerbas e infusiones", store.Get("rubros_articulos", 1)!["nombre"]!.GetValue<string>()), Wait);
+        editRubro.Until(() => Assert.Equal("Yerbas e infusiones", store.Get("rubros_articulos", 1)!["nombre"]!.GetValue<string>()), Wait);
 
         var editGrupo = screens.Render<EditGruposArticulo>(p => p.Add(x => x.id, 2L));
-        editGrupo.WaitForAssertion(() => Assert.Equal("Bebidas", editGrupo.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        editGrupo.Until(() => Assert.Equal("Bebidas", editGrupo.Find("input[name=nombre]").GetAttribute("value")), Wait);
         editGrupo.Act(() => editGrupo.Find("input[name=nombre]").Change("Bebidas sin alcohol"));
         editGrupo.Act(() => editGrupo.Find("form").Submit());
-        editGrupo.WaitForAssertion(() => Assert.Equal("Bebidas sin alcohol", store.Get("grupos_articulos", 2)!["nombre"]!.GetValue<string>()), Wait);
+        editGrupo.Until(() => Assert.Equal("Bebidas sin alcohol", store.Get("grupos_articulos", 2)!["nombre"]!.GetValue<string>()), Wait);
     }
 
     [Fact]
@@ -142,7 +142,7 @@ public class ArticlesScreensTests
         screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo("/buscararticulosalquiler?search=andamio");
 
         var page = screens.Render<BuscarArticulosAlquiler>();
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Andamio tubular", page.Markup);
             Assert.DoesNotContain("Hormigonera", page.Markup);
@@ -165,17 +165,17 @@ public class ArticlesScreensTests
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
         var page = screens.Render<ImportarFotosArticulos>();
         // The page renders again once its texts load; each event goes to the element then on screen.
-        void Iniciar() => page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("Iniciar")).Click(), Wait);
-        void Prefijo(string text) => page.WaitForAssertion(() => page.Find("input[name=prefijo]").Change(text), Wait);
+        void Iniciar() => page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains("Iniciar")).Click(), Wait);
+        void Prefijo(string text) => page.Until(() => page.Find("input[name=prefijo]").Change(text), Wait);
 
         // A name prefix no such article has: the page's own message, nothing processed.
         Prefijo("Yerba");
         Iniciar();
-        page.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == "No se encontraron artículos sin foto con código de barras"), Wait);
+        page.Until(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == "No se encontraron artículos sin foto con código de barras"), Wait);
 
         Prefijo("galle");
         Iniciar();
-        page.WaitForAssertion(() => Assert.Contains("[7790001000012] Sin foto", page.Markup), Wait);
+        page.Until(() => Assert.Contains("[7790001000012] Sin foto", page.Markup), Wait);
         Assert.DoesNotContain("A001", page.Markup);
     }
 
@@ -189,11 +189,11 @@ public class ArticlesScreensTests
         await using var screens = AppHost.Screens(scope);
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
         var page = screens.Render<ImpArtExcel>();
-        page.WaitForAssertion(() => Assert.Equal(2, ((IEnumerable<ImpArtExcel.ListaPrecioLookupDto>)page.FindComponents<RadzenDropDown<decimal?>>().Last().Instance.Data).Count()), Wait);
+        page.Until(() => Assert.Equal(2, ((IEnumerable<ImpArtExcel.ListaPrecioLookupDto>)page.FindComponents<RadzenDropDown<decimal?>>().Last().Instance.Data).Count()), Wait);
 
         // Nothing processed yet: the page's own message, nothing sent.
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.importar"))).Click(), Wait);
-        page.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("impArtExcel.debeProcesar")), Wait);
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.importar"))).Click(), Wait);
+        page.Until(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("impArtExcel.debeProcesar")), Wait);
 
         // Columns A (code), B (name), C (cost); the code column is mapped in lower case.
         page.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromBinary(
@@ -201,10 +201,10 @@ public class ArticlesScreensTests
         page.Act(() => page.Find("input[placeholder=A]").Change("a"));
         page.Act(() => page.Find("input[placeholder=C]").Change("C"));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.procesar"))).Click());
-        page.WaitForAssertion(() => Assert.Contains("ZZ99", page.Markup), Wait);
+        page.Until(() => Assert.Contains("ZZ99", page.Markup), Wait);
 
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("impArtExcel.importar"))).Click());
-        page.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("impArtExcel.importacionExitosa")), Wait);
+        page.Until(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == AppHost.T("impArtExcel.importacionExitosa")), Wait);
         Assert.Equal(1950.5m, store.Get("articulos", 1)!["costo"]!.GetValue<decimal>());
         Assert.Equal(700m, store.Get("articulos", 3)!["costo"]!.GetValue<decimal>());
     }
@@ -234,7 +234,7 @@ public class ArticlesScreensTests
         var page = screens.Render<EspecificarPercepcionArticulos>();
         RadzenDropDownDataGrid<long> Selector(int i) => page.FindComponents<RadzenDropDownDataGrid<long>>()[i].Instance;
         string[] Nombres(int i) => ((IEnumerable<EspecificarPercepcionArticulos.ImpuestoDto>)Selector(i).Data).Select(t => t.Nombre!).ToArray();
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Equal(["Percepción IIBB Santa Fe"], Nombres(0));
             Assert.Equal(["IVA 21%", "IVA 10,5%"], Nombres(1));
@@ -248,7 +248,7 @@ public class ArticlesScreensTests
 
         await page.InvokeAsync(() => Selector(1).ValueChanged.InvokeAsync(1L));
         page.Act(() => page.Find("button").Click());
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             var sent = Assert.Single(store.List("especificar_percepciones"));
             Assert.Equal(3m, sent["idPercepcion"]!.GetValue<decimal>());
@@ -269,7 +269,7 @@ public class ArticlesScreensTests
             using var scope = AppHost.Scope();
             await using var screens = PreciosScreens(scope);
             var page = screens.Render<Precios>();
-            page.WaitForAssertion(() =>
+            page.Until(() =>
             {
                 Assert.Equal(["$0", "$" + servidor, "$" + servidor], page.FindAll(".price").Select(p => p.TextContent));
                 Assert.Contains(terminal, page.Markup);
@@ -280,7 +280,7 @@ public class ArticlesScreensTests
         {
             await using var screens = PreciosScreens(scope);
             var page = screens.Render<Precios>();
-            page.WaitForAssertion(() => Assert.All(page.FindAll(".price"), p => Assert.Equal("$0", p.TextContent)), Wait);
+            page.Until(() => Assert.All(page.FindAll(".price"), p => Assert.Equal("$0", p.TextContent)), Wait);
         }
     }
 

@@ -21,16 +21,16 @@ public class CashScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<Bancos>();
-        page.WaitForAssertion(() => Assert.Contains("Banco Nación", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Banco Nación", page.Markup), TimeSpan.FromSeconds(10));
 
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click());
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("formularios.requerido"), page.Markup), TimeSpan.FromSeconds(5));
+        page.Until(() => Assert.Contains(AppHost.T("formularios.requerido"), page.Markup), TimeSpan.FromSeconds(5));
 
         page.Act(() => page.Find("input[name=nombre]").Change("Banco Galicia"));
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains(store.List("bancos"), b => ApiServer.Store.Text(ApiServer.Store.Prop(b, "nombre")) == "Banco Galicia"), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Contains("Banco Galicia", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(store.List("bancos"), b => ApiServer.Store.Text(ApiServer.Store.Prop(b, "nombre")) == "Banco Galicia"), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Banco Galicia", page.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -43,15 +43,15 @@ public class CashScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var terceros = screens.Render<VistaCheques>();
-        terceros.WaitForAssertion(() => Assert.Contains("00012345", terceros.Markup), TimeSpan.FromSeconds(10));
+        terceros.Until(() => Assert.Contains("00012345", terceros.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("00054321", terceros.Markup);
 
         terceros.Act(() => terceros.FindAll("button[role=tab]").First(b => b.TextContent.Contains(AppHost.T("vistaCheques.usados"))).Click());
         // The used cheque names the payment order it went into.
-        terceros.WaitForAssertion(() => Assert.Contains("OP X 0001-00000008", terceros.Markup), TimeSpan.FromSeconds(10));
+        terceros.Until(() => Assert.Contains("OP X 0001-00000008", terceros.Markup), TimeSpan.FromSeconds(10));
 
         var propios = screens.Render<VistaChequesPropios>();
-        propios.WaitForAssertion(() => Assert.Contains("00700001", propios.Markup), TimeSpan.FromSeconds(10));
+        propios.Until(() => Assert.Contains("00700001", propios.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains("Distribuidora del Norte", propios.Markup);
     }
 
@@ -65,13 +65,13 @@ public class CashScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<IngresoCaja>();
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("common.siguiente"), page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(AppHost.T("common.siguiente"), page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("caja.errorMotivoRequerido"), page.Markup), TimeSpan.FromSeconds(5));
+        page.Until(() => Assert.Contains(AppHost.T("caja.errorMotivoRequerido"), page.Markup), TimeSpan.FromSeconds(5));
 
         page.Act(() => page.Find("textarea").Change("Cambio para la caja"));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("caja.errorImporteMayorCero"), page.Markup), TimeSpan.FromSeconds(5));
+        page.Until(() => Assert.Contains(AppHost.T("caja.errorImporteMayorCero"), page.Markup), TimeSpan.FromSeconds(5));
     }
 
     [Fact]
@@ -93,19 +93,19 @@ public class CashScreensTests
 
         var dialog = screens.Render<RadzenDialog>();
         var ing = screens.Render<IngresoCaja>();
-        dialog.WaitForAssertion(() => Assert.Contains(AppHost.T("common.confirmar"), dialog.Markup), TimeSpan.FromSeconds(10));
+        dialog.Until(() => Assert.Contains(AppHost.T("common.confirmar"), dialog.Markup), TimeSpan.FromSeconds(10));
         dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.confirmar"))).Click());
 
-        ing.WaitForAssertion(() => Assert.Contains(store.List("caja-movimientos"), m =>
+        ing.Until(() => Assert.Contains(store.List("caja-movimientos"), m =>
             ApiServer.Store.Text(ApiServer.Store.Prop(m, "motivo")) == "Aporte del dueño" &&
             ApiServer.Store.Text(ApiServer.Store.Prop(m, "importe")) == "7500"), TimeSpan.FromSeconds(10));
         // On success the page clears the stored entry and goes to the incomes list.
         var nav = screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
-        ing.WaitForAssertion(() => Assert.EndsWith("/ingresos-cajas", nav.Uri), TimeSpan.FromSeconds(10));
+        ing.Until(() => Assert.EndsWith("/ingresos-cajas", nav.Uri), TimeSpan.FromSeconds(10));
         Assert.Null(await storage.GetItemAsync<string>("ingreso_caja_motivo"));
 
         var lista = screens.Render<IngresosCaja>();
-        lista.WaitForAssertion(() => Assert.Contains("Cambio inicial", lista.Markup), TimeSpan.FromSeconds(10));
+        lista.Until(() => Assert.Contains("Cambio inicial", lista.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -120,7 +120,7 @@ public class CashScreensTests
         void Shows<T>(params string[] texts) where T : Microsoft.AspNetCore.Components.IComponent
         {
             var page = screens.Render<T>();
-            page.WaitForAssertion(() => Assert.All(texts, t => Assert.Contains(t, page.Markup)), TimeSpan.FromSeconds(10));
+            page.Until(() => Assert.All(texts, t => Assert.Contains(t, page.Markup)), TimeSpan.FromSeconds(10));
         }
 
         Shows<Cajas>("Salón");
@@ -142,11 +142,11 @@ public class CashScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<CajaMovimientos>();
-        page.WaitForAssertion(() => Assert.Contains("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("caja.egresos"))).Click());
-        page.WaitForAssertion(() => Assert.DoesNotContain("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.DoesNotContain("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("caja.ingresos"))).Click());
-        page.WaitForAssertion(() => Assert.Contains("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Cambio inicial", page.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -161,29 +161,29 @@ public class CashScreensTests
 
         // On the MAUI platform the deposits page leaves out its add button and form.
         var depositos = screens.Render<Depositos>();
-        depositos.WaitForAssertion(() => Assert.Contains("Depósito central", depositos.Markup), TimeSpan.FromSeconds(10));
+        depositos.Until(() => Assert.Contains("Depósito central", depositos.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain(AppHost.T("botones.agregar"), depositos.Markup);
         Assert.Empty(depositos.FindAll("form"));
 
         var cuentas = screens.Render<CuentasBancaria>();
-        cuentas.WaitForAssertion(() => Assert.Contains("123-456/7", cuentas.Markup), TimeSpan.FromSeconds(10));
+        cuentas.Until(() => Assert.Contains("123-456/7", cuentas.Markup), TimeSpan.FromSeconds(10));
         cuentas.Act(() => cuentas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click());
         cuentas.Act(() => cuentas.Find("input[name=descripcion]").Change("Caja de ahorro"));
         cuentas.Act(() => cuentas.Find("input[name=nro_cuenta]").Change("555-1/2"));
         cuentas.Act(() => cuentas.FindAll("li").First(li => li.TextContent.Contains("Banco Santa Fe")).Click());
         cuentas.Act(() => cuentas.Find("form").Submit());
-        cuentas.WaitForAssertion(() => Assert.Contains(store.List("cuentasbancarias"), r =>
+        cuentas.Until(() => Assert.Contains(store.List("cuentasbancarias"), r =>
             ApiServer.Store.Text(ApiServer.Store.Prop(r, "nroCuenta")) == "555-1/2" && ApiServer.Store.Text(ApiServer.Store.Prop(r, "idBanco")) == "2"), TimeSpan.FromSeconds(10));
-        cuentas.WaitForAssertion(() => Assert.Contains("555-1/2", cuentas.Markup), TimeSpan.FromSeconds(10));
+        cuentas.Until(() => Assert.Contains("555-1/2", cuentas.Markup), TimeSpan.FromSeconds(10));
 
         // After the account's save the card list still loads (the save's cache invalidation used
         // to leave the local cache failing every later read).
         var tarjetas = screens.Render<TarjetasCredito>();
-        tarjetas.WaitForAssertion(() => Assert.Contains("Visa", tarjetas.Markup), TimeSpan.FromSeconds(10));
+        tarjetas.Until(() => Assert.Contains("Visa", tarjetas.Markup), TimeSpan.FromSeconds(10));
         tarjetas.Act(() => tarjetas.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click());
         tarjetas.Act(() => tarjetas.Find("input[name=nombre]").Change("Cabal"));
         tarjetas.Act(() => tarjetas.Find("form").Submit());
-        tarjetas.WaitForAssertion(() => Assert.Contains(store.List("tarjetas"), r => ApiServer.Store.Text(ApiServer.Store.Prop(r, "nombre")) == "Cabal"), TimeSpan.FromSeconds(10));
+        tarjetas.Until(() => Assert.Contains(store.List("tarjetas"), r => ApiServer.Store.Text(ApiServer.Store.Prop(r, "nombre")) == "Cabal"), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -199,22 +199,22 @@ public class CashScreensTests
 
         void ConfirmWith(string okText)
         {
-            dialog.WaitForAssertion(() => Assert.Contains(okText, dialog.Markup), TimeSpan.FromSeconds(5));
+            dialog.Until(() => Assert.Contains(okText, dialog.Markup), TimeSpan.FromSeconds(5));
             dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(okText)).Click());
         }
 
         var depositos = screens.Render<DepositosBancarios>();
-        depositos.WaitForAssertion(() => Assert.Contains("Depósito del día", depositos.Markup), TimeSpan.FromSeconds(10));
+        depositos.Until(() => Assert.Contains("Depósito del día", depositos.Markup), TimeSpan.FromSeconds(10));
         depositos.Act(() => depositos.Find($"button[title='{AppHost.T("botones.eliminar")}']").Click());
         ConfirmWith(AppHost.T("depositosBancarios.siAnular"));
-        depositos.WaitForAssertion(() => Assert.DoesNotContain("Depósito del día", depositos.Markup), TimeSpan.FromSeconds(10));
+        depositos.Until(() => Assert.DoesNotContain("Depósito del día", depositos.Markup), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("depositosbancarios"));
 
         var cupones = screens.Render<VistaCuponesTarjeta>();
-        cupones.WaitForAssertion(() => Assert.Contains("Juan Pérez", cupones.Markup), TimeSpan.FromSeconds(10));
+        cupones.Until(() => Assert.Contains("Juan Pérez", cupones.Markup), TimeSpan.FromSeconds(10));
         cupones.Act(() => cupones.FindAll("button").First(b => b.InnerHtml.Contains(">delete<")).Click());
         ConfirmWith(AppHost.T("common.ok"));
-        cupones.WaitForAssertion(() => Assert.DoesNotContain("Juan Pérez", cupones.Markup), TimeSpan.FromSeconds(10));
+        cupones.Until(() => Assert.DoesNotContain("Juan Pérez", cupones.Markup), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("cupones_tarjetas"));
     }
 
@@ -230,15 +230,15 @@ public class CashScreensTests
         var storage = scope.ServiceProvider.GetRequiredService<ILocalStorageService>();
 
         var page = screens.Render<CuponesDeposito>();
-        page.WaitForAssertion(() => Assert.Contains("0001", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("0001", page.Markup), TimeSpan.FromSeconds(10));
         // Siguiente shows only once a coupon is chosen.
         Assert.DoesNotContain(AppHost.T("botones.siguiente"), page.Markup);
 
         page.Act(() => page.FindAll("button").First(b => b.InnerHtml.Contains(">add<")).Click());
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("cuponesDeposito.totalSeleccionado") + ": $ 2.500,00", page.Markup), TimeSpan.FromSeconds(5));
+        page.Until(() => Assert.Contains(AppHost.T("cuponesDeposito.totalSeleccionado") + ": $ 2.500,00", page.Markup), TimeSpan.FromSeconds(5));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.siguiente"))).Click());
 
-        page.WaitForAssertion(() => Assert.EndsWith("/pagos-deposito", nav.Uri), TimeSpan.FromSeconds(5));
+        page.Until(() => Assert.EndsWith("/pagos-deposito", nav.Uri), TimeSpan.FromSeconds(5));
         Assert.Equal(new List<long> { 1 }, await storage.GetItemAsync<List<long>>("deposito_cupones_ids"));
     }
 }

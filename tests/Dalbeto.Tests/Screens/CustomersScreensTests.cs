@@ -20,7 +20,7 @@ public class CustomersScreensTests
 
         var page = screens.Render<Clientes>();
 
-        page.WaitForAssertion(() => Assert.Contains("Juan Pérez", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Juan Pérez", page.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -32,13 +32,13 @@ public class CustomersScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<AddCliente>();
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.NotEmpty(page.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find("input[name=nombre]").Change("Ferretería Sur"));
         page.Act(() => page.Find("input[name=localidad]").Change("Rosario"));
         page.Act(() => page.Find("form").Submit());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        page.WaitForAssertion(() => Assert.Contains(store.List("clientes"), c =>
+        page.Until(() => Assert.Contains(store.List("clientes"), c =>
             c["nombre"]?.GetValue<string>() == "Ferretería Sur" && c["localidad"]?.GetValue<string>() == "Rosario"
             && c["tipoCliente"]?.GetValue<decimal>() == 1), TimeSpan.FromSeconds(10));
     }
@@ -54,11 +54,11 @@ public class CustomersScreensTests
         var before = store.List("clientes").Count;
 
         var page = screens.Render<AddCliente>();
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.NotEmpty(page.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find("input[name=localidad]").Change("Rosario"));
         page.Act(() => page.Find("form").Submit());
 
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("clientes.nombreRequerido"), page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(AppHost.T("clientes.nombreRequerido"), page.Markup), TimeSpan.FromSeconds(10));
         Assert.Equal(before, store.List("clientes").Count);
     }
 
@@ -71,12 +71,12 @@ public class CustomersScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 1L));
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=Telefono]")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.NotEmpty(page.FindAll("input[name=Telefono]")), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find("input[name=Telefono]").Change("341-5559999"));
         page.Act(() => page.Find("form").Submit());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        page.WaitForAssertion(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -90,11 +90,11 @@ public class CustomersScreensTests
 
         // Customer 2 is held with CUIT 27222333444, whose check digit should be 6.
         var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 2L));
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=Telefono]")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.NotEmpty(page.FindAll("input[name=Telefono]")), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find("input[name=Telefono]").Change("341-5558888"));
         page.Act(() => page.Find("form").Submit());
 
-        notifications.WaitForAssertion(() => Assert.Contains(AppHost.T("clientes.cuitInvalido"), notifications.Markup), TimeSpan.FromSeconds(10));
+        notifications.Until(() => Assert.Contains(AppHost.T("clientes.cuitInvalido"), notifications.Markup), TimeSpan.FromSeconds(10));
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         Assert.Equal("341-5550002", store.Get("clientes", 2)?["telefono"]?.GetValue<string>());
     }
@@ -109,16 +109,16 @@ public class CustomersScreensTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<Proveedores>();
-        page.WaitForAssertion(() => Assert.Contains("Distribuidora Norte SA", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Distribuidora Norte SA", page.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("Juan Pérez", page.Markup);
 
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click());
-        dialogs.WaitForAssertion(() => Assert.NotEmpty(dialogs.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
+        dialogs.Until(() => Assert.NotEmpty(dialogs.FindAll("input[name=nombre]")), TimeSpan.FromSeconds(10));
         dialogs.Act(() => dialogs.Find("input[name=nombre]").Change("Molino del Sur"));
         dialogs.Act(() => dialogs.Find("form").Submit());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        page.WaitForAssertion(() => Assert.Contains("Molino del Sur", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Molino del Sur", page.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains(store.List("clientes"), c => c["nombre"]?.GetValue<string>() == "Molino del Sur" && c["tipoCliente"]?.GetValue<decimal>() == 2);
     }
 
@@ -134,7 +134,7 @@ public class CustomersScreensTests
         var page = screens.Render<VistaCtasctes>();
 
         // María Gómez owes the 1500 of her budget (PR X 0001-00000001).
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             var row = Assert.Single(page.FindComponent<RadzenDataGrid<Dalbeto.Shared.Models.DTOs.VistaCtascteDto>>().FindAll("tr.rz-data-row"));
             Assert.Contains("PR", row.TextContent);
@@ -153,7 +153,7 @@ public class CustomersScreensTests
 
         var page = screens.Render<VistaCtasctesProv>();
 
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             var row = Assert.Single(page.FindComponent<RadzenDataGrid<VistaCtasctesProv.VistaCtascteProvDto>>().FindAll("tr.rz-data-row"));
             Assert.Contains("2500", row.TextContent.Replace(".", "").Replace(",", ""));
@@ -170,12 +170,12 @@ public class CustomersScreensTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<Recibos>();
-        page.WaitForAssertion(() => Assert.Contains("Pago a cuenta", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Pago a cuenta", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("delete")).Click());
-        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("recibos.siEliminar"))).Click(), TimeSpan.FromSeconds(10));
+        dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("recibos.siEliminar"))).Click(), TimeSpan.FromSeconds(10));
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        page.WaitForAssertion(() => Assert.Empty(store.List("recibos")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Empty(store.List("recibos")), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -187,9 +187,9 @@ public class CustomersScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<OrdenPago>();
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.siguiente"))).Click(), TimeSpan.FromSeconds(10));
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.siguiente"))).Click(), TimeSpan.FromSeconds(10));
 
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("ordenPago.errorCampos"), page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(AppHost.T("ordenPago.errorCampos"), page.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -208,19 +208,19 @@ public class CustomersScreensTests
         await storage.SetItemAsync("ordenpago_neto", 1000m);
 
         var pagos = screens.Render<PagosOrdenPago>();
-        pagos.WaitForAssertion(() => Assert.NotEmpty(pagos.FindAll("input.rz-numeric-input")), TimeSpan.FromSeconds(10));
+        pagos.Until(() => Assert.NotEmpty(pagos.FindAll("input.rz-numeric-input")), TimeSpan.FromSeconds(10));
         pagos.Act(() => pagos.Find("input.rz-numeric-input").Change("1200"));
         pagos.Act(() => pagos.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.seleccionar"))).Click());
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        pagos.WaitForAssertion(() => Assert.Single(store.List("pagos")), TimeSpan.FromSeconds(10));
+        pagos.Until(() => Assert.Single(store.List("pagos")), TimeSpan.FromSeconds(10));
         pagos.Act(() => pagos.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.finalizar"))).Click());
-        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Vuelto en efectivo")).Click(), TimeSpan.FromSeconds(10));
-        pagos.WaitForAssertion(() => Assert.Equal("1", storage.GetItemAsStringAsync("ordenpago_ready").AsTask().Result), TimeSpan.FromSeconds(10));
+        dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Vuelto en efectivo")).Click(), TimeSpan.FromSeconds(10));
+        pagos.Until(() => Assert.Equal("1", storage.GetItemAsStringAsync("ordenpago_ready").AsTask().Result), TimeSpan.FromSeconds(10));
 
         var orden = screens.Render<OrdenPago>();
-        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.ok"))).Click(), TimeSpan.FromSeconds(10));
+        dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.ok"))).Click(), TimeSpan.FromSeconds(10));
 
-        orden.WaitForAssertion(() =>
+        orden.Until(() =>
         {
             var creada = Assert.Single(store.List("ordenes-pago"));
             Assert.Equal("Pago factura enero", creada["motivo"]?.GetValue<string>());
@@ -240,7 +240,7 @@ public class CustomersScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<VerProveedores>();
-        page.WaitForAssertion(() => Assert.Contains("Distribuidora Norte SA", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Distribuidora Norte SA", page.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("María Gómez", page.Markup);
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("edit")).Click());
 
@@ -259,16 +259,16 @@ public class CustomersScreensTests
         var before = store.List("clientes").Count;
 
         var page = screens.Render<AddCliProv>();
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=Nombre]")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.NotEmpty(page.FindAll("input[name=Nombre]")), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find("input[name=Nombre]").Change("Aserradero Oeste"));
         page.Act(() => page.Find("form").Submit());
-        notifications.WaitForAssertion(() => Assert.Contains(AppHost.T("cliProv.tipoClienteInvalido"), notifications.Markup), TimeSpan.FromSeconds(10));
+        notifications.Until(() => Assert.Contains(AppHost.T("cliProv.tipoClienteInvalido"), notifications.Markup), TimeSpan.FromSeconds(10));
         Assert.Equal(before, store.List("clientes").Count);
 
         page.Act(() => page.FindAll("li.rz-dropdown-item").First(li => li.TextContent.Trim() == "Proveedor").Click());
         page.Act(() => page.Find("form").Submit());
 
-        page.WaitForAssertion(() => Assert.Contains(store.List("clientes"), c =>
+        page.Until(() => Assert.Contains(store.List("clientes"), c =>
             c["nombre"]?.GetValue<string>() == "Aserradero Oeste" && c["tipoCliente"]?.GetValue<decimal>() == 2), TimeSpan.FromSeconds(10));
     }
 
@@ -289,15 +289,15 @@ public class CustomersScreensTests
 
         var page = screens.Render<ImpClientesExcel>();
         page.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromBinary(xlsx.ToArray(), "clientes.xlsx"));
-        page.WaitForAssertion(() => page.FindAll("input.rz-numeric-input")[0].Change("1"), TimeSpan.FromSeconds(10)); // Código
+        page.Until(() => page.FindAll("input.rz-numeric-input")[0].Change("1"), TimeSpan.FromSeconds(10)); // Código
         page.FindAll("input.rz-numeric-input")[3].Change("2"); // Nombre
         page.FindAll("input.rz-numeric-input")[6].Change("3"); // Provincia
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Procesar")).Click());
-        page.WaitForAssertion(() => Assert.False(page.FindAll("button").First(b => b.TextContent.Contains("Importar")).HasAttribute("disabled")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.False(page.FindAll("button").First(b => b.TextContent.Contains("Importar")).HasAttribute("disabled")), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Importar")).Click());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             var nuevo = Assert.Single(store.List("clientes"), c => c["codigo"]?.GetValue<string>() == "C100");
             Assert.Equal("Kiosco Centro", nuevo["nombre"]?.GetValue<string>());
@@ -320,16 +320,16 @@ public class CustomersScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<EditMastersProveedore>(p => p.Add(x => x.Id, 1m));
-        page.WaitForAssertion(() => Assert.Equal("DN-001", page.Find("input[name=codigo]").GetAttribute("value")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal("DN-001", page.Find("input[name=codigo]").GetAttribute("value")), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find("input[name=codigo]").Change(""));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
-        notifications.WaitForAssertion(() => Assert.Contains(AppHost.T("mastersProveedores.debeIngresarCodigo"), notifications.Markup), TimeSpan.FromSeconds(10));
+        notifications.Until(() => Assert.Contains(AppHost.T("mastersProveedores.debeIngresarCodigo"), notifications.Markup), TimeSpan.FromSeconds(10));
         Assert.Equal("DN-001", store.Get("proveedores/master", 1)?["codigo"]?.GetValue<string>());
 
         page.Act(() => page.Find("input[name=codigo]").Change("DN-002"));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
 
-        page.WaitForAssertion(() => Assert.Equal("DN-002", store.Get("proveedores/master", 1)?["codigo"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal("DN-002", store.Get("proveedores/master", 1)?["codigo"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -342,8 +342,8 @@ public class CustomersScreensTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 1L));
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("location_on")).Click(), TimeSpan.FromSeconds(10));
-        dialogs.WaitForAssertion(() => Assert.Contains("San Martín 100, Rosario, Santa Fe", dialogs.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains("location_on")).Click(), TimeSpan.FromSeconds(10));
+        dialogs.Until(() => Assert.Contains("San Martín 100, Rosario, Santa Fe", dialogs.Markup), TimeSpan.FromSeconds(10));
         // Typed as the user's culture writes numbers, as the numeric boxes read them.
         dialogs.Act(() => dialogs.Find("input[name=latitud]").Change((-32.9468m).ToString(System.Globalization.CultureInfo.CurrentCulture)));
         dialogs.Act(() => dialogs.Find("input[name=longitud]").Change((-60.6393m).ToString(System.Globalization.CultureInfo.CurrentCulture)));
@@ -351,7 +351,7 @@ public class CustomersScreensTests
         page.Act(() => page.Find("form").Submit());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             var cliente = store.Get("clientes", 1);
             Assert.Equal(-32.9468m, cliente?["latitud"]?.GetValue<decimal>());

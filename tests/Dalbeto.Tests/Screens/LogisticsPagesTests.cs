@@ -29,30 +29,30 @@ public class LogisticsPagesTests
         var nav = screens.Services.GetRequiredService<NavigationManager>();
 
         var lista = screens.Render<HojasRuta>();
-        lista.WaitForAssertion(() => Assert.Contains("Reparto zona norte", lista.Markup), Wait);
+        lista.Until(() => Assert.Contains("Reparto zona norte", lista.Markup), Wait);
         await lista.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).ClickAsync(new());
         Assert.Equal("add-hoja-ruta", nav.ToBaseRelativePath(nav.Uri));
 
         var alta = screens.Render<AddHojaRuta>();
-        alta.WaitForAssertion(() => Assert.Contains("Fiat Fiorino AB123CD", alta.Markup), Wait);
+        alta.Until(() => Assert.Contains("Fiat Fiorino AB123CD", alta.Markup), Wait);
         var (chofer, vehiculo) = (alta.FindComponents<RadzenDropDown<long?>>()[0], alta.FindComponents<RadzenDropDown<long?>>()[1]);
         await alta.InvokeAsync(() => chofer.Instance.ValueChanged.InvokeAsync(2L));
         await alta.InvokeAsync(() => vehiculo.Instance.ValueChanged.InvokeAsync(2L));
         alta.Act(() => alta.Find("textarea[name=observacion]").Change("Reparto zona sur"));
         alta.Act(() => alta.Find("form").Submit());
 
-        alta.WaitForAssertion(() => Assert.StartsWith("edit-hoja-ruta/", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        alta.Until(() => Assert.StartsWith("edit-hoja-ruta/", nav.ToBaseRelativePath(nav.Uri)), Wait);
         var hoja = Assert.Single(store.List("hojasruta"), h => (string?)h["observacion"] == "Reparto zona sur");
         Assert.Equal($"edit-hoja-ruta/{hoja["id"]}", nav.ToBaseRelativePath(nav.Uri));
         Assert.Equal((1L, 3L), ((long)hoja["pv"]!, (long)hoja["numero"]!));
         Assert.Equal(("Caja", "Renault Kangoo AC456EF"), ((string?)hoja["choferNombre"], (string?)hoja["vehiculoDescripcion"]));
 
         var listada = screens.Render<HojasRuta>();
-        listada.WaitForAssertion(() => Assert.Contains("Reparto zona sur", listada.Markup), Wait);
+        listada.Until(() => Assert.Contains("Reparto zona sur", listada.Markup), Wait);
         var edicion = screens.Render<EditHojaRuta>(p => p.Add(x => x.HojaRutaId, (long)hoja["id"]!));
-        edicion.WaitForAssertion(() => edicion.Find("textarea[name=observacion]").Change("Reparto zona sur y oeste"), Wait);
+        edicion.Until(() => edicion.Find("textarea[name=observacion]").Change("Reparto zona sur y oeste"), Wait);
         edicion.Act(() => edicion.Find("form").Submit());
-        edicion.WaitForAssertion(() => Assert.Equal("Reparto zona sur y oeste", (string?)store.Get("hojasruta", (long)hoja["id"]!)!["observacion"]), Wait);
+        edicion.Until(() => Assert.Equal("Reparto zona sur y oeste", (string?)store.Get("hojasruta", (long)hoja["id"]!)!["observacion"]), Wait);
     }
 
     /// <summary>Nuevo Remito opens the meat note's form with the company as the goods' holder; the
@@ -68,12 +68,12 @@ public class LogisticsPagesTests
         var nav = screens.Services.GetRequiredService<NavigationManager>();
 
         var lista = screens.Render<RemitosCarnicos>();
-        lista.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", lista.Markup), Wait);
+        lista.Until(() => Assert.Contains("Carnicería Don Pedro", lista.Markup), Wait);
         await lista.FindAll("button").First(b => b.TextContent.Contains("Nuevo Remito")).ClickAsync(new());
         Assert.Equal("remito-carnico", nav.ToBaseRelativePath(nav.Uri));
 
         var alta = screens.Render<RemitoCarnico>();
-        alta.WaitForAssertion(() => Assert.Equal("Comercio Demo SRL", alta.Find("input[name=razonSocialTitular]").GetAttribute("value")), Wait);
+        alta.Until(() => Assert.Equal("Comercio Demo SRL", alta.Find("input[name=razonSocialTitular]").GetAttribute("value")), Wait);
         alta.Act(() => alta.Find("input[name=puntoVenta]").Change("1"));
         alta.Act(() => alta.Find("input[name=patente]").Change("AD789GH"));
         alta.Act(() => alta.Find("input[name=cuitReceptor]").Change("30712345674"));
@@ -82,16 +82,16 @@ public class LogisticsPagesTests
         alta.Act(() => alta.Find("input[name=peso]").Change("180"));
         alta.Act(() => alta.Find("form").Submit());
 
-        alta.WaitForAssertion(() => Assert.Equal("remitos-carnicos", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        alta.Until(() => Assert.Equal("remitos-carnicos", nav.ToBaseRelativePath(nav.Uri)), Wait);
         var remito = Assert.Single(store.List("remitos-carnicos"), r => (string?)r["razonSocialReceptor"] == "Frigorífico del Sur");
         Assert.Equal(("PEM", 2L, 20123456786L), ((string?)remito["estado"], (long)remito["nroRemito"]!, (long)remito["cuitTitularMercaderia"]!));
         Assert.Equal(180m, (decimal)remito["mercaderias"]![0]!["peso"]!);
 
         var listado = screens.Render<RemitosCarnicos>();
-        listado.WaitForAssertion(() => listado.FindAll("tr").First(tr => tr.TextContent.Contains("Frigorífico del Sur")).QuerySelector("button[title='Ver detalle']")!.Click(), Wait);
+        listado.Until(() => listado.FindAll("tr").First(tr => tr.TextContent.Contains("Frigorífico del Sur")).QuerySelector("button[title='Ver detalle']")!.Click(), Wait);
         Assert.Equal($"remito-carnico/{remito["id"]}", nav.ToBaseRelativePath(nav.Uri));
         var vista = screens.Render<RemitoCarnico>(p => p.Add(x => x.Id, (long)remito["id"]!));
-        vista.WaitForAssertion(() => Assert.Contains("# 0001-00000002 · PEM", vista.Markup), Wait);
+        vista.Until(() => Assert.Contains("# 0001-00000002 · PEM", vista.Markup), Wait);
         Assert.Equal("Media res", vista.Find("input[name=descripcion]").GetAttribute("value"));
         Assert.NotNull(vista.Find("fieldset").GetAttribute("disabled"));
     }
@@ -108,27 +108,27 @@ public class LogisticsPagesTests
         var nav = screens.Services.GetRequiredService<NavigationManager>();
 
         var lista = screens.Render<RemitosHarineros>();
-        lista.WaitForAssertion(() => Assert.Contains("Panadería La Espiga", lista.Markup), Wait);
+        lista.Until(() => Assert.Contains("Panadería La Espiga", lista.Markup), Wait);
         await lista.FindAll("button").First(b => b.TextContent.Contains("Nuevo Remito")).ClickAsync(new());
         Assert.Equal("remito-harinero", nav.ToBaseRelativePath(nav.Uri));
 
         var alta = screens.Render<RemitoHarinero>();
-        alta.WaitForAssertion(() => Assert.Equal("Comercio Demo SRL", alta.Find("input[name=razonSocialRemitente]").GetAttribute("value")), Wait);
+        alta.Until(() => Assert.Equal("Comercio Demo SRL", alta.Find("input[name=razonSocialRemitente]").GetAttribute("value")), Wait);
         alta.Act(() => alta.Find("input[name=puntoVenta]").Change("1"));
         alta.Act(() => alta.Find("input[name=cuitDestinatario]").Change("30712345674"));
         alta.Act(() => alta.Find("input[name=razonSocialDestinatario]").Change("Molino San José"));
         alta.Act(() => alta.Find("input[name=pesoNeto]").Change("25000"));
         alta.Act(() => alta.Find("form").Submit());
 
-        alta.WaitForAssertion(() => Assert.Equal("remitos-harineros", nav.ToBaseRelativePath(nav.Uri)), Wait);
+        alta.Until(() => Assert.Equal("remitos-harineros", nav.ToBaseRelativePath(nav.Uri)), Wait);
         var remito = Assert.Single(store.List("remitos-harineros"), r => (string?)r["razonSocialDestinatario"] == "Molino San José");
         Assert.Equal(("PEM", 2L, 20123456786L), ((string?)remito["estado"], (long)remito["nroRemito"]!, (long)remito["cuitRemitente"]!));
 
         var listado = screens.Render<RemitosHarineros>();
-        listado.WaitForAssertion(() => listado.FindAll("tr").First(tr => tr.TextContent.Contains("Molino San José")).QuerySelector("button[title='Ver detalle']")!.Click(), Wait);
+        listado.Until(() => listado.FindAll("tr").First(tr => tr.TextContent.Contains("Molino San José")).QuerySelector("button[title='Ver detalle']")!.Click(), Wait);
         Assert.Equal($"remito-harinero/{remito["id"]}", nav.ToBaseRelativePath(nav.Uri));
         var vista = screens.Render<RemitoHarinero>(p => p.Add(x => x.Id, (long)remito["id"]!));
-        vista.WaitForAssertion(() => Assert.Contains("# 0001-00000002 · PEM", vista.Markup), Wait);
+        vista.Until(() => Assert.Contains("# 0001-00000002 · PEM", vista.Markup), Wait);
         Assert.Equal("Molino San José", vista.Find("input[name=razonSocialDestinatario]").GetAttribute("value"));
     }
 
@@ -149,29 +149,29 @@ public class LogisticsPagesTests
         var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
 
         var caja = screens.Render<Facturacion>();
-        caja.WaitForAssertion(() => caja.FindAll("button").First(b => b.GetAttribute("title") == L.T("estacionamiento.configuracion")).Click(), Wait);
+        caja.Until(() => caja.FindAll("button").First(b => b.GetAttribute("title") == L.T("estacionamiento.configuracion")).Click(), Wait);
         Assert.Equal("estacionamiento", nav.ToBaseRelativePath(nav.Uri));
 
         var lote = screens.Render<Estacionamiento>();
-        lote.WaitForAssertion(() => lote.Find("input[name=patente]").Change("ab123cd"), Wait);
+        lote.Until(() => lote.Find("input[name=patente]").Change("ab123cd"), Wait);
         await lote.InvokeAsync(() => lote.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(8L));
         lote.Act(() => lote.Find("form").Submit());
-        lote.WaitForAssertion(() => Assert.Contains("AB123CD", lote.Find("table").TextContent), Wait);
+        lote.Until(() => Assert.Contains("AB123CD", lote.Find("table").TextContent), Wait);
         var auto = Assert.Single(store.List("estacionamiento"));
         Assert.Equal("Auto", (string?)auto["tipoVehiculo"]);
         store.Update("estacionamiento", (long)auto["id"]!, new JsonObject { ["fecha"] = DateTime.Now.AddMinutes(-90).ToString("s") });
         // The entry's list reload re-renders the form meanwhile.
-        lote.WaitForAssertion(() => lote.Find("input[name=patente]").Change("AC456EF"), Wait);
-        lote.WaitForAssertion(() => lote.Find("form").Submit(), Wait);
-        lote.WaitForAssertion(() => Assert.Contains("AC456EF", lote.Find("table").TextContent), Wait);
+        lote.Until(() => lote.Find("input[name=patente]").Change("AC456EF"), Wait);
+        lote.Until(() => lote.Find("form").Submit(), Wait);
+        lote.Until(() => Assert.Contains("AC456EF", lote.Find("table").TextContent), Wait);
 
         foreach (var (patente, importe) in new[] { ("AB123CD", 1750m), ("AC456EF", 400m) })
         {
             var salida = screens.Render<Estacionamiento>();
-            salida.WaitForAssertion(() => salida.FindAll("tr").First(tr => tr.TextContent.Contains(patente)).QuerySelector("button")!.Click(), Wait);
+            salida.Until(() => salida.FindAll("tr").First(tr => tr.TextContent.Contains(patente)).QuerySelector("button")!.Click(), Wait);
             Assert.StartsWith("facturacion?estId=", nav.ToBaseRelativePath(nav.Uri));
             var factura = screens.Render<Facturacion>();
-            factura.WaitForAssertion(() => Assert.DoesNotContain(store.List("estacionamiento"), e => (string?)e["patente"] == patente), Wait);
+            factura.Until(() => Assert.DoesNotContain(store.List("estacionamiento"), e => (string?)e["patente"] == patente), Wait);
             var linea = store.List("renglones_pendientes").Last();
             Assert.Contains(patente, (string?)linea["descripcion"]);
             Assert.Equal((importe, 8L), ((decimal)linea["precio"]!, (long)linea["idArticulo"]!));

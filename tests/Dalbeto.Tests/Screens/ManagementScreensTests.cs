@@ -19,16 +19,16 @@ public class ManagementScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<Notas>();
-        page.WaitForAssertion(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), TimeSpan.FromSeconds(10));
 
         var dialog = screens.Render<NotaDialog>();
         dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
-        dialog.WaitForAssertion(() => Assert.Contains(AppHost.T("notas.debeIngresarTexto"), dialog.Markup));
+        dialog.Until(() => Assert.Contains(AppHost.T("notas.debeIngresarTexto"), dialog.Markup));
         Assert.Equal(2, store.List("notas").Count);
 
         dialog.Act(() => dialog.Find("textarea").Change("Llamar al técnico"));
         dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
-        dialog.WaitForAssertion(() => Assert.Contains(store.List("notas"), n => n["nota"]?.ToString() == "Llamar al técnico"), TimeSpan.FromSeconds(10));
+        dialog.Until(() => Assert.Contains(store.List("notas"), n => n["nota"]?.ToString() == "Llamar al técnico"), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
 
@@ -42,18 +42,18 @@ public class ManagementScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<Notas>();
-        page.WaitForAssertion(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("edit")).Click());
-        page.WaitForAssertion(() => page.Find(".rz-dialog textarea").Change("Pedir yerba y azúcar"), TimeSpan.FromSeconds(10));
+        page.Until(() => page.Find(".rz-dialog textarea").Change("Pedir yerba y azúcar"), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll(".rz-dialog button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
-        page.WaitForAssertion(() => Assert.Contains("Pedir yerba y azúcar", page.Find(".rz-data-grid").TextContent), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Pedir yerba y azúcar", page.Find(".rz-data-grid").TextContent), TimeSpan.FromSeconds(10));
         Assert.Equal("Pedir yerba y azúcar", store.Get("notas", 1)!["nota"]?.ToString());
 
         var tarea = screens.Render<EditTarea>(p => p.Add(x => x.Id, 1));
-        tarea.WaitForAssertion(() => Assert.Contains("Contar la caja chica", tarea.Markup), TimeSpan.FromSeconds(10));
+        tarea.Until(() => Assert.Contains("Contar la caja chica", tarea.Markup), TimeSpan.FromSeconds(10));
         tarea.Act(() => tarea.Find("textarea").Change("Contar la caja chica y la grande"));
         tarea.Act(() => tarea.Find("form").Submit());
-        tarea.WaitForAssertion(() => Assert.Equal("Contar la caja chica y la grande", store.Get("tareas", 1)!["nota"]?.ToString()), TimeSpan.FromSeconds(10));
+        tarea.Until(() => Assert.Equal("Contar la caja chica y la grande", store.Get("tareas", 1)!["nota"]?.ToString()), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
 
@@ -67,11 +67,11 @@ public class ManagementScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var dialog = screens.Render<AddTarea>();
-        dialog.WaitForAssertion(() => Assert.Contains("Pendiente", dialog.Markup), TimeSpan.FromSeconds(10));
+        dialog.Until(() => Assert.Contains("Pendiente", dialog.Markup), TimeSpan.FromSeconds(10));
         dialog.Act(() => dialog.Find("textarea").Change("Reponer bolsas"));
         dialog.Act(() => dialog.Find("form").Submit());
 
-        dialog.WaitForAssertion(() =>
+        dialog.Until(() =>
         {
             var tarea = Assert.Single(store.List("tareas"), t => t["nota"]?.ToString() == "Reponer bolsas");
             Assert.Equal("Pendiente", tarea["estado"]?.ToString());
@@ -90,7 +90,7 @@ public class ManagementScreensTests
 
         var page = screens.Render<HojasRuta>();
 
-        page.WaitForAssertion(() => Assert.Contains("Reparto zona norte", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Reparto zona norte", page.Markup), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
 
@@ -104,17 +104,17 @@ public class ManagementScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var edit = screens.Render<EditHojaRuta>(p => p.Add(x => x.HojaRutaId, 2));
-        edit.WaitForAssertion(() => Assert.Contains("María Gómez", edit.Markup), TimeSpan.FromSeconds(10));
+        edit.Until(() => Assert.Contains("María Gómez", edit.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("Juan Pérez", edit.Markup);
         edit.FindAll(".rz-data-grid")[0].QuerySelectorAll("tbody .rz-chkbox-box")[0].Click();
         edit.Act(() => edit.FindAll("button").First(b => b.TextContent.Contains("chevron_right")).Click());
         edit.Act(() => edit.Find("form").Submit());
-        edit.WaitForAssertion(() => Assert.Contains(store.List("hojasruta_paradas"),
+        edit.Until(() => Assert.Contains(store.List("hojasruta_paradas"),
             p => p["idHojaRuta"]?.ToString() == "2" && p["idMovimiento"]?.ToString() == "2"), TimeSpan.FromSeconds(10));
         Assert.Equal(1, (int)store.Get("hojasruta", 2)!["cantParadas"]!);
 
         var map = screens.Render<MapaHojaRuta>(p => p.Add(x => x.HojaRutaId, 1));
-        map.WaitForAssertion(() => Assert.Contains("Juan Pérez", map.Markup), TimeSpan.FromSeconds(10));
+        map.Until(() => Assert.Contains("Juan Pérez", map.Markup), TimeSpan.FromSeconds(10));
         for (var i = 0; i < 50 && screens.JSInterop.Invocations["mapHojaRuta.initMap"].Count == 0; i++) await Task.Delay(100);
         var located = Assert.IsAssignableFrom<IEnumerable<Dalbeto.Shared.Models.DTOs.ClienteMapaDto>>(Assert.Single(screens.JSInterop.Invocations["mapHojaRuta.initMap"]).Arguments[0]);
         Assert.Equal(-32.9468m, Assert.Single(located).Latitud);
@@ -131,15 +131,15 @@ public class ManagementScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var sinMesa = screens.Render<EditReserva>();
-        sinMesa.WaitForAssertion(() => sinMesa.Find("form"), TimeSpan.FromSeconds(10));
+        sinMesa.Until(() => sinMesa.Find("form"), TimeSpan.FromSeconds(10));
         sinMesa.Act(() => sinMesa.Find("form").Submit());
-        sinMesa.WaitForAssertion(() => Assert.Contains(AppHost.T("reservas.debeSeleccionarMesa"), sinMesa.Markup));
+        sinMesa.Until(() => Assert.Contains(AppHost.T("reservas.debeSeleccionarMesa"), sinMesa.Markup));
 
         var inicio = DateTime.Today.AddDays(1).AddHours(21);
         var conMesa = screens.Render<EditReserva>(p => p.Add(x => x.id_mesa, 2).Add(x => x.fecha_inicial, inicio));
-        conMesa.WaitForAssertion(() => conMesa.Find("form"), TimeSpan.FromSeconds(10));
+        conMesa.Until(() => conMesa.Find("form"), TimeSpan.FromSeconds(10));
         conMesa.Act(() => conMesa.Find("form").Submit());
-        conMesa.WaitForAssertion(() =>
+        conMesa.Until(() =>
         {
             var reserva = Assert.Single(store.List("reservas"));
             Assert.Equal("2", reserva["idMesa"]?.ToString());
@@ -157,9 +157,9 @@ public class ManagementScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<Glistados>();
-        page.WaitForAssertion(() => Assert.Contains("Ventas", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Ventas", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find(".rz-row-toggler").Click());
-        page.WaitForAssertion(() => Assert.Contains("Ventas por día", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Ventas por día", page.Markup), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
 
@@ -174,12 +174,12 @@ public class ManagementScreensTests
         screens.JSInterop.Setup<Radzen.Blazor.Rendering.Rect>("Radzen.createChart", _ => true).SetResult(new Radzen.Blazor.Rendering.Rect { Width = 600, Height = 400 });
 
         var page = screens.Render<Estadisticas>();
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("estadisticas.totalPeriodo"), page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(AppHost.T("estadisticas.totalPeriodo"), page.Markup), TimeSpan.FromSeconds(10));
         page.FindAll(".rz-datepicker input")[0].Change("01/01/2025");
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("estadisticas.buscar"))).Click());
 
         // The seed's two sales of 10/01/2025: 3400 and 1100.
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             var kpis = page.FindAll(".kpi-card").Select(c => c.TextContent).ToList();
             Assert.Contains(kpis, k => k.Contains(AppHost.T("estadisticas.totalPeriodo")) && k.Contains(4500m.ToString("N0")));
@@ -199,11 +199,11 @@ public class ManagementScreensTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<RemitosHarineros>();
-        page.WaitForAssertion(() => Assert.Contains("Panadería La Espiga", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Panadería La Espiga", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find("button[title=Emitir]").Click());
-        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Emitir")).Click());
+        dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Emitir")).Click());
 
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Equal("EMI", store.Get("remitos-harineros", 1)!["estado"]?.ToString());
             Assert.Empty(page.FindAll("button[title=Emitir]"));
@@ -220,11 +220,11 @@ public class ManagementScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<RemitosCarnicos>();
-        page.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == "EMI").Click());
-        page.WaitForAssertion(() => Assert.DoesNotContain("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.DoesNotContain("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == "PEM").Click());
-        page.WaitForAssertion(() => Assert.Contains("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Carnicería Don Pedro", page.Markup), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
 
@@ -240,21 +240,21 @@ public class ManagementScreensTests
         var notifications = screens.Render<RadzenNotification>();
 
         var page = screens.Render<DisenadorMesas>();
-        page.WaitForAssertion(() => Assert.Contains("Planta baja", page.Find(".piso-tab").TextContent), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Planta baja", page.Find(".piso-tab").TextContent), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find(".rz-numeric input").Change("1000"));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesas.guardarTodo"))).Click());
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Equal("1000", store.Get("mesas_pisos", 1)!["ancho"]?.ToString());
             Assert.Contains(AppHost.T("disenadorMesas.todoGuardado"), notifications.Markup);
         }, TimeSpan.FromSeconds(10));
 
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesas.nuevoPiso"))).Click());
-        dialogs.WaitForAssertion(() => dialogs.Find("input").Change("Terraza"));
+        dialogs.Until(() => dialogs.Find("input").Change("Terraza"));
         dialogs.Act(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("disenadorMesasDialogPiso.guardar"))).Click());
 
-        page.WaitForAssertion(() => Assert.Contains(store.List("mesas_pisos"), p => p["nombre"]?.ToString() == "Terraza"), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Contains("Terraza", page.Find(".piso-tab.active").TextContent), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(store.List("mesas_pisos"), p => p["nombre"]?.ToString() == "Terraza"), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Terraza", page.Find(".piso-tab.active").TextContent), TimeSpan.FromSeconds(10));
         await BackgroundRefreshAsync();
     }
 

@@ -20,13 +20,13 @@ public class MovementPagesTests
     private static string? Field(JsonObject? row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
 
     private static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click(), Wait);
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click(), Wait);
 
     /// <summary>The payments step has loaded once its amount offers what is still missing.</summary>
     private static IRenderedComponent<PagosMovimientos> RenderPagos(BunitContext screens)
     {
         var pagos = screens.Render<PagosMovimientos>();
-        pagos.WaitForAssertion(() => Assert.DoesNotMatch("^0([.,]0+)?$", pagos.Find("input.rz-numeric-input").GetAttribute("value") ?? "0"), Wait);
+        pagos.Until(() => Assert.DoesNotMatch("^0([.,]0+)?$", pagos.Find("input.rz-numeric-input").GetAttribute("value") ?? "0"), Wait);
         return pagos;
     }
 
@@ -45,25 +45,25 @@ public class MovementPagesTests
         store.Add("pagos", new JsonObject { ["idTipoPago"] = 3, ["nombre"] = "Transferencia", ["importe"] = 99 });
 
         var ingreso = screens.Render<IngresoCaja>();
-        ingreso.WaitForAssertion(() => ingreso.Find("textarea").Change("Aporte para cambio"), Wait);
+        ingreso.Until(() => ingreso.Find("textarea").Change("Aporte para cambio"), Wait);
         ingreso.Act(() => ingreso.Find("input.rz-numeric-input").Change("1500"));
         ingreso.Act(() => ingreso.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
-        ingreso.WaitForAssertion(() => Assert.EndsWith("/pagos-movimientos?total=1500&clear=true&origen=ingreso-caja", nav.Uri), Wait);
+        ingreso.Until(() => Assert.EndsWith("/pagos-movimientos?total=1500&clear=true&origen=ingreso-caja", nav.Uri), Wait);
 
         var pagos = RenderPagos(screens);
-        pagos.WaitForAssertion(() => Assert.Empty(store.List("pagos")), Wait);
+        pagos.Until(() => Assert.Empty(store.List("pagos")), Wait);
         // The amount offered is what is still missing: the whole total.
         Click(pagos, "Efectivo");
-        pagos.WaitForAssertion(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
+        pagos.Until(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
         Assert.Contains(store.List("pagos"), p => Field(p, "importe") == "1500");
         Click(pagos, AppHost.T("botones.finalizar"));
-        pagos.WaitForAssertion(() => Assert.EndsWith("/ingreso-caja", nav.Uri), Wait);
+        pagos.Until(() => Assert.EndsWith("/ingreso-caja", nav.Uri), Wait);
         Assert.Equal(1, await storage.GetItemAsync<int?>("pagos_ready"));
 
         var dialog = screens.Render<RadzenDialog>();
         ingreso = screens.Render<IngresoCaja>();
-        dialog.WaitForAssertion(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.confirmar"))).Click(), Wait);
-        ingreso.WaitForAssertion(() => Assert.EndsWith("/ingresos-cajas", nav.Uri), Wait);
+        dialog.Until(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.confirmar"))).Click(), Wait);
+        ingreso.Until(() => Assert.EndsWith("/ingresos-cajas", nav.Uri), Wait);
         var mov = Assert.Single(store.List("caja-movimientos"), m => Field(m, "observacion") == "Aporte para cambio");
         Assert.Equal(("I", "1500"), (Field(mov, "tipo"), Field(mov, "total")));
         var pago = Assert.Single(store.List("pagos_movimientos"), p => Field(p, "idMovimiento") == Field(mov, "id"));
@@ -71,9 +71,9 @@ public class MovementPagesTests
         Assert.Empty(store.List("pagos"));
 
         var lista = screens.Render<IngresosCaja>();
-        lista.WaitForAssertion(() => Assert.Contains("Aporte para cambio", lista.Markup), Wait);
+        lista.Until(() => Assert.Contains("Aporte para cambio", lista.Markup), Wait);
         var caja = screens.Render<CajaMovimientos>();
-        caja.WaitForAssertion(() => Assert.Contains("Aporte para cambio", caja.Markup), Wait);
+        caja.Until(() => Assert.Contains("Aporte para cambio", caja.Markup), Wait);
     }
 
     [Fact]
@@ -91,10 +91,10 @@ public class MovementPagesTests
         nav.NavigateTo("pagos-movimientos?total=200&clear=true&origen=recibo");
         var pagos = RenderPagos(screens);
         Click(pagos, "Retenciones");
-        pagos.WaitForAssertion(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
+        pagos.Until(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
         Click(pagos, AppHost.T("botones.finalizar"));
 
-        pagos.WaitForAssertion(() => Assert.EndsWith("/cargar-retenciones", nav.Uri), Wait);
+        pagos.Until(() => Assert.EndsWith("/cargar-retenciones", nav.Uri), Wait);
         Assert.Equal(200m, await storage.GetItemAsync<decimal>("pago_retenciones_total"));
         Assert.Equal(ApiServer.Store.IdOf(store.List("pagos")[0]), await storage.GetItemAsync<long>("pago_retenciones_id"));
     }
@@ -111,34 +111,34 @@ public class MovementPagesTests
         var nav = screens.Services.GetRequiredService<NavigationManager>();
 
         var caja = screens.Render<CajaMovimientos>();
-        caja.WaitForAssertion(() => caja.FindAll("button").First(b => b.InnerHtml.Contains(">remove<")).Click(), Wait);
+        caja.Until(() => caja.FindAll("button").First(b => b.InnerHtml.Contains(">remove<")).Click(), Wait);
         Assert.EndsWith("/egreso-caja", nav.Uri);
 
         var egreso = screens.Render<EgresoCaja>();
-        egreso.WaitForAssertion(() => egreso.Find("textarea").Change("Pago al fletero"), Wait);
+        egreso.Until(() => egreso.Find("textarea").Change("Pago al fletero"), Wait);
         egreso.Act(() => egreso.Find("input.rz-numeric-input").Change("300"));
         egreso.Act(() => egreso.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
-        egreso.WaitForAssertion(() => Assert.EndsWith("/pagos-movimientos?total=300&clear=true&origen=egreso-caja", nav.Uri), Wait);
+        egreso.Until(() => Assert.EndsWith("/pagos-movimientos?total=300&clear=true&origen=egreso-caja", nav.Uri), Wait);
 
         var pagos = RenderPagos(screens);
         Click(pagos, "Efectivo");
-        pagos.WaitForAssertion(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
+        pagos.Until(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
         Click(pagos, AppHost.T("botones.finalizar"));
-        pagos.WaitForAssertion(() => Assert.EndsWith("/egreso-caja", nav.Uri), Wait);
+        pagos.Until(() => Assert.EndsWith("/egreso-caja", nav.Uri), Wait);
 
         var dialog = screens.Render<RadzenDialog>();
         var avisos = screens.Render<RadzenNotification>();
         screens.Render<EgresoCaja>();
-        dialog.WaitForAssertion(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.confirmar"))).Click(), Wait);
-        avisos.WaitForAssertion(() => Assert.Contains(AppHost.T("egresoCaja.exitoNro").Split('{')[0], avisos.Markup), Wait);
+        dialog.Until(() => dialog.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.confirmar"))).Click(), Wait);
+        avisos.Until(() => Assert.Contains(AppHost.T("egresoCaja.exitoNro").Split('{')[0], avisos.Markup), Wait);
         Assert.EndsWith("/caja-movimientos", nav.Uri);
         var mov = Assert.Single(store.List("caja-movimientos"), m => Field(m, "tipo") == "E");
         Assert.Equal(("300", "Pago al fletero"), (Field(mov, "total"), Field(mov, "observacion")));
 
         caja = screens.Render<CajaMovimientos>();
-        caja.WaitForAssertion(() => Assert.Contains("Pago al fletero", caja.Markup), Wait);
+        caja.Until(() => Assert.Contains("Pago al fletero", caja.Markup), Wait);
         caja.Act(() => caja.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("caja.egresos"))).Click());
-        caja.WaitForAssertion(() => Assert.DoesNotContain("Cambio inicial", caja.Markup), Wait);
+        caja.Until(() => Assert.DoesNotContain("Cambio inicial", caja.Markup), Wait);
         Assert.Contains("Pago al fletero", caja.Markup);
     }
 
@@ -164,38 +164,38 @@ public class MovementPagesTests
         Assert.EndsWith("/deposito-bancario", nav.Uri);
 
         var form = screens.Render<DepositoBancario>();
-        form.WaitForAssertion(() => form.FindAll("li").First(li => li.TextContent.Contains("Cuenta corriente")).Click(), Wait);
+        form.Until(() => form.FindAll("li").First(li => li.TextContent.Contains("Cuenta corriente")).Click(), Wait);
         form.Act(() => form.Find("textarea").Change("Depósito de la tarde"));
         form.Act(() => form.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.siguiente"))).Click());
-        form.WaitForAssertion(() => Assert.EndsWith("/pagos-deposito", nav.Uri), Wait);
+        form.Until(() => Assert.EndsWith("/pagos-deposito", nav.Uri), Wait);
 
         var pagos = screens.Render<PagosDeposito>();
         void Pagar(string tipo)
         {
-            pagos.WaitForAssertion(() => pagos.Find("input.rz-numeric-input").Change("1000"), Wait);
+            pagos.Until(() => pagos.Find("input.rz-numeric-input").Change("1000"), Wait);
             pagos.FindAll("div.rz-card").Last(c => c.TextContent.Contains(tipo)).QuerySelector("button")!.Click();
         }
         // Each line is added once the screen shows the total with the line before.
         Pagar("Efectivo");
-        pagos.WaitForAssertion(() => Assert.Contains("$ 1.000,00", pagos.Markup), Wait);
+        pagos.Until(() => Assert.Contains("$ 1.000,00", pagos.Markup), Wait);
         // A card line goes in at 0 whatever is typed: its amount comes from the coupons chosen next.
         Pagar("Visa");
-        pagos.WaitForAssertion(() => Assert.Equal(2, store.List("pagos").Count), Wait);
+        pagos.Until(() => Assert.Equal(2, store.List("pagos").Count), Wait);
         Click(pagos, AppHost.T("botones.finalizar"));
-        pagos.WaitForAssertion(() => Assert.EndsWith("/cupones-deposito", nav.Uri), Wait);
+        pagos.Until(() => Assert.EndsWith("/cupones-deposito", nav.Uri), Wait);
 
         var cupones = screens.Render<CuponesDeposito>();
-        cupones.WaitForAssertion(() => cupones.FindAll("tr").First(r => r.TextContent.Contains("0002")).QuerySelector("button")!.Click(), Wait);
+        cupones.Until(() => cupones.FindAll("tr").First(r => r.TextContent.Contains("0002")).QuerySelector("button")!.Click(), Wait);
         Click(cupones, AppHost.T("botones.siguiente"));
-        cupones.WaitForAssertion(() => Assert.EndsWith("/pagos-deposito", nav.Uri), Wait);
+        cupones.Until(() => Assert.EndsWith("/pagos-deposito", nav.Uri), Wait);
 
         pagos = screens.Render<PagosDeposito>();
         Click(pagos, AppHost.T("botones.finalizar"));
-        pagos.WaitForAssertion(() => Assert.EndsWith("/deposito-bancario", nav.Uri), Wait);
+        pagos.Until(() => Assert.EndsWith("/deposito-bancario", nav.Uri), Wait);
 
         var avisos = screens.Render<RadzenNotification>();
         screens.Render<DepositoBancario>();
-        avisos.WaitForAssertion(() => Assert.Contains(AppHost.T("depositoBancario.exitoNro").Split('{')[0], avisos.Markup), Wait);
+        avisos.Until(() => Assert.Contains(AppHost.T("depositoBancario.exitoNro").Split('{')[0], avisos.Markup), Wait);
         Assert.EndsWith("/depositos-bancarios", nav.Uri);
         var deposito = Assert.Single(store.List("depositosbancarios"), d => Field(d, "observacion") == "Depósito de la tarde");
         Assert.Equal(("2000", "Cuenta corriente"), (Field(deposito, "total"), Field(deposito, "cuentaBancariaNombre")));
@@ -203,7 +203,7 @@ public class MovementPagesTests
         Assert.Equal("true", Field(store.Get("cupones_tarjetas", ApiServer.Store.IdOf(cupon)!.Value), "estado"));
 
         depositos = screens.Render<DepositosBancarios>();
-        depositos.WaitForAssertion(() => Assert.Contains("Depósito de la tarde", depositos.Markup), Wait);
+        depositos.Until(() => Assert.Contains("Depósito de la tarde", depositos.Markup), Wait);
     }
 
     [Fact]
@@ -218,21 +218,21 @@ public class MovementPagesTests
 
         IRenderedComponent<VerMovimiento> Ver<T>(IRenderedComponent<T> lista, string title) where T : IComponent
         {
-            lista.WaitForAssertion(() => lista.Find($"button[title='{title}']").Click(), Wait);
+            lista.Until(() => lista.Find($"button[title='{title}']").Click(), Wait);
             return screens.Render<VerMovimiento>(p => p.Add(x => x.Id, long.Parse(nav.Uri.Split('/').Last())));
         }
 
         var recibo = Ver(screens.Render<Recibos>(), AppHost.T("botones.ver"));
-        recibo.WaitForAssertion(() => Assert.Contains("María Gómez", recibo.Markup), Wait);
+        recibo.Until(() => Assert.Contains("María Gómez", recibo.Markup), Wait);
         Assert.Contains("0001-00000001", recibo.Markup);
         Assert.Contains("Efectivo", recibo.Markup);
 
         var ajuste = Ver(screens.Render<AjustesStock>(), AppHost.T("botones.ver"));
-        ajuste.WaitForAssertion(() => Assert.Contains("Té en saquitos x25", ajuste.Markup), Wait);
+        ajuste.Until(() => Assert.Contains("Té en saquitos x25", ajuste.Markup), Wait);
         Assert.Contains("Rotura de envase", ajuste.Markup);
 
         var cheque = Ver(screens.Render<VistaCheques>(), AppHost.T("vistaCheques.verMovimiento"));
-        cheque.WaitForAssertion(() => Assert.Contains("Cheque de terceros", cheque.Markup), Wait);
+        cheque.Until(() => Assert.Contains("Cheque de terceros", cheque.Markup), Wait);
         Assert.Contains("Juan Pérez", cheque.Markup);
     }
 }

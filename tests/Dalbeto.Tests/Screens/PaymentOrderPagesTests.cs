@@ -21,15 +21,15 @@ public class PaymentOrderPagesTests
     private static string? Field(JsonObject? row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
 
     private static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click(), Wait);
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click(), Wait);
 
     /// <summary>Waits until the page's loading has filled its (nth) amount field with that value.</summary>
     private static void Loaded<T>(IRenderedComponent<T> page, string value, int n = 0) where T : IComponent =>
-        page.WaitForAssertion(() => Assert.EndsWith(value, page.FindAll("input.rz-numeric-input")[n].GetAttribute("value")), Wait);
+        page.Until(() => Assert.EndsWith(value, page.FindAll("input.rz-numeric-input")[n].GetAttribute("value")), Wait);
 
     /// <summary>Types a value into the page's nth amount field, again if a render replaced it meanwhile.</summary>
     private static void Type<T>(IRenderedComponent<T> page, string value, int n = 0) where T : IComponent =>
-        page.WaitForAssertion(() => page.FindAll("input.rz-numeric-input")[n].Change(value), Wait);
+        page.Until(() => page.FindAll("input.rz-numeric-input")[n].Change(value), Wait);
 
     private sealed record App(ApiServer.Store Store, BunitContext Screens, NavigationManager Nav, ILocalStorageService Storage);
 
@@ -49,7 +49,7 @@ public class PaymentOrderPagesTests
     private static void Back<T>(App app, IRenderedComponent<T> page) where T : IComponent
     {
         Click(page, AppHost.T("botones.siguiente"));
-        page.WaitForAssertion(() => Assert.EndsWith("/pagos-ordenpago", app.Nav.Uri), Wait);
+        page.Until(() => Assert.EndsWith("/pagos-ordenpago", app.Nav.Uri), Wait);
     }
 
     /// <summary>Back on the order's payments, Finalizar leads to the order, whose confirmation
@@ -59,10 +59,10 @@ public class PaymentOrderPagesTests
         var dialogs = app.Screens.Render<RadzenDialog>();
         var pagos = app.Screens.Render<PagosOrdenPago>();
         Click(pagos, AppHost.T("botones.finalizar"));
-        pagos.WaitForAssertion(() => Assert.EndsWith("/ordenpago", app.Nav.Uri), Wait);
+        pagos.Until(() => Assert.EndsWith("/ordenpago", app.Nav.Uri), Wait);
         var orden = app.Screens.Render<OrdenPago>();
-        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.ok"))).Click(), Wait);
-        orden.WaitForAssertion(() => Assert.EndsWith("/ordenes-pago", app.Nav.Uri), Wait);
+        dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.ok"))).Click(), Wait);
+        orden.Until(() => Assert.EndsWith("/ordenes-pago", app.Nav.Uri), Wait);
         return Assert.Single(app.Store.List("ordenes-pago"));
     }
 
@@ -75,12 +75,12 @@ public class PaymentOrderPagesTests
         await app.Storage.SetItemAsync("ordenpago_total", total);
         await app.Storage.SetItemAsync("ordenpago_neto", total);
         var pagos = app.Screens.Render<PagosOrdenPago>();
-        pagos.WaitForAssertion(() => Assert.NotEmpty(pagos.FindAll("div.rz-card")), Wait);
+        pagos.Until(() => Assert.NotEmpty(pagos.FindAll("div.rz-card")), Wait);
         if (!pagos.Markup.Contains(tipoPago)) pagos.Find(".rz-pager-next").Click();
-        pagos.WaitForAssertion(() => pagos.FindAll("div.rz-card").Last(c => c.TextContent.Contains(tipoPago)).QuerySelector("button")!.Click(), Wait);
-        pagos.WaitForAssertion(() => Assert.Single(app.Store.List("pagos")), Wait);
+        pagos.Until(() => pagos.FindAll("div.rz-card").Last(c => c.TextContent.Contains(tipoPago)).QuerySelector("button")!.Click(), Wait);
+        pagos.Until(() => Assert.Single(app.Store.List("pagos")), Wait);
         Click(pagos, AppHost.T("botones.finalizar"));
-        pagos.WaitForAssertion(() => Assert.EndsWith(ruta, app.Nav.Uri), Wait);
+        pagos.Until(() => Assert.EndsWith(ruta, app.Nav.Uri), Wait);
         await paso();
         return CreateOrder(app);
     }
@@ -89,22 +89,22 @@ public class PaymentOrderPagesTests
     public Task A_payment_order_takes_the_pending_entry_picked_as_its_total_settles_it_and_is_listed() => WithApp(async app =>
     {
         var orden = app.Screens.Render<OrdenPago>();
-        orden.WaitForAssertion(() => orden.Find("textarea"), Wait);
+        orden.Until(() => orden.Find("textarea"), Wait);
         await orden.InvokeAsync(() => orden.FindComponent<RadzenDropDownDataGrid<decimal?>>().Instance.ValueChanged.InvokeAsync(3m));
         orden.Act(() => orden.Find("textarea").Change("Pago factura enero"));
         Click(orden, AppHost.T("botones.siguiente"));
-        orden.WaitForAssertion(() => Assert.EndsWith("/ordenpago-ctacte", app.Nav.Uri), Wait);
+        orden.Until(() => Assert.EndsWith("/ordenpago-ctacte", app.Nav.Uri), Wait);
 
         var ctacte = app.Screens.Render<OrdenPagoCtaCte>();
-        ctacte.WaitForAssertion(() => ctacte.FindAll("td").First(td => td.TextContent.Contains("2.500,00")).Click(), Wait);
+        ctacte.Until(() => ctacte.FindAll("td").First(td => td.TextContent.Contains("2.500,00")).Click(), Wait);
         Click(ctacte, AppHost.T("botones.siguiente"));
-        ctacte.WaitForAssertion(() => Assert.EndsWith("/pagos-ordenpago", app.Nav.Uri), Wait);
+        ctacte.Until(() => Assert.EndsWith("/pagos-ordenpago", app.Nav.Uri), Wait);
         Assert.Equal(2500m, await app.Storage.GetItemAsync<decimal>("ordenpago_total"));
 
         var pagos = app.Screens.Render<PagosOrdenPago>();
-        pagos.WaitForAssertion(() => Assert.Contains("$ 2.500,00", pagos.Markup), Wait);
+        pagos.Until(() => Assert.Contains("$ 2.500,00", pagos.Markup), Wait);
         Click(pagos, AppHost.T("botones.seleccionar"));
-        pagos.WaitForAssertion(() => Assert.Equal("2500", Field(Assert.Single(app.Store.List("pagos")), "importe")), Wait);
+        pagos.Until(() => Assert.Equal("2500", Field(Assert.Single(app.Store.List("pagos")), "importe")), Wait);
         var creada = CreateOrder(app);
 
         Assert.Equal(("2500", "2500", "Pago factura enero"), (Field(creada, "importeTotal"), Field(creada, "total"), Field(creada, "motivo")));
@@ -112,7 +112,7 @@ public class PaymentOrderPagesTests
         Assert.Equal(("true", Field(creada, "id")), (Field(entrada, "estado"), Field(entrada, "idRecibo")));
         Assert.DoesNotContain(app.Store.List("ctas-ctes"), c => Field(c, "idCliprov") == "3" && Field(c, "estado") != "true");
         var lista = app.Screens.Render<OrdenesPago>();
-        lista.WaitForAssertion(() => Assert.Contains("Pago factura enero", lista.Markup), Wait);
+        lista.Until(() => Assert.Contains("Pago factura enero", lista.Markup), Wait);
         Assert.Contains($"0001-{long.Parse(Field(creada, "numero")!):00000000}", lista.Markup);
         Assert.Contains("Pago con cheque propio", lista.Markup);
     });
@@ -127,7 +127,7 @@ public class PaymentOrderPagesTests
             await cheques.InvokeAsync(() => cheques.FindComponent<RadzenDropDown<long>>().Instance.ValueChanged.InvokeAsync(1L));
             cheques.Act(() => cheques.Find("input.rz-textbox").Change("00700002"));
             Click(cheques, AppHost.T("botones.agregar"));
-            cheques.WaitForAssertion(() => Assert.Equal("2500", Field(Assert.Single(app.Store.List("cheques")), "importe")), Wait);
+            cheques.Until(() => Assert.Equal("2500", Field(Assert.Single(app.Store.List("cheques")), "importe")), Wait);
             Back(app, cheques);
         });
 
@@ -147,7 +147,7 @@ public class PaymentOrderPagesTests
             await transferencias.InvokeAsync(() => transferencias.FindComponent<RadzenDropDown<long>>().Instance.ValueChanged.InvokeAsync(2L));
             transferencias.Act(() => transferencias.Find("input.rz-textbox").Change("TRF-778"));
             Click(transferencias, AppHost.T("botones.agregar"));
-            transferencias.WaitForAssertion(() => Assert.Contains("TRF-778", transferencias.Markup), Wait);
+            transferencias.Until(() => Assert.Contains("TRF-778", transferencias.Markup), Wait);
             Back(app, transferencias);
         });
 
@@ -162,7 +162,7 @@ public class PaymentOrderPagesTests
         var creada = await OrderPaidWith(app, "Cheque de terceros", 15000, "/cheques-terceros", () =>
         {
             var terceros = app.Screens.Render<ChequesTerceros>();
-            terceros.WaitForAssertion(() => terceros.FindAll("td").First(td => td.TextContent.Contains("00012345")).Click(), Wait);
+            terceros.Until(() => terceros.FindAll("td").First(td => td.TextContent.Contains("00012345")).Click(), Wait);
             Back(app, terceros);
             return Task.CompletedTask;
         });
@@ -171,8 +171,8 @@ public class PaymentOrderPagesTests
         Assert.Equal("15000", Field(Assert.Single(app.Store.List("pagos_movimientos"), p => Field(p, "idMovimiento") == Field(creada, "id")), "importe"));
         Assert.Empty(app.Store.List("cheques/terceros/disponibles"));
         var vista = app.Screens.Render<VistaCheques>();
-        vista.WaitForAssertion(() => vista.FindAll("[role=tab]").First(t => t.TextContent.Contains(AppHost.T("vistaCheques.usados"))).Click(), Wait);
-        vista.WaitForAssertion(() => Assert.Contains($"OP X 0001-{long.Parse(Field(creada, "numero")!):00000000}", vista.Markup), Wait);
+        vista.Until(() => vista.FindAll("[role=tab]").First(t => t.TextContent.Contains(AppHost.T("vistaCheques.usados"))).Click(), Wait);
+        vista.Until(() => Assert.Contains($"OP X 0001-{long.Parse(Field(creada, "numero")!):00000000}", vista.Markup), Wait);
         Assert.Contains("00012345", vista.Markup);
     });
 
@@ -184,33 +184,33 @@ public class PaymentOrderPagesTests
         Assert.EndsWith("/recibo", app.Nav.Uri);
 
         var recibo = app.Screens.Render<Recibo>();
-        recibo.WaitForAssertion(() => Assert.NotEmpty(recibo.FindComponent<RadzenDropDown<long?>>().Instance.Data!.Cast<object>()), Wait);
+        recibo.Until(() => Assert.NotEmpty(recibo.FindComponent<RadzenDropDown<long?>>().Instance.Data!.Cast<object>()), Wait);
         await recibo.InvokeAsync(() => recibo.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(2L));
-        recibo.WaitForAssertion(() => Assert.Contains("1.500,00", recibo.Markup), Wait);
+        recibo.Until(() => Assert.Contains("1.500,00", recibo.Markup), Wait);
         Type(recibo, "500");
         Click(recibo, AppHost.T("common.siguiente"));
-        recibo.WaitForAssertion(() => Assert.EndsWith("/pagos-movimientos?total=500&clear=true&origen=recibo", app.Nav.Uri), Wait);
+        recibo.Until(() => Assert.EndsWith("/pagos-movimientos?total=500&clear=true&origen=recibo", app.Nav.Uri), Wait);
 
         var pagos = app.Screens.Render<PagosMovimientos>();
         Loaded(pagos, "500,00");
         Type(pagos, "400");
         Click(pagos, "Efectivo");
-        pagos.WaitForAssertion(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ -100,00", pagos.Markup), Wait);
+        pagos.Until(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ -100,00", pagos.Markup), Wait);
         Click(pagos, "Retenciones");
-        pagos.WaitForAssertion(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
+        pagos.Until(() => Assert.Contains(AppHost.T("pagosOrdenPago.diferencia") + ": $ 0,00", pagos.Markup), Wait);
         Click(pagos, AppHost.T("botones.finalizar"));
-        pagos.WaitForAssertion(() => Assert.EndsWith("/cargar-retenciones", app.Nav.Uri), Wait);
+        pagos.Until(() => Assert.EndsWith("/cargar-retenciones", app.Nav.Uri), Wait);
 
         var retenciones = app.Screens.Render<CargarRetenciones>();
         Loaded(retenciones, "100,00", 2);
-        retenciones.WaitForAssertion(() => retenciones.FindAll("td").First(td => td.TextContent.Contains("Retención Ganancias")).Click(), Wait);
+        retenciones.Until(() => retenciones.FindAll("td").First(td => td.TextContent.Contains("Retención Ganancias")).Click(), Wait);
         Type(retenciones, "1");
         Type(retenciones, "123", 1);
         Click(retenciones, AppHost.T("cargarRetenciones.agregarRetencion"));
         Click(retenciones, AppHost.T("comun.siguiente"));
-        retenciones.WaitForAssertion(() => Assert.EndsWith("/recibo", app.Nav.Uri), Wait);
+        retenciones.Until(() => Assert.EndsWith("/recibo", app.Nav.Uri), Wait);
 
-        app.Screens.Render<Recibo>().WaitForAssertion(() => Assert.EndsWith("/recibos", app.Nav.Uri), Wait);
+        app.Screens.Render<Recibo>().Until(() => Assert.EndsWith("/recibos", app.Nav.Uri), Wait);
         var nuevo = Assert.Single(app.Store.List("recibos"), r => Field(r, "numero") == "2");
         Assert.Equal(("María Gómez", "500", "100"), (Field(nuevo, "nombre"), Field(nuevo, "total"), Field(nuevo, "impuestos")));
         Assert.Equal("100", Field(Assert.Single(app.Store.List("movimientos_impuestos"), m => Field(m, "idMovimiento") == Field(nuevo, "id")), "importe"));
@@ -218,6 +218,6 @@ public class PaymentOrderPagesTests
         Assert.Equal(1000m, app.Store.List("ctas-ctes").Where(c => Field(c, "idCliprov") == "2" && Field(c, "estado") != "true")
             .Sum(c => decimal.Parse(Field(c, "importe")!, System.Globalization.CultureInfo.InvariantCulture)));
         recibos = app.Screens.Render<Recibos>();
-        recibos.WaitForAssertion(() => Assert.Contains("00000002", recibos.Markup), Wait);
+        recibos.Until(() => Assert.Contains("00000002", recibos.Markup), Wait);
     });
 }

@@ -42,7 +42,7 @@ public class PaymentSetupScreensTests
 
         var page = Open(screens, screen);
 
-        page.WaitForAssertion(() => Assert.Contains(row, page.Markup), Wait);
+        page.Until(() => Assert.Contains(row, page.Markup), Wait);
     }
 
     // Taxes and payment types are split into tabs by their type letters; the first tab shows its
@@ -57,11 +57,11 @@ public class PaymentSetupScreensTests
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var page = Open(screens, screen);
-        page.WaitForAssertion(() => Assert.Contains(firstTabRow, page.Markup), Wait);
+        page.Until(() => Assert.Contains(firstTabRow, page.Markup), Wait);
 
         page.Act(() => page.FindAll("[role=tab]").Single(t => t.TextContent.Contains(AppHost.T(tab))).Click());
 
-        page.WaitForAssertion(() => Assert.Contains(row, page.Markup), Wait);
+        page.Until(() => Assert.Contains(row, page.Markup), Wait);
         Assert.DoesNotContain(otherType, page.Markup);
     }
 
@@ -77,13 +77,13 @@ public class PaymentSetupScreensTests
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
         var page = Open(screens, screen);
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T(addButton))).Click(), Wait);
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T(addButton))).Click(), Wait);
 
-        page.WaitForAssertion(() => page.Find("input[name=nombre]").Change("Nuevo registro"), Wait);
+        page.Until(() => page.Find("input[name=nombre]").Change("Nuevo registro"), Wait);
         page.Act(() => page.Find("form").Submit());
 
-        page.WaitForAssertion(() => Assert.True(Holds(store, collection, "nombre", "Nuevo registro")), Wait);
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll("td"), td => td.TextContent.Contains("Nuevo registro")), Wait);
+        page.Until(() => Assert.True(Holds(store, collection, "nombre", "Nuevo registro")), Wait);
+        page.Until(() => Assert.Contains(page.FindAll("td"), td => td.TextContent.Contains("Nuevo registro")), Wait);
     }
 
     // In the app (a MAUI platform) the currency screen is read-only: picking a currency shows its rates.
@@ -96,9 +96,9 @@ public class PaymentSetupScreensTests
         await using var screens = AppHost.Screens(scope);
         var page = Open(screens, typeof(Monedas));
 
-        page.WaitForAssertion(() => page.FindAll("td").First(td => td.TextContent.Contains("Dólar")).Click(), Wait);
+        page.Until(() => page.FindAll("td").First(td => td.TextContent.Contains("Dólar")).Click(), Wait);
 
-        page.WaitForAssertion(() => Assert.Contains("1.150,00", page.Markup), Wait);
+        page.Until(() => Assert.Contains("1.150,00", page.Markup), Wait);
         Assert.Contains("1.200,00", page.Markup);
         Assert.DoesNotContain("add_circle_outline", page.Markup);
     }
@@ -113,11 +113,11 @@ public class PaymentSetupScreensTests
         await using var screens = AppHost.Screens(scope);
         var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
         var page = Open(screens, typeof(AdminImpuestos));
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click(), Wait);
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click(), Wait);
 
         page.Act(() => page.Find("form").Submit());
 
-        page.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("adminImpuestos.nombre") + " es requerido"), Wait);
+        page.Until(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("adminImpuestos.nombre") + " es requerido"), Wait);
         Assert.Contains(AppHost.T("adminImpuestos.errorGuardar"), page.Markup);
         Assert.Equal(5, store.List("impuestos").Count);
     }
@@ -134,22 +134,22 @@ public class PaymentSetupScreensTests
         await scope.ServiceProvider.GetRequiredService<ILocalStorageService>().SetItemAsync("pago_retenciones_total", 500m);
         await using var screens = AppHost.Screens(scope);
         var page = Open(screens, typeof(CargarRetenciones));
-        page.WaitForAssertion(() => Assert.Contains("Retención Ganancias", page.Markup), Wait);
+        page.Until(() => Assert.Contains("Retención Ganancias", page.Markup), Wait);
         Assert.DoesNotContain("IVA 21%", page.Markup);
 
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("cargarRetenciones.agregarRetencion"))).Click());
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("cargarRetenciones.reviseDatos"), page.Markup), Wait);
+        page.Until(() => Assert.Contains(AppHost.T("cargarRetenciones.reviseDatos"), page.Markup), Wait);
 
         page.Act(() => page.FindAll("td").First(td => td.TextContent.Contains("Retención Ganancias")).Click());
         page.FindAll("input.rz-numeric-input")[0].Change("1");
         page.FindAll("input.rz-numeric-input")[1].Change("123");
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("cargarRetenciones.agregarRetencion"))).Click());
 
-        page.WaitForAssertion(() => Assert.Single(store.List("ordenes-pago/movimientos-impuestos")), Wait);
+        page.Until(() => Assert.Single(store.List("ordenes-pago/movimientos-impuestos")), Wait);
         var cargada = store.List("ordenes-pago/movimientos-impuestos")[0];
         Assert.Equal("Retención Ganancias", ApiServer.Store.Text(cargada["nombreImpuesto"]));
         Assert.Equal("500", ApiServer.Store.Text(cargada["importe"]));
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("comun.siguiente"), page.Markup), Wait);
+        page.Until(() => Assert.Contains(AppHost.T("comun.siguiente"), page.Markup), Wait);
         Assert.Contains(AppHost.T("cargarRetenciones.totalRetenciones") + ": $ 500,00", page.Markup);
     }
 
@@ -164,33 +164,33 @@ public class PaymentSetupScreensTests
         var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
 
         var medio = Open(screens, typeof(AddMediosPago));
-        medio.WaitForAssertion(() => medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click(), Wait);
-        medio.WaitForAssertion(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("mediosPago.debeIngresarNombre")), Wait);
-        medio.WaitForAssertion(() => medio.Find("input[name=nombre]").Change("Mercado Pago"), Wait);
+        medio.Until(() => medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click(), Wait);
+        medio.Until(() => Assert.Contains(notices.Messages.ToArray(), m => m.Detail == AppHost.T("mediosPago.debeIngresarNombre")), Wait);
+        medio.Until(() => medio.Find("input[name=nombre]").Change("Mercado Pago"), Wait);
         medio.Act(() => medio.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
-        medio.WaitForAssertion(() => Assert.True(Holds(store, "medios_pagos", "nombre", "Mercado Pago")), Wait);
+        medio.Until(() => Assert.True(Holds(store, "medios_pagos", "nombre", "Mercado Pago")), Wait);
 
         var edicion = Open(screens, typeof(EditMediosPago), ("Id", 1m));
-        edicion.WaitForAssertion(() => Assert.Equal("Efectivo", edicion.Find("input[name=nombre]").GetAttribute("value")), Wait);
-        edicion.WaitForAssertion(() => edicion.Find("input[name=nombre]").Change("Efectivo en caja"), Wait);
+        edicion.Until(() => Assert.Equal("Efectivo", edicion.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        edicion.Until(() => edicion.Find("input[name=nombre]").Change("Efectivo en caja"), Wait);
         edicion.Act(() => edicion.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
-        edicion.WaitForAssertion(() => Assert.Equal("Efectivo en caja", ApiServer.Store.Text(store.Get("medios_pagos", 1)!["nombre"])), Wait);
+        edicion.Until(() => Assert.Equal("Efectivo en caja", ApiServer.Store.Text(store.Get("medios_pagos", 1)!["nombre"])), Wait);
 
         var nueva = Open(screens, typeof(AddMediosPagosCategoria));
-        nueva.WaitForAssertion(() => nueva.Find("input[name=nombre]").Change("Billeteras"), Wait);
+        nueva.Until(() => nueva.Find("input[name=nombre]").Change("Billeteras"), Wait);
         nueva.Act(() => nueva.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
-        nueva.WaitForAssertion(() => Assert.True(Holds(store, "mediospagoscategorias", "nombre", "Billeteras")), Wait);
+        nueva.Until(() => Assert.True(Holds(store, "mediospagoscategorias", "nombre", "Billeteras")), Wait);
 
         var categoria = Open(screens, typeof(EditMediosPagosCategoria), ("Id", 2m));
-        categoria.WaitForAssertion(() => Assert.Equal("Tarjetas", categoria.Find("input[name=nombre]").GetAttribute("value")), Wait);
-        categoria.WaitForAssertion(() => categoria.Find("input[name=nombre]").Change("Tarjetas y billeteras"), Wait);
+        categoria.Until(() => Assert.Equal("Tarjetas", categoria.Find("input[name=nombre]").GetAttribute("value")), Wait);
+        categoria.Until(() => categoria.Find("input[name=nombre]").Change("Tarjetas y billeteras"), Wait);
         categoria.Act(() => categoria.FindAll("button").First(b => b.TextContent.Contains("guardar", StringComparison.OrdinalIgnoreCase)).Click());
-        categoria.WaitForAssertion(() => Assert.Equal("Tarjetas y billeteras", ApiServer.Store.Text(store.Get("mediospagoscategorias", 2)!["nombre"])), Wait);
+        categoria.Until(() => Assert.Equal("Tarjetas y billeteras", ApiServer.Store.Text(store.Get("mediospagoscategorias", 2)!["nombre"])), Wait);
 
         var cotizacion = Open(screens, typeof(EditCotizacion), ("Id", 1L));
-        cotizacion.WaitForAssertion(() => Assert.NotNull(cotizacion.Find("input[name=cotizacion]")), Wait);
-        cotizacion.WaitForAssertion(() => cotizacion.Find("input[name=cotizacion]").Change("1300"), Wait);
+        cotizacion.Until(() => Assert.NotNull(cotizacion.Find("input[name=cotizacion]")), Wait);
+        cotizacion.Until(() => cotizacion.Find("input[name=cotizacion]").Change("1300"), Wait);
         cotizacion.Act(() => cotizacion.Find("form").Submit());
-        cotizacion.WaitForAssertion(() => Assert.Equal("1300", ApiServer.Store.Text(store.Get("cotizaciones", 1)!["cotizacion"])), Wait);
+        cotizacion.Until(() => Assert.Equal("1300", ApiServer.Store.Text(store.Get("cotizaciones", 1)!["cotizacion"])), Wait);
     }
 }

@@ -25,7 +25,7 @@ public class SalesScreensTests
 
         var page = screens.Render<Movimientos>();
 
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Juan Pérez", page.Markup);
             Assert.Contains("María Gómez", page.Markup);
@@ -45,7 +45,7 @@ public class SalesScreensTests
         screens.Services.GetRequiredService<NavigationManager>().NavigateTo("movimientos?cajaId=99");
         var page = screens.Render<Movimientos>();
 
-        page.WaitForAssertion(() => Assert.Contains("rz-alert", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("rz-alert", page.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("Juan Pérez", page.Markup);
     }
 
@@ -60,7 +60,7 @@ public class SalesScreensTests
         screens.Services.GetRequiredService<NavigationManager>().NavigateTo("ver-impuesto-factura?idMovimiento=1");
         var page = screens.Render<VerImpuestoFactura>();
 
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("IVA 21%", page.Markup);
             Assert.Contains("590", page.Markup);
@@ -122,10 +122,10 @@ public class SalesScreensTests
         var antes = store.List("cotizaciones").Count;
 
         var page = screens.Render<AddCotizacione>(p => p.Add(x => x.IdMoneda, 1m));
-        page.WaitForAssertion(() => Assert.Contains("Dólar", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Dólar", page.Markup), TimeSpan.FromSeconds(10));
 
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains("rz-alert", page.Markup));
+        page.Until(() => Assert.Contains("rz-alert", page.Markup));
         Assert.Equal(antes, store.List("cotizaciones").Count);
 
         var moneda = page.FindComponent<RadzenDropDown<decimal?>>();
@@ -133,7 +133,7 @@ public class SalesScreensTests
         page.Act(() => page.Find("input[name=cotizacion]").Change("1250"));
         page.Act(() => page.Find("form").Submit());
 
-        page.WaitForAssertion(() => Assert.Equal(antes + 1, store.List("cotizaciones").Count), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal(antes + 1, store.List("cotizaciones").Count), TimeSpan.FromSeconds(10));
         var nueva = store.List("cotizaciones").Last();
         Assert.Equal(2m, (decimal)nueva["idMonedaSecundaria"]!);
         Assert.Equal(1250m, (decimal)nueva["cotizacion"]!);
@@ -150,14 +150,14 @@ public class SalesScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<AddPagosMovimiento>(p => p.Add(x => x.IdMovimiento, 2m).Add(x => x.IdTipoPago, 2m));
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("input[name=importe]")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.NotEmpty(page.FindAll("input[name=importe]")), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find("input[name=importe]").Change("1100"));
         page.Act(() => page.Find("form").Submit());
 
-        page.WaitForAssertion(() => Assert.Contains(store.List("pagos_movimientos"), r => (decimal?)r["idMovimiento"] == 2 && (decimal?)r["importe"] == 1100), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(store.List("pagos_movimientos"), r => (decimal?)r["idMovimiento"] == 2 && (decimal?)r["importe"] == 1100), TimeSpan.FromSeconds(10));
         var movimientos = screens.Render<Movimientos>();
         var segundo = (string?)store.Get("tipos_pagos", 2)!["nombre"];
-        movimientos.WaitForAssertion(() => Assert.Contains(segundo!, movimientos.Markup), TimeSpan.FromSeconds(10));
+        movimientos.Until(() => Assert.Contains(segundo!, movimientos.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -172,7 +172,7 @@ public class SalesScreensTests
         var avisos = scope.ServiceProvider.GetRequiredService<NotificationService>();
 
         var page = screens.Render<AdminReportesMovimientos>();
-        page.WaitForAssertion(() => Assert.Contains("Ventas del día", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Ventas del día", page.Markup), TimeSpan.FromSeconds(10));
 
         await Boton(page, L.T("botones.nuevo")).ClickAsync(new());
         await Boton(page, L.T("botones.guardar")).ClickAsync(new());
@@ -184,7 +184,7 @@ public class SalesScreensTests
         Boton(page, L.T("botones.guardar")).Click();
 
         // The save drops the list kept locally, and the reload takes the stand-in's again.
-        page.WaitForAssertion(() => Assert.Contains("Cierre de caja", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Cierre de caja", page.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains(store.List("reportes-movimientos"), r => (string?)r["nombre"] == "Cierre de caja");
     }
 
@@ -198,7 +198,7 @@ public class SalesScreensTests
 
         var page = screens.Render<VistaRenglons>(p => p.Add(x => x.IdArticulo, 1L).Add(x => x.IdDeposito, 1L));
 
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Yerba mate 1 kg", page.Markup);
             Assert.Contains("Juan Pérez", page.Markup);
@@ -217,15 +217,15 @@ public class SalesScreensTests
         var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
 
         var vacio = screens.Render<AgregarRenglonFacturacion>(p => p.Add(x => x.IdArticulo, 1L).Add(x => x.Cantidad, 0m));
-        vacio.WaitForAssertion(() => Assert.Contains("Yerba mate 1 kg", vacio.Markup), TimeSpan.FromSeconds(10));
+        vacio.Until(() => Assert.Contains("Yerba mate 1 kg", vacio.Markup), TimeSpan.FromSeconds(10));
         await Boton(vacio, L.T("agregarRenglon.guardar")).ClickAsync(new());
         Assert.Contains("rz-alert", vacio.Markup);
         Assert.Empty(store.List("renglones_pendientes"));
 
         var page = screens.Render<AgregarRenglonFacturacion>(p => p.Add(x => x.IdArticulo, 1L).Add(x => x.Cantidad, 1m));
-        page.WaitForAssertion(() => Assert.Contains("2.500", page.Find("input.rz-spinner-input, .rz-numeric input").GetAttribute("value") ?? ""), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("2.500", page.Find("input.rz-spinner-input, .rz-numeric input").GetAttribute("value") ?? ""), TimeSpan.FromSeconds(10));
         Boton(page, L.T("agregarRenglon.guardar")).Click();
-        page.WaitForAssertion(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
         var renglon = store.List("renglones_pendientes")[0];
         Assert.Equal(2500m, (decimal)renglon["precio"]!);
         Assert.Equal(Math.Round(2500m / 1.21m, 2), Math.Round((decimal)renglon["neto"]!, 2)); // the price carries IVA 21%
@@ -233,7 +233,7 @@ public class SalesScreensTests
         // Customer 2 bears the IIBB perception (2.5% from a taxable 1000 on).
         await scope.ServiceProvider.GetRequiredService<IDataService>().PutAsync<object>("api/ventas/facturacion/operador/cliente", new { idCliente = 2 });
         var impuestos = screens.Render<VerPercepcionesFacturacion>(p => p.Add(x => x.IdCliente, 2L));
-        impuestos.WaitForAssertion(() =>
+        impuestos.Until(() =>
         {
             Assert.Contains("IVA 21%", impuestos.Markup);
             Assert.Contains("433,88", impuestos.Markup);
@@ -254,15 +254,15 @@ public class SalesScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<AgregarRenglon>(p => p.Add(x => x.Id, 2L));
-        page.WaitForAssertion(() => Assert.Contains("Té en saquitos x25", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Té en saquitos x25", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.Find("input[name=cantidad]").Change("0"));
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains("rz-alert", page.Markup));
+        page.Until(() => Assert.Contains("rz-alert", page.Markup));
         Assert.Empty(store.List("renglones"));
 
         page.Act(() => page.Find("input[name=cantidad]").Change("3"));
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Single(store.List("renglones")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Single(store.List("renglones")), TimeSpan.FromSeconds(10));
         var renglon = store.List("renglones")[0];
         Assert.Equal(3m, (decimal)renglon["cantidad"]!);
         Assert.Equal((decimal)store.Get("articulos", 2)!["precio"]!, (decimal)renglon["precio"]!);
@@ -282,13 +282,13 @@ public class SalesScreensTests
 
         var page = screens.Render<AddArtVen>(p => p.Add(x => x.IdArticulo, 1L));
         Boton(page, L.T("botones.guardar")).Click();
-        page.WaitForAssertion(() => Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == "Debe seleccionar un vendedor"));
+        page.Until(() => Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == "Debe seleccionar un vendedor"));
 
         await page.InvokeAsync(() => page.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(2L));
         page.Act(() => page.Find("input[name=porcComision]").Change("5"));
         Boton(page, L.T("botones.guardar")).Click();
 
-        page.WaitForAssertion(() => Assert.Single(store.List("articulos_vendedores")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Single(store.List("articulos_vendedores")), TimeSpan.FromSeconds(10));
         var fila = store.List("articulos_vendedores")[0];
         Assert.Equal(1L, (long)fila["idArticulo"]!);
         Assert.Equal(2L, (long)fila["idVendedor"]!);
@@ -306,19 +306,19 @@ public class SalesScreensTests
 
         var nuevo = screens.Render<AddClienteRapido>();
         nuevo.Act(() => nuevo.Find("form").Submit());
-        nuevo.WaitForAssertion(() => Assert.Contains(scope.ServiceProvider.GetRequiredService<ILocalizationService>().T("validacion.requerido"), nuevo.Markup));
+        nuevo.Until(() => Assert.Contains(scope.ServiceProvider.GetRequiredService<ILocalizationService>().T("validacion.requerido"), nuevo.Markup));
         Assert.Single(store.List("reservas/clientes"));
 
         nuevo.Act(() => nuevo.Find("input[name=nombre]").Change("Pedro Gil"));
         nuevo.FindComponents<RadzenTextBox>()[1].Find("input").Change("341-5550002");
         nuevo.Act(() => nuevo.Find("form").Submit());
-        nuevo.WaitForAssertion(() => Assert.Contains(store.List("reservas/clientes"), c => (string?)c["nombre"] == "Pedro Gil" && (string?)c["telefono"] == "341-5550002"), TimeSpan.FromSeconds(10));
+        nuevo.Until(() => Assert.Contains(store.List("reservas/clientes"), c => (string?)c["nombre"] == "Pedro Gil" && (string?)c["telefono"] == "341-5550002"), TimeSpan.FromSeconds(10));
 
         var edicion = screens.Render<AddClienteRapido>(p => p.Add(x => x.id, 1L));
-        edicion.WaitForAssertion(() => Assert.Equal("Lucía Fernández", edicion.Find("input[name=nombre]").GetAttribute("value")), TimeSpan.FromSeconds(10));
+        edicion.Until(() => Assert.Equal("Lucía Fernández", edicion.Find("input[name=nombre]").GetAttribute("value")), TimeSpan.FromSeconds(10));
         edicion.Act(() => edicion.Find("input[name=nombre]").Change("Lucía Fernández Paz"));
         edicion.Act(() => edicion.Find("form").Submit());
-        edicion.WaitForAssertion(() => Assert.Equal("Lucía Fernández Paz", (string?)store.Get("reservas/clientes", 1)!["nombre"]), TimeSpan.FromSeconds(10));
+        edicion.Until(() => Assert.Equal("Lucía Fernández Paz", (string?)store.Get("reservas/clientes", 1)!["nombre"]), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -331,7 +331,7 @@ public class SalesScreensTests
 
         var page = screens.Render<BuscarClienteFacturacion>();
 
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Juan Pérez", page.Markup);
             Assert.Contains("María Gómez", page.Markup);
@@ -349,13 +349,13 @@ public class SalesScreensTests
         var L = scope.ServiceProvider.GetRequiredService<ILocalizationService>();
 
         var page = screens.Render<SeleccionarVariacionFacturacion>(p => p.Add(x => x.IdArticulo, 4L).Add(x => x.Cantidad, 2m));
-        page.WaitForAssertion(() => Assert.Contains("Talle", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Talle", page.Markup), TimeSpan.FromSeconds(10));
 
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == "L").Click());
-        page.WaitForAssertion(() => Assert.Contains("Remera talle L", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Remera talle L", page.Markup), TimeSpan.FromSeconds(10));
         Boton(page, L.T("seleccionarVariacion.guardar")).Click();
 
-        page.WaitForAssertion(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
         var renglon = store.List("renglones_pendientes")[0];
         Assert.Equal(6L, (long)renglon["idArticulo"]!);
         Assert.Equal(8500m, (decimal)renglon["precio"]!);
@@ -377,27 +377,27 @@ public class SalesScreensTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<Facturacion>();
-        page.WaitForAssertion(() => page.Find("input[name=inputCode]").Change("A001"), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Contains(string.Format(L.T("facturacion.totalFormato"), 2500m.ToString("N2")), page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => page.Find("input[name=inputCode]").Change("A001"), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(string.Format(L.T("facturacion.totalFormato"), 2500m.ToString("N2")), page.Markup), TimeSpan.FromSeconds(10));
         var linea = Assert.Single(store.List("renglones_pendientes"));
         Assert.Equal(2500m, (decimal)linea["precio"]!);
 
         Boton(page, L.T("facturacion.finalizar")).Click();
-        dialogs.WaitForAssertion(() => Boton(dialogs, L.T("facturacion.confirmar")).Click(), TimeSpan.FromSeconds(10));
-        dialogs.WaitForAssertion(() => Assert.Contains(L.T("facturacion.seleccioneTipoComprobante"), dialogs.Markup));
+        dialogs.Until(() => Boton(dialogs, L.T("facturacion.confirmar")).Click(), TimeSpan.FromSeconds(10));
+        dialogs.Until(() => Assert.Contains(L.T("facturacion.seleccioneTipoComprobante"), dialogs.Markup));
         Assert.Single(store.List("renglones_pendientes"));
 
         await dialogs.InvokeAsync(() => dialogs.FindComponent<RadzenDropDown<long?>>().Instance.ValueChanged.InvokeAsync(1L));
         Boton(dialogs, L.T("facturacion.confirmar")).Click();
         var pregunta = string.Format(L.T("facturacion.confirmaComprobante"), "Factura B", numero);
-        dialogs.WaitForAssertion(() => Assert.Contains(pregunta, dialogs.Markup), TimeSpan.FromSeconds(10));
+        dialogs.Until(() => Assert.Contains(pregunta, dialogs.Markup), TimeSpan.FromSeconds(10));
         dialogs.Act(() => dialogs.FindAll("button").Last(b => b.TextContent.Contains(L.T("facturacion.confirmar"))).Click());
 
-        page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
         var mov = Assert.Single(store.List("movimientos"), m => (long?)m["numero"] == numero && (long?)m["idTipoMov"] == 1);
         Assert.Equal(2500m, (decimal)mov["total"]!);
         Assert.Contains(store.List("renglon"), r => (long?)r["idMovimiento"] == (long?)mov["id"] && (string?)r["descripcion"] == "Yerba mate 1 kg");
-        page.WaitForAssertion(() => Assert.Contains(string.Format(L.T("facturacion.totalFormato"), 0m.ToString("N2")), page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(string.Format(L.T("facturacion.totalFormato"), 0m.ToString("N2")), page.Markup), TimeSpan.FromSeconds(10));
     }
 
     /// <summary>An article on offer taken from the catalogue asks which price: with the cut it goes
@@ -415,18 +415,18 @@ public class SalesScreensTests
 
         var page = screens.Render<Facturacion>();
         // A click on the article's picture adds it, as a double click on its row does.
-        page.WaitForAssertion(() => page.FindComponent<RadzenDataGrid<ArticuloDto>>().FindAll("tr")
+        page.Until(() => page.FindComponent<RadzenDataGrid<ArticuloDto>>().FindAll("tr")
             .First(tr => tr.TextContent.Contains("Té en saquitos x25")).QuerySelector("div[style*=pointer]")!.Click(), TimeSpan.FromSeconds(10));
-        dialogs.WaitForAssertion(() => Boton(dialogs, L.T("facturacion.quita")).Click(), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Equal(800m, (decimal)Assert.Single(store.List("renglones_pendientes"))["precio"]!), TimeSpan.FromSeconds(10));
+        dialogs.Until(() => Boton(dialogs, L.T("facturacion.quita")).Click(), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal(800m, (decimal)Assert.Single(store.List("renglones_pendientes"))["precio"]!), TimeSpan.FromSeconds(10));
 
         var lineas = page.FindComponent<RadzenDataGrid<VistaRenglonFacturacionDto>>();
-        lineas.WaitForAssertion(() => lineas.Find(".rz-data-row .rz-numeric input").Change("3"), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Equal(3m, (decimal)store.List("renglones_pendientes")[0]["cantidad"]!), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Contains(string.Format(L.T("facturacion.totalFormato"), 2400m.ToString("N2")), page.Markup), TimeSpan.FromSeconds(10));
+        lineas.Until(() => lineas.Find(".rz-data-row .rz-numeric input").Change("3"), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal(3m, (decimal)store.List("renglones_pendientes")[0]["cantidad"]!), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(string.Format(L.T("facturacion.totalFormato"), 2400m.ToString("N2")), page.Markup), TimeSpan.FromSeconds(10));
 
-        lineas.WaitForAssertion(() => lineas.FindAll("button").First(b => b.InnerHtml.Contains("delete")).Click());
-        page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        lineas.Until(() => lineas.FindAll("button").First(b => b.InnerHtml.Contains("delete")).Click());
+        page.Until(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
     }
 
     /// <summary>With tables on, a line read while a table is chosen belongs to that table: the
@@ -446,21 +446,21 @@ public class SalesScreensTests
 
         var page = screens.Render<Facturacion>();
         var mesa1 = () => page.FindAll("div[style*=pointer]").First(d => d.TextContent.Contains("4 " + L.T("facturacion.pers")));
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("Mesa")).Click(), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => mesa1(), TimeSpan.FromSeconds(10));
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains("Mesa")).Click(), TimeSpan.FromSeconds(10));
+        page.Until(() => mesa1(), TimeSpan.FromSeconds(10));
         // Choosing a table reloads its lines and totals; the code is read once that is done.
         await mesa1().ClickAsync(new());
-        page.WaitForAssertion(() => Assert.Contains("Mesa 1", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Mesa 1", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.GetAttribute("title") == L.T("facturacion.mostrarBusqueda")).Click());
         page.Act(() => page.Find("input[name=inputCode]").Change("A001"));
 
-        page.WaitForAssertion(() => Assert.Equal(1m, (decimal)Assert.Single(store.List("renglones_pendientes"))["idMesa"]!), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Contains(total(2500m), page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal(1m, (decimal)Assert.Single(store.List("renglones_pendientes"))["idMesa"]!), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(total(2500m), page.Markup), TimeSpan.FromSeconds(10));
 
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Mesa")).Click());
-        page.WaitForAssertion(() => mesa1(), TimeSpan.FromSeconds(10));
+        page.Until(() => mesa1(), TimeSpan.FromSeconds(10));
         await mesa1().ClickAsync(new());
-        page.WaitForAssertion(() => Assert.Contains(total(0m), page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(total(0m), page.Markup), TimeSpan.FromSeconds(10));
         Assert.Single(store.List("renglones_pendientes"));
     }
 
@@ -481,14 +481,14 @@ public class SalesScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var precio = screens.Render<Facturacion>();
-        precio.WaitForAssertion(() => precio.Find("input[name=inputCode]").Change("2000001012505"), TimeSpan.FromSeconds(10));
-        precio.WaitForAssertion(() => Assert.Equal(0.005m, (decimal)Assert.Single(store.List("renglones_pendientes"))["cantidad"]!), TimeSpan.FromSeconds(10)); // $ 12,50 of a $ 2.500 article
+        precio.Until(() => precio.Find("input[name=inputCode]").Change("2000001012505"), TimeSpan.FromSeconds(10));
+        precio.Until(() => Assert.Equal(0.005m, (decimal)Assert.Single(store.List("renglones_pendientes"))["cantidad"]!), TimeSpan.FromSeconds(10)); // $ 12,50 of a $ 2.500 article
 
         // Changed through the app's data service, which keeps its own copy of the company's data.
         await scope.ServiceProvider.GetRequiredService<IDataService>().PutAsync<ApiResponse<object>>("api/datos-comercio", new { balanzaTipoPesable = "PESO" });
         var peso = screens.Render<Facturacion>();
-        peso.WaitForAssertion(() => peso.Find("input[name=inputCode]").Change("2000001012505"), TimeSpan.FromSeconds(10));
-        peso.WaitForAssertion(() => Assert.Equal(1.25m, (decimal)store.List("renglones_pendientes")[^1]["cantidad"]!), TimeSpan.FromSeconds(10)); // 1,250 kg
+        peso.Until(() => peso.Find("input[name=inputCode]").Change("2000001012505"), TimeSpan.FromSeconds(10));
+        peso.Until(() => Assert.Equal(1.25m, (decimal)store.List("renglones_pendientes")[^1]["cantidad"]!), TimeSpan.FromSeconds(10)); // 1,250 kg
     }
 
     /// <summary>A code nobody has warns and adds nothing; holding the invoice takes its lines away
@@ -506,17 +506,17 @@ public class SalesScreensTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<Facturacion>();
-        page.WaitForAssertion(() => page.Find("input[name=inputCode]").Change("NO-EXISTE"), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == string.Format(L.T("facturacion.codigoNoEncontrado"), "NO-EXISTE")), TimeSpan.FromSeconds(10));
+        page.Until(() => page.Find("input[name=inputCode]").Change("NO-EXISTE"), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(avisos.Messages.ToArray(), m => m.Detail == string.Format(L.T("facturacion.codigoNoEncontrado"), "NO-EXISTE")), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("renglones_pendientes"));
 
         page.Act(() => page.Find("input[name=inputCode]").Change("A001"));
-        page.WaitForAssertion(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => page.FindAll("button").First(b => b.GetAttribute("title") == L.T("facturacion.guardarEnEspera")).Click(), TimeSpan.FromSeconds(10));
-        dialogs.WaitForAssertion(() => dialogs.Find("input[name=nombre]").Change("Mesa del fondo"), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Single(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        page.Until(() => page.FindAll("button").First(b => b.GetAttribute("title") == L.T("facturacion.guardarEnEspera")).Click(), TimeSpan.FromSeconds(10));
+        dialogs.Until(() => dialogs.Find("input[name=nombre]").Change("Mesa del fondo"), TimeSpan.FromSeconds(10));
         Boton(dialogs, L.T("facturacion.guardarEnEspera")).Click();
 
-        page.WaitForAssertion(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Empty(store.List("renglones_pendientes")), TimeSpan.FromSeconds(10));
         var espera = Assert.Single(store.List("espera"));
         Assert.Equal("Mesa del fondo", (string?)espera["nombre"]);
         Assert.Single(espera["renglones"]!.AsArray());

@@ -23,12 +23,12 @@ public class SignInScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<Ingresar>();
-        page.WaitForAssertion(() => page.Find("input[type=password]").Change("9999"), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => page.Find("button.rz-primary").Click(), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("ingresar.contrasenaIncorrecta"), page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => page.Find("input[type=password]").Change("9999"), TimeSpan.FromSeconds(10));
+        page.Until(() => page.Find("button.rz-primary").Click(), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(AppHost.T("ingresar.contrasenaIncorrecta"), page.Markup), TimeSpan.FromSeconds(10));
 
-        page.WaitForAssertion(() => page.Find("input[type=password]").Change("1234"), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => page.Find("button.rz-primary").Click(), TimeSpan.FromSeconds(10));
+        page.Until(() => page.Find("input[type=password]").Change("1234"), TimeSpan.FromSeconds(10));
+        page.Until(() => page.Find("button.rz-primary").Click(), TimeSpan.FromSeconds(10));
 
         // The operator's claims reach the app's storage, where the global state loads them from.
         for (var i = 0; i < 100 && global.OperadorId == 0; i++) { await Task.Delay(100); await global.LoadFromStorage(); }

@@ -21,10 +21,10 @@ public class StockScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var ajustes = screens.Render<AjustesStock>();
-        ajustes.WaitForAssertion(() => Assert.Contains("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
+        ajustes.Until(() => Assert.Contains("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains("0007", ajustes.Markup);
         var compras = screens.Render<ConsultaCompras>();
-        compras.WaitForAssertion(() => Assert.Contains("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
+        compras.Until(() => Assert.Contains("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains("00004521", compras.Markup);
     }
 
@@ -40,19 +40,19 @@ public class StockScreensTests
         var dialog = screens.Render<RadzenDialog>();
 
         var ajustes = screens.Render<AjustesStock>();
-        ajustes.WaitForAssertion(() => Assert.Contains("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
+        ajustes.Until(() => Assert.Contains("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
         ajustes.Act(() => ajustes.Find($"button[title='{AppHost.T("botones.eliminar")}']").Click());
-        dialog.WaitForAssertion(() => Assert.Contains(AppHost.T("ajustesStock.confirmarEliminar"), dialog.Markup), TimeSpan.FromSeconds(5));
+        dialog.Until(() => Assert.Contains(AppHost.T("ajustesStock.confirmarEliminar"), dialog.Markup), TimeSpan.FromSeconds(5));
         Assert.Single(store.List("ajustesstock"));
         Confirm(dialog, AppHost.T("botones.eliminar"));
-        ajustes.WaitForAssertion(() => Assert.DoesNotContain("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
+        ajustes.Until(() => Assert.DoesNotContain("Rotura de envase", ajustes.Markup), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("ajustesstock"));
 
         var compras = screens.Render<ConsultaCompras>();
-        compras.WaitForAssertion(() => Assert.Contains("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
+        compras.Until(() => Assert.Contains("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
         compras.Act(() => compras.Find($"button[title='{AppHost.T("consultaCompras.eliminar")}']").Click());
         Confirm(dialog, AppHost.T("consultaCompras.eliminar"));
-        compras.WaitForAssertion(() => Assert.DoesNotContain("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
+        compras.Until(() => Assert.DoesNotContain("Distribuidora del Norte", compras.Markup), TimeSpan.FromSeconds(10));
         Assert.Empty(store.List("compras"));
     }
 
@@ -67,7 +67,7 @@ public class StockScreensTests
         var nav = screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
 
         var impuestos = screens.Render<VerImpuestosCompra>();
-        impuestos.WaitForAssertion(() => Assert.Contains("IVA 21% compras", impuestos.Markup), TimeSpan.FromSeconds(10));
+        impuestos.Until(() => Assert.Contains("IVA 21% compras", impuestos.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains("$ 8.400,00", impuestos.Markup);
 
         var compras = screens.Render<UtilidadesCompras>();
@@ -93,22 +93,22 @@ public class StockScreensTests
 
         // No adjustment yet (and ids up to 1): the line goes to the temporary lines.
         var nueva = screens.Render<AgregarRenglonAjuste>(p => p.Add(x => x.IdArticulo, 1m).Add(x => x.IdDeposito, 1m));
-        nueva.WaitForAssertion(() => Assert.Contains(AppHost.T("agregarRenglon.guardar"), nueva.Markup), TimeSpan.FromSeconds(10));
+        nueva.Until(() => Assert.Contains(AppHost.T("agregarRenglon.guardar"), nueva.Markup), TimeSpan.FromSeconds(10));
         nueva.Act(() => nueva.Find("input.rz-numeric-input").Change("0"));
         Guardar(nueva);
-        nueva.WaitForAssertion(() => Assert.Contains(AppHost.T("agregarRenglon.errorCantidad"), nueva.Markup), TimeSpan.FromSeconds(5));
+        nueva.Until(() => Assert.Contains(AppHost.T("agregarRenglon.errorCantidad"), nueva.Markup), TimeSpan.FromSeconds(5));
         Assert.Empty(store.List("ajustesstock/renglones-temp"));
         nueva.Act(() => nueva.Find("input.rz-numeric-input").Change("3"));
         Guardar(nueva);
-        nueva.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/renglones-temp"), r =>
+        nueva.Until(() => Assert.Contains(store.List("ajustesstock/renglones-temp"), r =>
             Field(r, "idArticulo") == "1" && Field(r, "cantidad") == "3" && Field(r, "descripcion") == "Yerba mate 1 kg"), TimeSpan.FromSeconds(10));
 
         // An existing adjustment (id 2): the line goes to its lines.
         var existente = screens.Render<AgregarRenglonAjuste>(p => p.Add(x => x.IdArticulo, 2m).Add(x => x.IdDeposito, 1m).Add(x => x.IdMovimiento, 2m));
-        existente.WaitForAssertion(() => Assert.Contains(AppHost.T("agregarRenglon.guardar"), existente.Markup), TimeSpan.FromSeconds(10));
+        existente.Until(() => Assert.Contains(AppHost.T("agregarRenglon.guardar"), existente.Markup), TimeSpan.FromSeconds(10));
         existente.Act(() => existente.Find("input.rz-numeric-input").Change("2"));
         Guardar(existente);
-        existente.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/2/renglones"), r => Field(r, "idArticulo") == "2"), TimeSpan.FromSeconds(10));
+        existente.Until(() => Assert.Contains(store.List("ajustesstock/2/renglones"), r => Field(r, "idArticulo") == "2"), TimeSpan.FromSeconds(10));
         Assert.Single(store.List("ajustesstock/renglones-temp"));
     }
 
@@ -130,7 +130,7 @@ public class StockScreensTests
 
         // The seed's sale (type 1: moves stock, subtracts) sold one of articles 1 and 2; the quote
         // (type 2) moves none, so article 3 ends at 0.
-        page.WaitForAssertion(() => Assert.Equal("-1", Stock(store, 1)), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal("-1", Stock(store, 1)), TimeSpan.FromSeconds(10));
         Assert.Equal("-1", Stock(store, 2));
         Assert.Equal("0", Stock(store, 3));
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
@@ -151,11 +151,11 @@ public class StockScreensTests
         var page = screens.Render<PuestaCeroStock>();
         ChooseDeposit(page, "Depósito central");
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("puestaCeroStock.ponerCeroStock"))).Click());
-        dialog.WaitForAssertion(() => Assert.Contains(AppHost.T("puestaCeroStock.siPonerCero"), dialog.Markup), TimeSpan.FromSeconds(5));
+        dialog.Until(() => Assert.Contains(AppHost.T("puestaCeroStock.siPonerCero"), dialog.Markup), TimeSpan.FromSeconds(5));
         Assert.Equal("40", Stock(store, 1)); // nothing posted before the confirmation
         Confirm(dialog, AppHost.T("puestaCeroStock.siPonerCero"));
 
-        page.WaitForAssertion(() => Assert.Equal("0", Stock(store, 1)), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal("0", Stock(store, 1)), TimeSpan.FromSeconds(10));
         Assert.All(new[] { 2, 3 }, id => Assert.Equal("0", Stock(store, id)));
     }
 
@@ -170,16 +170,16 @@ public class StockScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<EditRenglonAjusteMovimiento>(p => p.Add(x => x.IdMovimiento, 1m).Add(x => x.IdRenglon, 1m));
-        page.WaitForAssertion(() => Assert.Contains("Té en saquitos x25", page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains("Té en saquitos x25", page.Markup), TimeSpan.FromSeconds(10));
 
         page.Act(() => page.Find("input.rz-numeric-input").Change("0"));
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("ajustesStock.cantidadMayorCero"), page.Markup), TimeSpan.FromSeconds(5));
+        page.Until(() => Assert.Contains(AppHost.T("ajustesStock.cantidadMayorCero"), page.Markup), TimeSpan.FromSeconds(5));
         Assert.Equal("2", Field(store.List("ajustesstock/1/renglones").Single(), "cantidad"));
 
         page.Act(() => page.Find("input.rz-numeric-input").Change("5"));
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Equal("5", Field(store.List("ajustesstock/1/renglones").Single(), "cantidad")), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal("5", Field(store.List("ajustesstock/1/renglones").Single(), "cantidad")), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -195,11 +195,11 @@ public class StockScreensTests
         var page = screens.Render<AgregarRenglonAjusteEditMovimiento>(p => p
             .Add(x => x.IdMovimiento, 1m).Add(x => x.IdArticulo, 3m).Add(x => x.IdDeposito, 1m).Add(x => x.Cantidad, 4m));
         // Article 3 holds 60 in deposit 1, so the badge tells the stock instead of "no stock".
-        page.WaitForAssertion(() => Assert.Contains(AppHost.T("agregarRenglon.existencia").Split('{')[0], page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(AppHost.T("agregarRenglon.existencia").Split('{')[0], page.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain(AppHost.T("agregarRenglon.sinExistencias"), page.Markup);
 
         page.Act(() => page.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains(store.List("ajustesstock/1/renglones"), r =>
+        page.Until(() => Assert.Contains(store.List("ajustesstock/1/renglones"), r =>
             Field(r, "idArticulo") == "3" && Field(r, "cantidad") == "4" && Field(r, "observacion") == "Agua mineral 2 l"), TimeSpan.FromSeconds(10));
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
         Assert.DoesNotContain(notifications.Messages.ToArray(), m => m.Severity == NotificationSeverity.Error);
@@ -218,13 +218,13 @@ public class StockScreensTests
 
     private static void ChooseDeposit<T>(IRenderedComponent<T> page, string nombre) where T : Microsoft.AspNetCore.Components.IComponent
     {
-        page.WaitForAssertion(() => Assert.Contains(nombre, page.Markup), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Contains(nombre, page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("li").First(li => li.TextContent.Contains(nombre)).Click());
     }
 
     private static void Confirm(IRenderedComponent<RadzenDialog> dialog, string okText)
     {
-        dialog.WaitForAssertion(() => Assert.Contains(okText, dialog.Markup), TimeSpan.FromSeconds(5));
+        dialog.Until(() => Assert.Contains(okText, dialog.Markup), TimeSpan.FromSeconds(5));
         dialog.Act(() => dialog.FindAll("button").First(b => b.TextContent.Contains(okText)).Click());
     }
 

@@ -28,7 +28,7 @@ public class StockUtilitiesTests
         await using var __ = screens;
         var page = await OpenAsync<ImpStockExcel>(screens, 1);
         var deposito = page.FindComponent<RadzenDropDown<long>>();
-        page.WaitForAssertion(() => Assert.Equal(2, ((IEnumerable<DepositoDto>)deposito.Instance.Data).Count()), Wait);
+        page.Until(() => Assert.Equal(2, ((IEnumerable<DepositoDto>)deposito.Instance.Data).Count()), Wait);
 
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(
             ArticlesScreensTests.Sheet(["Código", "Cantidad"], ["A001", "15"], ["B001", "8"]), "stock.xlsx"));
@@ -51,7 +51,7 @@ public class StockUtilitiesTests
         await using var __ = screens;
         var page = await OpenAsync<ActualizarPrecios>(screens, 2);
         var articulos = page.FindComponent<RadzenDropDown<IEnumerable<long>>>();
-        page.WaitForAssertion(() => Assert.Equal(8, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
+        page.Until(() => Assert.Equal(8, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
 
         Choose(articulos, "Yerba mate 1 kg", "Té en saquitos x25");
         await page.InvokeAsync(() => page.FindComponent<RadzenNumeric<decimal>>().Instance.ValueChanged.InvokeAsync(10m));
@@ -71,7 +71,7 @@ public class StockUtilitiesTests
         await using var __ = screens;
         var page = await OpenAsync<CopiarListaPrecios>(screens, 3);
         var listas = page.FindComponents<RadzenDropDown<long>>();
-        page.WaitForAssertion(() => Assert.Equal(2, ((IEnumerable<LookupDto>)listas[0].Instance.Data).Count()), Wait);
+        page.Until(() => Assert.Equal(2, ((IEnumerable<LookupDto>)listas[0].Instance.Data).Count()), Wait);
 
         // Lista general (the articles' prices) into Mayorista (10% below them).
         await page.InvokeAsync(() => listas[0].Instance.ValueChanged.InvokeAsync(1L));
@@ -93,11 +93,11 @@ public class StockUtilitiesTests
         await using var __ = screens;
         var page = await OpenAsync<CambioTasaIva>(screens, 8);
         var tasas = page.FindComponents<RadzenDropDown<long>>();
-        page.WaitForAssertion(() => Assert.Equal(["IVA 21%", "IVA 10,5%"], ((IEnumerable<ImpuestoDto>)tasas[0].Instance.Data).Select(t => t.Nombre)), Wait);
+        page.Until(() => Assert.Equal(["IVA 21%", "IVA 10,5%"], ((IEnumerable<ImpuestoDto>)tasas[0].Instance.Data).Select(t => t.Nombre)), Wait);
 
         await page.InvokeAsync(() => tasas[0].Instance.ValueChanged.InvokeAsync(1L));
         var articulos = page.FindComponent<RadzenDropDown<IEnumerable<long>>>();
-        page.WaitForAssertion(() => Assert.Equal(8, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
+        page.Until(() => Assert.Equal(8, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
         Choose(articulos, "Yerba mate 1 kg", "Agua mineral 2 l");
         await page.InvokeAsync(() => tasas[1].Instance.ValueChanged.InvokeAsync(2L));
         await ClickAsync(page, "botones.aplicar", string.Format(AppHost.T("cambioTasaIva.hecho"), 2), scope);
@@ -105,7 +105,7 @@ public class StockUtilitiesTests
         Assert.Equal(["IVA 10,5%", "IVA 21%", "IVA 10,5%"], new long[] { 1, 2, 3 }.Select(id => store.Get("articulos", id)!["ivaNombre"]!.GetValue<string>()));
         Assert.Equal(2m, Num(store.Get("articulos", 3)!["idIva"]));
         // The moved articles leave the 21% list.
-        page.WaitForAssertion(() => Assert.Equal(6, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
+        page.Until(() => Assert.Equal(6, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
     }
 
     [Fact]
@@ -142,7 +142,7 @@ public class StockUtilitiesTests
         var fijo = store.Add("precios", new JsonObject { ["idArticulo"] = 1, ["idListaPrecios"] = 2, ["precio"] = 2000, ["idMoneda"] = 1, ["relativo"] = false });
         var page = await OpenAsync<CambioRelatividadPrecios>(screens, 10);
         var lista = page.FindComponent<RadzenDropDown<long>>();
-        page.WaitForAssertion(() => Assert.Equal(2, ((IEnumerable<LookupDto>)lista.Instance.Data).Count()), Wait);
+        page.Until(() => Assert.Equal(2, ((IEnumerable<LookupDto>)lista.Instance.Data).Count()), Wait);
 
         await page.InvokeAsync(() => lista.Instance.ValueChanged.InvokeAsync(2L));
         await page.InvokeAsync(() => page.FindComponent<RadzenNumeric<decimal>>().Instance.ValueChanged.InvokeAsync(-15m));
@@ -176,7 +176,7 @@ public class StockUtilitiesTests
     {
         foreach (var nombre in nombres)
             articulos.Act(() => articulos.FindAll("li").First(li => li.TextContent.Trim() == nombre).Click());
-        articulos.WaitForAssertion(() => Assert.Equal(nombres.Length, articulos.Instance.Value?.Count()), Wait);
+        articulos.Until(() => Assert.Equal(nombres.Length, articulos.Instance.Value?.Count()), Wait);
     }
 
     /// <summary>Clicks the button once it is enabled and waits for the success notice.</summary>
@@ -184,9 +184,9 @@ public class StockUtilitiesTests
     {
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
         AngleSharp.Dom.IElement Boton() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T(boton)));
-        page.WaitForAssertion(() => Assert.False(Boton().HasAttribute("disabled")), Wait);
+        page.Until(() => Assert.False(Boton().HasAttribute("disabled")), Wait);
         await Boton().ClickAsync(new());
-        page.WaitForAssertion(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == hecho), Wait);
+        page.Until(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == hecho), Wait);
     }
 
     private static decimal Num(JsonNode? value) => decimal.Parse(ApiServer.Store.Text(value)!, System.Globalization.CultureInfo.InvariantCulture);

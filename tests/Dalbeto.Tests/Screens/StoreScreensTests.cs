@@ -21,7 +21,7 @@ public class StoreScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<ConfigurarCarrito>();
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Destacados", page.Markup);
             Assert.Contains("Cómo comprar", page.Markup);
@@ -33,7 +33,7 @@ public class StoreScreensTests
         page.Act(() => page.FindAll("button").Single(b => b.TextContent.Trim() is "Guardar" or "comun.guardar").Click());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        page.WaitForAssertion(() => Assert.Equal("mitienda", Text(store.Single("datos-comercio"), "aliasWeb")), Wait);
+        page.Until(() => Assert.Equal("mitienda", Text(store.Single("datos-comercio"), "aliasWeb")), Wait);
         Assert.Equal("https://tienda.example/", Text(store.Single("datos-comercio"), "urlSitio"));
         await Settle();
     }
@@ -49,7 +49,7 @@ public class StoreScreensTests
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
 
         var page = screens.Render<ConfigurarCarrito>();
-        page.WaitForAssertion(() => Assert.Contains("Agregar sección", page.Markup), Wait);
+        page.Until(() => Assert.Contains("Agregar sección", page.Markup), Wait);
         page.Act(() => page.FindAll("button").Single(b => b.TextContent.Contains("Agregar sección")).Click());
 
         // Left empty: the page's own warning, nothing sent.
@@ -59,8 +59,8 @@ public class StoreScreensTests
 
         page.Act(() => page.Find("input[placeholder='Nombre de la sección']").Change("Novedades"));
         page.Act(() => page.FindAll("button").Single(b => b.TextContent.Trim() == "check").Click());
-        page.WaitForAssertion(() => Assert.Contains(store.List("datos-comercio/carrito/secciones"), s => Text(s, "nombre") == "Novedades"), Wait);
-        page.WaitForAssertion(() => Assert.Contains("Novedades", page.Markup), Wait);
+        page.Until(() => Assert.Contains(store.List("datos-comercio/carrito/secciones"), s => Text(s, "nombre") == "Novedades"), Wait);
+        page.Until(() => Assert.Contains("Novedades", page.Markup), Wait);
         await Settle();
     }
 
@@ -73,7 +73,7 @@ public class StoreScreensTests
         await using var screens = AppHost.Screens(scope);
 
         var page = screens.Render<BuscarProductoPS>();
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Yerba mate 1 kg", page.Markup);
             Assert.Contains("Agua mineral 2 l", page.Markup);
@@ -83,7 +83,7 @@ public class StoreScreensTests
 
         page.Act(() => page.Find("input.rz-textbox").Change("agua"));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("buscar", StringComparison.OrdinalIgnoreCase)).Click());
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Agua mineral 2 l", page.Markup);
             Assert.DoesNotContain("Yerba mate 1 kg", page.Markup);
@@ -121,7 +121,7 @@ public class StoreScreensTests
         page.Act(() => page.Find("input.rz-textbox").Change("yerba"));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("Buscar")).Click());
 
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Yerba mate 500 g", page.Markup);
             Assert.DoesNotContain("Agua mineral 2 l", page.Markup);
@@ -139,11 +139,11 @@ public class StoreScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<BuscarProductoPYPage>();
-        page.WaitForAssertion(() => Assert.Contains("PY-502", page.Markup), Wait);
+        page.Until(() => Assert.Contains("PY-502", page.Markup), Wait);
         page.FindAll("tr").First(r => r.TextContent.Contains("PY-502")).QuerySelectorAll("button")
             .First(b => b.TextContent.Contains("content_copy")).Click();
 
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             var articulo = Assert.Single(store.List("articulos"), a => Text(a, "idPy") == "PY-502");
             Assert.Equal("Té en saquitos x25", Text(articulo, "nombre"));
@@ -170,7 +170,7 @@ public class StoreScreensTests
     private static void Shows<TPage>(BunitContext screens, string text) where TPage : Microsoft.AspNetCore.Components.IComponent
     {
         var page = screens.Render<TPage>();
-        page.WaitForAssertion(() => Assert.Contains(text, page.Markup), Wait);
+        page.Until(() => Assert.Contains(text, page.Markup), Wait);
     }
 
     [Fact]
@@ -183,17 +183,17 @@ public class StoreScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var page = screens.Render<ColaSincronizacionPY>();
-        page.WaitForAssertion(() =>
+        page.Until(() =>
         {
             Assert.Contains("Yerba mate 1 kg", page.Markup);
             Assert.DoesNotContain("Té en saquitos x25", page.Markup);
         }, Wait);
 
         page.FindAll(".rz-tabview-nav button[role=tab]")[1].Click();
-        page.WaitForAssertion(() => Assert.Contains("Producto no encontrado en el canal", page.Markup), Wait);
+        page.Until(() => Assert.Contains("Producto no encontrado en el canal", page.Markup), Wait);
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == "replay" && b.Closest("tr") != null).Click());
 
-        page.WaitForAssertion(() => Assert.Equal("PENDIENTE", Text(store.Get("cola-sincronizacion-py", 2), "estado")), Wait);
+        page.Until(() => Assert.Equal("PENDIENTE", Text(store.Get("cola-sincronizacion-py", 2), "estado")), Wait);
         await Settle();
     }
 
