@@ -67,7 +67,7 @@ public class ArticlePurchasePagesTests
         async Task Agregar(long idArticulo)
         {
             await page.InvokeAsync(() => page.FindComponents<RadzenDropDown<long?>>()[1].Instance.ValueChanged.InvokeAsync(idArticulo));
-            page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("ajustes.agregarRenglon"))).Click(); // its handler waits for the dialog
+            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("ajustes.agregarRenglon")) && !b.HasAttribute("disabled")).Click()); // its handler waits for the dialog
         }
 
         // +5 of Yerba: a plain article's line dialog.
@@ -127,7 +127,8 @@ public class ArticlePurchasePagesTests
         foreach (var (idArticulo, cantidad) in new[] { (1L, "10"), (3L, "6") })
         {
             await page.InvokeAsync(() => listas[3].Instance.ValueChanged.InvokeAsync(idArticulo));
-            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("facturacion.agregarItem"))).Click());
+            // The button is enabled once the deposits have loaded and the article is chosen.
+            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("facturacion.agregarItem")) && !b.HasAttribute("disabled")).Click());
             dialogs.Until(() => dialogs.Find("input[name=cantidad]").Change(cantidad), Wait);
             await dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("agregarRenglon.guardar"))).ClickAsync(new());
             dialogs.Until(() => Assert.Empty(dialogs.FindAll("input[name=cantidad]")), Wait);
