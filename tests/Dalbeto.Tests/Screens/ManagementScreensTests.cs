@@ -67,7 +67,8 @@ public class ManagementScreensTests
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
         var dialog = screens.Render<AddTarea>();
-        dialog.Until(() => Assert.Contains("Pendiente", dialog.Markup), TimeSpan.FromSeconds(10));
+        // The form's model, dated today, replaces the empty one once the operators have loaded.
+        dialog.Until(() => Assert.NotEmpty(dialog.Find("input[name=fecha]").GetAttribute("value") ?? ""), TimeSpan.FromSeconds(10));
         dialog.Act(() => dialog.Find("textarea").Change("Reponer bolsas"));
         dialog.Act(() => dialog.Find("form").Submit());
 
