@@ -35,7 +35,9 @@ public static class AppHost
         {
             Thread.Sleep(300);
             Task.Run(async () => { using (await Dalbeto.Maui.Data.DbLock.AcquireAsync()) { } }).GetAwaiter().GetResult();
-            inner.Dispose();
+            // A background read outside the lock may still hold a statement of the context, which
+            // then closes under it; the app itself never disposes its scope.
+            try { inner.Dispose(); } catch (ObjectDisposedException) { }
         }
     }
 

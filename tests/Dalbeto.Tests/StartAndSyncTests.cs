@@ -113,7 +113,7 @@ public class StartAndSyncTests
             var db = other.ServiceProvider.GetRequiredService<LocalDbContext>();
             return await db.CliProv.AsNoTracking().Where(c => c.Id == 1).Select(c => c.Nombre).FirstOrDefaultAsync();
         }
-        await Until(async () => await Local() == "Juan Pérez Renombrado", 60);
+        await Until(async () => await Local() == "Juan Pérez Renombrado", 95); // the shapes are read every 30 s
         Assert.Equal("Juan Pérez Renombrado", await Local());
     }
 

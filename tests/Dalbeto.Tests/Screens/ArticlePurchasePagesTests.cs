@@ -127,9 +127,14 @@ public class ArticlePurchasePagesTests
         foreach (var (idArticulo, cantidad) in new[] { (1L, "10"), (3L, "6") })
         {
             await page.InvokeAsync(() => listas[3].Instance.ValueChanged.InvokeAsync(idArticulo));
-            // The button is enabled once the deposits have loaded and the article is chosen.
-            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("facturacion.agregarItem")) && !b.HasAttribute("disabled")).Click());
-            dialogs.Until(() => dialogs.Find("input[name=cantidad]").Change(cantidad), Wait);
+            // The button is enabled once the deposits have loaded and the article is chosen; it is
+            // clicked once, and again only if no dialog opened.
+            dialogs.Until(() =>
+            {
+                if (dialogs.FindAll(".rz-dialog").Count == 0)
+                    page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("facturacion.agregarItem")) && !b.HasAttribute("disabled")).Click();
+                dialogs.Find("input[name=cantidad]").Change(cantidad);
+            }, TimeSpan.FromSeconds(30));
             await dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("agregarRenglon.guardar"))).ClickAsync(new());
             dialogs.Until(() => Assert.Empty(dialogs.FindAll("input[name=cantidad]")), Wait);
         }

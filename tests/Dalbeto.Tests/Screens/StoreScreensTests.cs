@@ -50,11 +50,15 @@ public class StoreScreensTests
 
         var page = screens.Render<ConfigurarCarrito>();
         page.Until(() => Assert.Contains("Agregar sección", page.Markup), Wait);
-        page.Act(() => page.FindAll("button").Single(b => b.TextContent.Contains("Agregar sección")).Click());
+        page.Act(() =>
+        {
+            page.FindAll("button").SingleOrDefault(b => b.TextContent.Contains("Agregar sección"))?.Click(); // unless a click before opened the form
+            page.Find("input[placeholder='Nombre de la sección']");
+        });
 
         // Left empty: the page's own warning, nothing sent.
-        await page.FindAll("button").Single(b => b.TextContent.Trim() == "check").ClickAsync(new());
-        Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == "Ingrese el nombre de la sección");
+        page.Act(() => page.FindAll("button").Single(b => b.TextContent.Trim() == "check").Click());
+        page.Until(() => Assert.Contains(notifications.Messages.ToArray(), m => m.Detail == "Ingrese el nombre de la sección"), Wait);
         Assert.Equal(2, store.List("datos-comercio/carrito/secciones").Count);
 
         page.Act(() => page.Find("input[placeholder='Nombre de la sección']").Change("Novedades"));
