@@ -20,9 +20,6 @@ internal static class ArticulosYCompras
 
     public static void Map(WebApplication app, Store store)
     {
-        static string Ahora() => DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
-        JsonObject Claims(HttpContext ctx) => (JsonObject)ctx.Items["claims"]!;
-
         // A new adjustment or purchase starts without lines (and a purchase without taxes).
         app.MapPost("/api/ajustesstock/inicializar", () =>
         {
@@ -55,11 +52,11 @@ internal static class ArticulosYCompras
             var body = await ReadBody(ctx);
             var lineas = store.List(RenglonesAjuste);
             if (lineas.Count == 0) return Results.Json(Fail("El ajuste no tiene renglones"));
-            var pv = Num(store.Get("puestos", (long)Num(Claims(ctx), "puestoVentaId")), "pv");
+            var pv = Num(Movimientos.Puesto(store, ctx, null), "pv");
             var ajuste = store.Add("ajustesstock", new JsonObject
             {
-                ["fecha"] = Ahora(), ["tipo"] = "AJ", ["letra"] = "X", ["pv"] = pv,
-                ["numero"] = store.List("ajustesstock").Where(a => Num(a, "pv") == pv).Select(a => Num(a, "numero")).DefaultIfEmpty(0).Max() + 1,
+                ["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture), ["tipo"] = "AJ", ["letra"] = "X", ["pv"] = pv,
+                ["numero"] = Movimientos.Siguiente(store, "ajustesstock", pv, Num),
                 ["observacion"] = Store.Text(Store.Prop(body, "observacion")), ["idDeposito"] = Num(body, "idDeposito"),
                 ["opeNombre"] = Store.Text(Claims(ctx)["operadorNombre"])
             });
@@ -119,7 +116,7 @@ internal static class ArticulosYCompras
             decimal neto = lineas.Sum(r => Num(r, "importe")), iva = impuestos.Sum(i => Num(i, "totalImpuesto"));
             var mov = store.Add("movimientos", new JsonObject
             {
-                ["fecha"] = Store.Text(Store.Prop(body, "fecha")) ?? Ahora(),
+                ["fecha"] = Store.Text(Store.Prop(body, "fecha")) ?? DateTime.Now.ToString("s", CultureInfo.InvariantCulture),
                 ["idTipoMov"] = Store.IdOf(tipo), ["tipoMov"] = "C",
                 ["tipo"] = Store.Text(Store.Prop(tipo, "tipoComprobante")), ["letra"] = Store.Text(Store.Prop(tipo, "letraComprobante")),
                 ["pv"] = Num(body, "pv"), ["numero"] = Num(body, "numero"), ["nombreComprobante"] = Store.Text(Store.Prop(tipo, "nombre")),

@@ -19,7 +19,7 @@ internal static class Consultas
 
         // Cierre Z: the session takes its closing time; only an open one closes.
         app.MapPost("/api/cajas/{id:long}/cierre", (long id) => store.Get("cajas", id) is not { } caja
-            ? Results.Json(Fail("No encontrado"), statusCode: 404)
+            ? NotFound()
             : Store.Prop(caja, "fechaCierre") != null ? Results.Json(Fail("La caja ya está cerrada"), statusCode: 409)
             : Ok(store.Update("cajas", id, new JsonObject { ["fechaCierre"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture) })));
 
@@ -168,7 +168,7 @@ internal static class Consultas
         {
             var body = await ReadBody(ctx);
             var ret = De("cliprov_ret", id).FirstOrDefault(r => Num(r, "idImpuesto") == idImpuesto);
-            return ret == null ? Results.Json(Fail("No encontrado"), statusCode: 404)
+            return ret == null ? NotFound()
                 : Ok(store.Update("cliprov_ret", Store.IdOf(ret), new JsonObject { ["seCobra"] = Txt(body, "seCobra") }));
         });
 
@@ -181,7 +181,7 @@ internal static class Consultas
         app.MapDelete("/api/cliprovs/{id:long}/vendedores/{idVendedor:long}", (long id, long idVendedor) =>
             store.DeleteWhere("cliprov_ven", r => Num(r, "idCliprov") == id && Num(r, "idVendedor") == idVendedor) > 0
                 ? Results.Json(new JsonObject { ["success"] = true })
-                : Results.Json(Fail("No encontrado"), statusCode: 404));
+                : NotFound());
     }
 
     /// <summary>A voucher's type for its print: the tipos_movimientos row and the report that
@@ -198,8 +198,8 @@ internal static class Consultas
                     ? store.Get("tipos_movimientos", (long)Num(f.Fila, "idTipoMov"))
                     : store.FindWhere("tipos_movimientos", t => Txt(t, "tipoMov") == f.TipoMov))
                 .FirstOrDefault();
-            if (tipo == null) return Results.Json(Fail("No encontrado"), statusCode: 404);
-            var puesto = Txt((JsonObject)ctx.Items["claims"]!, "puestoVentaId");
+            if (tipo == null) return NotFound();
+            var puesto = Txt(Claims(ctx), "puestoVentaId");
             var reporte = store.List("reportes_punto_venta")
                 .Where(r => Num(r, "idTipoMovimiento") == Num(tipo, "id") && Txt(r, "baja") != "true")
                 .OrderBy(r => Txt(r, "idPuesto") == puesto ? 0 : 1).FirstOrDefault();
@@ -332,10 +332,4 @@ internal static class Consultas
     }
 
     private static string? Txt(JsonObject? row, string campo) => Store.Text(Store.Prop(row, campo));
-
-
-    private static DateTime Fecha(JsonObject? row) => Fecha(row, "fecha");
-
-    private static DateTime Fecha(JsonObject? row, string campo) =>
-        DateTime.TryParse(Txt(row, campo), CultureInfo.InvariantCulture, DateTimeStyles.None, out var f) ? f : DateTime.MinValue;
 }

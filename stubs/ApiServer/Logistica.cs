@@ -16,10 +16,6 @@ internal static class Logistica
         static long Num(JsonObject? o, string field) =>
             long.TryParse(Store.Text(Store.Prop(o, field)), NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) ? n : 0;
         static string? Nombre(JsonObject? o) => Store.Text(Store.Prop(o, "nombre"));
-        // Times in the server's local clock, without offset, as the client keeps them.
-        static string Ahora() => DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
-        long Siguiente(string kind, string pvField, long pv, string numeroField) =>
-            store.List(kind).Where(r => Num(r, pvField) == pv).Select(r => Num(r, numeroField)).DefaultIfEmpty(0).Max() + 1;
         static IResult Creado(JsonObject added) => Results.Json(new JsonObject { ["success"] = true, ["id"] = Store.IdOf(added), ["data"] = added });
 
         // A new route sheet: in the signed-in operator's point of sale unless pv is sent, under that
@@ -31,9 +27,9 @@ internal static class Logistica
             foreach (var lista in hoja.Select(p => p.Key).Where(k => k is "movimientosAsignados" or "clientesCobranza").ToList())
                 hoja.Remove(lista);
             if (Store.Prop(hoja, "pv") == null)
-                Store.Set(hoja, "pv", Num(store.Get("puestos", Num((JsonObject)ctx.Items["claims"]!, "puestoVentaId")), "pv"));
+                Store.Set(hoja, "pv", Num(store.Get("puestos", Num(Claims(ctx), "puestoVentaId")), "pv"));
             if (Store.Prop(hoja, "numero") == null)
-                Store.Set(hoja, "numero", Siguiente("hojasruta", "pv", Num(hoja, "pv"), "numero"));
+                Store.Set(hoja, "numero", Movimientos.Siguiente(store, "hojasruta", Num(hoja, "pv"), Num));
             Store.Set(hoja, "choferNombre", Nombre(store.Get("operador", Num(hoja, "idOperador"))));
             Store.Set(hoja, "vehiculoDescripcion", Nombre(store.Get("vehiculos", Num(hoja, "idVehiculo"))));
             Store.Set(hoja, "estado", "A");
@@ -47,9 +43,10 @@ internal static class Logistica
         app.MapPost("/api/{kind:regex(^remitos-(carnicos|harineros)$)}", async (HttpContext ctx, string kind) =>
         {
             if (await ReadBody(ctx) is not { } remito) return Results.Json(Fail("Se esperaba un objeto JSON"), statusCode: 400);
-            var ahora = Ahora();
-            Store.Set(remito, "idEmpresa", Num((JsonObject)ctx.Items["claims"]!, "empresaId"));
-            Store.Set(remito, "nroRemito", Siguiente(kind, "puntoVenta", Num(remito, "puntoVenta"), "nroRemito"));
+            // Times in the server's local clock, without offset, as the client keeps them.
+            var ahora = DateTime.Now.ToString("s", CultureInfo.InvariantCulture);
+            Store.Set(remito, "idEmpresa", Num(Claims(ctx), "empresaId"));
+            Store.Set(remito, "nroRemito", Movimientos.Siguiente(store, kind, Num(remito, "puntoVenta"), Num, campoPv: "puntoVenta", campoNumero: "nroRemito"));
             Store.Set(remito, "estado", "PEM");
             Store.Set(remito, "fechaCreacion", ahora);
             Store.Set(remito, "estados", new JsonArray(new JsonObject { ["estado"] = "PEM", ["fecha"] = ahora }));
@@ -69,7 +66,7 @@ internal static class Logistica
             var idTipo = Store.Prop(body, "idArticuloVariacion") == null ? (long?)null : Num(body, "idArticuloVariacion");
             return Creado(store.Add("estacionamiento", new JsonObject
             {
-                ["fecha"] = Ahora(),
+                ["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture),
                 ["patente"] = patente,
                 ["idArticuloVariacion"] = idTipo,
                 ["tipoVehiculo"] = idTipo == null ? null : Nombre(store.Get("estacionamiento_tipos_vehiculo", idTipo.Value)),

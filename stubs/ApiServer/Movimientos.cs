@@ -5,6 +5,7 @@
 // deposit takes the next id of that space and the pending payments (`pagos`) as its
 // `pagos_movimientos` rows; the coupons a deposit takes leave the pending coupons.
 using System.Globalization;
+using System.Numerics;
 using System.Text.Json.Nodes;
 using static ApiServer.Program;
 using static ApiServer.Ventas;
@@ -18,7 +19,8 @@ internal static class Movimientos
     public static void Map(WebApplication app, Store store)
     {
         // {motivo, importe, idPuesto}: a cash income (I) or outflow (E) of the open cash session,
-        // numbered per type and point of sale.
+        // numbered per type and point of sale. (The lambdas return the answer themselves: one on
+        // HttpContext alone returning the task would be taken as a RequestDelegate, its answer dropped.)
         app.MapPost("/api/caja-movimientos/ingreso", async (HttpContext ctx) => { return await CajaMovimiento(ctx, store, "I"); });
         app.MapPost("/api/caja-movimientos/egreso", async (HttpContext ctx) => { return await CajaMovimiento(ctx, store, "E"); });
 
@@ -38,7 +40,7 @@ internal static class Movimientos
             var deposito = store.Add("depositosbancarios", new JsonObject
             {
                 ["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture), ["tipo"] = "DEP", ["letra"] = "X", ["pv"] = pv,
-                ["numero"] = store.List("depositosbancarios").Where(d => Num(d, "pv") == pv).Select(d => Num(d, "numero")).DefaultIfEmpty(0).Max() + 1,
+                ["numero"] = Siguiente(store, "depositosbancarios", pv, Num),
                 ["idCuentaBancaria"] = Store.IdOf(cuenta), ["cuentaBancariaNombre"] = Store.Text(Store.Prop(cuenta, "descripcion")),
                 ["bancoNombre"] = Store.Text(Store.Prop(cuenta, "bancoNombre")), ["total"] = total,
                 ["observacion"] = Store.Text(Store.Prop(body, "observacion")), ["operador"] = Store.Text(Claims(ctx)["operadorNombre"]),
@@ -73,7 +75,7 @@ internal static class Movimientos
         app.MapGet("/api/movimientos/{id:long}", (long id) =>
         {
             var (coleccion, mov) = Comprobantes.Select(c => (c, store.Get(c, id))).FirstOrDefault(p => p.Item2 != null);
-            if (mov == null) return Results.Json(Fail("No encontrado"), statusCode: 404);
+            if (mov == null) return NotFound();
             var depositos = store.List("depositos");
             var tiposPago = store.List("tipos_pagos");
             var lineas = (coleccion == "ajustesstock" ? store.List($"ajustesstock/{id}/renglones") : store.List("renglon"))
@@ -110,7 +112,7 @@ internal static class Movimientos
         mov["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture);
         mov["tipo"] = tipo;
         mov["pv"] = pv;
-        mov["numero"] = store.List("caja-movimientos").Where(m => Store.Text(Store.Prop(m, "tipo")) == tipo && Num(m, "pv") == pv).Select(m => Num(m, "numero")).DefaultIfEmpty(0).Max() + 1;
+        mov["numero"] = Siguiente(store, "caja-movimientos", pv, Num, m => Store.Text(Store.Prop(m, "tipo")) == tipo);
         mov["total"] = Num(mov, "importe");
         mov["observacion"] = Store.Text(Store.Prop(mov, "motivo"));
         mov["opeNombre"] = Store.Text(Claims(ctx)["operadorNombre"]);
@@ -138,14 +140,18 @@ internal static class Movimientos
         (long)Comprobantes.SelectMany(c => store.List(c).Select(r => (decimal)(Store.IdOf(r) ?? 0)))
             .Concat(store.List("pagos_movimientos").Select(p => Num(p, "idMovimiento"))).DefaultIfEmpty(0).Max() + 1;
 
+    /// <summary>The number after the highest campoNumero of the rows of coleccion in point of sale pv
+    /// (their campoPv) that filtro keeps, or 1; num reads both fields, the number has its type.</summary>
+    internal static T Siguiente<T>(Store store, string coleccion, T pv, Func<JsonObject, string, T> num,
+        Func<JsonObject, bool>? filtro = null, string campoPv = "pv", string campoNumero = "numero") where T : INumber<T> =>
+        store.List(coleccion).Where(r => (filtro == null || filtro(r)) && num(r, campoPv) == pv).Select(r => num(r, campoNumero)).DefaultIfEmpty(T.Zero).Max()! + T.One;
+
     internal static JsonObject? Puesto(Store store, HttpContext ctx, JsonObject? body) =>
         store.Get("puestos", (long)(Store.Prop(body, "idPuesto") != null ? Num(body, "idPuesto") : Num(Claims(ctx), "puestoVentaId")));
 
     private static long? CajaAbierta(Store store) =>
         store.List("cajas").LastOrDefault(c => Store.Prop(c, "fechaCierre") == null) is { } caja ? Store.IdOf(caja) : null;
 
-    private static JsonObject Claims(HttpContext ctx) => (JsonObject)ctx.Items["claims"]!;
-
     internal static IResult Hecho(JsonObject? updated) =>
-        updated != null ? Results.Json(new JsonObject { ["success"] = true }) : Results.Json(Fail("No encontrado"), statusCode: 404);
+        updated != null ? Results.Json(new JsonObject { ["success"] = true }) : NotFound();
 }

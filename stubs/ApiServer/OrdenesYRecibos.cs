@@ -28,7 +28,7 @@ internal static class OrdenesYRecibos
         // transfer {idCuenta, nroTransferencia, importe, origen} (?idPago=) for a pending payment,
         // with its account's names; they are deleted through the generic route.
         app.MapPost("/api/cheques", async (HttpContext ctx) => await AlPago(ctx, store, "cheques", "idCuentaBancaria", null));
-        app.MapPost("/api/transferencias", async (HttpContext ctx, long idPago) => await AlPago(ctx, store, "transferencias", "idCuenta", idPago));
+        app.MapPost("/api/transferencias", (HttpContext ctx, long idPago) => AlPago(ctx, store, "transferencias", "idCuenta", idPago));
 
         // The payment types, each with its action's name as `accion`: the payments steps post a
         // card or third-party cheque payment at once, with no amount, by that name.
@@ -72,7 +72,7 @@ internal static class OrdenesYRecibos
             var recibo = Emitir(store, ctx, "recibos", new JsonObject
             {
                 ["fecha"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture), ["pv"] = pv,
-                ["numero"] = store.List("recibos").Where(r => Num(r, "pv") == pv).Select(r => Num(r, "numero")).DefaultIfEmpty(0).Max() + 1,
+                ["numero"] = Movimientos.Siguiente(store, "recibos", pv, Num),
                 ["neto"] = total - impuestos, ["impuestos"] = impuestos, ["total"] = total, ["observacion"] = Store.Text(Store.Prop(body, "observacion"))
             }, cliente, "RC");
             foreach (var retencion in retenciones)

@@ -25,9 +25,7 @@ internal static class UtilidadesStock
             var body = await ReadBody(ctx);
             var idDeposito = (long)Num(body, "idDeposito");
             if (store.Get("depositos", idDeposito) == null) return Results.Json(Fail("Depósito inexistente"), statusCode: 400);
-            List<Dictionary<int, string>> rows;
-            try { rows = Xlsx.Rows(Convert.FromBase64String(Store.Text(Store.Prop(body, "fileContent")) ?? "")); }
-            catch (Exception) { return Results.Json(Fail("El archivo no es un .xlsx legible"), statusCode: 400); }
+            if (ReadXlsx(body, out var rows) is { } unreadable) return unreadable;
             var aplicados = 0;
             foreach (var row in rows)
             {
