@@ -27,7 +27,7 @@ internal static class OrdenesYRecibos
         // An own cheque {idCuentaBancaria, nroCheque, fecha, fechaCobro, importe, idPago} or a
         // transfer {idCuenta, nroTransferencia, importe, origen} (?idPago=) for a pending payment,
         // with its account's names; they are deleted through the generic route.
-        app.MapPost("/api/cheques", async (HttpContext ctx) => await AlPago(ctx, store, "cheques", "idCuentaBancaria", null));
+        app.MapPost("/api/cheques", async (HttpContext ctx) => { return await AlPago(ctx, store, "cheques", "idCuentaBancaria", null); });
         app.MapPost("/api/transferencias", (HttpContext ctx, long idPago) => AlPago(ctx, store, "transferencias", "idCuenta", idPago));
 
         // The payment types, each with its action's name as `accion`: the payments steps post a
