@@ -33,7 +33,7 @@ public partial class ActualizarPrecios : ComponentBase
             new { idsArticulos = seleccionados, porcentaje });
         isProcessing = false;
         NotificationService.Notify(response?.Success == true
-            ? new NotificationMessage { Severity = NotificationSeverity.Success, Summary = L.T("actualizarPrecios.titulo"), Detail = string.Format(L.T("actualizarPrecios.hecho"), response.Data) }
+            ? new NotificationMessage { Severity = NotificationSeverity.Success, Summary = L.T("menu.actualizarPrecios"), Detail = string.Format(L.T("actualizarPrecios.hecho"), response.Data) }
             : new NotificationMessage { Severity = NotificationSeverity.Error, Summary = L.T("comun.error"), Detail = response?.Error ?? L.T("actualizarPrecios.error") });
     }
 }

@@ -33,7 +33,7 @@ public partial class CopiarListaPrecios : ComponentBase
             new { idListaOrigen = idOrigen, idListaDestino = idDestino });
         isProcessing = false;
         NotificationService.Notify(response?.Success == true
-            ? new NotificationMessage { Severity = NotificationSeverity.Success, Summary = L.T("copiarListaPrecios.titulo"), Detail = string.Format(L.T("copiarListaPrecios.hecho"), response.Data) }
+            ? new NotificationMessage { Severity = NotificationSeverity.Success, Summary = L.T("menu.copiarListaPrecios"), Detail = string.Format(L.T("copiarListaPrecios.hecho"), response.Data) }
             : new NotificationMessage { Severity = NotificationSeverity.Error, Summary = L.T("comun.error"), Detail = response?.Error ?? L.T("copiarListaPrecios.error") });
     }
 }

@@ -51,7 +51,6 @@ public partial class EgresoCaja
 
         await LocalStorage.SetItemAsync("egreso_caja_motivo", motivo);
         await LocalStorage.SetItemAsync("egreso_caja_importe", importe);
-        await LocalStorage.SetItemAsync("pagos_origen", "egreso-caja");
         NavigationManager.NavigateTo($"/pagos-movimientos?total={importe}&clear=true&origen=egreso-caja");
     }
 

@@ -42,7 +42,7 @@ public partial class ImpStockExcel : ComponentBase
             new { fileContent = Convert.ToBase64String(fileContent!), idDeposito });
         isProcessing = false;
         NotificationService.Notify(response?.Success == true
-            ? new NotificationMessage { Severity = NotificationSeverity.Success, Summary = L.T("impStockExcel.titulo"), Detail = string.Format(L.T("impStockExcel.hecho"), response.Data) }
+            ? new NotificationMessage { Severity = NotificationSeverity.Success, Summary = L.T("menu.importarStockExcel"), Detail = string.Format(L.T("impStockExcel.hecho"), response.Data) }
             : new NotificationMessage { Severity = NotificationSeverity.Error, Summary = L.T("comun.error"), Detail = response?.Error ?? L.T("impStockExcel.error") });
     }
 }

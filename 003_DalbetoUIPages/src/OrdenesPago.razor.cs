@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using Dalbeto.Shared.Models.DTOs;
 using Dalbeto.UI.Services;
 
 namespace Dalbeto.UI.Pages;
@@ -13,13 +14,13 @@ public partial class OrdenesPago
     [Inject] private NavigationManager NavigationManager { get; set; } = default!;
     [Inject] private IDataService DataService { get; set; } = default!;
 
-    private List<Recibos.VistaMovimientoDto> ordenes = new();
+    private List<VistaMovimientoDto> ordenes = new();
     private bool isLoading = true;
 
     protected override async Task OnInitializedAsync()
     {
         await L.InitializeAsync();
-        ordenes = await DataService.GetAsync<List<Recibos.VistaMovimientoDto>>("api/ordenes-pago") ?? new();
+        ordenes = await DataService.GetAsync<List<VistaMovimientoDto>>("api/ordenes-pago") ?? new();
         isLoading = false;
     }
 }

@@ -58,7 +58,7 @@ public partial class Recibo
 
     private async Task SiguienteClick()
     {
-        errorMessage = L.T(idCliente == null ? "recibo.seleccioneCliente" : "caja.errorImporteMayorCero");
+        errorMessage = L.T(idCliente == null ? "ctasCtes.seleccioneCliente" : "caja.errorImporteMayorCero");
         errorVisible = idCliente == null || importe <= 0;
         if (errorVisible) return;
 
