@@ -2,7 +2,9 @@ using Bunit;
 using Xunit;
 using Dalbeto.Maui;
 using Dalbeto.UI.Services;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Components;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Dalbeto.Tests;
@@ -41,11 +43,13 @@ public static class AppHost
         }
     }
 
-    /// <summary>Starts the back-end stand-in on a free loopback port and points the app at it.</summary>
-    public static async Task<Microsoft.AspNetCore.Builder.WebApplication> StartApiAsync()
+    /// <summary>Starts the back-end stand-in on a free loopback port and points the app at it;
+    /// configure, if given, gets the stand-in before it starts (to add a middleware).</summary>
+    public static async Task<Microsoft.AspNetCore.Builder.WebApplication> StartApiAsync(Action<Microsoft.AspNetCore.Builder.WebApplication>? configure = null)
     {
         _ = App; // CreateMauiApp sets ApiBaseUrl from appsettings.json; point it here afterwards
         var api = ApiServer.Program.Build([], "http://127.0.0.1:0");
+        configure?.Invoke(api);
         await api.StartAsync();
         AppSettings.ApiBaseUrl = api.Urls.First().TrimEnd('/') + "/";
         AppSettings.ElectricUrl = api.Urls.First().TrimEnd('/'); // the stand-in serves the shapes too
@@ -65,6 +69,29 @@ public static class AppHost
         await sync.FullSyncAsync();
         for (var i = 0; i < 300 && sync.IsSyncing; i++) await Task.Delay(100);
     }
+
+    /// <summary>A fresh stand-in, a scope signed in on it (<see cref="SignInAsync"/>) and the
+    /// screens over that scope.</summary>
+    public static async Task<(Microsoft.AspNetCore.Builder.WebApplication Api, IServiceScope Scope, BunitContext Screens)> SignedInAsync()
+    {
+        var api = await StartApiAsync();
+        var scope = Scope();
+        await SignInAsync(scope.ServiceProvider);
+        return (api, scope, Screens(scope));
+    }
+
+    /// <summary>Each test starts its own stand-in, so the answers the app cached from an earlier
+    /// test's back end (a list emptied by a delete there) are dropped before the screens read.</summary>
+    public static async Task ForgetCachedAnswersAsync(IServiceScope scope)
+    {
+        var db = scope.ServiceProvider.GetRequiredService<Dalbeto.Maui.Data.LocalDbContext>();
+        await db.CachedData.ExecuteDeleteAsync();
+        db.ChangeTracker.Clear();
+    }
+
+    /// <summary>A field of a stand-in's row as text (<see cref="ApiServer.Store.Text"/>), its name
+    /// matched ignoring case.</summary>
+    public static string? Field(JsonObject? row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
 
     /// <summary>The text the screens show for a key, from the app's own localization service.</summary>
     public static string T(string key)
@@ -97,6 +124,15 @@ public static class AppHost
     /// <summary>Finds an element and acts on it, again after a render in between (a load finishing)
     /// left the element's handler stale or the element not there yet.</summary>
     public static void Act<T>(this IRenderedComponent<T> page, Action act) where T : IComponent => page.Until(act);
+
+    /// <summary>Clicks the first button whose text contains text, waiting (up to 10 s) for it as
+    /// <see cref="Until"/> does.</summary>
+    public static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
+        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click(), TimeSpan.FromSeconds(10));
+
+    /// <summary>The first button of the page whose text contains texto, as rendered now.</summary>
+    public static AngleSharp.Dom.IElement Boton<T>(IRenderedComponent<T> page, string texto) where T : IComponent =>
+        page.FindAll("button").First(b => b.TextContent.Contains(texto));
 
     /// <summary>A bUnit context whose services come from the app's container (scope), as the web view
     /// hands them to the screens; bUnit adds only the renderer's own (JS runtime, navigation).</summary>

@@ -15,14 +15,6 @@ public class StandInFixesTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
-    private static async Task<(WebApplication Api, IServiceScope Scope, BunitContext Screens)> SignedInAsync()
-    {
-        var api = await AppHost.StartApiAsync();
-        var scope = AppHost.Scope();
-        await AppHost.SignInAsync(scope.ServiceProvider);
-        return (api, scope, AppHost.Screens(scope));
-    }
-
     private static ApiServer.Store StoreOf(WebApplication api) => api.Services.GetRequiredService<ApiServer.Store>();
 
     private static string Text(System.Text.Json.Nodes.JsonNode node) => ApiServer.Store.Text(node);
@@ -30,7 +22,7 @@ public class StandInFixesTests
     [Fact]
     public async Task PagosDeposito_adds_a_line_of_1000_in_cash_and_totals_it()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var page = screens.Render<PagosDeposito>();
@@ -51,7 +43,7 @@ public class StandInFixesTests
     [Fact]
     public async Task ImpClientesExcel_stores_suppliers_imported_as_Proveedor_with_type_2()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             using var libro = new ClosedXML.Excel.XLWorkbook();
@@ -77,7 +69,7 @@ public class StandInFixesTests
     [Fact]
     public async Task EditarUsuario_saves_the_profile_and_the_user_still_signs_in()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var page = screens.Render<EditarUsuario>();
@@ -92,7 +84,7 @@ public class StandInFixesTests
     [Fact]
     public async Task EditHojaRuta_saves_the_sheet_and_it_keeps_its_driver()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var page = screens.Render<EditHojaRuta>(p => p.Add(x => x.HojaRutaId, 2));
@@ -107,7 +99,7 @@ public class StandInFixesTests
     [Fact]
     public async Task DisenadorMesas_keeps_the_tables_on_their_floor_after_Guardar_todo_and_a_reload()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var notifications = screens.Render<RadzenNotification>();
@@ -125,7 +117,7 @@ public class StandInFixesTests
     [Fact]
     public async Task Notas_shows_a_new_note_with_todays_date()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var dialogs = screens.Render<RadzenDialog>();
@@ -143,7 +135,7 @@ public class StandInFixesTests
     [Fact]
     public async Task HojasRuta_deleting_a_sheet_frees_its_sale_for_another_sheet()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var dialogs = screens.Render<RadzenDialog>();
@@ -163,7 +155,7 @@ public class StandInFixesTests
     [Fact]
     public async Task Glistados_Imprimir_opens_the_report_page_for_that_listing()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var page = screens.Render<Glistados>();

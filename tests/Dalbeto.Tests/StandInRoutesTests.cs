@@ -6,6 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Radzen;
 using Radzen.Blazor;
 using Xunit;
+using static Dalbeto.Tests.AppHost;
 
 namespace Dalbeto.Tests;
 
@@ -16,11 +17,6 @@ namespace Dalbeto.Tests;
 public class StandInRoutesTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    private static string? Field(System.Text.Json.Nodes.JsonObject? row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
-
-    private static AngleSharp.Dom.IElement Boton<T>(IRenderedComponent<T> page, string texto) where T : IComponent =>
-        page.FindAll("button").First(b => b.TextContent.Contains(texto));
 
     /// <summary>An invoice made in /facturacion: A001 (2500, VAT 21% included) as a Factura B; its movement's id.</summary>
     private static long Facturar(BunitContext screens, ApiServer.Store store)
@@ -87,7 +83,7 @@ public class StandInRoutesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await Screens.StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -111,7 +107,7 @@ public class StandInRoutesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await Screens.StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
 
         void Imprime<T>(string fila, string url) where T : IComponent

@@ -60,15 +60,11 @@ public class StartAndSyncTests
     public async Task The_dashboard_shows_the_point_of_sale_on_its_first_load()
     {
         // A server whose reachability probe (GET /) takes a moment to answer, as over a network.
-        _ = AppHost.App; // it reads appsettings.json; the addresses are set afterwards
-        await using var api = ApiServer.Program.Build([], "http://127.0.0.1:0");
-        api.Use(async (ctx, next) => { if (ctx.Request.Path == "/") await Task.Delay(500); await next(); });
-        await api.StartAsync();
-        AppSettings.ApiBaseUrl = api.Urls.First().TrimEnd('/') + "/";
-        AppSettings.ElectricUrl = api.Urls.First().TrimEnd('/');
+        await using var api = await AppHost.StartApiAsync(app =>
+            app.Use(async (ctx, next) => { if (ctx.Request.Path == "/") await Task.Delay(500); await next(); }));
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await Screens.StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
 
         var index = screens.Render<Dalbeto.UI.Pages.Index>();
@@ -123,7 +119,7 @@ public class StartAndSyncTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await Screens.StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var lista = screens.Render<Clientes>();
         lista.Until(() => Assert.Contains("341-5550001", lista.Markup), Wait);

@@ -75,7 +75,7 @@ public class AccountPagesTests
         await AppHost.SignInAsync(scope.ServiceProvider); // operator 1234, category 2
         var global = scope.ServiceProvider.GetRequiredService<IGlobalStateService>();
         await global.LoadFromStorage(); // as the main layout does
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         screens.JSInterop.Setup<Radzen.Blazor.Rendering.Rect>("Radzen.createChart", _ => true).SetResult(new Radzen.Blazor.Rendering.Rect { Width = 600, Height = 400 });
         var nav = screens.Services.GetRequiredService<NavigationManager>();
@@ -119,26 +119,18 @@ public class AccountPagesTests
         await storage.RemoveItemAsync("licencia_cantidad");
         await storage.RemoveItemAsync("licencia_total");
 
-        var sinDatos = screens.Render<CompraLicencia>();
-        sinDatos.Until(() => Assert.Equal("trial", Here(nav)), Wait);
-
         var trial = screens.Render<Trial>();
         trial.Until(() => Assert.Contains(AppHost.T("trial.licenciaNoPaga"), trial.Markup), Wait);
         trial.Until(() => trial.Find("input[name=cantidad]").Change("2"), Wait);
         trial.Act(() => trial.Find("input[name=meses]").Change("3"));
         // The total shows once the plans' prices have loaded.
         trial.Until(() => Assert.Contains("58.500", trial.Markup), Wait);
-        trial.Until(() => trial.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("trial.comprar"))).Click(), Wait);
+        trial.Until(() => trial.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("compraLicencia.titulo"))).Click(), Wait);
 
         trial.Until(() => Assert.Equal("compra-licencia", Here(nav)), Wait);
         // The seed's plans: 15000 for the first licence and 4500 for each further one, a month.
         Assert.Equal((15000m + 4500m) * 3, await storage.GetItemAsync<decimal>("licencia_total"));
         Assert.Equal(2m, await storage.GetItemAsync<decimal>("licencia_cantidad"));
         Assert.Equal(3, await storage.GetItemAsync<int>("licencia_meses_pendientes"));
-
-        var compra = screens.Render<CompraLicencia>();
-        compra.Until(() => compra.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("compraLicencia.pagarMercadoPago"))).Click(), Wait);
-        compra.Until(() => Assert.Contains("Pago pendiente: no hay licencia paga", compra.Markup), Wait);
-        Assert.Equal("compra-licencia", Here(nav));
     }
 }

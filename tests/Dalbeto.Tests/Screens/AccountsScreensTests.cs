@@ -22,14 +22,6 @@ public class AccountsScreensTests
             b.CloseComponent();
         });
 
-    private static async Task<(Microsoft.AspNetCore.Builder.WebApplication Api, IServiceScope Scope, BunitContext Screens)> SignedInAsync()
-    {
-        var api = await AppHost.StartApiAsync();
-        var scope = AppHost.Scope();
-        await AppHost.SignInAsync(scope.ServiceProvider);
-        return (api, scope, AppHost.Screens(scope));
-    }
-
     private static ApiServer.Store StoreOf(Microsoft.AspNetCore.Builder.WebApplication api) => api.Services.GetRequiredService<ApiServer.Store>();
 
     [Theory]
@@ -38,7 +30,7 @@ public class AccountsScreensTests
     [InlineData(typeof(VistaPermisosEmpresas), "Comercio Demo")]
     public async Task The_list_shows_the_rows_the_back_end_holds(Type screen, string row)
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var page = Open(screens, screen);
@@ -53,7 +45,7 @@ public class AccountsScreensTests
     [Fact]
     public async Task CategoriasUsuarios_adds_a_category_on_the_back_end()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var page = Open(screens, typeof(CategoriasUsuarios));
@@ -69,7 +61,7 @@ public class AccountsScreensTests
     [Fact]
     public async Task EditarUsuario_shows_the_profile_and_saves_it_on_the_user()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var page = Open(screens, typeof(EditarUsuario));
@@ -110,7 +102,7 @@ public class AccountsScreensTests
     [Fact]
     public async Task CompraLicencia_stays_unpaid()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var storage = scope.ServiceProvider.GetRequiredService<ILocalStorageService>();
@@ -130,7 +122,7 @@ public class AccountsScreensTests
     [Fact]
     public async Task CompraLicencia_without_a_chosen_purchase_goes_back_to_the_trial()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var storage = scope.ServiceProvider.GetRequiredService<ILocalStorageService>();
@@ -147,7 +139,7 @@ public class AccountsScreensTests
     [Fact]
     public async Task The_subscription_dialogs_offer_the_plans_and_ask_for_client_and_plan()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();
@@ -166,7 +158,7 @@ public class AccountsScreensTests
     [Fact]
     public async Task The_company_and_branch_dialogs_save_or_ask_for_the_name()
     {
-        var (api, scope, screens) = await SignedInAsync();
+        var (api, scope, screens) = await AppHost.SignedInAsync();
         await using (api) using (scope) await using (screens)
         {
             var notices = scope.ServiceProvider.GetRequiredService<NotificationService>();

@@ -1,4 +1,3 @@
-using System.Text.Json.Nodes;
 using Bunit;
 using Dalbeto.UI.Pages;
 using Microsoft.AspNetCore.Components;
@@ -6,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Radzen;
 using Radzen.Blazor;
 using Xunit;
+using static Dalbeto.Tests.AppHost;
 
 namespace Dalbeto.Tests.Screens;
 
@@ -36,8 +36,8 @@ public class ArticlePurchasePagesTests
         alta.Act(() => alta.Find("form").Submit());
 
         alta.Until(() => Assert.StartsWith("articulos?", nav.ToBaseRelativePath(nav.Uri)), Wait);
-        var cafe = Assert.Single(store.List("articulos"), a => Text(a, "nombre") == "Café 500 g");
-        Assert.Equal("CAF500", Text(cafe, "codigo"));
+        var cafe = Assert.Single(store.List("articulos"), a => Field(a, "nombre") == "Café 500 g");
+        Assert.Equal("CAF500", Field(cafe, "codigo"));
         Assert.EndsWith($"selectedId={cafe["id"]}", nav.Uri);
         var listada = screens.Render<Articulos>();
         listada.Until(() => Assert.Contains("Café 500 g", listada.Markup), Wait);
@@ -49,7 +49,7 @@ public class ArticlePurchasePagesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await scope.ServiceProvider.GetRequiredService<Dalbeto.UI.Services.IGlobalStateService>().LoadFromStorage(); // as the app's layout does
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -67,7 +67,7 @@ public class ArticlePurchasePagesTests
         async Task Agregar(long idArticulo)
         {
             await page.InvokeAsync(() => page.FindComponents<RadzenDropDown<long?>>()[1].Instance.ValueChanged.InvokeAsync(idArticulo));
-            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("ajustes.agregarRenglon")) && !b.HasAttribute("disabled")).Click()); // its handler waits for the dialog
+            page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("agregarRenglon.titulo")) && !b.HasAttribute("disabled")).Click()); // its handler waits for the dialog
         }
 
         // +5 of Yerba: a plain article's line dialog.
@@ -91,11 +91,11 @@ public class ArticlePurchasePagesTests
         await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
         page.Until(() => Assert.Equal("ajustes-stock", nav.ToBaseRelativePath(nav.Uri)), Wait);
 
-        var ajuste = Assert.Single(store.List("ajustesstock"), a => Text(a, "observacion") == "Recuento de enero");
-        Assert.Equal(("1", "8"), (Text(ajuste, "pv"), Text(ajuste, "numero")));
+        var ajuste = Assert.Single(store.List("ajustesstock"), a => Field(a, "observacion") == "Recuento de enero");
+        Assert.Equal(("1", "8"), (Field(ajuste, "pv"), Field(ajuste, "numero")));
         Assert.Equal(2, store.List($"ajustesstock/{ajuste["id"]}/renglones").Count);
-        Assert.Equal(45m, Stock(store, 1));
-        Assert.Equal(10m, Stock(store, 5));
+        Assert.Equal(45m, StockUtilitiesTests.Stock(store, 1, 1));
+        Assert.Equal(10m, StockUtilitiesTests.Stock(store, 5, 1));
         var listado = screens.Render<AjustesStock>();
         listado.Until(() => Assert.Contains("Recuento de enero", listado.Markup), Wait);
     }
@@ -106,7 +106,7 @@ public class ArticlePurchasePagesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await scope.ServiceProvider.GetRequiredService<Dalbeto.UI.Services.IGlobalStateService>().LoadFromStorage(); // as the app's layout does
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -143,11 +143,11 @@ public class ArticlePurchasePagesTests
         await page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).ClickAsync(new());
         page.Until(() => Assert.Equal("consulta-compras", nav.ToBaseRelativePath(nav.Uri)), Wait);
 
-        var compra = Assert.Single(store.List("movimientos"), m => Text(m, "tipoMov") == "C" && Text(m, "numero") == "4522");
-        Assert.Equal(("3", "3", "4522", "15367"), (Text(compra, "idCliProv"), Text(compra, "pv"), Text(compra, "numero"), Text(compra, "total")));
-        Assert.Equal(["850", "700"], store.List("renglon").Where(r => Text(r, "idMovimiento") == Text(compra, "id")).Select(r => Text(r, "costo")));
-        var iva = Assert.Single(store.List("movimientos_impuestos"), i => Text(i, "idMovimiento") == Text(compra, "id"));
-        Assert.Equal(("1", "12700", "2667"), (Text(iva, "idImpuesto"), Text(iva, "neto"), Text(iva, "importe")));
+        var compra = Assert.Single(store.List("movimientos"), m => Field(m, "tipoMov") == "C" && Field(m, "numero") == "4522");
+        Assert.Equal(("3", "3", "4522", "15367"), (Field(compra, "idCliProv"), Field(compra, "pv"), Field(compra, "numero"), Field(compra, "total")));
+        Assert.Equal(["850", "700"], store.List("renglon").Where(r => Field(r, "idMovimiento") == Field(compra, "id")).Select(r => Field(r, "costo")));
+        var iva = Assert.Single(store.List("movimientos_impuestos"), i => Field(i, "idMovimiento") == Field(compra, "id"));
+        Assert.Equal(("1", "12700", "2667"), (Field(iva, "idImpuesto"), Field(iva, "neto"), Field(iva, "importe")));
         var listado = screens.Render<ConsultaCompras>();
         listado.Until(() => Assert.Contains("00004522", listado.Markup), Wait);
         Assert.Contains("Distribuidora Norte SA", listado.Markup);
@@ -201,10 +201,4 @@ public class ArticlePurchasePagesTests
         await Volver<AdminImpuestos>();
         await Volver<AdminReportesMovimientos>();
     }
-
-    private static string? Text(JsonObject row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
-
-    private static decimal Stock(ApiServer.Store store, int idArticulo) =>
-        decimal.Parse(Text(store.List("stock").Single(s => Text(s, "idArticulo") == idArticulo.ToString() && Text(s, "idDeposito") == "1"), "stock")!,
-            System.Globalization.CultureInfo.InvariantCulture);
 }

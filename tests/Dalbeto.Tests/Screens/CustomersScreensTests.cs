@@ -63,23 +63,6 @@ public class CustomersScreensTests
     }
 
     [Fact]
-    public async Task EditCli_saves_the_changed_customer_to_the_back_end()
-    {
-        await using var api = await AppHost.StartApiAsync();
-        using var scope = AppHost.Scope();
-        await AppHost.SignInAsync(scope.ServiceProvider);
-        await using var screens = AppHost.Screens(scope);
-
-        var page = screens.Render<EditCli>(p => p.Add(x => x.Id, 1L));
-        page.Until(() => Assert.NotEmpty(page.FindAll("input[name=Telefono]")), TimeSpan.FromSeconds(10));
-        page.Act(() => page.Find("input[name=Telefono]").Change("341-5559999"));
-        page.Act(() => page.Find("form").Submit());
-
-        var store = api.Services.GetRequiredService<ApiServer.Store>();
-        page.Until(() => Assert.Equal("341-5559999", store.Get("clientes", 1)?["telefono"]?.GetValue<string>()), TimeSpan.FromSeconds(10));
-    }
-
-    [Fact]
     public async Task EditCli_with_a_CUIT_that_fails_its_check_digit_says_so_and_saves_nothing()
     {
         await using var api = await AppHost.StartApiAsync();

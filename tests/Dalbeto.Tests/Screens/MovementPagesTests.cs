@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Radzen.Blazor;
 using Xunit;
+using static Dalbeto.Tests.AppHost;
 
 namespace Dalbeto.Tests.Screens;
 
@@ -16,11 +17,6 @@ namespace Dalbeto.Tests.Screens;
 public class MovementPagesTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    private static string? Field(JsonObject? row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
-
-    private static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
-        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click(), Wait);
 
     /// <summary>The payments step has loaded once its amount offers what is still missing.</summary>
     private static IRenderedComponent<PagosMovimientos> RenderPagos(BunitContext screens)
@@ -36,7 +32,7 @@ public class MovementPagesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         var nav = screens.Services.GetRequiredService<NavigationManager>();
@@ -82,7 +78,7 @@ public class MovementPagesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         var nav = screens.Services.GetRequiredService<NavigationManager>();
@@ -105,7 +101,7 @@ public class MovementPagesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         var nav = screens.Services.GetRequiredService<NavigationManager>();
@@ -148,7 +144,7 @@ public class MovementPagesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         var nav = screens.Services.GetRequiredService<NavigationManager>();
@@ -212,7 +208,7 @@ public class MovementPagesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var nav = screens.Services.GetRequiredService<NavigationManager>();
 

@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Radzen.Blazor;
 using Xunit;
+using static Dalbeto.Tests.AppHost;
 
 namespace Dalbeto.Tests.Screens;
 
@@ -17,11 +18,6 @@ namespace Dalbeto.Tests.Screens;
 public class PaymentOrderPagesTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    private static string? Field(JsonObject? row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
-
-    private static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
-        page.Until(() => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click(), Wait);
 
     /// <summary>Waits until the page's loading has filled its (nth) amount field with that value.</summary>
     private static void Loaded<T>(IRenderedComponent<T> page, string value, int n = 0) where T : IComponent =>
@@ -39,7 +35,7 @@ public class PaymentOrderPagesTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         await test(new App(api.Services.GetRequiredService<ApiServer.Store>(), screens, screens.Services.GetRequiredService<NavigationManager>(),
             scope.ServiceProvider.GetRequiredService<ILocalStorageService>()));

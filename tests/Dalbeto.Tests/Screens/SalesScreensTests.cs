@@ -9,6 +9,7 @@ using Radzen;
 using Radzen.Blazor;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static Dalbeto.Tests.AppHost;
 
 namespace Dalbeto.Tests.Screens;
 
@@ -521,7 +522,4 @@ public class SalesScreensTests
         Assert.Equal("Mesa del fondo", (string?)espera["nombre"]);
         Assert.Single(espera["renglones"]!.AsArray());
     }
-
-    private static AngleSharp.Dom.IElement Boton<T>(IRenderedComponent<T> page, string texto) where T : IComponent =>
-        page.FindAll("button").First(b => b.TextContent.Contains(texto));
 }

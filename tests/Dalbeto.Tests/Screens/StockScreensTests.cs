@@ -1,10 +1,10 @@
 using Bunit;
 using Dalbeto.UI.Pages;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Radzen;
 using Radzen.Blazor;
 using Xunit;
+using static Dalbeto.Tests.AppHost;
 
 namespace Dalbeto.Tests.Screens;
 
@@ -17,7 +17,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
 
         var ajustes = screens.Render<AjustesStock>();
@@ -34,7 +34,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         var dialog = screens.Render<RadzenDialog>();
@@ -62,7 +62,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var nav = screens.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
 
@@ -85,7 +85,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         void Guardar(IRenderedComponent<AgregarRenglonAjuste> dialogo) =>
@@ -118,7 +118,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -143,7 +143,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -165,7 +165,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -188,7 +188,7 @@ public class StockScreensTests
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
-        await StockScreensTests.ForgetCachedAnswersAsync(scope);
+        await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
@@ -203,17 +203,6 @@ public class StockScreensTests
             Field(r, "idArticulo") == "3" && Field(r, "cantidad") == "4" && Field(r, "observacion") == "Agua mineral 2 l"), TimeSpan.FromSeconds(10));
         var notifications = scope.ServiceProvider.GetRequiredService<NotificationService>();
         Assert.DoesNotContain(notifications.Messages.ToArray(), m => m.Severity == NotificationSeverity.Error);
-    }
-
-    private static string Field(System.Text.Json.Nodes.JsonObject row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
-
-    /// <summary>Each test starts its own stand-in, so the answers the app cached from an earlier
-    /// test's back end (a list emptied by a delete there) are dropped before the screens read.</summary>
-    internal static async Task ForgetCachedAnswersAsync(IServiceScope scope)
-    {
-        var db = scope.ServiceProvider.GetRequiredService<Dalbeto.Maui.Data.LocalDbContext>();
-        await db.CachedData.ExecuteDeleteAsync();
-        db.ChangeTracker.Clear();
     }
 
     private static void ChooseDeposit<T>(IRenderedComponent<T> page, string nombre) where T : Microsoft.AspNetCore.Components.IComponent

@@ -22,10 +22,11 @@ public class StockUtilitiesTests
     [Fact]
     public async Task ImpStockExcel_sets_the_stock_of_the_sheet_articles_in_the_chosen_deposit()
     {
-        await using var api = await AppHost.StartApiAsync();
-        var (scope, screens, store) = await SignInAsync(api);
-        using var _ = scope;
-        await using var __ = screens;
+        var (api, scope, screens) = await AppHost.SignedInAsync();
+        await using var _ = api;
+        using var __ = scope;
+        await using var ___ = screens;
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
         var page = await OpenAsync<ImpStockExcel>(screens, 1);
         var deposito = page.FindComponent<RadzenDropDown<long>>();
         page.Until(() => Assert.Equal(2, ((IEnumerable<DepositoDto>)deposito.Instance.Data).Count()), Wait);
@@ -33,7 +34,7 @@ public class StockUtilitiesTests
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(
             ArticlesScreensTests.Sheet(["Código", "Cantidad"], ["A001", "15"], ["B001", "8"]), "stock.xlsx"));
         await page.InvokeAsync(() => deposito.Instance.ValueChanged.InvokeAsync(2L));
-        await ClickAsync(page, "impStockExcel.importar", string.Format(AppHost.T("impStockExcel.hecho"), 2), scope);
+        await ClickAsync(page, "impArtExcel.importar", string.Format(AppHost.T("impStockExcel.hecho"), 2), scope);
 
         // The Salón deposit now holds them; each article's stock is the sum over its deposits.
         Assert.Equal(15m, Stock(store, 1, 2));
@@ -45,10 +46,11 @@ public class StockUtilitiesTests
     [Fact]
     public async Task ActualizarPrecios_raises_the_prices_of_the_chosen_articles_by_the_percentage()
     {
-        await using var api = await AppHost.StartApiAsync();
-        var (scope, screens, store) = await SignInAsync(api);
-        using var _ = scope;
-        await using var __ = screens;
+        var (api, scope, screens) = await AppHost.SignedInAsync();
+        await using var _ = api;
+        using var __ = scope;
+        await using var ___ = screens;
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
         var page = await OpenAsync<ActualizarPrecios>(screens, 2);
         var articulos = page.FindComponent<RadzenDropDown<IEnumerable<long>>>();
         page.Until(() => Assert.Equal(8, ((IEnumerable<ArticuloDto>)articulos.Instance.Data).Count()), Wait);
@@ -65,10 +67,11 @@ public class StockUtilitiesTests
     [Fact]
     public async Task CopiarListaPrecios_gives_the_target_list_the_prices_of_the_source_list()
     {
-        await using var api = await AppHost.StartApiAsync();
-        var (scope, screens, store) = await SignInAsync(api);
-        using var _ = scope;
-        await using var __ = screens;
+        var (api, scope, screens) = await AppHost.SignedInAsync();
+        await using var _ = api;
+        using var __ = scope;
+        await using var ___ = screens;
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
         var page = await OpenAsync<CopiarListaPrecios>(screens, 3);
         var listas = page.FindComponents<RadzenDropDown<long>>();
         page.Until(() => Assert.Equal(2, ((IEnumerable<LookupDto>)listas[0].Instance.Data).Count()), Wait);
@@ -87,10 +90,11 @@ public class StockUtilitiesTests
     [Fact]
     public async Task CambioTasaIva_moves_the_chosen_articles_to_the_new_rate()
     {
-        await using var api = await AppHost.StartApiAsync();
-        var (scope, screens, store) = await SignInAsync(api);
-        using var _ = scope;
-        await using var __ = screens;
+        var (api, scope, screens) = await AppHost.SignedInAsync();
+        await using var _ = api;
+        using var __ = scope;
+        await using var ___ = screens;
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
         var page = await OpenAsync<CambioTasaIva>(screens, 8);
         var tasas = page.FindComponents<RadzenDropDown<long>>();
         page.Until(() => Assert.Equal(["IVA 21%", "IVA 10,5%"], ((IEnumerable<ImpuestoDto>)tasas[0].Instance.Data).Select(t => t.Nombre)), Wait);
@@ -111,10 +115,11 @@ public class StockUtilitiesTests
     [Fact]
     public async Task MarcarArticulosConFoto_switches_the_store_and_kiosk_flags_of_the_articles_with_a_photo()
     {
-        await using var api = await AppHost.StartApiAsync();
-        var (scope, screens, store) = await SignInAsync(api);
-        using var _ = scope;
-        await using var __ = screens;
+        var (api, scope, screens) = await AppHost.SignedInAsync();
+        await using var _ = api;
+        using var __ = scope;
+        await using var ___ = screens;
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
         var page = await OpenAsync<MarcarArticulosConFoto>(screens, 9);
 
         var switches = page.FindComponents<RadzenSwitch>();
@@ -135,10 +140,11 @@ public class StockUtilitiesTests
     [Fact]
     public async Task CambioRelatividadPrecios_sets_the_list_percentage_and_marks_its_prices_relative()
     {
-        await using var api = await AppHost.StartApiAsync();
-        var (scope, screens, store) = await SignInAsync(api);
-        using var _ = scope;
-        await using var __ = screens;
+        var (api, scope, screens) = await AppHost.SignedInAsync();
+        await using var _ = api;
+        using var __ = scope;
+        await using var ___ = screens;
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
         var fijo = store.Add("precios", new JsonObject { ["idArticulo"] = 1, ["idListaPrecios"] = 2, ["precio"] = 2000, ["idMoneda"] = 1, ["relativo"] = false });
         var page = await OpenAsync<CambioRelatividadPrecios>(screens, 10);
         var lista = page.FindComponent<RadzenDropDown<long>>();
@@ -151,13 +157,6 @@ public class StockUtilitiesTests
         Assert.Equal(-15m, Num(store.Get("listas_precios", 2)!["porcentaje"]));
         Assert.Equal(0m, Num(store.Get("listas_precios", 1)!["porcentaje"]));
         Assert.True(store.Get("precios", ApiServer.Store.IdOf(fijo)!.Value)!["relativo"]!.GetValue<bool>());
-    }
-
-    private static async Task<(IServiceScope, BunitContext, ApiServer.Store)> SignInAsync(Microsoft.AspNetCore.Builder.WebApplication api)
-    {
-        var scope = AppHost.Scope();
-        await AppHost.SignInAsync(scope.ServiceProvider);
-        return (scope, AppHost.Screens(scope), api.Services.GetRequiredService<ApiServer.Store>());
     }
 
     /// <summary>Clicks the n-th Abrir of /utilidades-stock and renders the page the address it went to
@@ -193,6 +192,6 @@ public class StockUtilitiesTests
 
     private static decimal Precio(ApiServer.Store store, long id) => Num(store.Get("articulos", id)!["precio"]);
 
-    private static decimal Stock(ApiServer.Store store, long idArticulo, long idDeposito) =>
+    internal static decimal Stock(ApiServer.Store store, long idArticulo, long idDeposito) =>
         Num(store.List("stock").Single(s => Num(s["idArticulo"]) == idArticulo && Num(s["idDeposito"]) == idDeposito)["stock"]);
 }

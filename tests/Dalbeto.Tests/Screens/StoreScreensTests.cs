@@ -1,9 +1,9 @@
-using System.Text.Json.Nodes;
 using Bunit;
 using Dalbeto.UI.Pages;
 using Microsoft.Extensions.DependencyInjection;
 using Radzen;
 using Xunit;
+using static Dalbeto.Tests.AppHost;
 
 namespace Dalbeto.Tests.Screens;
 
@@ -33,8 +33,8 @@ public class StoreScreensTests
         page.Act(() => page.FindAll("button").Single(b => b.TextContent.Trim() is "Guardar" or "comun.guardar").Click());
 
         var store = api.Services.GetRequiredService<ApiServer.Store>();
-        page.Until(() => Assert.Equal("mitienda", Text(store.Single("datos-comercio"), "aliasWeb")), Wait);
-        Assert.Equal("https://tienda.example/", Text(store.Single("datos-comercio"), "urlSitio"));
+        page.Until(() => Assert.Equal("mitienda", Field(store.Single("datos-comercio"), "aliasWeb")), Wait);
+        Assert.Equal("https://tienda.example/", Field(store.Single("datos-comercio"), "urlSitio"));
         await Settle();
     }
 
@@ -63,7 +63,7 @@ public class StoreScreensTests
 
         page.Act(() => page.Find("input[placeholder='Nombre de la sección']").Change("Novedades"));
         page.Act(() => page.FindAll("button").Single(b => b.TextContent.Trim() == "check").Click());
-        page.Until(() => Assert.Contains(store.List("datos-comercio/carrito/secciones"), s => Text(s, "nombre") == "Novedades"), Wait);
+        page.Until(() => Assert.Contains(store.List("datos-comercio/carrito/secciones"), s => Field(s, "nombre") == "Novedades"), Wait);
         page.Until(() => Assert.Contains("Novedades", page.Markup), Wait);
         await Settle();
     }
@@ -149,8 +149,8 @@ public class StoreScreensTests
 
         page.Until(() =>
         {
-            var articulo = Assert.Single(store.List("articulos"), a => Text(a, "idPy") == "PY-502");
-            Assert.Equal("Té en saquitos x25", Text(articulo, "nombre"));
+            var articulo = Assert.Single(store.List("articulos"), a => Field(a, "idPy") == "PY-502");
+            Assert.Equal("Té en saquitos x25", Field(articulo, "nombre"));
         }, Wait);
         await Settle();
     }
@@ -197,7 +197,7 @@ public class StoreScreensTests
         page.Until(() => Assert.Contains("Producto no encontrado en el canal", page.Markup), Wait);
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Trim() == "replay" && b.Closest("tr") != null).Click());
 
-        page.Until(() => Assert.Equal("PENDIENTE", Text(store.Get("cola-sincronizacion-py", 2), "estado")), Wait);
+        page.Until(() => Assert.Equal("PENDIENTE", Field(store.Get("cola-sincronizacion-py", 2), "estado")), Wait);
         await Settle();
     }
 
@@ -206,6 +206,4 @@ public class StoreScreensTests
     /// is given time to finish before the test disposes that scope.
     /// </summary>
     private static Task Settle() => Task.Delay(TimeSpan.FromSeconds(2));
-
-    private static string? Text(JsonObject? row, string key) => ApiServer.Store.Text(ApiServer.Store.Prop(row, key));
 }
