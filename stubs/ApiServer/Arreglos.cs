@@ -34,7 +34,7 @@ internal static class Arreglos
         // A deleted sheet takes its stops with it, so their sales can go on another sheet.
         app.MapDelete("/api/hojasruta/{id:long}", (long id) =>
         {
-            if (store.DeleteWhere("hojasruta", h => Store.IdOf(h) == id) == 0) return Results.Json(Fail("No encontrado"), statusCode: 404);
+            if (store.DeleteWhere("hojasruta", h => Store.IdOf(h) == id) == 0) return NotFound();
             store.DeleteWhere("hojasruta_paradas", p => Store.Text(Store.Prop(p, "idHojaRuta")) == id.ToString(CultureInfo.InvariantCulture));
             return Results.Json(new { success = true });
         });

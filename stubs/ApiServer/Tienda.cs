@@ -138,7 +138,7 @@ public static class Tienda
                 var id = long.TryParse(Store.Text(Store.Prop(body, "id")), NumberStyles.Number, CultureInfo.InvariantCulture, out var n) ? n : (long?)null;
                 return id != null && store.Update(cola, id, Reintento()) != null
                     ? Results.Json(new { success = true })
-                    : Results.Json(Fail("No encontrado"), statusCode: 404);
+                    : NotFound();
             });
 
             app.MapPost($"/api/{cola}/reintentar-todos", () =>

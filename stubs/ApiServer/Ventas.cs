@@ -168,7 +168,7 @@ public static class Ventas
                 if (Store.Prop(body, campo) is { } valor) cambios[campo] = valor.DeepClone();
             if (store.FindWhere("renglones_pendientes", r => Store.IdOf(r) == id && Num(r, "idOperador") == Operador(ctx)) == null
                 || store.Update("renglones_pendientes", id, cambios) is not { } renglon)
-                return Results.Json(Fail("No encontrado"), statusCode: 404);
+                return NotFound();
             var idMesa = IdMesa(renglon);
             return Data(new JsonObject { ["renglon"] = Vista(store, renglon), ["totales"] = Totales(store, Pendientes(store, ctx, idMesa)) });
         });
@@ -180,7 +180,7 @@ public static class Ventas
         app.MapDelete("/api/ventas/facturacion/renglones/{id:long}", (HttpContext ctx, long id) =>
             store.DeleteWhere("renglones_pendientes", r => Store.IdOf(r) == id && Num(r, "idOperador") == Operador(ctx)) > 0
                 ? Results.Json(new JsonObject { ["success"] = true })
-                : Results.Json(Fail("No encontrado"), statusCode: 404));
+                : NotFound());
 
         // An article by its code (the code reader and scale labels); its master price and stock.
         app.MapGet("/api/ventas/facturacion/articulo/codigo/{codigo}", (string codigo) =>
@@ -319,7 +319,7 @@ public static class Ventas
 
         // A reservation customer is read bare (the quick-customer dialog reads it so).
         app.MapGet("/api/reservas/clientes/{id:long}", (long id) =>
-            store.Get("reservas/clientes", id) is { } cliente ? Results.Json(cliente) : Results.Json(Fail("No encontrado"), statusCode: 404));
+            store.Get("reservas/clientes", id) is { } cliente ? Results.Json(cliente) : NotFound());
 
         // Taxes of an invoice: its movimientos_impuestos rows with the tax's name and minimum.
         app.MapGet("/api/movimientos/impuestos-factura", (long? idMovimiento) =>
