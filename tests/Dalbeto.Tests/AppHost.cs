@@ -134,6 +134,15 @@ public static class AppHost
     public static AngleSharp.Dom.IElement Boton<T>(IRenderedComponent<T> page, string texto) where T : IComponent =>
         page.FindAll("button").First(b => b.TextContent.Contains(texto));
 
+    /// <summary>The app's layout around a screen; it reads the sign-in from the app's own provider,
+    /// as in the web view.</summary>
+    public static Func<RenderFragment, IRenderedComponent<Dalbeto.Maui.Shared.MainLayout>> Layout(BunitContext screens, IServiceScope scope)
+    {
+        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Components.Authorization.AuthenticationStateProvider>());
+        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Authorization.IAuthorizationService>());
+        return body => screens.Render<Dalbeto.Maui.Shared.MainLayout>(p => p.Add(x => x.Body, body));
+    }
+
     /// <summary>A bUnit context whose services come from the app's container (scope), as the web view
     /// hands them to the screens; bUnit adds only the renderer's own (JS runtime, navigation).</summary>
     public static BunitContext Screens(IServiceScope scope)

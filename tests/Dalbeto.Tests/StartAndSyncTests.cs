@@ -25,15 +25,6 @@ public class StartAndSyncTests
         for (var i = 0; i < seconds * 10 && !await done(); i++) await Task.Delay(100);
     }
 
-    /// <summary>The app's layout around a screen; it reads the sign-in from the app's own provider,
-    /// as in the web view.</summary>
-    private static Func<RenderFragment, IRenderedComponent<Dalbeto.Maui.Shared.MainLayout>> Layout(BunitContext screens, IServiceScope scope)
-    {
-        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Components.Authorization.AuthenticationStateProvider>());
-        screens.Services.AddScoped(_ => scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Authorization.IAuthorizationService>());
-        return body => screens.Render<Dalbeto.Maui.Shared.MainLayout>(p => p.Add(x => x.Body, body));
-    }
-
     [Fact]
     public async Task The_layout_shows_its_screens_only_to_a_signed_in_user_and_Salir_leads_to_login()
     {
@@ -41,7 +32,7 @@ public class StartAndSyncTests
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
-        var layoutWith = Layout(screens, scope);
+        var layoutWith = AppHost.Layout(screens, scope);
         var nav = screens.Services.GetRequiredService<NavigationManager>();
         RenderFragment pantalla = b => b.AddMarkupContent(0, "<p>pantalla</p>");
 
@@ -89,6 +80,28 @@ public class StartAndSyncTests
 
         var store = again.Services.GetRequiredService<ApiServer.Store>();
         bool Llego() => store.List("notas").Any(n => (string?)n["nota"] == "anotada sin servidor");
+        await Until(() => Task.FromResult(Llego()), 60);
+        Assert.True(Llego());
+    }
+
+    [Fact]
+    public async Task After_a_restart_with_the_session_remembered_a_note_queued_while_the_server_was_down_reaches_it()
+    {
+        var api = await AppHost.StartApiAsync();
+        var url = AppSettings.ApiBaseUrl;
+        using (var before = AppHost.Scope()) await AppHost.SignInAsync(before.ServiceProvider);
+        using var scope = AppHost.Scope(); // the app opened again: the operator is only in storage
+        var auth = scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Components.Authorization.AuthenticationStateProvider>();
+        Assert.True((await auth.GetAuthenticationStateAsync()).User.Identity?.IsAuthenticated);
+        await api.StopAsync();
+        await api.DisposeAsync();
+
+        await scope.ServiceProvider.GetRequiredService<IDataService>().PostAsync<object>("api/notas", new { nota = "anotada tras reabrir" });
+        await using var again = ApiServer.Program.Build([], url.TrimEnd('/'));
+        await again.StartAsync();
+
+        var store = again.Services.GetRequiredService<ApiServer.Store>();
+        bool Llego() => store.List("notas").Any(n => (string?)n["nota"] == "anotada tras reabrir");
         await Until(() => Task.FromResult(Llego()), 60);
         Assert.True(Llego());
     }
@@ -146,7 +159,7 @@ public class StartAndSyncTests
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
 
-        var layout = Layout(screens, scope)(b => { });
+        var layout = AppHost.Layout(screens, scope)(b => { });
         layout.Until(() => Assert.Contains("href=\"facturacion\"", layout.Markup), Wait);
 
         // Dialogs that take their data from the screen opening them, and the payment provider's return pages.

@@ -23,6 +23,7 @@ namespace Dalbeto.Maui.Services
         private readonly ElectricSyncService? _electricSync;
         // Cancelled at sign-out: ends the Electric shapes loop started at sign-in.
         private CancellationTokenSource? _electricCts;
+        private bool _backgroundSyncStarted;
         private static readonly TimeSpan QuickTimeout = TimeSpan.FromSeconds(5);
 
         // Cache de credenciales para login offline
@@ -74,6 +75,7 @@ namespace Dalbeto.Maui.Services
                         if (newToken != null)
                         {
                             claims = ParseClaimsFromJwt(newToken);
+                            await StartRestoredBackgroundSyncAsync();
                             return new AuthenticationState(new ClaimsPrincipal(new ClaimsIdentity(claims, "jwt")));
                         }
                     }
@@ -85,7 +87,21 @@ namespace Dalbeto.Maui.Services
                 }
             }
 
+            await StartRestoredBackgroundSyncAsync();
             return new AuthenticationState(new ClaimsPrincipal(new ClaimsIdentity(claims, "jwt")));
+        }
+
+        /// <summary>
+        /// The app opened again with its session remembered (restart, or a reload of the web view
+        /// that builds this service anew) holds the operator in storage without a new sign-in, so
+        /// the background sync starts here, once per instance.
+        /// </summary>
+        private async Task StartRestoredBackgroundSyncAsync()
+        {
+            if (await _storage.GetItemAsync<UserClaims>("userClaims") != null && !_backgroundSyncStarted)
+            {
+                StartBackgroundSync();
+            }
         }
 
         public async Task<LoginResponse> Login(string email, string password)
@@ -544,6 +560,7 @@ namespace Dalbeto.Maui.Services
         /// </summary>
         private void StartBackgroundSync()
         {
+            _backgroundSyncStarted = true;
             _syncManager?.StartAutoSync();
             _electricCts?.Cancel();
             _electricCts = new CancellationTokenSource();
