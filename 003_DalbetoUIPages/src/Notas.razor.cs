@@ -206,11 +206,6 @@ namespace Dalbeto.UI.Pages
             }));
             builder.CloseComponent();
             builder.AddMarkupContent(108, "\r\n\r\n\r\n");
-
-            // DialogService dialogs, including the note dialog and the delete confirmation, are
-            // rendered through a RadzenDialog host; one is placed on this page.
-            builder.OpenComponent<RadzenDialog>(109);
-            builder.CloseComponent();
         }
 
         protected override async Task OnInitializedAsync()

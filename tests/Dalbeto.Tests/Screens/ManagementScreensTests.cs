@@ -33,7 +33,7 @@ public class ManagementScreensTests
     }
 
     [Fact]
-    public async Task Editing_a_note_from_the_list_and_a_task_reaches_the_back_end()
+    public async Task Editing_and_deleting_a_note_in_the_app_s_layout_show_one_dialog_each_and_a_task_reaches_the_back_end()
     {
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
@@ -41,13 +41,22 @@ public class ManagementScreensTests
         await using var screens = AppHost.Screens(scope);
         var store = api.Services.GetRequiredService<ApiServer.Store>();
 
-        var page = screens.Render<Notas>();
+        // The layout hosts the dialogs of the screens under it.
+        var page = AppHost.Layout(screens, scope)(b => { b.OpenComponent<Notas>(0); b.CloseComponent(); });
         page.Until(() => Assert.Contains("Pedir yerba al proveedor", page.Markup), TimeSpan.FromSeconds(10));
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("edit")).Click());
         page.Until(() => page.Find(".rz-dialog textarea").Change("Pedir yerba y azúcar"), TimeSpan.FromSeconds(10));
+        Assert.Single(page.FindAll(".rz-dialog"));
         page.Act(() => page.FindAll(".rz-dialog button").First(b => b.TextContent.Contains(AppHost.T("botones.guardar"))).Click());
         page.Until(() => Assert.Contains("Pedir yerba y azúcar", page.Find(".rz-data-grid").TextContent), TimeSpan.FromSeconds(10));
         Assert.Equal("Pedir yerba y azúcar", store.Get("notas", 1)!["nota"]?.ToString());
+        page.Until(() => Assert.Empty(page.FindAll(".rz-dialog")));
+
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains("delete")).Click());
+        page.Until(() => Assert.Single(page.FindAll(".rz-dialog")), TimeSpan.FromSeconds(10));
+        page.Act(() => page.FindAll(".rz-dialog button").First(b => b.TextContent.Contains(AppHost.T("botones.eliminar"))).Click());
+        page.Until(() => Assert.Null(store.Get("notas", 1)), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Empty(page.FindAll(".rz-dialog")));
 
         var tarea = screens.Render<EditTarea>(p => p.Add(x => x.Id, 1));
         tarea.Until(() => Assert.Contains("Contar la caja chica", tarea.Markup), TimeSpan.FromSeconds(10));
