@@ -59,7 +59,7 @@ internal static class ArticulosYCompras
                 ["numero"] = Movimientos.Siguiente(store, "ajustesstock", pv, Num),
                 ["observacion"] = Store.Text(Store.Prop(body, "observacion")), ["idDeposito"] = Num(body, "idDeposito"),
                 ["opeNombre"] = Store.Text(Claims(ctx)["operadorNombre"])
-            });
+            }, Movimientos.NextId(store));
             foreach (var linea in lineas)
             {
                 linea.Remove("id");
@@ -123,7 +123,7 @@ internal static class ArticulosYCompras
                 ["idCliProv"] = Store.IdOf(proveedor), ["nombre"] = Store.Text(Store.Prop(proveedor, "nombre")),
                 ["total"] = neto + iva, ["neto"] = neto, ["impuestos"] = iva, ["exento"] = 0, ["costo"] = neto, ["estado"] = "P",
                 ["observacion"] = Store.Text(Store.Prop(body, "observacion")), ["opeNombre"] = Store.Text(Claims(ctx)["operadorNombre"]), ["baja"] = false
-            });
+            }, Movimientos.NextId(store));
             var signo = Store.Text(Store.Prop(tipo, "mueveStock")) != "S" ? 0 : Store.Text(Store.Prop(tipo, "resta")) == "S" ? -1 : 1;
             foreach (var linea in lineas)
             {

@@ -82,6 +82,8 @@ internal static class Movimientos
                 .Where(r => Num(r, "idMovimiento") == id && Store.Text(Store.Prop(r, "baja")) != "true");
             var pagos = store.List("pagos_movimientos").Where(p => Num(p, "idMovimiento") == id && Store.Text(Store.Prop(p, "baja")) != "true");
             string? Texto(string campo) => Store.Text(Store.Prop(mov, campo));
+            // An adjustment's line marked resta takes its quantity away: it shows with its sign.
+            decimal Cantidad(JsonObject r) => coleccion == "ajustesstock" && Store.Text(Store.Prop(r, "resta")) == "true" ? -Num(r, "cantidad") : Num(r, "cantidad");
             return Ok(new JsonObject
             {
                 ["id"] = id,
@@ -90,8 +92,8 @@ internal static class Movimientos
                 ["neto"] = Num(mov, "neto"), ["impuestos"] = Num(mov, "impuestos"), ["exento"] = Num(mov, "exento"), ["total"] = Num(mov, "total"),
                 ["renglones"] = new JsonArray(lineas.Select(r => (JsonNode?)new JsonObject
                 {
-                    ["id"] = Store.IdOf(r), ["cantidad"] = Num(r, "cantidad"), ["descripcion"] = Store.Text(Store.Prop(r, "descripcion")),
-                    ["precio"] = Num(r, "precio"), ["importe"] = Num(r, "precio") * Num(r, "cantidad"),
+                    ["id"] = Store.IdOf(r), ["cantidad"] = Cantidad(r), ["descripcion"] = Store.Text(Store.Prop(r, "descripcion")),
+                    ["precio"] = Num(r, "precio"), ["importe"] = Num(r, "precio") * Cantidad(r),
                     ["deposito"] = Store.Text(Store.Prop(depositos.FirstOrDefault(d => Store.IdOf(d) == Num(r, "idDeposito")), "nombre"))
                 }).ToArray()),
                 ["pagosMovimiento"] = new JsonArray(pagos.Select(p => (JsonNode?)new JsonObject

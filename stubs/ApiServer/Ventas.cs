@@ -240,7 +240,7 @@ public static class Ventas
                 ["observacion"] = Store.Text(Store.Prop(body, "observacion")), ["idMovimientoAsociado"] = Store.Prop(body, "idMovimientoAsociado")?.DeepClone(),
                 ["idMesa"] = idMesa, ["idVendedor"] = Store.Prop(body, "idVendedor")?.DeepClone(),
                 ["opeNombre"] = Store.Text(Store.Prop(operador, "nombre")), ["baja"] = false
-            });
+            }, Movimientos.NextId(store));
             foreach (var linea in lineas)
             {
                 var renglon = Store.Clone(linea);
