@@ -17,11 +17,21 @@ internal static class Consultas
     {
         MapDashboard(app, store);
 
-        // Cierre Z: the session takes its closing time; only an open one closes.
-        app.MapPost("/api/cajas/{id:long}/cierre", (long id) => store.Get("cajas", id) is not { } caja
-            ? NotFound()
-            : Store.Prop(caja, "fechaCierre") != null ? Results.Json(Fail("La caja ya está cerrada"), statusCode: 409)
-            : Ok(store.Update("cajas", id, new JsonObject { ["fechaCierre"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture) })));
+        // Cierre Z: the session takes its closing time (only an open one closes) and its group's
+        // next session opens, so that a group is never left without an open register.
+        app.MapPost("/api/cajas/{id:long}/cierre", (long id) =>
+        {
+            if (store.Get("cajas", id) is not { } caja) return NotFound();
+            if (Store.Prop(caja, "fechaCierre") != null) return Results.Json(Fail("La caja ya está cerrada"), statusCode: 409);
+            var ahora = DateTime.Now.ToString("s", CultureInfo.InvariantCulture);
+            store.Update("cajas", id, new JsonObject { ["fechaCierre"] = ahora });
+            var nueva = store.Add("cajas", new JsonObject
+            {
+                ["numero"] = Num(caja, "numero") + 1, ["agrupadorCaja"] = Store.Prop(caja, "agrupadorCaja")?.DeepClone(),
+                ["agrupadorCajaNombre"] = Store.Prop(caja, "agrupadorCajaNombre")?.DeepClone(), ["fechaApertura"] = ahora, ["fechaCierre"] = null
+            });
+            return Ok(new JsonObject { ["cajaCerradaId"] = id, ["nuevaCajaId"] = Store.IdOf(nueva), ["nuevaCajaNumero"] = Num(nueva, "numero") });
+        });
 
         MapCliprov(app, store);
         MapTiposMovimiento(app, store);

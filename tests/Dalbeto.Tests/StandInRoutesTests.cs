@@ -59,7 +59,7 @@ public class StandInRoutesTests
     }
 
     [Fact]
-    public async Task Cierre_Z_closes_the_chosen_session_on_the_back_end()
+    public async Task Cierre_Z_closes_the_chosen_session_on_the_back_end_and_opens_its_group_s_next_one()
     {
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
@@ -75,6 +75,9 @@ public class StandInRoutesTests
 
         page.Until(() => Assert.NotNull(ApiServer.Store.Prop(store.Get("cajas", 2), "fechaCierre")), Wait);
         page.Until(() => Assert.Contains(DateTime.Today.ToString("dd/MM/yyyy"), page.Markup), Wait);
+        var nueva = Assert.Single(store.List("cajas"), c => ApiServer.Store.Prop(c, "fechaCierre") == null);
+        Assert.Equal(("3", "1"), (AppHost.Field(nueva, "numero"), AppHost.Field(nueva, "agrupadorCaja")));
+        page.Until(() => Assert.Contains(page.FindAll("tr.rz-data-row"), tr => tr.QuerySelector("td")?.TextContent.Trim() == "3" && tr.TextContent.Contains("Salón")), Wait);
     }
 
     [Fact]
