@@ -142,19 +142,6 @@ namespace Dalbeto.UI.Pages
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(67, "\r\n\r\n");
-            // The page renders these Radzen host components itself. NotificationService messages
-            // only appear where a RadzenNotification is rendered.
-            __builder.OpenComponent<global::Radzen.Blazor.RadzenDialog>(68);
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(69, "\r\n");
-            __builder.OpenComponent<global::Radzen.Blazor.RadzenNotification>(70);
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(71, "\r\n");
-            __builder.OpenComponent<global::Radzen.Blazor.RadzenContextMenu>(72);
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(73, "\r\n");
-            __builder.OpenComponent<global::Radzen.Blazor.RadzenTooltip>(74);
-            __builder.CloseComponent();
         }
         #pragma warning restore 1998
 #nullable restore
