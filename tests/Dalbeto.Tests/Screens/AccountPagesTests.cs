@@ -19,7 +19,7 @@ public class AccountPagesTests
     private static string Here(NavigationManager nav) => nav.ToBaseRelativePath(nav.Uri);
 
     [Fact]
-    public async Task A_new_account_adds_its_company_picks_it_and_enters_with_its_operator()
+    public async Task A_new_account_adds_its_company_once_named_sees_only_its_own_companies_and_enters_with_its_operator()
     {
         await using var api = await AppHost.StartApiAsync();
         var store = api.Services.GetRequiredService<ApiServer.Store>();
@@ -41,13 +41,23 @@ public class AccountPagesTests
         Assert.Equal("add-datos-comercio", Here(nav));
 
         var alta = screens.Render<AddDatosComercio>();
-        alta.Until(() => alta.Find("input[name=nombre]").Change("Almacén Nuevo"), Wait);
+        alta.Until(() => alta.Find("input[name=cuit]").Change("20111111112"), Wait);
+        alta.Act(() => alta.Find("form").Submit());
+        alta.Until(() => Assert.Contains(AppHost.T("formularios.campoRequerido"), alta.Markup), Wait);
+        Assert.Equal("add-datos-comercio", Here(nav));
+        Assert.DoesNotContain(store.List("empresas"), e => ApiServer.Store.Text(e["usuario"]) == ApiServer.Store.Text(usuario["id"]));
+        alta.Act(() => alta.Find("input[name=nombre]").Change("Almacén Nuevo"));
         alta.Act(() => alta.Find("input[name=cuit]").Change("20111111112"));
         alta.Act(() => alta.Find("form").Submit());
         alta.Until(() => Assert.Equal("select-empresa", Here(nav)), Wait);
         var empresa = store.FindWhere("empresas", e => ApiServer.Store.Text(e["nombre"]) == "Almacén Nuevo")!;
         Assert.Equal(ApiServer.Store.Text(usuario["id"]), ApiServer.Store.Text(empresa["usuario"]));
         var operador = store.FindWhere("operador", o => ApiServer.Store.Text(o["empresa"]) == ApiServer.Store.Text(empresa["id"]))!;
+
+        var propias = screens.Render<LayoutView>(p => p.Add(x => x.Layout, typeof(Dalbeto.UI.Shared.EmptyLayout))
+            .Add(x => x.ChildContent, b => { b.OpenComponent<VistaPermisosEmpresas>(0); b.CloseComponent(); }));
+        propias.Until(() => Assert.Contains("Almacén Nuevo", propias.Markup), Wait);
+        Assert.DoesNotContain("Comercio Demo", propias.Markup);
 
         empresas = screens.Render<SelectEmpresa>();
         empresas.Until(() => empresas.FindAll(".empresa-item").First(e => e.TextContent.Contains("20111111112")).Click(), Wait);
@@ -64,6 +74,12 @@ public class AccountPagesTests
 
         var sync = scope.ServiceProvider.GetRequiredService<Dalbeto.Maui.Data.SyncManager>();
         for (var i = 0; i < 300 && sync.IsSyncing; i++) await Task.Delay(100);
+
+        // Deleting it there tells so through the layout's host of the notices, the only one.
+        screens.JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
+        propias.Act(() => propias.FindAll(".empresa-item").First(e => e.TextContent.Contains("Almacén Nuevo")).QuerySelector("button")!.Click());
+        propias.Until(() => Assert.Null(store.Get("empresas", (long)ApiServer.Store.IdOf(empresa)!)), Wait);
+        Assert.Single(propias.FindAll(".rz-notification"));
     }
 
     [Fact]
