@@ -85,6 +85,7 @@ public static class AppHost
     public static async Task ForgetCachedAnswersAsync(IServiceScope scope)
     {
         var db = scope.ServiceProvider.GetRequiredService<Dalbeto.Maui.Data.LocalDbContext>();
+        using var dbLock = await Dalbeto.Maui.Data.DbLock.AcquireAsync(); // the background syncs write under it
         await db.CachedData.ExecuteDeleteAsync();
         db.ChangeTracker.Clear();
     }

@@ -447,6 +447,8 @@ namespace Dalbeto.Maui.Services
                             // Guardar cache offline del operador para acceso sin red futuro
                             await SaveOfflineOperador(clave, result);
                         }
+                        // Before the state is read again below, so that it does not start them a second time.
+                        StartBackgroundSync();
 
                         // Invalidar AuthenticationState para que los componentes con
                         // <AuthorizeView> se re-evalúen y capturen las claims del operador recién
@@ -460,7 +462,6 @@ namespace Dalbeto.Maui.Services
                         {
                             _ = _syncManager.FullSyncAsync();
                         }
-                        StartBackgroundSync();
                     }
 
                     return result ?? new SelectOperadorResponse { Success = false, Error = "Error de conexion" };
@@ -540,8 +541,8 @@ namespace Dalbeto.Maui.Services
                     }
                     // Invalidar AuthenticationState incluso en modo offline para que los
                     // componentes con <AuthorizeView> re-evalúen y muestren los botones CRUD.
-                    NotifyAuthenticationStateChanged(GetAuthenticationStateAsync());
                     StartBackgroundSync();
+                    NotifyAuthenticationStateChanged(GetAuthenticationStateAsync());
                     return new SelectOperadorResponse { Success = true, Token = saved.Token, Claims = saved.Claims };
                 }
 
