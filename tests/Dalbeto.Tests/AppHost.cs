@@ -144,6 +144,16 @@ public static class AppHost
         return body => screens.Render<Dalbeto.Maui.Shared.MainLayout>(p => p.Add(x => x.Body, body));
     }
 
+    /// <summary>Clicks the 👁 (the button titled title) of the list's first row, or of the first row
+    /// holding fila, and renders the voucher view it navigates to.</summary>
+    public static IRenderedComponent<Dalbeto.UI.Pages.VerMovimiento> Ver<T>(BunitContext screens, IRenderedComponent<T> lista, string title, string? fila = null) where T : IComponent
+    {
+        var nav = screens.Services.GetRequiredService<NavigationManager>();
+        lista.Until(() => lista.FindAll("tr").Where(tr => fila == null || tr.TextContent.Contains(fila))
+            .SelectMany(tr => tr.QuerySelectorAll($"button[title='{title}']")).First().Click(), TimeSpan.FromSeconds(10));
+        return screens.Render<Dalbeto.UI.Pages.VerMovimiento>(p => p.Add(x => x.Id, long.Parse(nav.Uri.Split('/').Last())));
+    }
+
     /// <summary>A bUnit context whose services come from the app's container (scope), as the web view
     /// hands them to the screens; bUnit adds only the renderer's own (JS runtime, navigation).</summary>
     public static BunitContext Screens(IServiceScope scope)

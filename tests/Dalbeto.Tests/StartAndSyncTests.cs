@@ -64,46 +64,42 @@ public class StartAndSyncTests
         await Task.Delay(1000); // background refreshes of the local copy end before the scope does
     }
 
-    [Fact]
-    public async Task A_note_queued_while_the_server_was_down_reaches_it_once_back_without_a_new_sign_in()
+    /// <summary>Stops the stand-in, posts a note through the scope's data service (it is queued),
+    /// starts the stand-in again at the same address and waits up to 60 s for the note there.</summary>
+    private static async Task AssertQueuedNoteReachesServerAsync(Microsoft.AspNetCore.Builder.WebApplication api, IServiceScope scope, string nota)
     {
-        var api = await AppHost.StartApiAsync();
         var url = AppSettings.ApiBaseUrl;
-        using var scope = AppHost.Scope();
-        await AppHost.SignInAsync(scope.ServiceProvider);
         await api.StopAsync();
         await api.DisposeAsync();
 
-        await scope.ServiceProvider.GetRequiredService<IDataService>().PostAsync<object>("api/notas", new { nota = "anotada sin servidor" });
+        await scope.ServiceProvider.GetRequiredService<IDataService>().PostAsync<object>("api/notas", new { nota });
         await using var again = ApiServer.Program.Build([], url.TrimEnd('/'));
         await again.StartAsync();
 
         var store = again.Services.GetRequiredService<ApiServer.Store>();
-        bool Llego() => store.List("notas").Any(n => (string?)n["nota"] == "anotada sin servidor");
+        bool Llego() => store.List("notas").Any(n => (string?)n["nota"] == nota);
         await Until(() => Task.FromResult(Llego()), 60);
         Assert.True(Llego());
+    }
+
+    [Fact]
+    public async Task A_note_queued_while_the_server_was_down_reaches_it_once_back_without_a_new_sign_in()
+    {
+        var api = await AppHost.StartApiAsync();
+        using var scope = AppHost.Scope();
+        await AppHost.SignInAsync(scope.ServiceProvider);
+        await AssertQueuedNoteReachesServerAsync(api, scope, "anotada sin servidor");
     }
 
     [Fact]
     public async Task After_a_restart_with_the_session_remembered_a_note_queued_while_the_server_was_down_reaches_it()
     {
         var api = await AppHost.StartApiAsync();
-        var url = AppSettings.ApiBaseUrl;
         using (var before = AppHost.Scope()) await AppHost.SignInAsync(before.ServiceProvider);
         using var scope = AppHost.Scope(); // the app opened again: the operator is only in storage
         var auth = scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Components.Authorization.AuthenticationStateProvider>();
         Assert.True((await auth.GetAuthenticationStateAsync()).User.Identity?.IsAuthenticated);
-        await api.StopAsync();
-        await api.DisposeAsync();
-
-        await scope.ServiceProvider.GetRequiredService<IDataService>().PostAsync<object>("api/notas", new { nota = "anotada tras reabrir" });
-        await using var again = ApiServer.Program.Build([], url.TrimEnd('/'));
-        await again.StartAsync();
-
-        var store = again.Services.GetRequiredService<ApiServer.Store>();
-        bool Llego() => store.List("notas").Any(n => (string?)n["nota"] == "anotada tras reabrir");
-        await Until(() => Task.FromResult(Llego()), 60);
-        Assert.True(Llego());
+        await AssertQueuedNoteReachesServerAsync(api, scope, "anotada tras reabrir");
     }
 
     [Fact]

@@ -100,16 +100,11 @@ public class ArticlePurchasePagesTests
         listado.Until(() => Assert.Contains("Recuento de enero", listado.Markup), Wait);
 
         // Its 👁 shows it, the subtracted line with its sign; the seed deposit's 👁 still shows that deposit.
-        IRenderedComponent<VerMovimiento> Ver<T>(IRenderedComponent<T> lista, string fila) where T : IComponent
-        {
-            lista.Until(() => lista.FindAll("tr").First(tr => tr.TextContent.Contains(fila)).QuerySelector($"button[title='{AppHost.T("botones.ver")}']")!.Click(), Wait);
-            return screens.Render<VerMovimiento>(p => p.Add(x => x.Id, long.Parse(nav.Uri.Split('/').Last())));
-        }
-        var vista = Ver(listado, "Recuento de enero");
+        var vista = Ver(screens, listado, AppHost.T("botones.ver"), "Recuento de enero");
         vista.Until(() => Assert.Contains("Remera talle M", vista.Markup), Wait);
         Assert.Contains("Recuento de enero", vista.Markup);
         Assert.Contains(vista.FindAll("td"), td => td.TextContent.Trim() == "-2");
-        var deposito = Ver(screens.Render<DepositosBancarios>(), "Depósito del día");
+        var deposito = Ver(screens, screens.Render<DepositosBancarios>(), AppHost.T("botones.ver"), "Depósito del día");
         deposito.Until(() => Assert.Contains("Depósito del día", deposito.Markup), Wait);
         Assert.DoesNotContain("Recuento de enero", deposito.Markup);
     }

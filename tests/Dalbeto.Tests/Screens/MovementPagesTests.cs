@@ -210,24 +210,17 @@ public class MovementPagesTests
         await AppHost.SignInAsync(scope.ServiceProvider);
         await AppHost.ForgetCachedAnswersAsync(scope);
         await using var screens = AppHost.Screens(scope);
-        var nav = screens.Services.GetRequiredService<NavigationManager>();
 
-        IRenderedComponent<VerMovimiento> Ver<T>(IRenderedComponent<T> lista, string title) where T : IComponent
-        {
-            lista.Until(() => lista.Find($"button[title='{title}']").Click(), Wait);
-            return screens.Render<VerMovimiento>(p => p.Add(x => x.Id, long.Parse(nav.Uri.Split('/').Last())));
-        }
-
-        var recibo = Ver(screens.Render<Recibos>(), AppHost.T("botones.ver"));
+        var recibo = AppHost.Ver(screens, screens.Render<Recibos>(), AppHost.T("botones.ver"));
         recibo.Until(() => Assert.Contains("María Gómez", recibo.Markup), Wait);
         Assert.Contains("0001-00000001", recibo.Markup);
         Assert.Contains("Efectivo", recibo.Markup);
 
-        var ajuste = Ver(screens.Render<AjustesStock>(), AppHost.T("botones.ver"));
+        var ajuste = AppHost.Ver(screens, screens.Render<AjustesStock>(), AppHost.T("botones.ver"));
         ajuste.Until(() => Assert.Contains("Té en saquitos x25", ajuste.Markup), Wait);
         Assert.Contains("Rotura de envase", ajuste.Markup);
 
-        var cheque = Ver(screens.Render<VistaCheques>(), AppHost.T("vistaCheques.verMovimiento"));
+        var cheque = AppHost.Ver(screens, screens.Render<VistaCheques>(), AppHost.T("vistaCheques.verMovimiento"));
         cheque.Until(() => Assert.Contains("Cheque de terceros", cheque.Markup), Wait);
         Assert.Contains("Juan Pérez", cheque.Markup);
     }
