@@ -17,6 +17,11 @@ internal static class Consultas
     {
         MapDashboard(app, store);
 
+        // The cash sessions newest first (the agrupadorCaja filter kept), so that a list's first
+        // is its group's current session.
+        app.MapGet("/api/cajas", (HttpContext ctx) =>
+            List(store.List("cajas").OrderByDescending(c => Store.IdOf(c)).ToList(), ctx.Request.Query));
+
         // Cierre Z: the session takes its closing time (only an open one closes) and its group's
         // next session opens, so that a group is never left without an open register.
         app.MapPost("/api/cajas/{id:long}/cierre", (long id) =>

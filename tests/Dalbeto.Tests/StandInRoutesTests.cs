@@ -59,7 +59,7 @@ public class StandInRoutesTests
     }
 
     [Fact]
-    public async Task Cierre_Z_closes_the_chosen_session_on_the_back_end_and_opens_its_group_s_next_one()
+    public async Task Cierre_Z_with_no_row_selected_closes_the_open_session_on_the_back_end_and_opens_its_group_s_next_one()
     {
         await using var api = await AppHost.StartApiAsync();
         using var scope = AppHost.Scope();
@@ -69,7 +69,7 @@ public class StandInRoutesTests
         var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<Cajas>();
-        page.Until(() => page.FindAll("tr.rz-data-row td").First(td => td.TextContent.Trim() == "2").Click(), Wait);
+        page.Until(() => Assert.Contains(page.FindAll("tr.rz-data-row td"), td => td.TextContent.Trim() == "2"), Wait);
         Boton(page, AppHost.T("caja.cierreZ")).Click();
         dialogs.Until(() => Boton(dialogs, AppHost.T("common.si")).Click(), Wait);
 
