@@ -51,12 +51,6 @@ public class ElectricSyncService
             if (!response.IsSuccessStatusCode)
                 return;
 
-            if (response.Headers.TryGetValues("electric-offset", out var newOffset))
-                await _storage.SetItemAsStringAsync($"electric_offset_{tableName}", newOffset.First());
-
-            if (response.Headers.TryGetValues("electric-shape-id", out var newShapeId))
-                await _storage.SetItemAsStringAsync($"electric_shape_{tableName}", newShapeId.First());
-
             var json = await response.Content.ReadAsStringAsync();
             var messages = JsonSerializer.Deserialize<List<ElectricMessage>>(json, JsonOptions);
 
@@ -79,10 +73,17 @@ public class ElectricSyncService
                 }
             }
 
+            if (response.Headers.TryGetValues("electric-offset", out var newOffset))
+                await _storage.SetItemAsStringAsync($"electric_offset_{tableName}", newOffset.First());
+
+            if (response.Headers.TryGetValues("electric-shape-id", out var newShapeId))
+                await _storage.SetItemAsStringAsync($"electric_shape_{tableName}", newShapeId.First());
+
             OnSyncProgress?.Invoke(tableName, count);
         }
         catch (Exception)
         {
+            throw;
         }
     }
 
@@ -232,7 +233,7 @@ public class ElectricSyncService
     private class ElectricMessage
     {
         public ElectricHeaders? Headers { get; set; }
-        public ElectricValue? Value { get; set; }
+        public JsonElement? Value { get; set; }
     }
 
     private class ElectricHeaders
