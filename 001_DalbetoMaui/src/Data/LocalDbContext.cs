@@ -119,6 +119,7 @@ namespace Dalbeto.Maui.Data
 
         private void EnsureDatabaseCreated()
         {
+            bool schemaChanged = false;
             try
             {
                 // Leer versión guardada del esquema
@@ -138,6 +139,7 @@ namespace Dalbeto.Maui.Data
                     // EnsureCreated does nothing when the database file already exists and never
                     // alters its tables. The old files must be removed first, or the new model
                     // would run against the old tables.
+                    schemaChanged = true;
                     DeleteAllDbFiles();
                 }
                 
@@ -153,10 +155,11 @@ namespace Dalbeto.Maui.Data
                 try
                 {
                     // Fallback after any failure in the normal path, including a failed read, a
-                    // failed create or a failed version write. It starts from empty files. If this
+                    // failed create or a failed version write. It starts from empty files only when
+                    // the schema changed; otherwise the existing files are kept. If this
                     // also fails the error is swallowed, and the first query reports the real
                     // problem.
-                    DeleteAllDbFiles();
+                    if (schemaChanged) DeleteAllDbFiles();
                     Database.EnsureCreated();
                     // The version is written only after creation succeeds. A crash between the two
                     // steps leaves the old version on disk, and the next start wipes and rebuilds
@@ -554,6 +557,14 @@ namespace Dalbeto.Maui.Data
             await HojasRutaParadas.ExecuteDeleteAsync();
             await HojasRutaParadasRenglones.ExecuteDeleteAsync();
             await RepartoMotivos.ExecuteDeleteAsync();
+            await Gpermisos.ExecuteDeleteAsync();
+            await ListaPermisos.ExecuteDeleteAsync();
+            await ReportesPuntoVenta.ExecuteDeleteAsync();
+            await ArticulosOfertas.ExecuteDeleteAsync();
+            await ArticulosOfertasListas.ExecuteDeleteAsync();
+            await ArticulosComponentes.ExecuteDeleteAsync();
+            await HojasRutaParadasDeuda.ExecuteDeleteAsync();
+            await ArticulosRetirar.ExecuteDeleteAsync();
         }
     }
 }
