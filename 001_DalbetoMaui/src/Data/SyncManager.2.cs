@@ -231,13 +231,18 @@ public partial class SyncManager : IDisposable
         var items = await ParseIncrementalResponseAsync<StockDtoSync>(rawJson, "stock");
         if (items == null) return;
 
-        // The tracker is cleared before the lock is taken, so stock entities tracked from an
-        // earlier pass are not reused; the later lookups by ServerId then read fresh rows,
-        // including their PendienteSync flag.
-        _localDb.ChangeTracker.Clear();
-
         using (await DbLock.AcquireAsync())
         {
+            // The tracker is cleared once the lock is held, so stock entities tracked from an
+            // earlier pass are not reused; the later lookups by ServerId then read fresh rows,
+            // including their PendienteSync flag.
+            _localDb.ChangeTracker.Clear();
+
+            var pendientesServerIds = (await _localDb.Stock
+                .Where(s => s.PendienteSync)
+                .Select(s => s.ServerId)
+                .ToListAsync()).ToHashSet();
+
             if (!isIncremental)
             {
                 // Stock is not bulk-deleted like the other tables: rows flagged PendienteSync hold
@@ -252,6 +257,14 @@ public partial class SyncManager : IDisposable
             int count = 0;
             foreach (var item in items!)
             {
+                // A full download keeps rows with pending local adjustments, so the server row
+                // for the same ServerId is not inserted a second time.
+                if (!isIncremental && pendientesServerIds.Contains(item.Id))
+                {
+                    count++;
+                    continue;
+                }
+
                 if (isIncremental)
                 {
                     // Stock rows are matched on ServerId, not Id, because local stock rows carry
