@@ -301,8 +301,9 @@ namespace Dalbeto.Maui.Data
                             else if (item.Baja == true) { count++; continue; }
                         }
 
-                        // In full mode flagged rates are inserted like any other, since there is
-                        // no Activo flag to mark them.
+                        // In full mode flagged rates are skipped, since there is no Activo flag
+                        // to mark them.
+                        if (item.Baja == true) { count++; continue; }
                         await _localDb.Cotizaciones.AddAsync(new Models.LocalCotizacion
                         {
                             Id = item.Id,
