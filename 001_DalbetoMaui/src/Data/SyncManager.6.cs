@@ -92,19 +92,18 @@ namespace Dalbeto.Maui.Data
                 // requested again next time.
                 if (items == null) return;
 
-                // Entities tracked by earlier steps are dropped so the lookups below read current
-                // rows and SaveChanges does not write stale ones. The clear runs outside the lock,
-                // so another caller holding the lock could lose tracked entities here.
-                _localDb.ChangeTracker.Clear();
-
                 using (await DbLock.AcquireAsync())
                 {
+                    // Entities tracked by earlier steps are dropped so the lookups below read
+                    // current rows and SaveChanges does not write stale ones. The clear runs under
+                    // the lock, so no other caller's tracked changes are lost.
+                    _localDb.ChangeTracker.Clear();
+
                     if (!isIncremental)
                     {
                         // A full download replaces only rows already synced. Rows with
                         // PendienteSync keep their local edits until they are uploaded. If the
-                        // server also sends one of those rows, a second copy with the same
-                        // ServerId is added beside it.
+                        // server also sends one of those rows, the server copy is skipped.
                         var existing = await _localDb.Movimientos
                             .Where(m => !m.PendienteSync)
                             .ToListAsync();
@@ -169,8 +168,14 @@ namespace Dalbeto.Maui.Data
                                 continue;
                             }
                         }
+                        else if (await _localDb.Movimientos.AnyAsync(m => m.ServerId == item.Id))
+                        {
+                            count++;
+                            continue;
+                        }
 
-                        // Full downloads always insert, and incremental ones insert only server
+                        // Full downloads insert unless a pending local row has the same server
+                        // id, and incremental ones insert only server
                         // ids not found locally. Each item is looked up with its own query, so a
                         // large incremental batch costs one round trip per item.
                         await _localDb.Movimientos.AddAsync(new LocalMovimiento
@@ -255,10 +260,10 @@ namespace Dalbeto.Maui.Data
                 var items = await ParseIncrementalResponseAsync<RenglonSyncDto>(json, "renglon");
                 if (items == null) return;
 
-                _localDb.ChangeTracker.Clear();
-
                 using (await DbLock.AcquireAsync())
                 {
+                    _localDb.ChangeTracker.Clear();
+
                     if (!isIncremental)
                     {
                         var existing = await _localDb.Renglones.Where(r => !r.PendienteSync).ToListAsync();
@@ -367,10 +372,10 @@ namespace Dalbeto.Maui.Data
                 var items = await ParseIncrementalResponseAsync<PagoMovimientoSyncDto>(json, "pagos_movimientos");
                 if (items == null) return;
 
-                _localDb.ChangeTracker.Clear();
-
                 using (await DbLock.AcquireAsync())
                 {
+                    _localDb.ChangeTracker.Clear();
+
                     if (!isIncremental)
                     {
                         var existing = await _localDb.PagosMovimientos.Where(p => !p.PendienteSync).ToListAsync();
@@ -461,10 +466,10 @@ namespace Dalbeto.Maui.Data
                 var items = await ParseIncrementalResponseAsync<MovimientoImpuestoSyncDto>(json, "movimientos_impuestos");
                 if (items == null) return;
 
-                _localDb.ChangeTracker.Clear();
-
                 using (await DbLock.AcquireAsync())
                 {
+                    _localDb.ChangeTracker.Clear();
+
                     if (!isIncremental)
                     {
                         var existing = await _localDb.MovimientosImpuestos.Where(mi => !mi.PendienteSync).ToListAsync();
@@ -548,14 +553,16 @@ namespace Dalbeto.Maui.Data
                 using (await DbLock.AcquireAsync())
                 {
                     // Only rows not pending upload are replaced. Items are inserted using the
-                    // server Id as the primary key, so a pending local row with the same Id would
-                    // make SaveChanges fail. The catch below would then report it.
+                    // server Id as the primary key, so items matching a pending local row's Id
+                    // are skipped and the local row is kept.
+                    var pendientes = await _localDb.CtasCtes.Where(c => c.PendienteSync).Select(c => c.Id).ToListAsync();
                     var existing = await _localDb.CtasCtes.Where(c => !c.PendienteSync).ToListAsync();
                     _localDb.CtasCtes.RemoveRange(existing);
                     await _localDb.SaveChangesAsync();
 
                     foreach (var item in items)
                     {
+                        if (pendientes.Contains(item.Id)) continue;
                         await _localDb.CtasCtes.AddAsync(new LocalCtaCte
                         {
                             Id = item.Id,
