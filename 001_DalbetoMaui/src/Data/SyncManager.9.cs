@@ -49,11 +49,12 @@ public partial class SyncManager : IDisposable
                 .Select(p => new { p.Id, p.IdMovimientoCobro, p.ImporteCobrado })
                 .ToListAsync();
 
+            await using var tx = await _localDb.Database.BeginTransactionAsync();
+
             // Limpiar datos anteriores del reparto
             await _localDb.HojasRuta.ExecuteDeleteAsync();
-            // Each bulk delete runs straight against SQLite and commits on its own, outside
-            // SaveChanges. If a later insert fails, the tables stay empty until the next
-            // successful sync.
+            // Each bulk delete runs straight against SQLite, outside SaveChanges but inside the
+            // transaction above. If a later insert fails, the deletes are rolled back.
             await _localDb.HojasRutaParadas.ExecuteDeleteAsync();
             await _localDb.HojasRutaParadasRenglones.ExecuteDeleteAsync();
             await _localDb.HojasRutaParadasDeuda.ExecuteDeleteAsync();
@@ -169,6 +170,7 @@ public partial class SyncManager : IDisposable
             // All inserts are committed in a single save. The count passed to the progress
             // callback is the number of stops received, not rows written.
             await _localDb.SaveChangesAsync();
+            await tx.CommitAsync();
             OnSyncProgress?.Invoke("Reparto", snapshot.Paradas?.Count ?? 0);
         }
         catch (Exception)
