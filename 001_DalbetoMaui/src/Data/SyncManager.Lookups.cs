@@ -515,6 +515,7 @@ public partial class SyncManager : IDisposable
                 var count = 0;
                 foreach (var item in items)
                 {
+                    if (!isIncremental && await _localDb.CuponesTarjetas!.AnyAsync(c => c.PendienteSync && c.ServerId == item.Id)) { count++; continue; } // No duplicar cupón recién cobrado offline
                     if (isIncremental)
                     {
                         // Vouchers are matched on ServerId, not the local key, because locally
