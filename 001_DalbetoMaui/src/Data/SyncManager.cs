@@ -185,10 +185,22 @@ public partial class SyncManager : IDisposable
     {
         // On reconnection only the upload queue is sent, and only when auto-sync is on. Downloads
         // wait for the next timer tick.
-        if (isConnected && _autoSyncEnabled)
+        if (isConnected && _autoSyncEnabled && !IsSyncing)
         {
-            // Al reconectar, intentar sincronizar cambios pendientes
-            await SyncPendingChangesAsync();
+            IsSyncing = true;
+            try
+            {
+                // Al reconectar, intentar sincronizar cambios pendientes
+                await SyncPendingChangesAsync();
+            }
+            catch
+            {
+                // Silenciar errores en sync por reconexión
+            }
+            finally
+            {
+                IsSyncing = false;
+            }
         }
     }
 
@@ -409,6 +421,7 @@ public partial class SyncManager : IDisposable
 
     private async Task ClearDataIfUserChangedAsync()
     {
+        var limpiando = false;
         try
         {
             var claims = await _storage.GetItemAsync<UserClaims?>("userClaims");
@@ -426,7 +439,9 @@ public partial class SyncManager : IDisposable
                 OnSyncStatusChanged?.Invoke("Cambiando usuario, limpiando datos locales...");
                 using (await DbLock.AcquireAsync())
                 {
+                    limpiando = true;
                     await _localDb.ClearAllDataAsync();
+                    limpiando = false;
                 }
             }
 
@@ -434,7 +449,7 @@ public partial class SyncManager : IDisposable
             // whose data is now in the local database.
             await _storage.SetItemAsync(LastSyncIdentityKey, currentIdentity);
         }
-        catch { /* silencioso */ }
+        catch when (!limpiando) { /* silencioso */ }
     }
 
     public async Task SyncPendingChangesAsync()
