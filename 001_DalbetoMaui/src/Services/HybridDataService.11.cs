@@ -260,7 +260,8 @@ public async Task<object?> GuardarFacturaLocalAsync(object data)
             {
                 var asocId = dto.IdMovimientoAsociado.Value;
                 // The associated document may be given by server Id or by local Id.
-                var movAsoc = await _localDb.Movimientos.FirstOrDefaultAsync(m => m.ServerId == asocId || m.Id == asocId);
+                var movAsoc = await _localDb.Movimientos.FirstOrDefaultAsync(m => m.ServerId == asocId)
+                    ?? await _localDb.Movimientos.FirstOrDefaultAsync(m => m.Id == asocId);
                 if (movAsoc != null)
                 {
                     var tipoAsoc = await _localDb.TiposMovimientos.FirstOrDefaultAsync(t => t.Id == movAsoc.TipoMovimientoId);
@@ -339,6 +340,7 @@ public async Task<object?> GuardarFacturaLocalAsync(object data)
             netoNoTributado = -netoNoTributado;
             total = -total;
             totalImpuestos = -totalImpuestos;
+            impuestosIva = -impuestosIva;
         }
 
         long clienteId = operador?.IdCliente ?? 0;
