@@ -146,7 +146,7 @@ public partial class HybridDataService : IDataService
                                 .ToListAsync()
                             : new List<long>();
 
-                        var impVentasToDelete = oldImpVentas.Where(ri => !percImpIdsToDelete.Contains(ri.ImpuestoId ?? 0)).ToList();
+                        var impVentasToDelete = oldImpVentas.Where(ri => percImpIdsToDelete.Contains(ri.ImpuestoId ?? 0)).ToList();
                         _localDb.RenglonesImpuestos.RemoveRange(impVentasToDelete);
 
                         var percCliente = await _localDb.CliprovRet
