@@ -144,9 +144,13 @@ namespace Dalbeto.Maui.Services
             {
                 using (await DbLock.AcquireAsync())
                 {
-                    // The id is tried as a ServerId first and then as a local Id. If a local Id
-                    // happens to equal another row's ServerId, the ServerId match wins.
-                    var entity = await _localDb.Estacionamientos.FirstOrDefaultAsync(e => e.ServerId == id);
+                    // The id is tried first as the local Id of a locally created row (ServerId 0),
+                    // then as a ServerId and then as any local Id.
+                    var entity = await _localDb.Estacionamientos.FirstOrDefaultAsync(e => e.ServerId == 0 && e.Id == id);
+                    if (entity == null)
+                    {
+                        entity = await _localDb.Estacionamientos.FirstOrDefaultAsync(e => e.ServerId == id);
+                    }
                     if (entity == null)
                     {
                         entity = await _localDb.Estacionamientos.FirstOrDefaultAsync(e => e.Id == id);
@@ -171,9 +175,13 @@ namespace Dalbeto.Maui.Services
             {
                 using (await DbLock.AcquireAsync())
                 {
-                    // Uses the same ServerId-then-Id lookup as the delete handler, so both resolve
+                    // Uses the same lookup as the delete handler, so both resolve
                     // an id to the same row.
-                    var entity = await _localDb.Estacionamientos.FirstOrDefaultAsync(e => e.ServerId == id);
+                    var entity = await _localDb.Estacionamientos.FirstOrDefaultAsync(e => e.ServerId == 0 && e.Id == id);
+                    if (entity == null)
+                    {
+                        entity = await _localDb.Estacionamientos.FirstOrDefaultAsync(e => e.ServerId == id);
+                    }
                     if (entity == null)
                     {
                         entity = await _localDb.Estacionamientos.FirstOrDefaultAsync(e => e.Id == id);
