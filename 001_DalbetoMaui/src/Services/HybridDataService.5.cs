@@ -974,6 +974,9 @@ public partial class HybridDataService : IDataService
         // again updates the cached row instead of adding a duplicate.
         var local = await db.Movimientos.FindAsync(movDto.Id);
 
+        // A row with this key that belongs to a different server movement is left untouched.
+        if (local != null && local.ServerId != null && local.ServerId != movDto.Id) return;
+
         if (local != null)
         {
             // Actualiza campo por campo
