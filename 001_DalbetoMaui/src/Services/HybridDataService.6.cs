@@ -326,7 +326,7 @@ public partial class HybridDataService : IDataService
     {
         var all = await LocalDb.GetAllResponsablesAsync();
         return all
-            .Where(e => !e.Inactivo && (e.Empresa == 0 || e.Empresa == (int)(Constants.ResponsableEmpresa.Choferes | Constants.ResponsableEmpresa.Ayudantes)))
+            .Where(e => !e.Inactivo && (e.Empresa == 0 || (e.Empresa & (int)(Constants.ResponsableEmpresa.Choferes | Constants.ResponsableEmpresa.Ayudantes)) != 0))
             .Select(e => new EmpleadoListItem
             {
                 Id = e.Id,
