@@ -809,7 +809,9 @@ public partial class HybridDataService : IDataService
                     if (root.TryGetProperty("importe", out var impEl) && impEl.ValueKind != JsonValueKind.Null)
                         venc.Importe = impEl.GetDecimal();
                 }
-                // Sin encolado: el cambio se aplica solo localmente.
+                // Los registros existentes en servidor (id positivo) se encolan; los temporales solo se aplican localmente.
+                if (ctaCteId > 0)
+                    await QueueOfflineChangeAsync("PUT", endpoint, data);
                 return JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(new { success = true, error = (string?)null }, JsonOptions), JsonOptions);
             }
         }
@@ -853,10 +855,16 @@ public partial class HybridDataService : IDataService
             using var cts = new CancellationTokenSource(QuickTimeout);
             var response = await _httpClient.SendAsync(request, cts.Token);
             var json = await response.Content.ReadAsStringAsync(cts.Token);
-            // The body is deserialized whatever the status code; any exception, including a
-            // timeout, is swallowed and yields null without queueing the change or changing
-            // _serverAvailable.
+            // The body is deserialized whatever the status code; a transport failure or timeout
+            // marks the server unavailable and queues the change, other exceptions yield null.
             return JsonSerializer.Deserialize<T>(json, JsonOptions);
+        }
+        catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is OperationCanceledException)
+        {
+            _serverAvailable = false;
+            OnConnectivityChanged?.Invoke(false);
+            await QueueOfflineChangeAsync("PATCH", endpoint, data);
+            return null;
         }
         catch (Exception) { }
 
