@@ -111,17 +111,25 @@ namespace Dalbeto.Maui.Services
             {
                 // Only exceptions reach the offline path. Any HTTP answer, including 5xx, returns
                 // from inside this block. A timeout after 10 seconds, or a body that is not JSON
-                // (JsonException), falls through to the cached credentials.
+                // (JsonException) on a status other than 401, falls through to the cached credentials.
                 try
                 {
                     using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
                     var response = await _httpClient.PostAsJsonAsync("api/auth/login", new { email, password }, cts.Token);
                     var responseBody = await response.Content.ReadAsStringAsync(cts.Token);
 
-                    var result = JsonSerializer.Deserialize<LoginResponse>(responseBody, new JsonSerializerOptions
+                    LoginResponse? result;
+                    try
                     {
-                        PropertyNameCaseInsensitive = true
-                    });
+                        result = JsonSerializer.Deserialize<LoginResponse>(responseBody, new JsonSerializerOptions
+                        {
+                            PropertyNameCaseInsensitive = true
+                        });
+                    }
+                    catch (JsonException) when (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+                    {
+                        result = null;
+                    }
 
                     var loginSucceeded = result?.Success ?? false;
 
