@@ -37,7 +37,7 @@ public static class TallerEstados
     };
 
     public static readonly string[] Todos =
-        [Pendiente, Cotizado, Aceptado, NoAceptado, EnEspera, Listo, Entregado, EntregadoSinReparacion, SinReparacion];
+        [Pendiente, Cotizado, Aceptado, NoAceptado, EnEspera, Listo, Entregado, EntregadoSinReparacion, SinReparacion, Facturada];
 
     /// <summary>
     /// Only the two delivered states count as closed; SinReparacion and NoAceptado stay open here.
