@@ -32,7 +32,7 @@ public class RubrosArticulos : ComponentBase
     [Parameter]
     public long GrupoId { get; set; }
     List<RubrosArticuloDto> rubrosArticulos = new List<RubrosArticuloDto>();
-    bool isEdit = true;
+    bool isEdit = false;
     bool isLoading = true;
     RubroFormModel rubro = new RubroFormModel();
     string grupoNombre = "";
@@ -471,6 +471,7 @@ public class RubrosArticulos : ComponentBase
                     Imagen = rubro.Imagen
                 };
                 await DataService.PostAsync<object>("api/rubrosarticulos", createDto);
+                rubro = new RubroFormModel { IdGrupo = GrupoId > 0 ? GrupoId : null };
             }
             
             // LoadData handles its own errors. A failed refetch here shows a notification rather
