@@ -1179,6 +1179,10 @@ public class Articulos : ComponentBase, IDisposable
             endpoint += "kiosko=true&";
         if (filterComanda == true)
             endpoint += "comanda=true&";
+        if (filterSeccionId.HasValue)
+            endpoint += $"seccionId={filterSeccionId.Value}&";
+        if (idGrupoFiltro.HasValue)
+            endpoint += $"grupoId={idGrupoFiltro}&";
 
         // Calls window.open with the relative path, which opens in a new tab resolved against the
         // page's base address.
