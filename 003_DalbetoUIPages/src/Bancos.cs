@@ -29,7 +29,7 @@ public class Bancos : ComponentBase
     /// Decides whether FormSubmit sends a PUT with banco.Id or a POST. EditRow sets it to true and
     /// AddButtonClick sets it to false.
     /// </summary>
-    private bool isEdit = true;
+    private bool isEdit = false;
     private string search = "";
     /// <summary>
     /// Starts true so the grid shows its loading state until the first LoadData completes.
@@ -417,10 +417,11 @@ public class Bancos : ComponentBase
                 };
                 
                 await DataService.PostAsync<object>("api/bancos", createDto);
+                banco = new BancoFormModel();
             }
 
-            // Refreshes the grid after a save. The form keeps its current model, and isEdit is
-            // left unchanged.
+            // Refreshes the grid after a save. After an update the form keeps its model; after a
+            // create it is blank again, so a second save creates no duplicate.
             await LoadData();
             if (grid0 != null)
             {

@@ -23,6 +23,16 @@ public class CashScreensTests
         var page = screens.Render<Bancos>();
         page.Until(() => Assert.Contains("Banco Nación", page.Markup), TimeSpan.FromSeconds(10));
 
+        // The blank form shown on first load creates a bank, and leaves a blank form behind, so
+        // saving again creates no second one.
+        page.Act(() => page.Find("input[name=nombre]").Change("Banco Ciudad"));
+        page.Act(() => page.Find("form").Submit());
+        page.Until(() => Assert.Contains(store.List("bancos"), b => ApiServer.Store.Text(ApiServer.Store.Prop(b, "nombre")) == "Banco Ciudad"), TimeSpan.FromSeconds(10));
+        page.Until(() => Assert.Equal("", page.Find("input[name=nombre]").GetAttribute("value") ?? ""), TimeSpan.FromSeconds(10));
+        page.Act(() => page.Find("form").Submit());
+        page.Until(() => Assert.Contains(AppHost.T("formularios.requerido"), page.Markup), TimeSpan.FromSeconds(5));
+        Assert.Single(store.List("bancos"), b => ApiServer.Store.Text(ApiServer.Store.Prop(b, "nombre")) == "Banco Ciudad");
+
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.agregar"))).Click());
         page.Act(() => page.Find("form").Submit());
         page.Until(() => Assert.Contains(AppHost.T("formularios.requerido"), page.Markup), TimeSpan.FromSeconds(5));
