@@ -236,8 +236,15 @@ namespace Dalbeto.UI.Pages
             if (articulos == null || !articulos.Any()) return;
             // Moves the highlight without wrapping. With 3 items, index 2 plus 1 clamps to 2. From
             // -1, ArrowUp gives -2, which clamps to 0.
-            selectedIndex = Math.Clamp(selectedIndex + direction, 0, articulos.Count - 1);
-            selectedArticulo = articulos[selectedIndex];
+            var view = grid0?.View?.ToList() ?? articulos;
+            var current = selectedArticulo != null ? view.IndexOf(selectedArticulo) : -1;
+            var viewIndex = Math.Clamp(current + direction, 0, view.Count - 1);
+            selectedArticulo = view[viewIndex];
+            selectedIndex = articulos.IndexOf(selectedArticulo);
+            if (grid0 != null && grid0.PageSize > 0 && viewIndex / grid0.PageSize != grid0.CurrentPage)
+            {
+                await grid0.GoToPage(viewIndex / grid0.PageSize);
+            }
             await InvokeAsync(StateHasChanged);
         }
 
