@@ -24,6 +24,7 @@ namespace Dalbeto.UI.Pages
         /// load completes.
         /// </summary>
         private bool isLoading = true;
+        private int loadVersion;
 
         /// <summary>
         /// Sequence numbers identify each source position to Blazor's diffing, so they must stay
@@ -111,6 +112,7 @@ namespace Dalbeto.UI.Pages
         {
             // The finally clears the loading state even when GetAsync throws. The exception still
             // propagates, and clientes keeps its previous list.
+            int version = ++loadVersion;
             try
             {
                 isLoading = true;
@@ -121,12 +123,19 @@ namespace Dalbeto.UI.Pages
                     : $"api/clientes?search={Uri.EscapeDataString(searchText)}";
 
                 var resultado = await DataService.GetAsync<List<ClienteDto>>(endpoint);
+                if (version != loadVersion)
+                {
+                    return;
+                }
                 // A null response becomes an empty list, so the grid is never given null.
                 clientes = resultado ?? new List<ClienteDto>();
             }
             finally
             {
-                isLoading = false;
+                if (version == loadVersion)
+                {
+                    isLoading = false;
+                }
             }
         }
 
