@@ -21,6 +21,7 @@ public class BuscarProductoPY : ComponentBase
     [Inject] private IDataService DataService { get; set; } = default!;
 
     private string searchQuery = "";
+    private string? lastQuery = null;
     private List<PedidosYaItemDto> items = new();
     private PedidosYaItemDto? selectedItem;
     private bool isLoading = false;
@@ -90,6 +91,7 @@ public class BuscarProductoPY : ComponentBase
                     column.AddAttribute(14, "Value", searchQuery);
                     column.AddAttribute(15, "ValueChanged", EventCallback.Factory.Create<string>(this, value => searchQuery = value));
                     column.AddAttribute(16, "ValueExpression", (Expression<Func<string>>)(() => searchQuery));
+                    column.AddAttribute(107, "Immediate", true);
                     column.CloseComponent();
                 }));
                 row.CloseComponent();
@@ -291,6 +293,7 @@ public class BuscarProductoPY : ComponentBase
             isLoading = true;
             errorMessage = null;
             currentOffset = 0;
+            lastQuery = query;
             items.Clear();
             // Renders the spinner before the request is awaited.
             StateHasChanged();
@@ -366,9 +369,9 @@ public class BuscarProductoPY : ComponentBase
             // 39.
             currentOffset += PageSize;
             
-            string endpoint = string.IsNullOrWhiteSpace(searchQuery)
+            string endpoint = string.IsNullOrWhiteSpace(lastQuery)
                 ? $"api/pedidosya/products?offset={currentOffset}&limit={PageSize}"
-                : $"api/pedidosya/products?search={Uri.EscapeDataString(searchQuery)}&offset={currentOffset}&limit={PageSize}";
+                : $"api/pedidosya/products?search={Uri.EscapeDataString(lastQuery)}&offset={currentOffset}&limit={PageSize}";
 
             var result = await DataService.GetAsync<PedidosYaSearchResultDto>(endpoint);
 
