@@ -38,6 +38,7 @@ namespace Dalbeto.UI.Pages
         private int totalItems = 0;
         private bool hasMoreItems = false;
         private string? afterCursor = null;
+        private string? currentQuery = null;
         private const int PageSize = 20;
 
         public class WhatsAppItemDto
@@ -292,6 +293,7 @@ namespace Dalbeto.UI.Pages
                 isLoading = true;
                 errorMessage = null; // ✅ Limpiar error al iniciar
                 afterCursor = null;
+                currentQuery = query;
                 items.Clear();
                 // StateHasChanged is called before the await so the spinner renders while the
                 // request is pending.
@@ -359,10 +361,10 @@ namespace Dalbeto.UI.Pages
                 isLoadingMore = true;
                 StateHasChanged();
 
-                // The URL is built from searchQuery as it is at click time, and the cursor from
+                // The URL is built from the query of the last search, and the cursor from
                 // the last page. A null cursor is sent as an empty after= value.
-                var url = !string.IsNullOrWhiteSpace(searchQuery)
-                    ? $"api/whatsapp-catalog/products?search={Uri.EscapeDataString(searchQuery)}&limit={PageSize}&after={Uri.EscapeDataString(afterCursor ?? "")}"
+                var url = !string.IsNullOrWhiteSpace(currentQuery)
+                    ? $"api/whatsapp-catalog/products?search={Uri.EscapeDataString(currentQuery)}&limit={PageSize}&after={Uri.EscapeDataString(afterCursor ?? "")}"
                     : $"api/whatsapp-catalog/products?limit={PageSize}&after={Uri.EscapeDataString(afterCursor ?? "")}";
 
                 var response = await DataService.GetAsync<WhatsAppSearchResultDto>(url);
