@@ -22,6 +22,7 @@ namespace Dalbeto.UI.Pages
         private string? errorMessage = null;
         private int totalItems = 0;
         private int currentOffset = 0;
+        private string? currentQuery = null;
         private const int PageSize = 20;
 
         protected override async Task OnInitializedAsync()
@@ -37,6 +38,7 @@ namespace Dalbeto.UI.Pages
                 isLoading = true;
                 errorMessage = null;
                 currentOffset = 0;
+                currentQuery = query;
                 items.Clear();
                 // Re-renders now so the spinner shows while the request is awaited.
                 StateHasChanged();
@@ -107,12 +109,12 @@ namespace Dalbeto.UI.Pages
                 currentOffset += PageSize;
 
                 string endpoint;
-                // The endpoint is built from the current search box text, not from the query that
-                // produced the listed items.
-                if (string.IsNullOrWhiteSpace(searchQuery))
+                // The endpoint is built from the query that produced the listed items, not from
+                // the current search box text.
+                if (string.IsNullOrWhiteSpace(currentQuery))
                     endpoint = $"api/mercadolibre/products?offset={currentOffset}&limit={PageSize}";
                 else
-                    endpoint = $"api/mercadolibre/products?search={Uri.EscapeDataString(searchQuery)}&offset={currentOffset}&limit={PageSize}";
+                    endpoint = $"api/mercadolibre/products?search={Uri.EscapeDataString(currentQuery)}&offset={currentOffset}&limit={PageSize}";
 
                 var result = await DataService.GetAsync<MercadoLibreSearchResultDto>(endpoint);
 
