@@ -40,6 +40,7 @@ namespace Dalbeto.UI.Pages
         private bool esNuevo => string.IsNullOrEmpty(ArticuloId);
 
         private string searchQuery = "";
+        private string? consultaCargada;
         private List<MercadoLibreItemDto> items = new();
         private IList<MercadoLibreItemDto>? selectedItems;
         private bool isLoading = false;
@@ -255,6 +256,7 @@ namespace Dalbeto.UI.Pages
                     c.AddAttribute(4, "Value", searchQuery);
                     c.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<string>(this, value => searchQuery = value));
                     c.AddAttribute(6, "ValueExpression", (Expression<Func<string>>)(() => searchQuery));
+                    c.AddAttribute(7, "Immediate", true);
                     c.CloseComponent();
                 }));
                 b.CloseComponent();
@@ -415,6 +417,7 @@ namespace Dalbeto.UI.Pages
                 isLoading = true;
                 errorMessage = null;
                 currentOffset = 0;
+                consultaCargada = query;
                 items.Clear();
                 StateHasChanged();
 
@@ -489,9 +492,9 @@ namespace Dalbeto.UI.Pages
                 // 20, 40, 60 while the first page always starts at 0.
                 currentOffset += PageSize;
 
-                var url = string.IsNullOrWhiteSpace(searchQuery)
+                var url = string.IsNullOrWhiteSpace(consultaCargada)
                     ? $"api/mercadolibre/products?offset={currentOffset}&limit={PageSize}"
-                    : $"api/mercadolibre/products?search={Uri.EscapeDataString(searchQuery)}&offset={currentOffset}&limit={PageSize}";
+                    : $"api/mercadolibre/products?search={Uri.EscapeDataString(consultaCargada)}&offset={currentOffset}&limit={PageSize}";
 
                 var resultado = await DataService.GetAsync<MercadoLibreSearchResultDto>(url);
 
