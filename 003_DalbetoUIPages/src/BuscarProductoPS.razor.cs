@@ -23,6 +23,7 @@ namespace Dalbeto.UI.Pages
         [Inject] private IDataService DataService { get; set; }
 
         private string searchQuery = "";
+        private string? loadedQuery;
         private PrestaShopItemDto? selectedItem;
         private List<PrestaShopItemDto> items = new();
         private bool isLoading = false;
@@ -145,6 +146,7 @@ namespace Dalbeto.UI.Pages
                 content.AddComponentParameter(4, "Value", searchQuery);
                 content.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create<string>(this, value => searchQuery = value));
                 content.AddComponentParameter(6, "ValueExpression", searchExpression);
+                content.AddComponentParameter(7, "Immediate", true);
                 content.CloseComponent();
             }));
             builder.CloseComponent();
@@ -288,6 +290,7 @@ namespace Dalbeto.UI.Pages
                 isLoading = true;
                 errorMessage = null;
                 currentPage = 1;
+                loadedQuery = query;
                 items.Clear();
                 StateHasChanged();
 
@@ -360,9 +363,9 @@ namespace Dalbeto.UI.Pages
                 
                 currentPage++;
                 
-                var url = string.IsNullOrWhiteSpace(searchQuery)
+                var url = string.IsNullOrWhiteSpace(loadedQuery)
                     ? $"api/prestashop/products?page={currentPage}&limit={PageSize}"
-                    : $"api/prestashop/products?filter[name]={System.Uri.EscapeDataString(searchQuery)}&page={currentPage}&limit={PageSize}";
+                    : $"api/prestashop/products?filter[name]={System.Uri.EscapeDataString(loadedQuery)}&page={currentPage}&limit={PageSize}";
 
                 var result = await DataService.GetAsync<PrestaShopSearchResultDto>(url);
                 
