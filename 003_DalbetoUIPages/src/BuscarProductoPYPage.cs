@@ -144,6 +144,7 @@ public class BuscarProductoPYPage : ComponentBase
                     column.AddComponentParameter(50, "Value", searchQuery);
                     column.AddComponentParameter(51, "ValueChanged", EventCallback.Factory.Create<string>(this, (string value) => searchQuery = value));
                     column.AddComponentParameter(52, "ValueExpression", (Expression<Func<string>>)(() => searchQuery));
+                    column.AddComponentParameter(53, "Immediate", true);
                     column.CloseComponent();
                 }));
                 row.CloseComponent();
