@@ -32,6 +32,7 @@ public class BuscarProductoWAPage : ComponentBase
     /// null.
     /// </summary>
     private string afterCursor;
+    private string cursorQuery;
     /// <summary>
     /// Used as the limit for both the first page and every load-more request.
     /// </summary>
@@ -171,6 +172,7 @@ public class BuscarProductoWAPage : ComponentBase
                     column.AddAttribute(4, "Value", searchQuery);
                     column.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<string>(this, (string value) => { searchQuery = value; }));
                     column.AddAttribute(6, "ValueExpression", (Expression<Func<string>>)(() => searchQuery));
+                    column.AddAttribute(7, "Immediate", true);
                     column.CloseComponent();
                 }));
                 row.CloseComponent();
@@ -399,6 +401,7 @@ public class BuscarProductoWAPage : ComponentBase
             isLoading = true;
             errorMessage = null;
             afterCursor = null;
+            cursorQuery = query;
             items.Clear();
             // Renders the spinner before the await. Without it the loading state would not appear
             // until the request finished.
@@ -472,11 +475,11 @@ public class BuscarProductoWAPage : ComponentBase
             string url;
             // Same whitespace rule as CargarItems, so the search parameter is omitted exactly when
             // the first page omitted it for the same text.
-            if (!string.IsNullOrWhiteSpace(searchQuery))
+            if (!string.IsNullOrWhiteSpace(cursorQuery))
             {
                 // A null cursor is sent as an empty after= value rather than omitting the
                 // parameter.
-                url = $"api/whatsapp-catalog/products?search={Uri.EscapeDataString(searchQuery)}&limit={PageSize}&after={Uri.EscapeDataString(afterCursor ?? "")}";
+                url = $"api/whatsapp-catalog/products?search={Uri.EscapeDataString(cursorQuery)}&limit={PageSize}&after={Uri.EscapeDataString(afterCursor ?? "")}";
             }
             else
             {
