@@ -29,6 +29,7 @@ public partial class BuscarProductoWC
     private int totalItems = 0;
     private int currentPage = 1;
     private const int PageSize = 20;
+    private string? lastQuery;
 
     protected override async Task OnInitializedAsync()
     {
@@ -46,6 +47,7 @@ public partial class BuscarProductoWC
             // Each new search restarts from page one with an empty list, so a failed or empty
             // response leaves no rows from the previous search.
             currentPage = 1;
+            lastQuery = query;
             items.Clear();
             // Renders the spinner before the request is awaited.
             StateHasChanged();
@@ -118,7 +120,7 @@ public partial class BuscarProductoWC
             currentPage++;
             string endpoint;
             
-            if (string.IsNullOrWhiteSpace(searchQuery))
+            if (string.IsNullOrWhiteSpace(lastQuery))
             {
                 // Cargar más productos de WooCommerce
                 endpoint = $"api/woocommerce/products?page={currentPage}&per_page={PageSize}";
@@ -126,19 +128,24 @@ public partial class BuscarProductoWC
             else
             {
                 // Buscar más productos con query
-                endpoint = $"api/woocommerce/products?search={Uri.EscapeDataString(searchQuery)}&page={currentPage}&per_page={PageSize}";
+                endpoint = $"api/woocommerce/products?search={Uri.EscapeDataString(lastQuery)}&page={currentPage}&per_page={PageSize}";
             }
 
             var response = await DataService.GetAsync<WooCommerceSearchResultDto>(endpoint);
 
             // A missing response or item list adds nothing and shows no error.
-            if (response?.Items != null)
+            if (response?.Items != null && string.IsNullOrEmpty(response.Error))
             {
                 items.AddRange(response.Items);
+            }
+            else
+            {
+                currentPage--;
             }
         }
         catch (Exception)
         {
+            currentPage--;
             // The error branch renders before the grid, so this message replaces the rows already
             // loaded.
             errorMessage = L.T("buscarProducto.errorCargarMas");
