@@ -30,7 +30,7 @@ namespace Dalbeto.UI.Pages
         /// Read by FormSubmit to choose between PUT for an existing category and POST for a new
         /// one.
         /// </summary>
-        private bool isEdit = true;
+        private bool isEdit = false;
         private bool isLoading = true;
         private CategoriaFormModel categoria = new();
 
@@ -429,8 +429,8 @@ namespace Dalbeto.UI.Pages
                 // again only if the PUT or POST throws.
                 errorVisible = false;
 
-                // isEdit and categoria are left unchanged after saving, so the form keeps the
-                // submitted values.
+                // After an update isEdit and categoria are left unchanged, so the form keeps the
+                // submitted values; after a create the form is blank again.
                 if (isEdit)
                 {
                     var updateDto = new CategoriaUsuarioUpdateDto
@@ -448,6 +448,7 @@ namespace Dalbeto.UI.Pages
                         Nombre = categoria.Nombre
                     };
                     await DataService.PostAsync<object>("api/operadores/categorias", createDto);
+                    categoria = new CategoriaFormModel();
                 }
 
                 // LoadData catches its own errors and reports them with a notification. A reload
