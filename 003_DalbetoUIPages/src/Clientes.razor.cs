@@ -397,10 +397,15 @@ public class Clientes : ComponentBase
         {
             var success = await DataService.DeleteAsync($"api/clientes/{cliente.Id}");
             // The list is reloaded only after a successful delete. The current page and search are
-            // kept, so the user stays where they were.
+            // kept, so the user stays where they were, unless that page no longer exists.
             if (success)
             {
                 await LoadClientes();
+                if (currentPage > totalPages && totalPages > 0)
+                {
+                    currentPage = totalPages;
+                    await LoadClientes();
+                }
             }
         }
     }
