@@ -450,7 +450,19 @@ public class ColaSincronizacionPS : ComponentBase
     {
         // Set before loading, because CargarTabActual picks the endpoint from tabIndex.
         tabIndex = index;
-        await CargarTabActual();
+        try
+        {
+            await CargarTabActual();
+        }
+        catch (Exception)
+        {
+            NotificationService.Notify(new NotificationMessage
+            {
+                Severity = NotificationSeverity.Error,
+                Summary = L.T("common.error"),
+                Detail = L.T("colaSincronizacion.errorCargarDatos")
+            });
+        }
         StateHasChanged();
     }
 
