@@ -500,7 +500,19 @@ namespace Dalbeto.UI.Pages
             // The index is set here before loading, so the fetch targets the new tab even if
             // SelectedIndexChanged has not fired yet.
             tabIndex = index;
-            await CargarTabActual();
+            try
+            {
+                await CargarTabActual();
+            }
+            catch (Exception)
+            {
+                NotificationService.Notify(new NotificationMessage
+                {
+                    Severity = NotificationSeverity.Error,
+                    Summary = L.T("common.error"),
+                    Detail = L.T("colaSincronizacion.errorCargarDatos")
+                });
+            }
             // Re-render with the list just fetched for the selected tab.
             StateHasChanged();
         }
