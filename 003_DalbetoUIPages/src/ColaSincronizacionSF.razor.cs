@@ -480,7 +480,19 @@ public class ColaSincronizacionSF : ComponentBase
     {
         // Must be set before loading, because CargarTabActual chooses the list by this field.
         tabIndex = index;
-        await CargarTabActual();
+        try
+        {
+            await CargarTabActual();
+        }
+        catch (Exception)
+        {
+            NotificationService.Notify(new NotificationMessage
+            {
+                Severity = NotificationSeverity.Error,
+                Summary = L.T("common.error"),
+                Detail = L.T("colaSincronizacion.errorCargarDatos")
+            });
+        }
         // Counters are not refreshed on a tab change. Only CargarDatos updates them.
         StateHasChanged();
     }
