@@ -441,7 +441,19 @@ namespace Dalbeto.UI.Pages
             // tabIndex has to be set before loading, because CargarTabActual picks the endpoint
             // from it.
             tabIndex = index;
-            await CargarTabActual();
+            try
+            {
+                await CargarTabActual();
+            }
+            catch (Exception)
+            {
+                NotificationService.Notify(new NotificationMessage
+                {
+                    Severity = NotificationSeverity.Error,
+                    Summary = L.T("common.error"),
+                    Detail = L.T("colaSincronizacion.errorCargarDatos")
+                });
+            }
             StateHasChanged();
         }
 
