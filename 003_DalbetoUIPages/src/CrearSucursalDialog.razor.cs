@@ -37,7 +37,7 @@ public class CrearSucursalDialog : ComponentBase
 
             contenido.OpenComponent<RadzenFieldset>(2);
             contenido.AddComponentParameter(3, "Text", L.T("crearSucursalDialog.ubicacion"));
-            contenido.AddComponentParameter(4, "Disabled", !incluirUbicacion);
+            contenido.AddComponentParameter(4, "Disabled", false);
             contenido.AddAttribute(5, "ChildContent", (RenderFragment)ConstruirUbicacion);
             contenido.CloseComponent();
 
