@@ -31,7 +31,7 @@ public class CuentasBancaria : ComponentBase
     private List<CuentaBancariaDto> cuentasBancarias = new List<CuentaBancariaDto>();
     private List<BancoDto> bancos = new List<BancoDto>();
     private bool errorVisible;
-    private bool isEdit = true;
+    private bool isEdit = false;
     private bool isLoading = true;
     private CuentaBancariaFormModel cuentasBancaria = new CuentaBancariaFormModel();
 
@@ -491,10 +491,11 @@ public class CuentasBancaria : ComponentBase
                 };
                 
                 await DataService.PostAsync<object>("api/cuentasbancarias", createDto);
+                cuentasBancaria = new CuentaBancariaFormModel();
             }
 
-            // After a save, the form model and mode are left unchanged. Only the list is
-            // refetched.
+            // After an update the form model and mode are left unchanged; after a create the form
+            // is blank again, so a second save creates no duplicate. The list is refetched.
             await LoadData();
             
             if (grid0 != null)
