@@ -421,8 +421,9 @@ public class Depositos : ComponentBase
                 await DataService.PostAsync<object>("api/depositos", createDto);
             }
 
-            // deposito is not cleared after saving, so the form stays open with the submitted
-            // values and the same isEdit mode.
+            // deposito is cleared after saving, which closes the form, so a further save has to
+            // start again from Add or a row selection.
+            deposito = null;
             await LoadData();
             if (grid0 != null)
                 await grid0.Reload();
