@@ -103,8 +103,13 @@ public partial class DisenadorMesas { private string textoMesaSingular => Global
             var result = await DataService.GetAsync<List<MesaPisoDto>>("api/mesas/pisos");
             pisos = result ?? new List<MesaPisoDto>();
 
-            // A floor is picked only when none is selected. After a reload the kept selection is
-            // the old instance, and the tabs still highlight it because the markup compares by Id.
+            // A kept selection is resolved again by Id to the reloaded instance. A floor is picked
+            // only when none is selected or the selected one no longer exists.
+            if (pisoSeleccionado != null)
+            {
+                var idPisoSeleccionado = pisoSeleccionado.Id;
+                pisoSeleccionado = pisos.FirstOrDefault(p => p.Id == idPisoSeleccionado);
+            }
             if (pisos.Any() && pisoSeleccionado == null)
             {
                 pisoSeleccionado = pisos.First();
@@ -544,7 +549,9 @@ public partial class DisenadorMesas { private string textoMesaSingular => Global
             var response = await DataService.PutAsync<ApiResponse<MesaDto>>($"api/mesas/{mesaId}", dto);
             if (response?.Success == true)
             {
+                var idMesa = mesaSeleccionada?.Id;
                 await CargarMesasDelPiso();
+                mesaSeleccionada = mesasDelPiso.FirstOrDefault(m => m.Id == idMesa);
                 StateHasChanged();
                 NotificationService.Notify(new NotificationMessage
                 {
@@ -635,7 +642,8 @@ public partial class DisenadorMesas { private string textoMesaSingular => Global
                     Color = pisoSeleccionado.Color
                 };
                 var pisoId = pisoSeleccionado.Id.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                await DataService.PutAsync<ApiResponse<MesaPisoDto>>($"api/mesas/pisos/{pisoId}", pisoDto);
+                var pisoResponse = await DataService.PutAsync<ApiResponse<MesaPisoDto>>($"api/mesas/pisos/{pisoId}", pisoDto);
+                if (pisoResponse?.Success != true) throw new InvalidOperationException(pisoResponse?.Error);
             }
 
             // Guardar todas las mesas del piso (usando endpoint batch)
@@ -658,7 +666,8 @@ public partial class DisenadorMesas { private string textoMesaSingular => Global
                     IdArticuloReserva = m.IdArticuloReserva
                 }).ToList();
 
-                await DataService.PutAsync<ApiResponse>("api/mesas/batch", mesasDto);
+                var batchResponse = await DataService.PutAsync<ApiResponse>("api/mesas/batch", mesasDto);
+                if (batchResponse?.Success != true) throw new InvalidOperationException();
             }
 
             NotificationService.Notify(new NotificationMessage
