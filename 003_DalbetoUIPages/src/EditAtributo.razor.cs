@@ -182,13 +182,19 @@ public class EditAtributo : ComponentBase
             // Cleared before the request so a retry after a failed save stops showing the earlier
             // error.
             errorVisible = false;
-            var response = await DataService.PutAsync<object>($"api/atributos/{id}", new AtributoUpdateDto
+            var response = await DataService.PutAsync<ApiResponse<object>>($"api/atributos/{id}", new AtributoUpdateDto
             {
                 Id = atributo.Id,
                 Nombre = atributo.Nombre
             });
-            // Reached only when PutAsync returns without throwing. The true result tells the
-            // opener the change was saved.
+            // A reply that reports failure keeps the dialog open with the inline alert.
+            if (response?.Success == false)
+            {
+                errorVisible = true;
+                return;
+            }
+            // Reached only when PutAsync returns without throwing and without a failure reply. The
+            // true result tells the opener the change was saved.
             DialogService.Close(true);
         }
         catch (Exception)
