@@ -29,6 +29,7 @@ public class EditAtributosDetalle : ComponentBase
     [Parameter] public long id { get; set; }
     private bool errorVisible;
     private DetalleFormModel detalle = new();
+    private bool loaded;
 
     /// <summary>
     /// Sequence numbers are fixed literals so the renderer can match nodes between renders. Keep
@@ -54,7 +55,7 @@ public class EditAtributosDetalle : ComponentBase
 
             column.OpenComponent<RadzenTemplateForm<DetalleFormModel>>(12);
             column.AddAttribute(13, "Data", detalle);
-            column.AddAttribute(14, "Visible", detalle != null);
+            column.AddAttribute(14, "Visible", detalle != null && loaded);
             column.AddAttribute(15, "Submit", EventCallback.Factory.Create<DetalleFormModel>(this, FormSubmit));
             column.AddAttribute(16, "ChildContent", (RenderFragment<EditContext>)(context => form =>
             {
@@ -165,6 +166,7 @@ public class EditAtributosDetalle : ComponentBase
                     IdAtributo = response.Data.IdAtributo ?? 0,
                     Nombre = response.Data.Nombre ?? ""
                 };
+                loaded = true;
             }
         }
         catch (Exception)
