@@ -86,7 +86,7 @@ namespace Dalbeto.UI.Pages
             if (cliProv == null || tiposDocumentosForidTipoDoc == null || tipoCliprovs == null || provinciaForidProvincia == null)
             {
                 builder.OpenComponent<RadzenText>(3);
-                builder.AddComponentParameter(4, "Text", L.T("app.cargando"));
+                builder.AddComponentParameter(4, "Text", errorVisible ? L.T("clientes.errorCargarDatos") : L.T("app.cargando"));
                 builder.CloseComponent();
                 return;
             }
@@ -478,17 +478,21 @@ namespace Dalbeto.UI.Pages
 
                 // All ten requests were started above before any is awaited, so they run
                 // concurrently. WhenAll rethrows if any of them fails. In that case none of the
-                // results below are assigned, the lookup lists stay null, and the page stays on
-                // the loading text.
+                // results below are assigned, the lookup lists stay null, and the page shows the
+                // error text instead of the editor.
                 await Task.WhenAll(cliProvTask, tiposDocTask, tiposCliTask, provTask,
                     tiposContTask, listasTask, impuestosTask, vendedoresTask, cliprovRetsTask, cliprovVensTask);
 
                 var cliProvResponse = cliProvTask.Result;
-                // A failed or empty response leaves cliProv null, which also keeps the loading
-                // text up.
+                // A failed or empty response leaves cliProv null, so the editor is not built and
+                // the error text is shown.
                 if (cliProvResponse?.Success == true)
                 {
                     cliProv = cliProvResponse.Data;
+                }
+                else
+                {
+                    errorVisible = true;
                 }
 
                 // Null bodies become empty lists, so grids and dropdowns always get non-null Data
@@ -538,12 +542,27 @@ namespace Dalbeto.UI.Pages
             {
                 // The cached record is flipped before the PUT because that same object is the
                 // request body, so the API receives the new S or N value.
+                var anterior = existing.SeCobra;
                 existing.SeCobra = existing.SeCobra == "S" ? "N" : "S";
                 // The decimal Id is cast to long so the route segment is a plain integer, never a
                 // scaled form such as 5.0.
-                await DataService.PutAsync<ApiResponse>(
-                    $"api/cliprovs/{Id}/retenciones/{(long)elimpuesto.Id}",
-                    existing);
+                ApiResponse? putResponse;
+                try
+                {
+                    putResponse = await DataService.PutAsync<ApiResponse>(
+                        $"api/cliprovs/{Id}/retenciones/{(long)elimpuesto.Id}",
+                        existing);
+                }
+                catch (Exception)
+                {
+                    existing.SeCobra = anterior;
+                    throw;
+                }
+                // The cached flag goes back to its previous value unless the API confirms the change.
+                if (putResponse?.Success != true)
+                {
+                    existing.SeCobra = anterior;
+                }
             }
             else
             {
