@@ -55,6 +55,7 @@ namespace Dalbeto.UI.Pages
         private bool saving = false;
         private bool errorVisible;
         private string errorMessage = "";
+        private bool hojaCargada;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -521,8 +522,8 @@ namespace Dalbeto.UI.Pages
             {
                 // Cargar datos de la Hoja de Ruta
                 var response = await DataService.GetAsync<ApiResponse<HojaRutaDto>>($"api/hojasruta/{HojaRutaId}");
-                // If the call fails or returns no Data, the dto keeps its previous values and no
-                // error is shown. The movement lists still load.
+                // If the call fails or returns no Data, the dto keeps its previous values, an
+                // error is shown and saving is blocked. The movement lists still load.
                 if (response?.Success == true && response.Data != null)
                 {
                     dto = new HojaRutaUpdateDto
@@ -533,6 +534,12 @@ namespace Dalbeto.UI.Pages
                         Numero = response.Data.Numero,
                         Observacion = response.Data.Observacion
                     };
+                    hojaCargada = true;
+                }
+                else
+                {
+                    errorVisible = true;
+                    errorMessage = L.T("hojasRuta.errorCargar");
                 }
 
                 // Cargar movimientos disponibles y asignados
@@ -622,6 +629,7 @@ namespace Dalbeto.UI.Pages
 
         private async Task FormSubmit()
         {
+            if (!hojaCargada) return;
             errorVisible = false;
             // The StateHasChanged before the first await shows the busy state while the request is
             // pending.
