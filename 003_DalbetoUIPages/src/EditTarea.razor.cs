@@ -201,8 +201,8 @@ namespace Dalbeto.UI.Pages
                 var tareaTask = DataService.GetAsync<ApiResponse<TareaDto>>($"api/tareas/{Id}");
                 
                 // The three requests run at the same time. If any one throws, WhenAll rethrows,
-                // none of the fields below are assigned, and the lists and tarea keep their
-                // initial values.
+                // none of the fields below are assigned, the lists keep their initial values,
+                // and the catch hides the form.
                 await Task.WhenAll(operadoresTask, prioridadesTask, tareaTask);
                 
                 // All tasks have completed by this point, so Result does not block. A null body
@@ -228,8 +228,10 @@ namespace Dalbeto.UI.Pages
                     };
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                tarea = null!;
+                NotificationService.Notify(NotificationSeverity.Error, ex.Message);
             }
         }
 
