@@ -133,7 +133,7 @@ namespace Dalbeto.UI.Pages
                     columna.AddAttribute(49, "TextProperty", "Nombre");
                     columna.AddAttribute(50, "Data", datos);
                     columna.AddAttribute(51, "AllowSorting", true);
-                    columna.AddAttribute(52, "AllowPaging", "true");
+                    columna.AddAttribute(52, "AllowPaging", true);
                     columna.AddAttribute(53, "AllowFiltering", false);
                     columna.AddAttribute(54, "Style", "width: 100%");
                     columna.AddAttribute(55, "Placeholder", L.T(placeholder));
