@@ -275,6 +275,13 @@ public class ExportLibroIvaDigitalCompras : ComponentBase
                     cantidadLineasCredito = responseIvaSimple.Data.CantidadLineasCredito;
                     cantidadLineasRestitucion = responseIvaSimple.Data.CantidadLineasRestitucion;
                 }
+                else
+                {
+                    contenidoCreditoFiscal = "";
+                    contenidoRestitucionCredito = "";
+                    cantidadLineasCredito = 0;
+                    cantidadLineasRestitucion = 0;
+                }
 
                 archivosGenerados = true;
                 NotificationService.Notify(new NotificationMessage
