@@ -185,7 +185,10 @@ public partial class Facturacion : ComponentBase, IAsyncDisposable
             }
 
             // Pagar/Retirar de estacionamiento: Eliminar en la API de estacionamiento
-            await DataService.DeleteAsync($"api/estacionamiento/{idRegistro}");
+            if (res?.Success == true)
+            {
+                await DataService.DeleteAsync($"api/estacionamiento/{idRegistro}");
+            }
             
             // Reset
             NavigationManager.NavigateTo("/facturacion", false, true);
