@@ -98,6 +98,7 @@ public partial class ImpArtExcel : ComponentBase
             {
                 fileName = file.Name;
                 archivo = file.Name;
+                fileContent = null;
 
                 // Files over 10 MB make the read throw, and the catch below reports it.
                 using var stream = file.OpenReadStream(maxAllowedSize: 10 * 1024 * 1024); // 10MB max
