@@ -174,6 +174,7 @@ public class ImportarFotosArticulos : ComponentBase
                             campo.AddAttribute(77, "Value", prefijo);
                             campo.AddAttribute(78, "ValueChanged", EventCallback.Factory.Create<string>(this, (string value) => prefijo = value));
                             campo.AddAttribute(79, "ValueExpression", (Expression<Func<string?>>)(() => prefijo));
+                            campo.AddAttribute(80, "Immediate", true);
                             campo.CloseComponent();
                         }));
                         filtro.CloseComponent();
@@ -351,6 +352,8 @@ public class ImportarFotosArticulos : ComponentBase
     {
         // The busy state is rendered before the fetch is awaited, so the Iniciar button shows its
         // busy text while the list loads.
+        if (isLoading || isProcessing)
+            return;
         isLoading = true;
         StateHasChanged();
 
