@@ -34,7 +34,7 @@ namespace Dalbeto.UI.Pages
         private List<Shared.Models.DTOs.MediosPagoDto> mediosPago = new List<Shared.Models.DTOs.MediosPagoDto>();
         private List<Shared.Models.DTOs.MediosPagosCategoriaDto> categorias = new List<Shared.Models.DTOs.MediosPagosCategoriaDto>();
 
-        private bool isEdit = true;
+        private bool isEdit = false;
         private bool isLoading = true;
         private MedioPagoFormModel medioPago = new MedioPagoFormModel();
 
@@ -512,6 +512,7 @@ namespace Dalbeto.UI.Pages
                     };
                     
                     await DataService.PostAsync<object>("api/mediospagos", createDto);
+                    medioPago = new MedioPagoFormModel();
                 }
 
                 // Recargar toda la información para actualizar MediosPago con CategoriaNombre
