@@ -419,7 +419,7 @@ using Microsoft.Extensions.Logging;
        
     private RadzenDataGrid<MediosPagosCategoriaDto> grid0;
     private List<MediosPagosCategoriaDto> categorias = new();
-    private bool isEdit = true;
+    private bool isEdit = false;
     /// <summary>
     /// Starts true so the grid shows its loading state on the first render, which can happen while
     /// OnInitializedAsync is still awaiting.
@@ -555,10 +555,11 @@ using Microsoft.Extensions.Logging;
                 // Only the name is sent. Any Id for the new category comes from the server, and
                 // the following LoadData brings it in.
                 await DataService.PostAsync<object>("api/mediospagoscategorias", createDto);
+                categoria = new CategoriaFormModel();
             }
 
-            // After a save the list is fetched again. The form keeps its values and its mode, so
-            // with isEdit false a second save posts another category.
+            // After a save the list is fetched again. A create leaves a blank form, so a second
+            // save does not post the same category again.
             await LoadData();
 
             if (grid0 != null)
