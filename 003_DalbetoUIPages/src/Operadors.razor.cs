@@ -507,6 +507,7 @@ namespace Dalbeto.UI.Pages
                     };
 
                     await DataService.PostAsync<object>("api/operadores", createDto);
+                    operador = null;
                 }
 
                 await LoadData();
