@@ -576,8 +576,21 @@ public class PagosDeposito : ComponentBase
     private async Task FinalizarClick(MouseEventArgs args)
     {
         // The emptiness check uses a fresh list from the server, not the one on screen.
-        var pagosResponse = await DataService.GetAsync<List<VistaPagoMovimientoDto>>("api/pagos/movimientos");
-        pagosMovimientos = pagosResponse ?? new List<VistaPagoMovimientoDto>();
+        try
+        {
+            var pagosResponse = await DataService.GetAsync<List<VistaPagoMovimientoDto>>("api/pagos/movimientos");
+            pagosMovimientos = pagosResponse ?? new List<VistaPagoMovimientoDto>();
+        }
+        catch (Exception)
+        {
+            NotificationService.Notify(new NotificationMessage
+            {
+                Severity = NotificationSeverity.Error,
+                Summary = L.T("common.error"),
+                Detail = L.T("pagosDeposito.errorFinalizarPagos")
+            });
+            return;
+        }
 
         if (!pagosMovimientos.Any())
         {
