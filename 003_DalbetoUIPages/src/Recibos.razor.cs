@@ -347,7 +347,7 @@ public class Recibos : ComponentBase
             // so only an explicit OK deletes.
             if (confirmed == true)
             {
-                await DataService.DeleteAsync($"api/recibos/{item.Id}");
+                await DataService.DeleteAsync($"api/recibos/{(long)item.Id}");
                 NotificationService.Notify(new NotificationMessage
                 {
                     Severity = NotificationSeverity.Success,
