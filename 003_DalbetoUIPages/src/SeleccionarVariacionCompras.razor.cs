@@ -515,7 +515,7 @@ public class SeleccionarVariacionCompras : ComponentBase
             if (esEdicion)
             {
                 // Edits send the current cost as both Costo and CostoOriginal.
-                var editRequest = new { Descripcion = nombreArticulo, Cantidad = cantidad, Costo = precioArticulo, CostoOriginal = precioArticulo };
+                var editRequest = new { IdArticulo = idVariacionSeleccionada, Descripcion = nombreArticulo, Cantidad = cantidad, Costo = precioArticulo, CostoOriginal = precioArticulo };
                 var editResponse = await DataService.PutAsync<ApiResponse<object>>($"api/compras/renglones/{IdRenglon}", editRequest);
                 if (editResponse?.Success == true)
                 {
