@@ -40,6 +40,7 @@ public class VerProveedores : ComponentBase
     private bool isLoading = true;
     private ClienteDto? selectedProveedor;
     private string? search = "";
+    private int loadVersion;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -369,6 +370,7 @@ public class VerProveedores : ComponentBase
 
     private async Task LoadData()
     {
+        var version = ++loadVersion;
         try
         {
             // The flag is set again here because LoadData also runs on each search, not only at
@@ -402,7 +404,7 @@ public class VerProveedores : ComponentBase
 
             // Sorting happens after the merge so both types interleave by name. OrderBy is stable,
             // and the default string comparer puts null names first.
-            proveedores = allProveedores.OrderBy(p => p.Nombre).ToList();
+            if (version == loadVersion) proveedores = allProveedores.OrderBy(p => p.Nombre).ToList();
         }
         catch (Exception)
         {
@@ -419,7 +421,7 @@ public class VerProveedores : ComponentBase
         {
             // The loading flag is cleared here so the grid's spinner stops even when loading
             // failed.
-            isLoading = false;
+            if (version == loadVersion) isLoading = false;
         }
     }
 
