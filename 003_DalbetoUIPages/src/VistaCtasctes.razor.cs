@@ -148,7 +148,7 @@ public class VistaCtasctes : ComponentBase
                 col.AddAttribute(108, "TextProperty", "Nombre");
                 col.AddAttribute(109, "Data", clientes);
                 col.AddAttribute(110, "AllowSorting", true);
-                col.AddAttribute(111, "AllowPaging", "true");
+                col.AddAttribute(111, "AllowPaging", true);
                 col.AddAttribute(112, "AllowFiltering", true);
                 col.AddAttribute(113, "FilterCaseSensitivity", FilterCaseSensitivity.CaseInsensitive);
                 col.AddAttribute(114, "Style", "width: 100%;");
