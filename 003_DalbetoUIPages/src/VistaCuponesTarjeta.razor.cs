@@ -222,10 +222,10 @@ namespace Dalbeto.UI.Pages
                 
                 var result = await DataService.GetAsync<List<VistaCuponTarjetaDto>>($"api/tarjetas/cupones?estado={estado}");
                 
-                // Only the list behind the selected tab is replaced, so the other tab keeps its
-                // last load until it is selected again. A null result becomes an empty list so the
-                // grid shows its EmptyText.
-                if (selectedTab == 0)
+                // Only the list behind the tab this load was started for is replaced, so the other
+                // tab keeps its last load until it is selected again. A null result becomes an
+                // empty list so the grid shows its EmptyText.
+                if (estado == 0)
                     cuponesSinDepositar = result ?? new();
                 else
                     cuponesDepositados = result ?? new();
