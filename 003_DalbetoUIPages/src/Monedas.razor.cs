@@ -34,7 +34,7 @@ namespace Dalbeto.UI.Pages
         private List<CotizacionDto> cotizaciones = new();
         private RadzenDataGrid<MonedaDto> grid0;
         private RadzenDataGrid<CotizacionDto> gridCotizaciones;
-        private bool isEdit = true;
+        private bool isEdit = false;
         /// <summary>
         /// Starts true because the first render can happen while OnInitializedAsync is still
         /// awaiting. The grid then shows its loading state instead of "no records".
@@ -724,6 +724,7 @@ namespace Dalbeto.UI.Pages
                         Sigla = moneda.Sigla
                     };
                     await DataService.PostAsync<object>("api/monedas", createDto);
+                    moneda = new MonedaFormModel();
                 }
                 await LoadData();
                 if (grid0 != null)
