@@ -11,8 +11,9 @@ namespace Dalbeto.UI.Pages;
 
 /// <summary>
 /// The invoicing screen's state, its loading and the handlers its markup binds. The other parts
-/// add lines (Facturacion.4 by code, FacturacionConsulta by article, Facturacion.2 from the
-/// catalogue), hold the invoice and bill parking (Facturacion.3) and save it (Facturacion.2).
+/// add lines (Facturacion.Barcode by code, FacturacionConsulta by article, Facturacion.Actions from
+/// the catalogue), hold the invoice and bill parking (Facturacion.Parking) and save it
+/// (Facturacion.Actions).
 /// </summary>
 public partial class Facturacion
 {
