@@ -145,7 +145,7 @@ public class StartAndSyncTests
         await Task.Delay(1000);
     }
 
-    // Issue 23: screens the menu reaches.
+    // Screens the menu reaches.
 
     [Fact]
     public async Task The_menu_leads_to_pages_only_and_Comprar_licencia_to_the_trial()

@@ -17,7 +17,6 @@ namespace Dalbeto.Maui.Services
     {
         /// <summary>
         /// Maneja /api/estacionamiento en modo local (POST crear vehículo, ej. desde mobile kiosko).
-        /// Req 103.2.2 DoD.
         /// </summary>
         private async Task<object?> HandleLocalEstacionamientoCreateAsync(object? data)
         {
@@ -136,7 +135,7 @@ namespace Dalbeto.Maui.Services
         }
 
         /// <summary>
-        /// Marca estacionamiento como baja en modo local. Req 103.9 DoD (anulación offline).
+        /// Marca estacionamiento como baja en modo local (anulación offline).
         /// </summary>
         private async Task<bool> HandleLocalEstacionamientoDeleteAsync(long id)
         {
@@ -202,7 +201,7 @@ namespace Dalbeto.Maui.Services
         }
 
         /// <summary>
-        /// Toggle permiso granular local. Req prueba-usuarios DoD.
+        /// Toggle permiso granular local.
         /// </summary>
         private async Task<object?> HandleLocalPermisoToggleAsync(object? data)
         {

@@ -15,7 +15,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public string? Padre { get; set; }
     }
 
-    // Etapa 2 — una línea del cuadro por rubro.
+    // Una línea del cuadro por rubro.
     public class ActivoCuadroLineaDto
     {
         public long? IdCategoria { get; set; }
@@ -41,7 +41,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public decimal ValorResidualCierre { get; set; }
     }
 
-    // Etapa 2 — cuadro completo: líneas por rubro + total. Solo lectura.
+    // Cuadro completo: líneas por rubro + total. Solo lectura.
     public class ActivoCuadroDto
     {
         public int PeriodoDesde { get; set; }
@@ -75,7 +75,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public string? Observaciones { get; set; }
         public bool? Baja { get; set; }
 
-        // Etapa 1 — amortización
+        // Amortización
         public bool? Amortiza { get; set; }
         public int? VidaUtilMeses { get; set; }
         public string? MetodoAmortizacion { get; set; }
@@ -84,7 +84,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public string? UnidadUso { get; set; }
         public long? IdCuentaContrapartidaAlta { get; set; }
 
-        // Etapa 1b — cómo se reconoce el alta en el contable.
+        // Cómo se reconoce el alta en el contable.
         public string? ModoAlta { get; set; }
         public long? IdCentroCosto { get; set; }
         public string? CentroCosto { get; set; }
@@ -102,7 +102,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public string? MotivoAlta { get; set; }
     }
 
-    // Etapa 1 — el historial de movimientos del bien y sus adjuntos.
+    // El historial de movimientos del bien y sus adjuntos.
     public class ActivoMovimientoDto
     {
         public long Id { get; set; }
@@ -201,7 +201,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public decimal? AcumuladoHasta { get; set; }
     }
 
-    // Etapa 1b — los valores de un activo: datos base, revalúos y amortización acumulada.
+    // Los valores de un activo: datos base, revalúos y amortización acumulada.
     public class ActivoValoresDto
     {
         public long Id { get; set; }
@@ -220,7 +220,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public int? UltimoPeriodo { get; set; }
     }
 
-    // Etapa 1b — Registro de Revaluo: un ajuste del valor de origen posterior al alta (mejora o revalúo).
+    // Registro de Revaluo: un ajuste del valor de origen posterior al alta (mejora o revalúo).
     public class ActivoRevaluoDto
     {
         public long Id { get; set; }
@@ -235,7 +235,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public long? IdCuentaContrapartida { get; set; }
     }
 
-    // Nombres legibles de los dos tipos de la Etapa 1b.
+    // Nombres legibles de los dos tipos de Revaluo.
     public static class ActivoRevaluoTipos
     {
         public const string Revaluo = "REVALUO";
@@ -247,7 +247,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public static string Etiqueta(string? v) => v == Mejora ? "Mejora" : "Revalúo";
     }
 
-    // Etapa 1b — una línea del informe de un cierre de período.
+    // Una línea del informe de un cierre de período.
     public class ActivoCierreLineaDto
     {
         public long IdActivo { get; set; }
@@ -264,7 +264,7 @@ namespace Dalbeto.Shared.Models.DTOs
         public bool Amortiza => Motivo == null;
     }
 
-    // Etapa 1b — el cierre de un período.
+    // El cierre de un período.
     public class ActivoCierreDto
     {
         public int Periodo { get; set; }
@@ -276,7 +276,7 @@ namespace Dalbeto.Shared.Models.DTOs
     }
 
     // ============================================================
-    // Etapa 3 — Mantenimiento: planes preventivos y órdenes de trabajo
+    // Mantenimiento: planes preventivos y órdenes de trabajo
     // ============================================================
 
     // Dos disparadores posibles del plan.
@@ -483,7 +483,7 @@ namespace Dalbeto.Shared.Models.DTOs
     }
 
     // ============================================================
-    // Etapa 4 — Gestión de seguros: pólizas / cobertura
+    // Gestión de seguros: pólizas / cobertura
     // ============================================================
 
     // Una póliza, con sus bienes adheridos.

@@ -125,7 +125,7 @@ public class PreviewAsientoDto
     [JsonPropertyName("tipoMovimiento")]
     public string? TipoMovimiento { get; set; }
 
-    // Fase 2A: "SALDO_INICIAL" cuando el preview es de un saldo inicial (el
+    // "SALDO_INICIAL" cuando el preview es de un saldo inicial (el
     // id recibido es SA_CONCEPTOS_ANTERIORES.VIEJO), "MOV" en el resto.
     [JsonPropertyName("origen")]
     public string Origen { get; set; } = "MOV";
