@@ -43,7 +43,7 @@ public partial class SyncManager : IDisposable
 
                     // caja: resolver el Numero de caja a partir del id de la caja (local o de servidor).
                     cajaNumero = mov.CajaId == null ? null
-                        : await _localDb.Cajas.Where(c => c.Id == (long?)mov.CajaId || c.ServerId == mov.CajaId).OrderByDescending(c => c.ServerId == mov.CajaId).Select(c => c.Numero).FirstOrDefaultAsync();
+                        : await _localDb.Cajas.Where(c => c.Id == mov.CajaId || c.ServerId == mov.CajaId).OrderByDescending(c => c.ServerId == mov.CajaId).Select(c => c.Numero).FirstOrDefaultAsync();
                 }
 
                 // estacionamientos de los renglones (ids locales) resueltos a ServerId.

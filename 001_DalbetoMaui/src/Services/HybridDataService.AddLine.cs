@@ -75,7 +75,7 @@ namespace Dalbeto.Maui.Services
                 var renglon = new LocalRenglon
                 {
                     MovimientoLocalId   = 0L,
-                    MovimientoServerId  = (long?)1L,
+                    MovimientoServerId  = 1,
                     ArticuloId          = idArticulo,
                     ArticuloDescripcion = descripcion ?? "",
                     Cantidad            = cantidad,
@@ -197,7 +197,7 @@ namespace Dalbeto.Maui.Services
 
                 // Suma neta de TODOS los renglones (total ya con descuento) + suma IVA y percepciones
                 var todosRenglones = await _localDb.Renglones.Where(r =>
-                    r.MovimientoServerId == (long?)1 &&
+                    r.MovimientoServerId == 1 &&
                     r.OperadorId == (long?)operadorId &&
                     (idMesa != null ? r.MesaId == idMesa : r.MesaId == null)).ToListAsync();
                 // Each row's net is rebuilt as stored Neto × discount factor × quantity. This
