@@ -15,6 +15,7 @@ namespace Dalbeto.UI.Pages
         [Inject] private IDataService DataService { get; set; }
 
         private string searchQuery = "";
+        private string lastQuery = "";
         private List<MlImageSearchItemDto> items = new List<MlImageSearchItemDto>();
         private MlImageSearchItemDto? selectedItem = null;
         private bool isLoading = false;
@@ -72,6 +73,7 @@ namespace Dalbeto.UI.Pages
                 isLoading = true;
                 errorMessage = null;
                 currentOffset = 0;
+                lastQuery = query;
                 selectedItem = null;
                 items.Clear();
                 // Renders the spinner before the await; otherwise the old results stay on screen
@@ -117,7 +119,7 @@ namespace Dalbeto.UI.Pages
                 // Advanced before the request so the page starts right after the items already
                 // listed, e.g. 20 shown gives offset 20.
                 currentOffset += PageSize;
-                var url = $"api/articulos/buscar-imagenes-ml?q={Uri.EscapeDataString(searchQuery)}&offset={currentOffset}&limit={PageSize}";
+                var url = $"api/articulos/buscar-imagenes-ml?q={Uri.EscapeDataString(lastQuery)}&offset={currentOffset}&limit={PageSize}";
 
                 var response = await DataService.GetAsync<ApiResponse<MlImageSearchResultDto>>(url);
                 if (response?.Success == true)

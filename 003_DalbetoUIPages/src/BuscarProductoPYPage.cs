@@ -38,6 +38,7 @@ public class BuscarProductoPYPage : ComponentBase
     [Inject] private IDataService DataService { get; set; } = default!;
 
     private string searchQuery = "";
+    private string? lastQuery;
     private bool isLoading = false;
     private bool isLoadingMore = false;
     private bool searchPerformed = false;
@@ -379,6 +380,7 @@ public class BuscarProductoPYPage : ComponentBase
             // Every new search starts again from the first page and drops previously appended
             // pages.
             currentOffset = 0;
+            lastQuery = query;
             items.Clear();
             // Forces a render now so the spinner shows before the request is awaited.
             StateHasChanged();
@@ -449,9 +451,9 @@ public class BuscarProductoPYPage : ComponentBase
             // The offset advances before the request, so the first click asks for
             // offset=20&limit=20 and the second for offset=40.
             currentOffset += PageSize;
-            var url = string.IsNullOrWhiteSpace(searchQuery)
+            var url = string.IsNullOrWhiteSpace(lastQuery)
                 ? $"api/pedidosya/products?offset={currentOffset}&limit={PageSize}"
-                : $"api/pedidosya/products?search={Uri.EscapeDataString(searchQuery)}&offset={currentOffset}&limit={PageSize}";
+                : $"api/pedidosya/products?search={Uri.EscapeDataString(lastQuery)}&offset={currentOffset}&limit={PageSize}";
 
             var response = await DataService.GetAsync<PedidosYaSearchResultDto>(url);
 

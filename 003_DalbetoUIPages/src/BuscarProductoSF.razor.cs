@@ -14,6 +14,7 @@ namespace Dalbeto.UI.Pages
         [Inject] private IDataService DataService { get; set; }
 
         private string searchQuery = "";
+        private string? lastQuery;
         private List<ShopifyItemDto> items = new();
         private ShopifyItemDto? selectedItem;
         private bool isLoading;
@@ -42,6 +43,7 @@ namespace Dalbeto.UI.Pages
                 // Dropping the cursor and the old rows keeps a new search from appending to, or
                 // paging on from, the previous results.
                 pageInfo = null;
+                lastQuery = query;
                 items.Clear();
                 // Renders the spinner before the request is awaited.
                 StateHasChanged();
@@ -107,8 +109,8 @@ namespace Dalbeto.UI.Pages
                 StateHasChanged();
 
                 // Construir URL con page_info para la siguiente página
-                var url = !string.IsNullOrWhiteSpace(searchQuery)
-                    ? $"api/shopify/products?title={Uri.EscapeDataString(searchQuery)}&limit={PageSize}&page_info={Uri.EscapeDataString(pageInfo ?? "")}"
+                var url = !string.IsNullOrWhiteSpace(lastQuery)
+                    ? $"api/shopify/products?title={Uri.EscapeDataString(lastQuery)}&limit={PageSize}&page_info={Uri.EscapeDataString(pageInfo ?? "")}"
                     : $"api/shopify/products?limit={PageSize}&page_info={Uri.EscapeDataString(pageInfo ?? "")}";
 
                 var result = await DataService.GetAsync<ShopifySearchResultDto>(url);

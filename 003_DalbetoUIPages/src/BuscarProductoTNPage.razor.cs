@@ -36,6 +36,7 @@ public partial class BuscarProductoTNPage : ComponentBase
     private string? errorMessage = null;
 
     private string searchQuery = "";
+    private string? lastQuery;
     private List<TiendanubeItemDto> items = new();
     private int currentPage = 1;
     private int totalItems = 0;
@@ -69,6 +70,7 @@ public partial class BuscarProductoTNPage : ComponentBase
             isLoading = true;
             errorMessage = null;
             currentPage = 1;
+            lastQuery = query;
             items.Clear();
             StateHasChanged();
 
@@ -135,9 +137,9 @@ public partial class BuscarProductoTNPage : ComponentBase
             // The page number goes up before the request, so each load-more asks for the page
             // after the ones already shown.
             currentPage++;
-            var url = string.IsNullOrWhiteSpace(searchQuery)
+            var url = string.IsNullOrWhiteSpace(lastQuery)
                 ? $"api/tiendanube/products?page={currentPage}&per_page={PageSize}"
-                : $"api/tiendanube/products?q={Uri.EscapeDataString(searchQuery)}&page={currentPage}&per_page={PageSize}";
+                : $"api/tiendanube/products?q={Uri.EscapeDataString(lastQuery)}&page={currentPage}&per_page={PageSize}";
 
             var result = await DataService.GetAsync<TiendanubeSearchResultDto>(url);
 
