@@ -439,7 +439,19 @@ namespace Dalbeto.UI.Pages
         private async Task TabChange(int index)
         {
             tabIndex = index;
-            await CargarTabActual();
+            try
+            {
+                await CargarTabActual();
+            }
+            catch (Exception)
+            {
+                NotificationService.Notify(new NotificationMessage
+                {
+                    Severity = NotificationSeverity.Error,
+                    Summary = L.T("common.error"),
+                    Detail = L.T("colaSincronizacion.errorCargarDatos")
+                });
+            }
             // TabChange does not touch isLoading, so a re-render is requested here once the list
             // has arrived.
             StateHasChanged();

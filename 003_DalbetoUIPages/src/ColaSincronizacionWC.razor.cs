@@ -124,7 +124,19 @@ public class ColaSincronizacionWC : ComponentBase
     {
         // tabIndex must be set before loading, since CargarTabActual picks the endpoint from it.
         tabIndex = index;
-        await CargarTabActual();
+        try
+        {
+            await CargarTabActual();
+        }
+        catch (Exception)
+        {
+            NotificationService.Notify(new NotificationMessage
+            {
+                Severity = NotificationSeverity.Error,
+                Summary = L.T("common.error"),
+                Detail = L.T("colaSincronizacion.errorCargarDatos")
+            });
+        }
         // This forces a render after the new list is assigned, because the assignment happens
         // after RadzenTabs has already rendered the tab change.
         StateHasChanged();
