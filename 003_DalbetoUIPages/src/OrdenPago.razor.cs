@@ -155,7 +155,7 @@ namespace Dalbeto.UI.Pages
                             inputColumn.AddAttribute(69, "TextProperty", "Nombre");
                             inputColumn.AddAttribute(70, "Data", (IEnumerable)proveedores);
                             inputColumn.AddAttribute(71, "AllowSorting", true);
-                            inputColumn.AddAttribute(72, "AllowPaging", "true");
+                            inputColumn.AddAttribute(72, "AllowPaging", true);
                             inputColumn.AddAttribute(73, "AllowFiltering", true);
                             inputColumn.AddAttribute(74, "FilterCaseSensitivity", FilterCaseSensitivity.CaseInsensitive);
                             inputColumn.AddAttribute(75, "Style", "width: 100%");
