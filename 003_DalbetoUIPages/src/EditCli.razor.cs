@@ -546,22 +546,19 @@ namespace Dalbeto.UI.Pages
                 existing.SeCobra = existing.SeCobra == "S" ? "N" : "S";
                 // The decimal Id is cast to long so the route segment is a plain integer, never a
                 // scaled form such as 5.0.
-                ApiResponse? putResponse;
+                ApiResponse? putResponse = null;
                 try
                 {
                     putResponse = await DataService.PutAsync<ApiResponse>(
                         $"api/cliprovs/{Id}/retenciones/{(long)elimpuesto.Id}",
                         existing);
                 }
-                catch (Exception)
+                finally
                 {
-                    existing.SeCobra = anterior;
-                    throw;
-                }
-                // The cached flag goes back to its previous value unless the API confirms the change.
-                if (putResponse?.Success != true)
-                {
-                    existing.SeCobra = anterior;
+                    // The cached flag goes back to its previous value unless the API confirms the
+                    // change, a thrown request included.
+                    if (putResponse?.Success != true)
+                        existing.SeCobra = anterior;
                 }
             }
             else
