@@ -196,6 +196,7 @@ public class CustomersScreensTests
         pagos.Act(() => pagos.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.seleccionar"))).Click());
         var store = api.Services.GetRequiredService<ApiServer.Store>();
         pagos.Until(() => Assert.Single(store.List("pagos")), TimeSpan.FromSeconds(10));
+        pagos.Until(() => Assert.DoesNotContain(AppHost.T("pagosRecibos.sinFormaPago"), pagos.Markup), TimeSpan.FromSeconds(10)); // read back
         pagos.Act(() => pagos.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("botones.finalizar"))).Click());
         dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Vuelto en efectivo")).Click(), TimeSpan.FromSeconds(10));
         pagos.Until(() => Assert.Equal("1", storage.GetItemAsStringAsync("ordenpago_ready").AsTask().Result), TimeSpan.FromSeconds(10));

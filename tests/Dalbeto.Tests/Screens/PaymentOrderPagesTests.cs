@@ -48,13 +48,21 @@ public class PaymentOrderPagesTests
         page.Until(() => Assert.EndsWith("/pagos-ordenpago", app.Nav.Uri), Wait);
     }
 
+    /// <summary>Presses Finalizar once the page has read its payments back (the grid lists one), as
+    /// a user sees them; earlier, its own reads may still see the list from before the payment.</summary>
+    private static void Finalizar(IRenderedComponent<PagosOrdenPago> pagos)
+    {
+        pagos.Until(() => Assert.DoesNotContain(AppHost.T("pagosRecibos.sinFormaPago"), pagos.Markup), Wait);
+        Click(pagos, AppHost.T("botones.finalizar"));
+    }
+
     /// <summary>Back on the order's payments, Finalizar leads to the order, whose confirmation
     /// creates it; answers the order stored.</summary>
     private static JsonObject CreateOrder(App app)
     {
         var dialogs = app.Screens.Render<RadzenDialog>();
         var pagos = app.Screens.Render<PagosOrdenPago>();
-        Click(pagos, AppHost.T("botones.finalizar"));
+        Finalizar(pagos);
         pagos.Until(() => Assert.EndsWith("/ordenpago", app.Nav.Uri), Wait);
         var orden = app.Screens.Render<OrdenPago>();
         dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("common.ok"))).Click(), Wait);
@@ -75,7 +83,7 @@ public class PaymentOrderPagesTests
         if (!pagos.Markup.Contains(tipoPago)) pagos.Find(".rz-pager-next").Click();
         pagos.Until(() => pagos.FindAll("div.rz-card").Last(c => c.TextContent.Contains(tipoPago)).QuerySelector("button")!.Click(), Wait);
         pagos.Until(() => Assert.Single(app.Store.List("pagos")), Wait);
-        Click(pagos, AppHost.T("botones.finalizar"));
+        Finalizar(pagos);
         pagos.Until(() => Assert.EndsWith(ruta, app.Nav.Uri), Wait);
         await paso();
         return CreateOrder(app);
