@@ -1112,7 +1112,8 @@ public class Articulos : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Marks or unmarks, on the server, every article that matches the search and quick filters.
+    /// Marks or unmarks, on the server, every article that matches the search, quick, section and
+    /// group filters.
     /// The direction comes from the first loaded article: if it is marked, all are unmarked,
     /// otherwise all are marked. An empty page means marking.
     /// </summary>
@@ -1129,7 +1130,9 @@ public class Articulos : ComponentBase, IDisposable
                 internet = filterInternet,
                 ofertas = filterOfertas,
                 kiosko = filterKiosko,
-                comanda = filterComanda
+                comanda = filterComanda,
+                seccionId = filterSeccionId,
+                grupoId = idGrupoFiltro
             };
             await DataService.PutAsync<ApiResponse>("api/articulos/marcar-todos", request);
             // Only the loaded page is updated locally to mirror the server-wide change, which

@@ -258,6 +258,20 @@ internal static class Consultas
             return List(filas, ctx.Request.Query);
         });
 
+        // Mark or unmark all (marca = marcar): the articles the list keeps for the same search and
+        // filters, where a filter sent null or false is off, as the list's query leaves it out.
+        // Answers how many.
+        app.MapPut("/api/articulos/marcar-todos", async (HttpContext ctx) =>
+        {
+            var body = await ReadBody(ctx) ?? new JsonObject();
+            var query = body.Where(p => p.Key is not ("marcar" or "ofertas") && Store.Text(p.Value) is { Length: > 0 } v && v != "false")
+                .ToDictionary(p => p.Key, p => new Microsoft.Extensions.Primitives.StringValues(Store.Text(p.Value)));
+            var articulos = Filter(store.List("articulos").Where(a => Txt(body, "ofertas") != "true" || Txt(a, "oferta") == "true").ToList(), new QueryCollection(query));
+            foreach (var a in articulos)
+                store.Update("articulos", Store.IdOf(a), new JsonObject { ["marca"] = Txt(body, "marcar") == "true" });
+            return Ok(articulos.Count);
+        });
+
         // Re-pricing by the exchange rate: an article whose supplier cost (masters_proveedores, the
         // latest) is in another currency takes that cost at today's rate as its own, and its price
         // and offer price move with it (same markup). Counts the articles looked at and the

@@ -19,6 +19,7 @@ public class ArticlesScreensTests
         using var scope = AppHost.Scope();
         await AppHost.SignInAsync(scope.ServiceProvider);
         await using var screens = AppHost.Screens(scope);
+        var dialogs = screens.Render<RadzenDialog>();
 
         var page = screens.Render<Articulos>();
 
@@ -29,6 +30,15 @@ public class ArticlesScreensTests
             var depositos = (IEnumerable<Dalbeto.Shared.Models.DTOs.DepositoDto>)page.FindComponent<RadzenDropDown<long>>().Instance.Data;
             Assert.Equal(["Depósito central", "Salón"], depositos.Select(d => d.Nombre));
         }, Wait);
+
+        // Mark all with the Bebidas group chosen marks that group's articles only.
+        var store = api.Services.GetRequiredService<ApiServer.Store>();
+        page.Act(() => page.Find($"button[title='{AppHost.T("articulos.grupos")}']").Click());
+        dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Bebidas")).Click(), Wait);
+        page.Until(() => Assert.DoesNotContain("Yerba mate 1 kg", page.Markup), Wait);
+        page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("articulos.marcarDesmarcar"))).Click());
+        page.Until(() => Assert.Equal("true", ApiServer.Store.Text(store.Get("articulos", 3)!["marca"])), Wait);
+        Assert.Null(store.Get("articulos", 1)!["marca"]);
     }
 
     [Fact]
