@@ -264,7 +264,7 @@ internal static class Consultas
         app.MapPut("/api/articulos/marcar-todos", async (HttpContext ctx) =>
         {
             var body = await ReadBody(ctx) ?? new JsonObject();
-            var query = body.Where(p => p.Key is not ("marcar" or "ofertas") && Store.Text(p.Value) is { Length: > 0 } v && v != "false")
+            var query = body.Where(p => p.Key is not ("marcar" or "ofertas") && Store.Text(p.Value) is { Length: > 0 } and not "false")
                 .ToDictionary(p => p.Key, p => new Microsoft.Extensions.Primitives.StringValues(Store.Text(p.Value)));
             var articulos = Filter(store.List("articulos").Where(a => Txt(body, "ofertas") != "true" || Txt(a, "oferta") == "true").ToList(), new QueryCollection(query));
             foreach (var a in articulos)

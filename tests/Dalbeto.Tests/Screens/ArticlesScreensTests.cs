@@ -37,8 +37,8 @@ public class ArticlesScreensTests
         dialogs.Until(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Bebidas")).Click(), Wait);
         page.Until(() => Assert.DoesNotContain("Yerba mate 1 kg", page.Markup), Wait);
         page.Act(() => page.FindAll("button").First(b => b.TextContent.Contains(AppHost.T("articulos.marcarDesmarcar"))).Click());
-        page.Until(() => Assert.Equal("true", ApiServer.Store.Text(store.Get("articulos", 3)!["marca"])), Wait);
-        Assert.Null(store.Get("articulos", 1)!["marca"]);
+        page.Until(() => Assert.Equal("true", AppHost.Field(store.Get("articulos", 3), "marca")), Wait);
+        Assert.Null(AppHost.Field(store.Get("articulos", 1), "marca"));
     }
 
     [Fact]
